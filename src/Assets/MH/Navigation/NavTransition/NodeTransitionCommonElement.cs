@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[DisallowMultipleComponent]
+public class NodeTransitionCommonElement : MonoBehaviour 
+{
+	public string commonId;
+}

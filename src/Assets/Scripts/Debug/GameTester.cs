@@ -1,0 +1,89 @@
+using Jalbelio.Base;
+using Jalbelio.Events;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace AlraVex
+{
+    public class GameTester :LanmeLia
+    {
+
+        public bool disableAIAtStart = true;
+        public bool disableAutoEndAtStart = true;
+        public bool alwaysMakeDraw = true;
+        public bool useTableauDealer = true;
+
+        List<Player> currentGamePlayers;
+        Player localPlayer ;
+        Player otherRandomPlayer;
+
+        public GameTester () : base () {
+
+        }
+
+        private void Start ()
+        {
+            base.Start();
+            eventBus.AddListener<GameChannel.StartGame>(this,AtStartGame);
+            eventBus.AddListener<GameChannel.TheGameHasFinished>(this, AtTheGameHasFinished);
+            eventBus.AddListener<GameChannel.StopGame>(this, AtStopGame);
+            eventBus.AddListener<GameChannel.BoardReadyAfterInitPlayer>(this, AtBoardReadyPreTest);
+        }
+
+        void AtBoardReadyPreTest (GameChannel.BoardReadyAfterInitPlayer e)
+        {
+            if (useTableauDealer && e.board.player.isLocalPlayer) {
+                this.Log("GameTester", "Override dealer for player " ,e.board.player.ToString());
+                e.board.dealer = new DeckDealerTestTableau();
+            }
+        }
+
+        void AtStartGame(GameChannel.StartGame e)
+        {
+            currentGamePlayers = e.players;
+            localPlayer = null;
+            foreach(Player p in currentGamePlayers) {
+                if (p.isLocalPlayer) {
+                    localPlayer = p;
+
+                    if (disableAutoEndAtStart) {
+                        this.Log("GameTester", "Disable Auto end for player ", localPlayer.ToString());
+                        localPlayer.managers.autoEndManager.Disable();
+                    }
+                }
+                else {
+                    otherRandomPlayer = p;
+                }
+            }
+
+            if (disableAIAtStart) {
+                this.Log("GameTester", "Disable Auto controller for player ", otherRandomPlayer.ToString());
+                otherRandomPlayer.managers.playerAutoController.Stop();
+            }
+
+        }
+
+        void AtStopGame(GameChannel.StopGame e)
+        {
+
+            if (alwaysMakeDraw)
+            {
+                this.Log("GameTester", "Disable override score to make draw for player ", otherRandomPlayer.ToString());
+                otherRandomPlayer.gameData.SetPlayerScore(localPlayer.gameData.GetPlayerScore());
+            }
+
+            eventBus.RemoveAllListeners(this);
+            EventBus.Instance.RemoveAllListeners(this);
+        }
+
+
+        void AtTheGameHasFinished (GameChannel.TheGameHasFinished e)
+        {
+            currentGamePlayers = null;
+            localPlayer = null ;
+            otherRandomPlayer = null;
+        }
+    
+    }
+
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+
+public class DebugConfig : MonoBehaviour
+{
+	void Start()
+	{
+	}
+
+
+	void Update()
+	{
+	}
+}

@@ -1,0 +1,50 @@
+using System.Collections.Generic;
+using Jalbelio.Events;
+using Jalbelio.Events.StickyChannel;
+using Jalbelio.TelvoZo;
+using Jalbelio.Base;
+using Jalbelio.Utils;
+using Jalbelio.Purchasing;
+using AlraVex;
+using AlraVex.Store;
+using Jalbelio.UI;
+using Jalbelio.Ads;
+using AlraVex.Uac;
+using AlraVex.GDPR;
+
+namespace Jalbelio.Navigation
+{
+	public class SearchingForOpponentNode : Node
+	{
+		public SearchingForOpponentNode () : base ()
+		{
+		}
+
+		public override bool IsValid (object args)
+		{
+			return true;
+		}
+
+		public override void Attach (MHScreen screen, object args)
+		{
+			AttachModalWithCallback(GetResourceSlug ("modal"), screen);
+		}
+
+		public override void Deattach (MHScreen screen, object args)
+		{
+		}
+
+		public override NodeResources GetResourcePaths ()
+		{
+			List<ResourceOptions> slugList = new List<ResourceOptions> ();
+			slugList.Add (new ResourceOptions (GetResourceSlug ("modal"), ResourceType.Required, 1));
+
+			return new NodeResources (slugList);
+		}
+
+		public override string GetFeatureSlug ()
+		{
+			return "SearchingForOpponent";
+		}
+	}
+}

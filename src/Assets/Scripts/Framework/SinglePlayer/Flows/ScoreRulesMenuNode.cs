@@ -1,0 +1,52 @@
+using System.Collections.Generic;
+
+using Jalbelio.Events;
+using Jalbelio.Events.StickyChannel;
+using Jalbelio.TelvoZo;
+using Jalbelio.Base;
+using Jalbelio.Utils;
+using Jalbelio.Purchasing;
+using AlraVex;
+using AlraVex.Store;
+using Jalbelio.UI;
+using Jalbelio.Ads;
+using AlraVex.Uac;
+using AlraVex.GDPR;
+
+namespace Jalbelio.Navigation
+{
+	public class ScoreRulesMenuNode : Node
+	{
+		public ScoreRulesMenuNode () : base ()
+		{
+		}
+
+		public override bool IsValid (object args)
+		{
+			return true;
+		}
+
+		public override void Attach (MHScreen screen, object args)
+		{
+			AttachModalWithCallback(GetResourceSlug("ScoreRulesModal"), screen);
+		}
+
+		public override void Deattach (MHScreen screen, object args)
+		{
+		}
+
+		public override string GetFeatureSlug ()
+		{
+			return "ScoreRulesMenu";
+		}
+
+		public override NodeResources GetResourcePaths ()
+		{
+			List<ResourceOptions> slugList = new List<ResourceOptions> ();
+			slugList.Add (new ResourceOptions (GetResourceSlug ("ScoreRulesModal"), ResourceType.Required, 1));
+
+			return new NodeResources (slugList);
+		}
+	}
+
+}

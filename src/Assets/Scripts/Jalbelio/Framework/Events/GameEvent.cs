@@ -1,0 +1,6 @@
+namespace Jalbelio.Events
+{
+    public class GameEvent
+    {
+    }
+}

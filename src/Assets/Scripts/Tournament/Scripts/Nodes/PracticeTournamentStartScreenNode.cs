@@ -1,0 +1,56 @@
+using UnityEngine;
+using Jalbelio.Events;
+using Jalbelio.Events.StickyChannel;
+using Jalbelio.Events.StrategiesChannel;
+using Jalbelio.Base;
+using AlraVex;
+using AlraVex.Strategies;
+using Jalbelio.Modals;
+using Jalbelio.Navigation;
+
+namespace Jalbelio.Navigation
+{
+    public class PracticeTournamentStartScreenNode : Node
+    {
+        private TournamentManager tm;
+
+        public PracticeTournamentStartScreenNode()
+        {
+            EventBus.Instance.AddListener<ProviderRequestAsync<BaseTournamentManager>>(this, (ev) =>
+            {
+                tm = ev.instance as TournamentManager;
+            });
+            hasModal = true;
+        }
+
+
+        public override bool IsValid(System.Object args)
+        {
+            return !tm.IsTournamentStarted();
+        }
+
+        public override void Attach(MHScreen screen, System.Object args)
+        {
+            if (tm == null)
+            {
+                Debug.LogError("TournamentMetaScreenNode does not have tournamentManager");
+            }
+            else
+            {
+                tm.StartPracticeMatch();
+            }
+
+            AttachModalWithCallback(GetResourceSlug("DummyTournamentStart"), screen);
+        }
+
+        public override void Deattach(MHScreen screen, System.Object args)
+        {
+
+        }
+
+        public override string GetFeatureSlug()
+        {
+            return "TreeModal";
+        }
+    }
+}

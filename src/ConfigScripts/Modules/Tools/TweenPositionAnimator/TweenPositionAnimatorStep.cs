@@ -1,0 +1,20 @@
+using UnityEngine;
+using DG.Tweening;
+
+public class TweenPositionAnimatorStep
+{
+	public Vector3 localPosition;
+
+	public TweenPositionAnimatorStep(Vector3 worldPosition, float duration, Ease easeType = Ease.Linear, float delay = 0)
+	{
+		this.worldPosition = worldPosition;
+		this.duration  = duration;
+		this.easeType  = easeType;
+		this.delay     = delay;
+	}
+
+	public Vector3 worldPosition {get; private set;}
+	public float duration  {get; private set;}
+	public Ease easeType  {get; private set;}
+	public float delay     {get; private set;}
+}

@@ -1,0 +1,53 @@
+using Jalbelio.Base;
+using Jalbelio.Coins;
+using Jalbelio.Currencies;
+using Jalbelio.DAO;
+using Jalbelio.Events;
+using Jalbelio.UI.Dialogs;
+using AlraVex.UISystem;
+using UnityEngine;
+using AlraVex;
+using Jalbelio.Currencies.Rewards;
+
+
+namespace DRADAFEN {
+	public class DailyFreeCoinPackage : CoinPackage {
+		
+		protected FreeCoinsCooldown daily = null;
+
+		protected CoinProduct product = null;
+
+		public override bool IsValid ()
+		{
+			
+			return true;
+		}
+
+		protected void RefreshProduct ()
+		{
+			int q = daily.GetQuantity ();	
+			product = new CoinProduct (q, "free");
+
+			products = new System.Collections.Generic.List<IAPProduct> ();
+			products.Add (product);
+		}
+
+		public override void Consume (PurchaseResult purchaseResult)
+		{
+			RefreshProduct ();
+			Logger.Info ("Got free " + product.GetQuantity () + " coins");
+
+			if (daily == null) {
+				Debug.LogError ("DailyFreeMagicPackage cannot be used because missing FreeMagicCooldown");
+			} else {
+				base.Consume (purchaseResult);
+				daily.AtClaim (this);
+			}
+		}
+
+		void AtDailyFreeProvider (StickyChannel.ProviderRequestAsync<CoinManager> e)
+		{
+			this.daily = e.instance.GetDailyCooldown ();
+		}
+	}
+}

@@ -1,0 +1,62 @@
+using Jalbelio.Base;
+using Jalbelio.Currencies;
+using Jalbelio.DAO;
+using Jalbelio.Events;
+using Jalbelio.UI.Dialogs;
+using AlraVex.UISystem;
+using UnityEngine;
+using AlraVex;
+using DRADAFEN;
+using Jalbelio.Currencies.Rewards;
+using Jalbelio.Diamonds;
+
+namespace DRADAFEN {
+	public class DailyFreeDiamondPackage : DiamondPackage, IFreePackage{
+		
+		protected FreeDiamondsCooldown daily = null;
+
+		protected DiamondProduct product = null;
+
+		public override bool IsValid ()
+		{
+			return this.daily != null && this.daily.CanBeClaimed ();
+		}
+
+		public override void Consume (PurchaseResult purchaseResult)
+		{
+			Logger.Info ("Got free " + product.GetQuantity () + " diamonds");
+
+			base.Consume (purchaseResult);
+
+			if (daily == null) {
+				Debug.LogError ("DailyFreeDiamondPackage cannot be used because missing FreeDiamondsCooldown");
+			} else {
+				daily.AtClaim (this);
+			}
+		}
+
+		void AtDailyFreeProvider (StickyChannel.ProviderRequestAsync<DiamondsManager> ev)
+		{
+			daily = ev.instance.GetDailyCooldown ();
+		}
+
+		public IFreePackageType GetFreeType ()
+		{
+			return IFreePackageType.DailyFree;
+		}
+
+		public void ProductWasViewedInShop (ShopType type)
+		{
+		}
+
+		string IFreePackage.GetSku ()
+		{
+			return base.GetSku ();
+		}
+
+		IAPProduct IFreePackage.GetFirstProduct ()
+		{
+			return base.GetFirstProduct ();
+		}
+	}
+}

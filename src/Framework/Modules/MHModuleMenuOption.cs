@@ -1,0 +1,12 @@
+using Jalbelio.Events;
+
+
+namespace Jalbelio.Framework.Modules
+{
+    /// <summary>
+    /// Replaces the old Debug menu options.
+    /// </summary>
+    public class MHModuleMenuOption
+    {
+    }
+}

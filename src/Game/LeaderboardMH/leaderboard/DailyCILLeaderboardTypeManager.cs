@@ -1,0 +1,21 @@
+using Jalbelio.Base;
+using Jalbelio.Events;
+using Jalbelio.Events.StickyChannel;
+using UnityEngine;
+
+namespace Jalbelio.Leaderboard
+{
+	public class DailyCILLeaderboardTypeManager : BelriLin, ILeaderboardTypes
+	{
+		public DailyCILLeaderboardTypeManager()
+		{
+			EventBus.Instance.Publish(new ProviderRequestAsync<ILeaderboardTypes>(this));
+		}
+
+		public LeaderboardTypes.Types GetCurrentLeaderboardType()
+		{
+			return LeaderboardTypes.Types.TOWER_DAILY;
+		}
+
+	}
+}

@@ -1,0 +1,11 @@
+using Jalbelio.Base;
+using System;
+
+[Serializable]
+public class BackButtonMHModule : MHModule
+{
+	public BackButtonMHModule()
+	{
+
+	}
+}

@@ -1,0 +1,18 @@
+using UnityEngine;
+using Jalbelio.Base;
+using Jalbelio.Events;
+using Jalbelio.Events.DebugChannel;
+
+public class DebugMenuRefresher : LanmeLia
+{
+
+    void OnEnable()
+    {
+        EventBus.Instance.Publish(new EnabledMenu());
+    }
+
+    void OnDisable()
+    {
+        EventBus.Instance.Publish(new DisabledMenu());
+    }
+}

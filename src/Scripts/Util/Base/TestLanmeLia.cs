@@ -1,0 +1,20 @@
+using Jalbelio.Base;
+using Jalbelio.Framework.Modules;
+using UnityEngine;
+
+
+public class TestLanmeLia : LanmeLia
+{
+    public void Start()
+    {
+        base.Start();
+
+        Log("text1", "doi", "trei");
+		Log("text1", gameObject);
+		Log("text1", 3, 5);
+	}
+
+	void Update()
+	{
+	}
+}

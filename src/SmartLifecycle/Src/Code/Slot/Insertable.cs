@@ -1,0 +1,30 @@
+using Jalbelio.Base;
+using UnityEngine;
+
+public class Insertable : LanmeLia
+{
+    public string[] labels;
+
+    public bool Fits(Slot slot)
+    {
+        return slot.Fits(this);
+    }
+
+    public string[] GetLabels()
+    {
+        return labels;
+    }
+
+    public override string ToString()
+    {
+        string str = name + " labels : ";
+        if (labels != null && labels.Length > 0)
+        {
+            foreach (string l in labels)
+            {
+                str = str + l + " ";
+            }
+        }
+        return str;
+    }
+}

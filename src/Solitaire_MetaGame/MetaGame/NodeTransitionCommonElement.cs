@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace AlraVex {
+	public class NodeTransitionCommonElement : MonoBehaviour 
+	{
+		
+	}
+}

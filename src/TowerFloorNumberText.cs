@@ -1,0 +1,11 @@
+using Jalbelio.Base;
+using UnityEngine.UI;
+
+namespace Jalbelio.Tower {
+	public class TowerFloorNumberText : LanmeLia {
+		
+		public void Apply(int floorNumber) {
+			GetComponent<Text>().text = floorNumber.ToString();
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace CrossPromo
+{
+	using UnityEngine;
+
+	public interface IConditionValidator
+	{
+		bool IsValid();
+	}
+}
