@@ -1,5 +1,4 @@
 using Frankfort.Threading;
-using Jalbelio.CIL.Base;
 using Jalbelio.Framework.Modules;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Jalbelio.CIL.Base;
 using Jalbelio.Events;
 using Jalbelio.Framework.Modules;
 using UnityEngine;

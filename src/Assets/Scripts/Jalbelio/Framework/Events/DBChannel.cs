@@ -1,0 +1,9 @@
+namespace Jalbelio.Events
+{
+	public class DBChannel : GameEvent
+	{
+		public class InitDone : DBChannel
+		{
+		}
+	}
+}

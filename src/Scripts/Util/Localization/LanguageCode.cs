@@ -1,0 +1,9 @@
+public enum LanguageCode
+{
+	EN,
+	DE,
+	FR,
+	ES,
+	IT,
+	PT
+}
