@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using Jalbelio.Events;
 using Jalbelio.Base;
 using Jalbelio.Currencies;
-using Jalbelio.Events.ViewChannel;
 using Jalbelio.Currencies.Rewards;
 using DRADAFEN;
 using Jalbelio.AdsFree;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Jalbelio.Base;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using Jalbelio.Avatar;
 using UnityEngine.UI;
 using Jalbelio.Events;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Jalbelio.Base;
-using Jalbelio.Coloring.Airbrush;
 using Jalbelio.Events;
 using UnityEngine;
 using UnityEngine.Events;

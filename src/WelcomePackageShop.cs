@@ -2,7 +2,7 @@ using UnityEngine;
 using Jalbelio.Events;
 using DRADAFEN;
 using AlraVex;
-using Jalbelio.Events.ModalChannel;
+using static Jalbelio.Events.ModalChannel;
 
 public class WelcomePackageShop : ShopModal
 {

@@ -1,7 +1,7 @@
 using DRADAFEN;
 using AlraVex;
 using Jalbelio.Events;
-using Jalbelio.Events.ModalChannel;
+using static Jalbelio.Events.ModalChannel;
 using UnityEngine;
 
 public class ZeroMagicShopModal : ShopModal

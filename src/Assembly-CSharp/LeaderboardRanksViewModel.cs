@@ -6,7 +6,6 @@ using UnityEngine.Events;
 using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.Leaderboard;
-using AlraVex.CrossPromo;
 
 namespace AlraVex
 {

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Jalbelio.Events;
-using Jalbelio.Events.ModalChannel;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.ModalChannel;
+using static Jalbelio.Events.StickyChannel;
 using DRADAFEN;
 using AlraVex;
 using UnityEngine;

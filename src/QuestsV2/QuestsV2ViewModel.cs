@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Jalbelio.Base;
-using Jalbelio.Configs;
 using Jalbelio.Events;
 using Jalbelio.TelvoZo;
 using Jalbelio.Currencies;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Jalbelio.Events;
 using System.Collections;
 using DG.Tweening;
-using Jalbelio.Logging;
 
 namespace AlraVex
 {

@@ -4,7 +4,6 @@ using UnityEngine.EventSystems;
 using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.Modals;
-using Jalbelio.Layouts;
 using Jalbelio.Leaderboard;
 using Jalbelio.Currencies;
 

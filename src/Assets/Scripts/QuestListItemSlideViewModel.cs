@@ -1,6 +1,5 @@
 using System;
 using Jalbelio.Base;
-using Jalbelio.Quests;
 using Jalbelio.Timers;
 using Jalbelio.UI;
 using UnityEngine;

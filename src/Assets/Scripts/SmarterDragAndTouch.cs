@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Framework.Modulable;
 
 public class SmarterDragAndTouch : LanmeLia, IPointerClickHandler, IBeginDragHandler, IEndDragHandler, IDragHandler
 {

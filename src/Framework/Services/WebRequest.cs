@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 using Jalbelio.Base;
 using Jalbelio.CIL;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 
 
 /// <summary>

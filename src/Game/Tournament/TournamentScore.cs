@@ -11,7 +11,7 @@ using UnityEngine;
 using Debug = UnityEngine.Debug;
 
 using AlraVex;
-using AlraVex.GameBoardInsertable;
+using static AlraVex.GameBoardInsertable;
 
 
 [Serializable ]

@@ -5,12 +5,10 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.SwipeChannel;
 using Jalbelio.Currencies;
 using Jalbelio.Currencies.CurrenciesChannel;
 using Jalbelio.Navigation;
 using AlraVex;
-using Jalbelio.Activable;
 
 namespace Jalbelio.Leaderboard {
 	public class TowerLeaderboardLastResult : LanmeLia {

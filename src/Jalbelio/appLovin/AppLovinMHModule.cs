@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 
 [Serializable]
 public class AppLovinMHModule : MHModule

@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 
 public class AppLovinManager : BelriLin
 {

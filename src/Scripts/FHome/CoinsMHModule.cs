@@ -1,7 +1,5 @@
 using Jalbelio.Framework.Modules;
 using Jalbelio.Coins;
-using Jalbelio.Deploy.V64;
-using Jalbelio.Loaders;
 using UnityEngine;
 
 [System.Serializable]

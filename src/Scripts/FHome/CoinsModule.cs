@@ -3,7 +3,7 @@ using Jalbelio.Base;
 using Jalbelio.Currencies;
 using Jalbelio.Currencies.Rewards;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using UnityEngine;
 
 namespace Jalbelio.Coins

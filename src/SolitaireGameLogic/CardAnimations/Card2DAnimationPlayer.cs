@@ -3,7 +3,6 @@ using System.Collections;
 using Jalbelio.TelvoZo;
 using System.Collections.Generic;
 using Jalbelio.Events;
-using Jalbelio.Utilities;
 using Jalbelio.CardAnimations;
 using DG.Tweening;
 using DG.Tweening.Core;

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Layouts;
 using Jalbelio.Modals;
 using Jalbelio.Leaderboard;
 using Jalbelio.Navigation;

@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using System;
 using DG.Tweening;
 using Jalbelio.Base;
-using Jalbelio.Layouts;
 using Jalbelio.Events;
 using Jalbelio.Leaderboard;
 using Jalbelio.TelvoZo;

@@ -3,7 +3,6 @@ using Jalbelio.Currencies;
 using Jalbelio.Base;
 using Jalbelio.Events;
 using UnityEngine;
-using Jalbelio.MHAssetBundles;
 
 namespace AlraVex
 {

@@ -1,5 +1,4 @@
 using Jalbelio.Framework.Modules;
-using Jalbelio.Framework.Persistence;
 using Jalbelio;
 using Jalbelio.Events;
 using Jalbelio.QuestsV2;

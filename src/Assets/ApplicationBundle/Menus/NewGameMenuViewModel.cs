@@ -3,10 +3,6 @@ using UnityEngine.UI;
 using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.Navigation;
-using AlraVex.Menus;
-using Jalbelio.Services;
-using Jalbelio.Awards;
-using Jalbelio.Services.Analytics;
 using Jalbelio.SinglePlayer;
 
 public class NewGameMenuViewModel : LanmeLia

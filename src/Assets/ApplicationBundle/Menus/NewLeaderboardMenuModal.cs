@@ -2,7 +2,6 @@ using UnityEngine;
 using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.Navigation;
-using Jalbelio.Services;
 using Jalbelio.Leaderboard;
 using Jalbelio.Currencies;
 using Jalbelio.Modals;

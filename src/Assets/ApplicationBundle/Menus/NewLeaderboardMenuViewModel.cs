@@ -3,10 +3,6 @@ using UnityEngine.UI;
 using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.Navigation;
-using Jalbelio.Services.Analytics;
-using Jalbelio.Awards;
-using Jalbelio.MHAnalytics;
-using Jalbelio.Localization;
 using Jalbelio.Currencies;
 using System.Collections.Generic;
 

@@ -1,10 +1,8 @@
 using UnityEngine;
 using Jalbelio.Navigation;
-using Jalbelio.SinglePlayer.DataIntegration;
-using AlraVex.MHNavigationChannel;
+using static AlraVex.MHNavigationChannel;
 using DG.Tweening;
 using Jalbelio.Events;
-using Jalbelio.Games.Solitaire;
 using CrossPromo;
 
 namespace Jalbelio.SinglePlayer

@@ -1,15 +1,11 @@
 using UnityEngine;
 using Jalbelio.Base;
 using Jalbelio.Navigation;
-using Jalbelio.PlayerInfo;
-using Jalbelio.Services;
-using Jalbelio.Chat;
 using Jalbelio.Events;
 using System.Collections.Generic;
-using AlraVex.MHNavigationChannel;
+using static AlraVex.MHNavigationChannel;
 using DG.Tweening;
 using UnityEngine.UI;
-using Jalbelio.Games.Solitaire;
 using CrossPromo;
 
 namespace Jalbelio.SinglePlayer

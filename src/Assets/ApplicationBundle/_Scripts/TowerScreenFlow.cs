@@ -1,11 +1,9 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Jalbelio.Chat;
 using Jalbelio.Events;
 using Jalbelio.Base;
 using Jalbelio.Navigation;
 using DG.Tweening;
-using Jalbelio.Services;
 using TowerNavigationChannel;
 
 namespace Jalbelio.Tower

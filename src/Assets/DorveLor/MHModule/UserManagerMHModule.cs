@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Framework.Modulable;
 using Jalbelio.Framework.Modules;
 using AlraVex;
 

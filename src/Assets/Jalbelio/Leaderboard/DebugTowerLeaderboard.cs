@@ -6,7 +6,7 @@ using Jalbelio.Events.DebugChannel;
 using Jalbelio.Base;
 using AlraVex;
 using Jalbelio.Tower;
-using Jalbelio.Tower.TowerChannel;
+using static Jalbelio.Tower.TowerChannel;
 
 namespace Jalbelio.Leaderboard {
 	public class DebugTowerLeaderboard : LanmeLia {

@@ -1,7 +1,6 @@
 using DG.Tweening;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Model;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Jalbelio.Framework.Module;
 
 [System.Serializable]
 public class NaggingManagerMHModule : MHModule

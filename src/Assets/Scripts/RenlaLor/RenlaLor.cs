@@ -6,9 +6,9 @@ namespace CrossPromo
 
 	using Jalbelio.Base;
 	using Jalbelio.Events;
-	using Jalbelio.Events.StickyChannel;
+	using static Jalbelio.Events.StickyChannel;
 	using Jalbelio.Navigation;
-	using Jalbelio.Navigation.NavigationChannel;
+	using static Jalbelio.Navigation.NavigationChannel;
 
 	using UnityEngine;
 

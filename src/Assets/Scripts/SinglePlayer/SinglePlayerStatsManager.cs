@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.InstantSolitaire;
-using Jalbelio.Tournament;
-using Jalbelio.Time;
 using UnityEngine;
-using Jalbelio.Common;
 
 
 namespace Jalbelio.SinglePlayer {

@@ -1,13 +1,13 @@
 using Jalbelio.Events;
 using UnityEngine;
 using Jalbelio.Base;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Events.DebugChannel;
 using UnityEngine.Events;
 using Jalbelio.Navigation;
 using AlraVex;
-using Jalbelio.Navigation.Manager;
-using AlraVex.MHNavigationChannel;
+using static Jalbelio.Navigation.Manager;
+using static AlraVex.MHNavigationChannel;
 	
 
 namespace Jalbelio.Leaderboard

@@ -1,8 +1,8 @@
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Navigation;
-using Jalbelio.Navigation.Manager;
+using static Jalbelio.Navigation.Manager;
 using UnityEngine;
 using UnityEngine.Events;
 

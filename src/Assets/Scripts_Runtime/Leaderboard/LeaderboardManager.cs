@@ -1,7 +1,7 @@
 using BestHTTP;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using UnityEngine;
 
 namespace Jalbelio.Leaderboard

@@ -1,10 +1,7 @@
 using Jalbelio.Base;
 using Jalbelio.Coins;
 using Jalbelio.Currencies;
-using Jalbelio.DAO;
 using Jalbelio.Events;
-using Jalbelio.UI.Dialogs;
-using AlraVex.UISystem;
 using UnityEngine;
 using AlraVex;
 using Jalbelio.Currencies.Rewards;

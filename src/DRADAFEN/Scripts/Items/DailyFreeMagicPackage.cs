@@ -1,9 +1,6 @@
 using Jalbelio.Base;
 using Jalbelio.Currencies;
-using Jalbelio.DAO;
 using Jalbelio.Events;
-using Jalbelio.UI.Dialogs;
-using AlraVex.UISystem;
 using UnityEngine;
 using AlraVex;
 using DRADAFEN;

@@ -9,7 +9,6 @@ using Jalbelio.Currencies;
 using ChestLoadModuleId = AlraVex.ChestLoadModuleId;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Logic.Text;
 
 using DialogId = Jalbelio.UI.Dialogs.DialogId;
 

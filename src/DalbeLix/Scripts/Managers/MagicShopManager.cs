@@ -1,11 +1,9 @@
-using GameChannel;
+using static GameChannel;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.BaseChannel;
-using Jalbelio.Events.StickyChannel;
-using Jalbelio.Events.UtilityChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.SplitTests;
-using Jalbelio.SplitTests.SplitTestChannel;
+using static Jalbelio.SplitTests.SplitTestChannel;
 using MageShopChannel;
 using DRADAFEN;
 

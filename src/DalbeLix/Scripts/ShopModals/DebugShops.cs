@@ -2,13 +2,13 @@ using System.Collections.Generic;
 using UnityEngine;
 using Jalbelio.Events;
 using Jalbelio.Navigation;
-using Jalbelio.Navigation.Manager;
+using static Jalbelio.Navigation.Manager;
 using DRADAFEN;
 using DG.Tweening;
 using AlraVex;
 using Jalbelio.Events.DebugChannel;
 using Jalbelio.Base;
-using Jalbelio.Events.ModalChannel;
+using static Jalbelio.Events.ModalChannel;
 using MageShopChannel;
 using UnityEngine.EventSystems;
 

@@ -7,12 +7,12 @@ using Jalbelio.SplitTests;
 using AlraVex;
 using System.Collections.Generic;
 using UnityEngine;
-using Jalbelio.Events.ModalChannel;
+using static Jalbelio.Events.ModalChannel;
 using SimpleJSON;
 using MageShopChannel;
 using DG.Tweening;
 using UnityEngine.EventSystems;
-using Jalbelio.SplitTests.SplitTestChannel;
+using static Jalbelio.SplitTests.SplitTestChannel;
 
 public class DebugShops_TOW1 : LanmeLia
 {

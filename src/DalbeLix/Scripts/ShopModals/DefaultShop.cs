@@ -1,26 +1,23 @@
 using Jalbelio.Events;
-using Jalbelio.Events.ModalChannel;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.ModalChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.SplitTests;
-using Jalbelio.SplitTests.SplitTestChannel;
+using static Jalbelio.SplitTests.SplitTestChannel;
 using DRADAFEN;
 using AlraVex;
 using Jalbelio.Base;
 using UnityEngine;
 using SimpleJSON;
 using UnityEngine.UI;
-using Jalbelio.Events.BaseChannel;
 using MageShopChannel;
 using UnityEngine.EventSystems;
 using DG.Tweening;
 using ScreensChannel;
 using NavigationChannelInternal;
-using Jalbelio.Events.UtilityChannel;
-using Jalbelio.SplitTests.RuleEngineChannel;
 using MHUtils.Jambala;
 using MHNarrowLoss;
 using Jalbelio.Navigation;
-using Jalbelio.Navigation.Manager;
+using static Jalbelio.Navigation.Manager;
 
 public class DefaultShop : ShopModal
 {

@@ -2,7 +2,7 @@ using AlraVex;
 using Jalbelio.Currencies;
 using Jalbelio.Currencies.Currency;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.PiggyBank;
 using UnityEngine;
 

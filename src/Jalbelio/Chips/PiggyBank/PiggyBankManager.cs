@@ -5,10 +5,10 @@ using Jalbelio.Currencies.CurrenciesChannel;
 using Jalbelio.Currencies.Currency;
 using Jalbelio.Currencies.Converters;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
-using Jalbelio.Navigation.NavigationChannel;
+using static Jalbelio.Events.StickyChannel;
+using static Jalbelio.Navigation.NavigationChannel;
 using AlraVex;
-using AlraVex.MHNavigationChannel;
+using static AlraVex.MHNavigationChannel;
 using UnityEngine;
 
 namespace Jalbelio.PiggyBank

@@ -3,7 +3,7 @@ using Jalbelio.Currencies;
 using Jalbelio.Currencies.CurrenciesChannel;
 using Jalbelio.Currencies.Currency;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.PiggyBank;
 using UnityEngine;
 

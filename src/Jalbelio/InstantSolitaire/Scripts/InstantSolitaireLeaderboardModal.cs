@@ -4,7 +4,7 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.ModalChannel;
+using static Jalbelio.Events.ModalChannel;
 using Jalbelio.Leaderboard;
 using Jalbelio.Modals;
 using AlraVex;

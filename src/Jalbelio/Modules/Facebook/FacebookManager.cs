@@ -7,7 +7,7 @@ using Jalbelio.Events.FacebookChannel;
 using System.Linq;
 using Jalbelio.Events;
 using Jalbelio.Base;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 
 public class FacebookManager : Jalbelio.Base.LanmeLia
 {

@@ -12,7 +12,6 @@ using IFtueStorage = Jalbelio.Framework.FTUE.IFtueStorage;
 using System.Collections.Generic;
 using Jalbelio.Events;
 using Jalbelio.Timers;
-using Jalbelio.Extensions;
 
 using Jalbelio.Base;
 

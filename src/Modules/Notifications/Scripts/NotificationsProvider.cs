@@ -1,4 +1,3 @@
-using Jalbelio.Bootstrap;
 using Jalbelio.Events;
 using UnityEngine;
 

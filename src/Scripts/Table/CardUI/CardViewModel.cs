@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Jalbelio.Events;
-using Jalbelio.Events.PrivateChannel;
+using static Jalbelio.Events.PrivateChannel;
 
 using DG.Tweening;
 using UnityEngine.Events;

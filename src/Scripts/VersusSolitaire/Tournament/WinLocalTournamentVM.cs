@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.ModalChannel;
+using static Jalbelio.Events.ModalChannel;
 using Jalbelio.Modals;
 using AlraVex;
 

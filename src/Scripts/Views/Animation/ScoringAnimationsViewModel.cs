@@ -4,7 +4,6 @@ using DG.Tweening;
 using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.TelvoZo;
-using Jalbelio.MVVM;
 using UnityEngine;
 using UnityEngine.UI;
 

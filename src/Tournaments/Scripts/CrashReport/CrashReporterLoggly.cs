@@ -1,8 +1,7 @@
 using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.Framework.FTUE;
-using Jalbelio.Events.StickyChannel;
-using Jalbelio.Framework.Persistency;
+using static Jalbelio.Events.StickyChannel;
 using AlraVex;
 using System.Collections.Generic;
 using System.Text;

@@ -1,28 +1,16 @@
 using Jalbelio.Events;
-using Jalbelio.Tracking;
-using Jalbelio.Platform;
 using Jalbelio.Events.TrackingChannel;
 using Jalbelio.Navigation;
 using System.Collections.Generic;
 using Jalbelio.Events.FacebookChannel;
 using AlraVex;
-using Jalbelio.Events.StickyChannel;
-using Jalbelio.Navigation.Data;
-using Jalbelio.Navigation.Screens;
-using Jalbelio.Purgatory;
-using Jalbelio.BlockingWaiting;
-using Jalbelio.Ads;
-using Jalbelio.IAP;
+using static Jalbelio.Events.StickyChannel;
 using UnityEngine;
 using Jalbelio.Events.XPromoChannel;
-using Jalbelio.XPromo;
 using Gameup.Utils;
 using System;
 using Jalbelio.Currencies;
-using Jalbelio.Xpromo;
-using Jalbelio.Slot;
 using DRADAFEN;
-using Jalbelio.Currencies.HelperClasses;
 using DG.Tweening;
 
 namespace Jalbelio.VersusSolitaire

@@ -3,11 +3,9 @@ using UnityEngine.UI;
 using AlraVex;
 using Jalbelio;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Navigation;
-using Jalbelio.XPromo;
 using Jalbelio.Base;
-using Jalbelio.Purgatory;
 using Jalbelio.Currencies;
 using Jalbelio.VersusSolitaire;
 

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using AlraVex;
 using Jalbelio.Base;
 using UnityEngine;
-using Jalbelio.XPromo.Data;
-using Jalbelio.Purgatory;
-using Jalbelio.Platform;
 
 namespace Jalbelio.VersusSolitaire
 {

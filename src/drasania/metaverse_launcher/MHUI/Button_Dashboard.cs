@@ -8,21 +8,10 @@ using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.Serialization;
 
-using Jalbelio.Ads;
-using Jalbelio.Effects;
 using Jalbelio.Base;
-using Jalbelio.Constants;
-using Jalbelio.Console;
-using Jalbelio.DB;
 using Jalbelio.Dashboard;
-using Jalbelio.Effects;
-using Jalbelio.Engine;
 using Jalbelio.Events;
 using Jalbelio.Modals;
-using Jalbelio.Pathfinding;
-using Jalbelio.Platform;
-using Jalbelio.Server;
-using Jalbelio.Tutorials;
 
 namespace Jalbelio.Dashboard
 {

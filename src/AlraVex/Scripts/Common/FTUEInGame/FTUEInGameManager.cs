@@ -4,7 +4,6 @@ using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.FTUE;
 using Jalbelio.Framework.FTUE;
-using Jalbelio.Logic;
 using Jalbelio.Navigation;
 
 public class FTUEInGameManager : MonoBehaviour

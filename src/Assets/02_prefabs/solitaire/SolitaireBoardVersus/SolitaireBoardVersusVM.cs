@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using HintPowerUp;
 using UnityEngine;
 using Jalbelio.Events;
-using Jalbelio.MHLogger;
 using AlraVex;
 using UndoPowerUp;
 

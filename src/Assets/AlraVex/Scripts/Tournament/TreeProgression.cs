@@ -1,8 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Jalbelio.Localization;
-using Jalbelio.Facebook;
-using Jalbelio.LevelUp;
 using Jalbelio.Base;
 
 namespace AlraVex {

@@ -4,7 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Jalbelio.Base;
 using Jalbelio.Modals;
-using Jalbelio.Navigation.Manager;
+using static Jalbelio.Navigation.Manager;
 using Jalbelio.Events;
 using Jalbelio.Navigation;
 using Logger = UDB.Logger;

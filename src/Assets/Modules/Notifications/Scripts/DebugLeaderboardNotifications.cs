@@ -1,8 +1,5 @@
-using Jalbelio.API;
 using Jalbelio.Base;
-using Jalbelio.Bootstrap;
 using Jalbelio.Events;
-using Jalbelio.Metrics;
 using UnityEngine;
 using UnityEngine.Events;
 

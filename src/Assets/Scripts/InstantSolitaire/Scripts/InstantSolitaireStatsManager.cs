@@ -1,5 +1,4 @@
 using Jalbelio.Events;
-using Jalbelio.Tournament;
 
 
 namespace Jalbelio.InstantSolitaire 

@@ -1,4 +1,3 @@
-using Jalbelio.Bridge;
 using Jalbelio.Events;
 using UnityEngine;
 using CrossPromo;

@@ -1,8 +1,6 @@
 using Jalbelio.Base;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Events;
-using Jalbelio.MHDevice;
-using Jalbelio.Persistency;
 using Jalbelio;
 using System;
 using UnityEngine;

@@ -1,11 +1,10 @@
 using Jalbelio;
 using Jalbelio.Base;
-using Jalbelio.Events.ModalChannel;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.ModalChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Events;
 using Jalbelio.Framework;
 using Jalbelio.Modals;
-using Jalbelio.Resources;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;

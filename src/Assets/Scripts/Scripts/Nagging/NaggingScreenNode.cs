@@ -1,4 +1,4 @@
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Events;
 using Jalbelio.TelvoZo;
 using System;

@@ -1,7 +1,6 @@
 using Jalbelio.Base;
 using Jalbelio.Currencies;
 using Jalbelio.Events;
-using Jalbelio.IAP;
 using Jalbelio.Modals;
 using Jalbelio.Navigation;
 using Jalbelio;

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Jalbelio.BoardMessages;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.SplitTests;
 using UnityEngine;
 using UnityEngine.UI;

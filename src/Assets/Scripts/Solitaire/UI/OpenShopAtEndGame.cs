@@ -1,13 +1,10 @@
 using UnityEngine;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
-using Jalbelio.Events.StrategiesChannel;
+using static Jalbelio.Events.StickyChannel;
 using AlraVex;
-using AlraVex.Strategies;
 using Jalbelio.Navigation;
 using System.Collections.Generic;
-using Jalbelio.AdSystem;
 
 public class OpenShopAtEndGame : LanmeLia
 {

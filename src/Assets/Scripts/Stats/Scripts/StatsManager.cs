@@ -1,10 +1,9 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Jalbelio.Components.Interpolators;
 using Jalbelio.Framework.Modules;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.PrivateChannel;
+using static Jalbelio.Events.PrivateChannel;
 
 /// <summary>
 /// Stat Manager

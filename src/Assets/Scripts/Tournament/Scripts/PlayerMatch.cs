@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.Utils;
-using Jalbelio.Components.Interpolators;
-using Jalbelio.Components.Interpolators.Channels;
 
 namespace AlraVex
 {

@@ -1,7 +1,7 @@
 using System;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Framework.Modules;
 using UnityEngine;
 using Random = UnityEngine.Random;

@@ -1,6 +1,6 @@
 using DG.Tweening;
 using Jalbelio.Base;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using UnityEngine;
 using UnityEngine.UI;
 using Jalbelio.Framework.Modules;

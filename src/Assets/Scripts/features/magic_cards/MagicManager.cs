@@ -7,7 +7,7 @@ using Jalbelio.Currencies;
 using Jalbelio.Currencies.CurrenciesChannel;
 using Jalbelio.Currencies.Rewards;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Framework.Modules;
 using Jalbelio.Navigation;
 using UnityEngine;

@@ -7,7 +7,6 @@ using Jalbelio.Modals;
 using Jalbelio.Events;
 using UnityEngine.UI;
 using Jalbelio.TelvoZo;
-using Jalbelio.AdSystem;
 
 public class SplashScreenLoaderModal : LanmeLia, IModalEventListener
 {

@@ -3,13 +3,11 @@ using UnityEngine.UI;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Jalbelio.IAP;
 using Jalbelio.Base;
 using Jalbelio.TelvoZo;
 using Jalbelio.Events;
 using Jalbelio.Navigation;
 using AlraVex;
-using Jalbelio.IAP.MHModules;
 using UI;
 using UI.display.Power_Up_Button;
 using Jalbelio.Modals;
@@ -17,7 +15,6 @@ using UI.display.new_game_button;
 using UI.Popups;
 using CrossPromo;
 using UnityEngine.Analytics;
-using Jalbelio.Anlytics;
 
 namespace Jalbelio.SinglePlayer
 {

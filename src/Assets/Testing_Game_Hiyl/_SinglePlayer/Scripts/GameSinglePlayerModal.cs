@@ -4,7 +4,6 @@ using Jalbelio.Events;
 using Jalbelio.Base;
 using Jalbelio.Modals;
 using Jalbelio.Navigation;
-using Jalbelio.Animation;
 using Jalbelio.TelvoZo;
 using UI;
 

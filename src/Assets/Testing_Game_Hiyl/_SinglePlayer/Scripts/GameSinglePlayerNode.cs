@@ -4,8 +4,6 @@ using Jalbelio.Events;
 using UnityEngine.SceneManagement;
 using Jalbelio.TelvoZo;
 using Jalbelio.Modals;
-using Jalbelio.Assets.AssetLoading;
-using Jalbelio.Animation;
 using AlraVex;
 
 namespace Jalbelio.Navigation

@@ -5,7 +5,7 @@ namespace AlraVex
     using System.Collections.Generic;
     using Jalbelio.Base;
     using Jalbelio.Events;
-    using Jalbelio.Events.PrivateChannel;
+    using static Jalbelio.Events.PrivateChannel;
     using UnityEngine;
 
     [Serializable]

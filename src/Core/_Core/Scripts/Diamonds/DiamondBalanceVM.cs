@@ -2,15 +2,13 @@ using UnityEngine;
 using PlatformAgr;
 using DRADAFEN;
 using Jalbelio.Events;
-using Jalbelio.Webservices;
-using Jalbelio.Common.VM;
 using Jalbelio.Currencies;
 using Jalbelio.Currencies.CurrenciesChannel;
 using Jalbelio.Base;
 
 using AlraVex;
 using CrossPromo;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 
 namespace Jalbelio.Diamonds
 {

@@ -3,7 +3,7 @@ using Jalbelio.Currencies;
 using Jalbelio.Currencies.Converters;
 using Jalbelio.Currencies.CurrenciesChannel;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using DRADAFEN;
 using AlraVex;
 using UnityEngine;

@@ -2,9 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Common.VM;
-using Jalbelio.Common.VM.Tweens;
-using Jalbelio.Common.VM.Animations.Loops;
 
 using Jalbelio.Currencies.Converters;
 

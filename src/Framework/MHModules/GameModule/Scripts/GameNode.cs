@@ -2,16 +2,14 @@ using System.Collections.Generic;
 using Jalbelio.Navigation;
 using Jalbelio.TelvoZo;
 using Jalbelio.Base;
-using AlraVex.MHNavigationChannel;
+using static AlraVex.MHNavigationChannel;
 using AlraVex;
 using Jalbelio.Modals;
-using Jalbelio.TelvoZo.Utility;
-using Jalbelio.TelvoZo.Strategies;
 using Jalbelio.Framework.FTUE;
 using Jalbelio.Events;
 using Jalbelio.Currencies;
 using Jalbelio.Currencies.Currency;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 
 namespace Jalbelio.Navigation
 {

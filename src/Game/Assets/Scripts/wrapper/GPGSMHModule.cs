@@ -1,7 +1,6 @@
 using UnityEngine;
 using Jalbelio.Framework;
 using Jalbelio.Framework.Modules;
-using Jalbelio.Framework.Environment;
 
 [System.Serializable]
 public class GPGSMHModule : MHModule

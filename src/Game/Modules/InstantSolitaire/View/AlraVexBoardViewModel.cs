@@ -5,10 +5,9 @@ using DG.Tweening;
 using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.UI;
-using Jalbelio.Math;
 
 using AlraVex;
-using AlraVex.GameBoardInsertable;
+using static AlraVex.GameBoardInsertable;
 
 namespace Jalbelio.InstantSolitaire
 {

@@ -5,10 +5,9 @@ using UnityEngine;
 using Jalbelio.Base;
 using Jalbelio.Events;
 
-using Jalbelio.FeatureSkin;
 
 using AlraVex;
-using AlraVex.GameBoardInsertable;
+using static AlraVex.GameBoardInsertable;
 
 using DG.Tweening;
 

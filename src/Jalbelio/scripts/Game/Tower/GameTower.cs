@@ -6,11 +6,10 @@ using UnityEngine.UI;
 using Jalbelio.Events;
 using Jalbelio.Leaderboard;
 using AlraVex;
-using AlraVex.MHNavigationChannel;
+using static AlraVex.MHNavigationChannel;
 using Jalbelio.Navigation;
-using Jalbelio.Navigation.Manager;
+using static Jalbelio.Navigation.Manager;
 using Jalbelio.Modals;
-using Jalbelio.MHDebug;
 using Jalbelio.TelvoZo;
 
 namespace Jalbelio.Tower

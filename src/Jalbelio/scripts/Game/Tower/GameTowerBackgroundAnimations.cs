@@ -1,12 +1,11 @@
 using UnityEngine;
 using DG.Tweening;
 using AlraVex;
-using Jalbelio.MHDebug;
 using Jalbelio.Events;
 using Jalbelio.Leaderboard;
 using Jalbelio.Base;
 using Jalbelio.Navigation;
-using Jalbelio.Navigation.Manager;
+using static Jalbelio.Navigation.Manager;
 using Jalbelio.TelvoZo;
 
 namespace Jalbelio.Tower

@@ -1,10 +1,10 @@
 using UnityEngine;
 using Jalbelio.Events;
 using Jalbelio.Navigation;
-using Jalbelio.Navigation.Manager;
+using static Jalbelio.Navigation.Manager;
 using Jalbelio.Modals;
 using AlraVex;
-using AlraVex.MHNavigationChannel;
+using static AlraVex.MHNavigationChannel;
 
 namespace Jalbelio.Tower
 {

@@ -10,8 +10,8 @@ using Jalbelio.Base;
 using Jalbelio.Currencies;
 using Jalbelio.Diamonds;
 using Jalbelio.Events;
-using Jalbelio.Events.PrivateChannel;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.PrivateChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Events.XPromoChannel;
 
 using UnityEngine;

@@ -3,11 +3,9 @@ using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.Modals;
 using Jalbelio.Navigation;
-using Jalbelio.Tournament;
 using AlraVex;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
-using Jalbelio.Common;
 
 
 public class TowerModal : LanmeLia, IModalEventListener {

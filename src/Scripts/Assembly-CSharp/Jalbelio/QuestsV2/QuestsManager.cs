@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 using Jalbelio.Events;
 using Jalbelio.CIL;
-using Jalbelio.CommonAssets.CommonData;
 using Jalbelio.Base;
 using Jalbelio.Currencies;
 

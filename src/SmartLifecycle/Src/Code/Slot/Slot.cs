@@ -5,7 +5,7 @@ using UnityEngine.Events;
 
 using Jalbelio.Events;
 using Jalbelio.Navigation;
-using Jalbelio.Navigation.Manager;
+using static Jalbelio.Navigation.Manager;
 
 
 [UnityEngine.DisallowMultipleComponent]

@@ -1,12 +1,9 @@
 using Jalbelio;
 using Jalbelio.Events;
-using Jalbelio.Localization;
 using Jalbelio.TelvoZo;
 using Jalbelio.Modals;
 using Jalbelio.Navigation;
 using AlraVex;
-using Jalbelio.Sound;
-using Jalbelio.Tracking;
 
 namespace Jalbelio.Navigation
 {

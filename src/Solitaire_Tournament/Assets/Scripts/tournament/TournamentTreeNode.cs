@@ -1,6 +1,5 @@
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Localization;
 using Jalbelio.TelvoZo;
 using Jalbelio.Modals;
 using Jalbelio.Navigation;

@@ -1,5 +1,4 @@
 using Jalbelio.Base;
-using Jalbelio.Tracking;
 using UnityEngine;
 using UnityEngine.UI;
 

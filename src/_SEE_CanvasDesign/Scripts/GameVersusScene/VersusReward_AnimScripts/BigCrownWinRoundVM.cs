@@ -2,16 +2,12 @@ using UnityEngine;
 using System.Collections;
 using UnityEngine.UI;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Base;
 using Jalbelio.Navigation;
-using Jalbelio.Navigation.Data;
 using AlraVex;
 using System.Collections.Generic;
 using Jalbelio.Currencies;
-using Jalbelio.Purgatory;
-using Jalbelio.Currencies.HelperClasses;
-using Jalbelio.Platform;
 using DG.Tweening;
 
 namespace Jalbelio.VersusSolitaire

@@ -1,7 +1,7 @@
 using Jalbelio.Currencies;
 using Jalbelio.Currencies.CurrenciesChannel;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.TelvoZo;
 using AlraVex;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Jalbelio.Utils;
-using Jalbelio.Localization;
 using UnityEngine.UI;
 
 namespace AlraVex {

@@ -2,8 +2,7 @@ using UnityEngine;
 using Jalbelio.Base;
 using Jalbelio.Modals;
 using Jalbelio.Events;
-using Jalbelio.Events.ModalChannel;
-using Jalbelio.Events.ModalDisplayChannel;
+using static Jalbelio.Events.ModalChannel;
 using Jalbelio.Navigation;
 using Jalbelio.Utils;
 

@@ -1,7 +1,7 @@
 using CrossPromo;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Events.XPromoChannel;
 
 namespace Jalbelio.AdsFree

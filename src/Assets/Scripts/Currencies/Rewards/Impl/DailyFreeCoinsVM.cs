@@ -2,7 +2,7 @@ using DRADAFEN;
 using Jalbelio.Coins;
 using Jalbelio.Currencies.Rewards;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Timers;
 using AlraVex;
 using UnityEngine;

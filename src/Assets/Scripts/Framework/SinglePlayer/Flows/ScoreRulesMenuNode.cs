@@ -1,17 +1,12 @@
 using System.Collections.Generic;
 
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.TelvoZo;
 using Jalbelio.Base;
 using Jalbelio.Utils;
-using Jalbelio.Purchasing;
 using AlraVex;
-using AlraVex.Store;
 using Jalbelio.UI;
-using Jalbelio.Ads;
-using AlraVex.Uac;
-using AlraVex.GDPR;
 
 namespace Jalbelio.Navigation
 {

@@ -3,12 +3,10 @@ using System.Collections;
 using System.Collections.Generic;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
-using Jalbelio.Events.ModalChannel;
-using Jalbelio.MiniGame;
+using static Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.ModalChannel;
 using Jalbelio.Utils;
 using Jalbelio.Currencies;
-using Jalbelio.Extensions;
 using DRADAFEN;
 
 #region Channels

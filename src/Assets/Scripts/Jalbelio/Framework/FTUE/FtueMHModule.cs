@@ -1,7 +1,6 @@
 using UnityEngine;
 using Jalbelio.Framework.Modules;
 using Jalbelio.Tower;
-using Jalbelio.Inspectors;
 using Jalbelio.Events;
 using Jalbelio.InstantSolitaire;
 

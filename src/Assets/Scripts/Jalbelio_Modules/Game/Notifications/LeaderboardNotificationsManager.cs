@@ -1,7 +1,7 @@
 using System.Collections;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Leaderboard;
 using UnityEngine;
 using System;

@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Framework.FTUE;
 
 namespace Jalbelio.Notifications

@@ -1,10 +1,8 @@
 using UnityEngine;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
-using Jalbelio.Events.StrategiesChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Base;
 using AlraVex;
-using AlraVex.Strategies;
 using Jalbelio.Modals;
 using Jalbelio.Navigation;
 

@@ -4,10 +4,7 @@ using UnityEngine;
 using Jalbelio.Events;
 using Jalbelio.QuestsV2;
 using Jalbelio.Leaderboard;
-using Jalbelio.QuestsV2.UI;
 using AlraVex;
-using Jalbelio.AchievementsV2;
-using Jalbelio.AchievementsV2.UI;
 using UnityEngine.UI;
 using Jalbelio.Timers;
 

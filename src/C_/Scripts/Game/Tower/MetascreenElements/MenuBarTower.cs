@@ -4,7 +4,7 @@ using Jalbelio.Events;
 using AlraVex;
 using Jalbelio.SinglePlayer;
 using Jalbelio.Navigation;
-using Jalbelio.Navigation.Manager;
+using static Jalbelio.Navigation.Manager;
 using Jalbelio.Tower;
 using UnityEngine;
 using UnityEngine.UI;

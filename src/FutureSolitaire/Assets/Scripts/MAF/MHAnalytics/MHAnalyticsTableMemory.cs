@@ -2,7 +2,6 @@ using SQLite4Unity3d;
 using System.Collections.Generic;
 using System;
 using UnityEngine;
-using Jalbelio.Framework.Events;
 using Jalbelio.Base;
 using Jalbelio.Events;
 

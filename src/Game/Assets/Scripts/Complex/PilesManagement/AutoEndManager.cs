@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using Jalbelio.Events;
 using System.Collections.Generic;
-using Jalbelio.Commands;
 using Jalbelio.Base;
 using Jalbelio.VersusSolitaire;
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 using Jalbelio.Events;
-using Jalbelio.Framework.Modules.Misc;
 
 namespace AlraVex
 {

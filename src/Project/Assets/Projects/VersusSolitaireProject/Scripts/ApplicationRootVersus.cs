@@ -1,14 +1,9 @@
 using BestHTTP;
 using DevSaves;
-using Jalbelio.Analytics.MHAppInfo;
-using Jalbelio.Analytics.MHDataTrack;
 using Jalbelio.Events;
-using Jalbelio.MHTime;
-using AlraVex.Game;
 using UnityEngine;
 using Jalbelio;
 using Jalbelio.Navigation;
-using Jalbelio.Util;
 using AlraVex;
 
 

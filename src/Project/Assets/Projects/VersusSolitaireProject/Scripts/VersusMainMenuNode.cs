@@ -3,8 +3,6 @@ using Jalbelio.TelvoZo;
 using Jalbelio.VersusSolitaire;
 using Jalbelio;
 using Jalbelio.Events;
-using Jalbelio.Util;
-using Jalbelio.Late;
 
 namespace Jalbelio.Navigation
 {

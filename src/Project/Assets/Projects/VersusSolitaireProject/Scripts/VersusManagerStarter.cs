@@ -6,7 +6,6 @@ using Jalbelio;
 using AlraVex;
 using Jalbelio.Currencies;
 using Bundles;
-using Jalbelio.Save;
 using CrossPromo;
 
 namespace Jalbelio.VersusSolitaire

@@ -5,7 +5,6 @@ using Jalbelio.TelvoZo;
 using Jalbelio.VersusSolitaire;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Jalbelio.Util;
 using UnityEngine;
 using AlraVex;
 using Jalbelio.Currencies;

@@ -1,6 +1,5 @@
 using DG.Tweening;
 using Jalbelio.Base;
-using Jalbelio.Common;
 using Jalbelio.Events;
 using Jalbelio.Tower;
 using UnityEngine;

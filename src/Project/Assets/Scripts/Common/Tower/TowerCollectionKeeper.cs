@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Jalbelio.Common;
-using Jalbelio.DataTable;
 using Jalbelio.Events;
 using UnityEngine;
 using Jalbelio.Tower;

@@ -8,7 +8,6 @@ using Jalbelio.TelvoZo;
 using Jalbelio.Events;
 using Jalbelio.Base;
 using Jalbelio.Tower;
-using Jalbelio.Tournament;
 
 
 namespace Jalbelio.Navigation {

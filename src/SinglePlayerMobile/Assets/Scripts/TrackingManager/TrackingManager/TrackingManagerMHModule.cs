@@ -1,5 +1,4 @@
 using UnityEngine;
-using Jalbelio.Framework.Utilities;
 using Jalbelio.Framework.Modules;
 using System;
 using Jalbelio.VersusSolitaire;

@@ -3,9 +3,8 @@ using UnityEngine.UI;
 using Jalbelio.Modals;
 using Jalbelio.Events;
 using Jalbelio.Base;
-using Jalbelio.Events.StickyChannel;
-using Jalbelio.Events.RealPrizeChannel;
-using Jalbelio.Navigation.Manager;
+using static Jalbelio.Events.StickyChannel;
+using static Jalbelio.Navigation.Manager;
 
 namespace AlraVex
 {

@@ -6,8 +6,8 @@ using UnityEngine;
 using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.Navigation;
-using Jalbelio.Navigation.NavigationChannel;
-using AlraVex.MHNavigationChannel;
+using static Jalbelio.Navigation.NavigationChannel;
+using static AlraVex.MHNavigationChannel;
 
 
 

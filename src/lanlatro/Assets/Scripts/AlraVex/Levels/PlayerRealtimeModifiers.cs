@@ -3,8 +3,6 @@ using UnityEngine;
 
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Tournament;
-using Jalbelio.P2P;
 
 namespace AlraVex {
 	public class PlayerRealtimeModifiers : PlayerRealtimeModifiersBase {

@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.P2P;
-using Jalbelio.Tournament;
-using Jalbelio.VFS;
 
 namespace AlraVex {
 

@@ -1,8 +1,6 @@
 using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.Modals;
-using Jalbelio.Sound;
-using Jalbelio.Tracking;
 
 using UnityEngine;
 using UnityEngine.UI;

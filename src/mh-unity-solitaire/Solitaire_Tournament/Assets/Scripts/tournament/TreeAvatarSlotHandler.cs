@@ -1,5 +1,4 @@
 using Jalbelio.Base;
-using Jalbelio.Tracking;
 using Jalbelio.Utils;
 using UnityEngine;
 using UnityEngine.EventSystems;

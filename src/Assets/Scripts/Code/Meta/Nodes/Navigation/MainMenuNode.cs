@@ -2,7 +2,7 @@ using Jalbelio.Events;
 using UnityEngine;
 using System.Collections.Generic;
 using Jalbelio.Navigation;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Framework.FTUE;
 using Jalbelio.TelvoZo;
 

@@ -2,10 +2,9 @@ using UnityEngine;
 using System.Collections.Generic;
 using UnityEngine.UI;
 using AlraVex;
-using AlraVex.Instant;
 using Jalbelio.Modals;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using DG.Tweening;
 
 namespace Jalbelio.InstantSolitaire

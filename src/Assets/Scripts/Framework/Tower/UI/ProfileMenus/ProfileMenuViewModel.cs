@@ -4,7 +4,7 @@ using DG.Tweening;
 using Jalbelio;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Navigation;
 using Jalbelio.UI;
 using Jalbelio.Utils;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Jalbelio.Events;
-using AlraVex.Scoring;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,6 +1,6 @@
 using Jalbelio.CardAnimations;
 using Jalbelio.Events;
-using Jalbelio.Events.ModalChannel;
+using static Jalbelio.Events.ModalChannel;
 using Jalbelio.Modals;
 using Jalbelio.Base;
 using System.Collections.Generic;

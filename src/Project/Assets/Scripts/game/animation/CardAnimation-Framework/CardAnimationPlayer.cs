@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Jalbelio.Base;
-using Jalbelio.Game;
 using AlraVex;
 using DG.Tweening;
 using Jalbelio.Events;

@@ -6,7 +6,6 @@ using Jalbelio.TelvoZo;
 
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.ResourceTracker;
 using System;
 
 namespace AlraVex

@@ -4,10 +4,10 @@ using Jalbelio.Currencies;
 using Jalbelio.Currencies.CurrenciesChannel;
 using Jalbelio.Currencies.Converters;
 using Jalbelio.Currencies.Rewards;
-using Jalbelio.Navigation.NavigationChannel;
+using static Jalbelio.Navigation.NavigationChannel;
 using Jalbelio.Events;
-using Jalbelio.Events.StickyChannel;
-using AlraVex.MHNavigationChannel;
+using static Jalbelio.Events.StickyChannel;
+using static AlraVex.MHNavigationChannel;
 using UnityEngine;
 
 namespace Jalbelio.Diamonds {

@@ -1,8 +1,6 @@
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.P2P;
 using Jalbelio.SinglePlayer;
-using Jalbelio.Tournament;
 using AlraVex;
 using UnityEngine;
 

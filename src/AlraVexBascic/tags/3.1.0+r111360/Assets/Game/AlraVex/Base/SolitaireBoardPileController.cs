@@ -1,5 +1,4 @@
 using Jalbelio.Events;
-using Jalbelio.Sound.sampleScene.SoundBridge;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
