@@ -41,7 +41,7 @@ public class WelcomePackageShop : ShopModal
 		});
 		if (userManager != null)
 		{
-			model = new ShopModel(ShopType.welcomeShop, OfferType.none, userManager.UserPayingStatus, null, isReversable: true);
+			model = new ShopModel(ShopType.welcomeShop, OfferType.none, userManager.UserPayingStatus, null, orderDescForDolphin: true);
 		}
 	}
 

@@ -9,7 +9,7 @@ public static class RectTransformExtension
 
 		if (corners != null && corners.Length == 4)
 		{
-			return corners[1].x - corners[2].x;
+			return corners[2].x - corners[1].x;
 		}
 		return 0;
 	}

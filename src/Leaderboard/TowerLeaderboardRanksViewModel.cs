@@ -5,6 +5,7 @@ using UnityEngine.Events;
 using Jalbelio;
 using Jalbelio.Utils;
 using Jalbelio.Events;
+using static Jalbelio.Events.StickyChannel;
 using AlraVex;
 
 namespace Jalbelio.Leaderboard

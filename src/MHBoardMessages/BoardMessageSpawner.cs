@@ -23,7 +23,7 @@ namespace Jalbelio.BoardMessages {
 			if(poolCreated == false) { //each room might call INIT -- we don't want this to warm up multiple times!
 				poolCreated = true;
 
-				ResourceInfo resID = new FeatureSkinElementSlugs("BoardMessage", "BoardMessage");
+				FeatureSkinElementSlugs resID = new FeatureSkinElementSlugs("BoardMessage", "BoardMessage");
 				GameObject prefab = ResourceLoader.LoadPrefab(resID);
 				PoolManager.WarmPool(prefab, 2);
 			}
@@ -47,7 +47,7 @@ namespace Jalbelio.BoardMessages {
 
 		#region SHOW_MESSAGE
 		private void AtMessageShow(BoardMessagesChannel.ShowMessage e) {
-			ResourceInfo resID = new FeatureSkinElementSlugs("BoardMessage", "BoardMessage");
+			FeatureSkinElementSlugs resID = new FeatureSkinElementSlugs("BoardMessage", "BoardMessage");
 			GameObject prefab = ResourceLoader.LoadPrefab(resID);
 
 			GameObject currentMessage = PoolManager.SpawnObject(prefab);

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using DG.Tweening.Core;
 
 namespace DG.Tweening
 {
@@ -15,8 +16,6 @@ namespace DG.Tweening
 	public enum PathType { Linear, CatmullRom }
 	public enum PathMode { Ignore, Full3D, TopDown2D, Sidescroller2D }
 	public delegate void TweenCallback();
-	public delegate T DOGetter<T>();
-	public delegate void DOSetter<T>(T value);
 
 	public static class DOTween
 	{
@@ -47,15 +46,21 @@ namespace DG.Tweening
 
 		public static Tweener To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration)
 		{
-			return Tweener.Make(() => { float from = getter(); return p => setter(from + (endValue - from) * p); }, duration);
+			var t = Tweener.Make(() => { float from = getter(); return p => setter(from + (endValue - from) * p); }, duration);
+			t.rebind = (a, b) => { float from = Convert.ToSingle(a), to = Convert.ToSingle(b); return p => setter(from + (to - from) * p); };
+			return t;
 		}
 		public static Tweener To(DOGetter<int> getter, DOSetter<int> setter, int endValue, float duration)
 		{
-			return Tweener.Make(() => { int from = getter(); return p => setter((int)Math.Round(from + (endValue - from) * p)); }, duration);
+			var t = Tweener.Make(() => { int from = getter(); return p => setter((int)Math.Round(from + (endValue - from) * p)); }, duration);
+			t.rebind = (a, b) => { int from = Convert.ToInt32(a), to = Convert.ToInt32(b); return p => setter((int)Math.Round(from + (to - from) * p)); };
+			return t;
 		}
 		public static Tweener To(DOGetter<Vector3> getter, DOSetter<Vector3> setter, Vector3 endValue, float duration)
 		{
-			return Tweener.Make(() => { var from = getter(); return p => setter(Vector3.LerpUnclamped(from, endValue, p)); }, duration);
+			var t = Tweener.Make(() => { var from = getter(); return p => setter(Vector3.LerpUnclamped(from, endValue, p)); }, duration);
+			t.rebind = (a, b) => { Vector3 from = (Vector3)a, to = (Vector3)b; return p => setter(Vector3.LerpUnclamped(from, to, p)); };
+			return t;
 		}
 
 		static IEnumerable<Tween> Matching(object targetOrId) { return active.Where(t => !t.killed && (Equals(t.target, targetOrId) || Equals(t.id, targetOrId))).ToList(); }
@@ -76,7 +81,7 @@ namespace DG.Tweening
 		public static int Play(object target, object id)
 		{
 			var list = active.Where(t => !t.killed && Equals(t.target, target) && Equals(t.id, id)).ToList();
-			foreach (var t in list) t.Play();
+			foreach (var t in list) t.DoPlay();
 			return list.Count;
 		}
 		public static List<Tween> TweensById(object id, bool playingOnly = false)
@@ -127,10 +132,10 @@ namespace DG.Tweening
 				delayLeft = 0;
 			}
 			if (!started) { started = true; Begin(); onStart?.Invoke(); }
-			Goto(backwards ? elapsed - dt : elapsed + dt);
+			MoveTo(backwards ? elapsed - dt : elapsed + dt);
 		}
 
-		internal void Goto(float time)
+		internal void MoveTo(float time)
 		{
 			if (!started) { started = true; Begin(); }
 			float length = Length;
@@ -161,15 +166,15 @@ namespace DG.Tweening
 		public void Kill(bool complete = false)
 		{
 			if (killed) return;
-			if (complete && !this.complete) { Goto(Length); if (killed) return; }
+			if (complete && !this.complete) { MoveTo(Length); if (killed) return; }
 			killed = true;
 			playing = false;
 			onKill?.Invoke();
 		}
-		public void Complete() { if (!killed && !complete) { backwards = false; Goto(Length); } }
+		public void Complete() { if (!killed && !complete) { backwards = false; MoveTo(Length); } }
 		public void Complete(bool withCallbacks) { Complete(); }
-		public void Play() { if (!killed) playing = true; }
-		public void Pause() { playing = false; }
+		internal void DoPlay() { if (!killed) playing = true; }
+		internal void DoPause() { playing = false; }
 		public void PlayForward() { if (killed) return; backwards = false; playing = true; }
 		public void PlayBackwards() { if (killed) return; backwards = true; playing = true; }
 		public void Restart(bool includeDelay = true, float changeDelayTo = -1)
@@ -178,11 +183,28 @@ namespace DG.Tweening
 			if (changeDelayTo >= 0) delay = changeDelayTo;
 			complete = false; backwards = false; completedLoops = 0;
 			delayLeft = includeDelay ? delay : 0;
-			if (started) Goto(0); else elapsed = 0;
+			if (started) MoveTo(0); else elapsed = 0;
 			playing = true;
 		}
-		public void Rewind(bool includeDelay = true) { if (killed) return; if (started) Goto(0); complete = false; playing = false; completedLoops = 0; delayLeft = includeDelay ? delay : 0; }
-		public void Goto(float to, bool andPlay) { if (killed) return; Goto(to); playing = andPlay && !complete; }
+		public void Rewind(bool includeDelay = true) { if (killed) return; if (started) MoveTo(0); complete = false; playing = false; completedLoops = 0; delayLeft = includeDelay ? delay : 0; }
+		public void Goto(float to, bool andPlay = false) { if (killed) return; MoveTo(to); playing = andPlay && !complete; }
+		public void ForceInit() { if (!killed && !started) { started = true; Begin(); } }
+		public bool IsInitialized() { return started; }
+		internal Func<Vector3[]> pathOf;
+		/// <summary>A path tween's length (its start and waypoints), once initialized; -1 for other tweens.</summary>
+		public float PathLength()
+		{
+			if (pathOf == null || !started) return -1f;
+			var pts = pathOf(); float len = 0;
+			for (int k = 1; k < pts.Length; k++) len += Vector3.Distance(pts[k - 1], pts[k]);
+			return len;
+		}
+		/// <summary>The point at a fraction of a path tween's length, once initialized; zero for other tweens.</summary>
+		public Vector3 PathGetPoint(float pathPercentage)
+		{
+			if (pathOf == null || !started) return Vector3.zero;
+			return ShortcutExtensions.PointAlong(pathOf(), pathPercentage);
+		}
 		public bool IsPlaying() { return !killed && playing; }
 		public bool IsActive() { return !killed; }
 		public bool IsComplete() { return complete; }
@@ -209,6 +231,18 @@ namespace DG.Tweening
 			apply(isFrom ? 1 - e : e);
 		}
 		public Tweener From() { isFrom = true; return this; }
+
+		internal Func<object, object, Action<float>> rebind;
+		/// <summary>Tweens between new start and end values (and a new duration if given), from the start.</summary>
+		public Tweener ChangeValues(object newStartValue, object newEndValue, float newDuration = -1)
+		{
+			if (rebind == null) throw new NotSupportedException("ChangeValues on a shortcut tween");
+			apply = rebind(newStartValue, newEndValue);
+			started = true;
+			if (newDuration > 0) duration = newDuration;
+			elapsed = 0; complete = false; completedLoops = 0;
+			return this;
+		}
 	}
 
 	public class Sequence : Tween
@@ -253,7 +287,7 @@ namespace DG.Tweening
 				float local = position - item.Key - t.delay;
 				if (local < 0 && !t.started) continue;
 				bool wasComplete = t.complete;
-				t.Goto(Math.Max(0, local));
+				t.MoveTo(Math.Max(0, local));
 				if (t.complete && !wasComplete) t.killed = false;
 			}
 			foreach (var cb in callbacks.ToList())
@@ -283,8 +317,8 @@ namespace DG.Tweening
 		public static T OnStart<T>(this T t, TweenCallback action) where T : Tween { t.onStart = action; return t; }
 		public static T OnStepComplete<T>(this T t, TweenCallback action) where T : Tween { t.onStepComplete = action; return t; }
 		public static T OnKill<T>(this T t, TweenCallback action) where T : Tween { t.onKill = action; return t; }
-		public static T Play<T>(this T t) where T : Tween { t.Play(); return t; }
-		public static T Pause<T>(this T t) where T : Tween { t.Pause(); return t; }
+		public static T Play<T>(this T t) where T : Tween { t.DoPlay(); return t; }
+		public static T Pause<T>(this T t) where T : Tween { t.DoPause(); return t; }
 	}
 
 	public static class ShortcutExtensions
@@ -304,17 +338,28 @@ namespace DG.Tweening
 		public static Tweener DOScale(this Transform t, float end, float duration) { return DOScale(t, new Vector3(end, end, end), duration); }
 		public static Tweener DORotate(this Transform t, Vector3 end, float duration, RotateMode mode = RotateMode.Fast) { return Vector(t, () => t.eulerAngles, v => t.eulerAngles = v, end, duration); }
 		public static Tweener DOLocalRotate(this Transform t, Vector3 end, float duration, RotateMode mode = RotateMode.Fast) { return Vector(t, () => t.localEulerAngles, v => t.localEulerAngles = v, end, duration); }
+		/// <summary>Moves along the start position and the waypoints at constant speed (straight segments).</summary>
 		public static Tweener DOPath(this Transform t, Vector3[] path, float duration, PathType pathType = PathType.Linear, PathMode pathMode = PathMode.Full3D, int resolution = 10, Color? gizmoColor = null)
 		{
-			return Tweener.Make(() => { var from = t.position; return p => t.position = PathPoint(from, path, p); }, duration).SetTarget(t);
+			Vector3[] points = null;
+			var tween = Tweener.Make(() => { points = new[] { t.position }.Concat(path).ToArray(); return p => t.position = PointAlong(points, p); }, duration).SetTarget(t);
+			tween.pathOf = () => points;
+			return tween;
 		}
-		internal static Vector3 PathPoint(Vector3 from, IList<Vector3> path, float p)
+		internal static Vector3 PointAlong(Vector3[] points, float p)
 		{
-			if (path.Count == 0) return from;
-			float f = Mathf.Clamp01(p) * path.Count;
-			int i = Math.Min((int)f, path.Count - 1);
-			var a = i == 0 ? from : path[i - 1];
-			return Vector3.LerpUnclamped(a, path[i], f - i);
+			if (points.Length == 0) return Vector3.zero;
+			float total = 0;
+			for (int k = 1; k < points.Length; k++) total += Vector3.Distance(points[k - 1], points[k]);
+			if (total <= 0) return points[points.Length - 1];
+			float want = Mathf.Clamp01(p) * total;
+			for (int k = 1; k < points.Length; k++)
+			{
+				float seg = Vector3.Distance(points[k - 1], points[k]);
+				if (want <= seg && seg > 0) return Vector3.LerpUnclamped(points[k - 1], points[k], want / seg);
+				want -= seg;
+			}
+			return points[points.Length - 1];
 		}
 		public static Tweener DOAnchorPos(this RectTransform t, Vector2 end, float duration, bool snapping = false) { return Vector(t, () => t.anchoredPosition, v => t.anchoredPosition = v, end, duration); }
 		public static Tweener DOAnchorPosY(this RectTransform t, float end, float duration, bool snapping = false) { return Float(t, () => t.anchoredPosition.y, v => t.anchoredPosition = new Vector2(t.anchoredPosition.x, v), end, duration); }
@@ -324,4 +369,16 @@ namespace DG.Tweening
 	}
 
 	public enum RotateMode { Fast, FastBeyond360, WorldAxisAdd, LocalAxisAdd }
+
+	/// <summary>DOTween's shortcuts for Unity UI (4.6+), the same as those on ShortcutExtensions.</summary>
+	public static class ShortcutExtensions46
+	{
+		public static Tweener DOAnchorPosY(RectTransform t, float end, float duration, bool snapping = false) { return ShortcutExtensions.DOAnchorPosY(t, end, duration, snapping); }
+	}
+}
+
+namespace DG.Tweening.Core
+{
+	public delegate T DOGetter<out T>();
+	public delegate void DOSetter<in T>(T pNewValue);
 }

@@ -29,6 +29,7 @@ namespace DG.Tweening
 		public Vector3 endValueV3;
 		public Vector2 endValueV2;
 		public Transform endValueTransform;
+		public RotateMode optionalRotationMode = RotateMode.Fast;
 		public UnityEvent onComplete = new UnityEvent();
 		public Tween tween;
 
@@ -47,8 +48,8 @@ namespace DG.Tweening
 			{
 				case DOTweenAnimationType.Move: tween = t.DOMove(end, duration); break;
 				case DOTweenAnimationType.LocalMove: tween = t.DOLocalMove(end, duration); break;
-				case DOTweenAnimationType.Rotate: tween = t.DORotate(end, duration); break;
-				case DOTweenAnimationType.LocalRotate: tween = t.DOLocalRotate(end, duration); break;
+				case DOTweenAnimationType.Rotate: tween = t.DORotate(end, duration, optionalRotationMode); break;
+				case DOTweenAnimationType.LocalRotate: tween = t.DOLocalRotate(end, duration, optionalRotationMode); break;
 				case DOTweenAnimationType.Scale: tween = optionalBool0 ? t.DOScale(endValueFloat, duration) : t.DOScale(end, duration); break;
 				case DOTweenAnimationType.Fade: tween = cg != null ? cg.DOFade(endValueFloat, duration) : DOTween.To(() => 0f, x => { }, endValueFloat, duration); break;
 				case DOTweenAnimationType.UIWidthHeight: tween = ((RectTransform)t).DOSizeDelta(endValueV2, duration); break;
@@ -72,6 +73,9 @@ namespace DG.Tweening
 	public class DOTweenPath : MonoBehaviour
 	{
 		public List<Vector3> wps = new List<Vector3>();
+		public PathType pathType = PathType.Linear;
+		public PathMode pathMode = PathMode.Full3D;
+		public int pathResolution = 10;
 		public float duration = 1f;
 		public float delay;
 		public Ease easeType = Ease.OutQuad;
@@ -82,7 +86,7 @@ namespace DG.Tweening
 
 		void Awake()
 		{
-			tween = transform.DOPath(wps.ToArray(), duration).SetDelay(delay).SetEase(easeType).SetLoops(loops, loopType).SetTarget(gameObject);
+			tween = transform.DOPath(wps.ToArray(), duration, pathType, pathMode, pathResolution).SetDelay(delay).SetEase(easeType).SetLoops(loops, loopType).SetTarget(gameObject);
 			if (!autoPlay) tween.Pause();
 		}
 

@@ -1,7 +1,8 @@
 // The engine stand-in's heart (not a Unity API): the scene's root objects, the lifecycle calls by
 // reflection (Awake, OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy, OnApplicationPause),
-// coroutines, Invoke, Destroy at the end of the frame, and a frame loop with a fixed time step so runs
-// repeat exactly. The player and the tests drive it with Step/Run and start afresh with Reset.
+// coroutines, Invoke, timed actions (an Animator's state events), Destroy at the end of the frame, and a
+// frame loop with a fixed time step so runs repeat exactly. The player and the tests drive it with Step/Run
+// and start afresh with Reset.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -20,6 +21,7 @@ namespace UnityEngine
 		static readonly List<KeyValuePair<float, Object>> destroyQueue = new List<KeyValuePair<float, Object>>();
 		static readonly List<Invocation> invocations = new List<Invocation>();
 		static readonly Dictionary<string, MethodInfo> methodCache = new Dictionary<string, MethodInfo>();
+		static readonly List<KeyValuePair<float, Action>> timers = new List<KeyValuePair<float, Action>>();
 
 		/// <summary>Called once a frame after Update (tweens of the DOTween stand-in run here).</summary>
 		public static event Action OnFrame;
@@ -33,11 +35,14 @@ namespace UnityEngine
 		public static void Reset()
 		{
 			foreach (var r in roots.ToList()) DestroyNow(r);
-			roots.Clear(); pendingStart.Clear(); coroutines.Clear(); destroyQueue.Clear(); invocations.Clear();
+			roots.Clear(); pendingStart.Clear(); coroutines.Clear(); destroyQueue.Clear(); invocations.Clear(); timers.Clear();
 			LoggedErrors.Clear();
+			IsPaused = false;
+			MainThreadId = System.Threading.Thread.CurrentThread.ManagedThreadId;
 			Time.Reset();
 			PlayerPrefs.Reload();
 			Resources.ClearCache();
+			Application.ResetStandIn();
 			OnReset?.Invoke();
 		}
 
@@ -60,7 +65,7 @@ namespace UnityEngine
 		internal static void Awaken(GameObject go)
 		{
 			foreach (var g in go.SelfAndDescendants(false).ToList())
-				foreach (var c in g.components.ToList()) Awaken(c);
+				foreach (var c in g.components.ToList()) Enter(c);
 		}
 
 		internal static void Awaken(Component c)
@@ -72,21 +77,41 @@ namespace UnityEngine
 			if (!mb.started && !pendingStart.Contains(mb)) pendingStart.Add(mb);
 		}
 
+		static void Enter(Component c)
+		{
+			if (c is Animator a && a.isActiveAndEnabled) a.Enter();
+			else Awaken(c);
+		}
+
+		/// <summary>Runs an action after the given seconds of game time, in the frame (the Animator's state events use it).</summary>
+		internal static void After(float seconds, Action action) { timers.Add(new KeyValuePair<float, Action>(Time.time + seconds, action)); }
+
+		static void RunTimers()
+		{
+			foreach (var t in timers.Where(t => t.Key <= Time.time + 1e-4f).ToList())
+			{
+				timers.Remove(t);
+				try { t.Value(); }
+				catch (Exception ex) { Debug.LogException(ex); }
+			}
+		}
+
 		internal static void ActivationChanged(GameObject go, bool active)
 		{
 			foreach (var g in go.SelfAndDescendants(true).ToList())
 			{
 				if (g != go && !g.activeSelf) continue;
-				foreach (var c in g.components.OfType<MonoBehaviour>().ToList())
+				foreach (var c in g.components.Where(c => c is MonoBehaviour || c is Animator).ToList())
 				{
-					if (active) Awaken(c);
-					else Disable(c, true);
+					if (active) Enter(c);
+					else if (c is MonoBehaviour mb) Disable(mb, true);
 				}
 			}
 		}
 
 		internal static void EnabledChanged(Behaviour b, bool enabled)
 		{
+			if (enabled && b is Animator a) { a.Enter(); return; }
 			var mb = b as MonoBehaviour;
 			if (mb == null) return;
 			if (enabled) Awaken(mb); else Disable(mb, false);
@@ -136,11 +161,13 @@ namespace UnityEngine
 
 		public static void Step()
 		{
+			MainThreadId = System.Threading.Thread.CurrentThread.ManagedThreadId;
 			Time.Advance(TimeStep);
 			RunStarts();
 			foreach (var mb in AllComponents(false).OfType<MonoBehaviour>().ToList())
 				if (mb.started && mb.enabled && !mb.destroyed) CallMessage(mb, "Update", null);
 			RunInvocations();
+			RunTimers();
 			RunCoroutines();
 			foreach (var mb in AllComponents(false).OfType<MonoBehaviour>().ToList())
 				if (mb.started && mb.enabled && !mb.destroyed) CallMessage(mb, "LateUpdate", null);
@@ -176,9 +203,16 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>The thread that runs the frames (Step) and Reset: Unity's main thread.</summary>
+		public static int MainThreadId { get; private set; } = System.Threading.Thread.CurrentThread.ManagedThreadId;
+
+		/// <summary>Whether the app is paused (sent to the background) by SetPaused.</summary>
+		public static bool IsPaused { get; private set; }
+
 		/// <summary>Sends OnApplicationPause(paused) to every active behaviour, as a device does.</summary>
 		public static void SetPaused(bool paused)
 		{
+			IsPaused = paused;
 			foreach (var mb in AllComponents(false).OfType<MonoBehaviour>().ToList())
 				CallMessage(mb, "OnApplicationPause", paused);
 		}

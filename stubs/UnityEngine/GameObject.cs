@@ -10,7 +10,9 @@ namespace UnityEngine
 	{
 		internal readonly List<Component> components = new List<Component>();
 		internal bool activeSelf_ = true;
-		internal bool isAsset;
+		internal bool isAssetRoot;
+		/// <summary>Part of a loaded asset (a prefab), not of the scene: true when its root object was loaded as an asset.</summary>
+		internal bool isAsset { get { return transform_ == null ? isAssetRoot : transform_.root.gameObject.isAssetRoot; } set { isAssetRoot = value; } }
 		Transform transform_;
 
 		public GameObject() : this("New Game Object") { }
@@ -62,7 +64,7 @@ namespace UnityEngine
 		public Component AddComponent(Type type)
 		{
 			var c = AddComponentSilently(type);
-			if (!isAsset) Engine.Awaken(c);
+			if (!isAsset) { if (c is Animator a) { if (a.isActiveAndEnabled) a.Enter(); } else Engine.Awaken(c); }
 			return c;
 		}
 

@@ -38,7 +38,13 @@ namespace UnityEngine
 			Engine.ScheduleDestroy(obj, t);
 		}
 		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets = false) { Engine.DestroyNow(obj); }
-		public static void DontDestroyOnLoad(Object target) { }
+		internal bool keptOnLoad;
+		/// <summary>Marks the object (a component marks its object) to outlive SceneManager.LoadScene.</summary>
+		public static void DontDestroyOnLoad(Object target)
+		{
+			if (target is Component c) target = c.gameObject;
+			if (!ReferenceEquals(target, null)) target.keptOnLoad = true;
+		}
 
 		public static T Instantiate<T>(T original) where T : Object { return (T)Clone(original, null); }
 		public static T Instantiate<T>(T original, Transform parent) where T : Object { return Instantiate(original, parent, false); }
@@ -82,16 +88,16 @@ namespace UnityEngine
 				var map = new Dictionary<Object, Object>();
 				var copy = CopyTree(go, map);
 				foreach (var pair in map)
-					if (pair.Key is Component src && !(src is Transform)) Serialization.CopyFields(src, pair.Value, map);
+					if (pair.Key is Component src && !(src is Transform)) Serializer.CopyFields(src, pair.Value, map);
 				copy.name = go.name + "(Clone)";
+				copy.isAsset = false;
 				copy.transform.SetParent(parent, false);
 				if (parent == null) Engine.AddRoot(copy);
-				copy.isAsset = false;
 				Engine.Awaken(copy);
 				return copy;
 			}
 			var clone = (Object)Activator.CreateInstance(original.GetType(), true);
-			Serialization.CopyFields(original, clone, new Dictionary<Object, Object>());
+			Serializer.CopyFields(original, clone, new Dictionary<Object, Object>());
 			clone.name = original.name + "(Clone)";
 			return clone;
 		}

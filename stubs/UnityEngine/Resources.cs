@@ -63,8 +63,8 @@ namespace UnityEngine
 				var json = JToken.Parse(text);
 				if (json is JObject o)
 				{
-					if (o["components"] != null || o["children"] != null) return Serialization.BuildPrefab(o, path);
-					if (o["type"] != null) return Serialization.CreateAsset(o, path);
+					if (o["components"] != null || o["children"] != null) return Serializer.BuildPrefab(o, path);
+					if (o["type"] != null) return Serializer.CreateAsset(o, path);
 				}
 				return new JsonAsset(text) { name = Path.GetFileName(path) };
 			}
@@ -74,7 +74,7 @@ namespace UnityEngine
 				var other = Directory.GetFiles(dir, Path.GetFileName(path) + ".*").FirstOrDefault();
 				if (other != null && type.IsAssignableFrom(typeof(TextAsset))) return new TextAsset(File.ReadAllText(other)) { name = Path.GetFileName(path) };
 			}
-			if (Serialization.IsArt(type)) return Serialization.Placeholder(type, path);
+			if (Serializer.IsArt(type)) return Serializer.Placeholder(type, path);
 			return null;
 		}
 
@@ -92,6 +92,9 @@ namespace UnityEngine
 		public static ResourceRequest LoadAsync<T>(string path) where T : Object { return new ResourceRequest { asset = Load<T>(path) }; }
 		public static ResourceRequest LoadAsync(string path, Type type) { return new ResourceRequest { asset = Load(path, type) }; }
 		public static ResourceRequest LoadAsync(string path) { return new ResourceRequest { asset = Load(path) }; }
+		/// <summary>Unity's built-in assets (Arial.ttf...): a placeholder of the type named after the path.</summary>
+		public static T GetBuiltinResource<T>(string path) where T : Object { return (T)GetBuiltinResource(typeof(T), path); }
+		public static Object GetBuiltinResource(Type type, string path) { return Serializer.Placeholder(type, path); }
 		public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(); }
 		public static void UnloadAsset(Object asset) { }
 	}

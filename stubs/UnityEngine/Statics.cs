@@ -1,6 +1,7 @@
 // Stand-in for Unity's static services: Debug (to standard error), Time (the fixed-step clock),
 // Application (persistentDataPath from GAME_DATA_DIR, default ./data), PlayerPrefs (kept in a file there),
-// Screen, Input, QualitySettings, SystemInfo, and the attributes and exception the game uses.
+// Screen, Input (no touches), QualitySettings, SystemInfo, JsonUtility (on Newtonsoft.Json), CrashReport, and the
+// attributes, interfaces and exception the game uses.
 // Not Unity: the plain part the game calls.
 using System;
 using System.Collections.Generic;
@@ -13,16 +14,16 @@ namespace UnityEngine
 	public static class Debug
 	{
 		public static bool isDebugBuild { get { return true; } }
-		public static void Log(object message) { Console.Error.WriteLine(message); }
+		public static void Log(object message) { Console.Error.WriteLine(message); Application.RaiseLog("" + message, LogType.Log); }
 		public static void Log(object message, Object context) { Log(message); }
 		public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
-		public static void LogWarning(object message) { Console.Error.WriteLine("Warning: " + message); }
+		public static void LogWarning(object message) { Console.Error.WriteLine("Warning: " + message); Application.RaiseLog("" + message, LogType.Warning); }
 		public static void LogWarning(object message, Object context) { LogWarning(message); }
 		public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
-		public static void LogError(object message) { Engine.LoggedErrors.Add("" + message); Console.Error.WriteLine("Error: " + message); }
+		public static void LogError(object message) { Engine.LoggedErrors.Add("" + message); Console.Error.WriteLine("Error: " + message); Application.RaiseLog("" + message, LogType.Error); }
 		public static void LogError(object message, Object context) { LogError(message); }
 		public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
-		public static void LogException(Exception exception) { Engine.LoggedErrors.Add(exception.ToString()); Console.Error.WriteLine("Exception: " + exception); }
+		public static void LogException(Exception exception) { Engine.LoggedErrors.Add(exception.ToString()); Console.Error.WriteLine("Exception: " + exception); Application.RaiseLog(exception.GetType().Name + ": " + exception.Message, LogType.Exception); }
 		public static void LogException(Exception exception, Object context) { LogException(exception); }
 		public static void Assert(bool condition, object message = null) { if (!condition) LogError("Assertion failed " + message); }
 		public static void DrawLine(Vector3 a, Vector3 b, Color c = default(Color), float d = 0f) { }
@@ -80,10 +81,26 @@ namespace UnityEngine
 		public static void OpenURL(string url) { OpenedUrls.Add(url); Debug.Log("OpenURL " + url); }
 		public static bool QuitRequested { get; private set; }
 		public static void Quit() { QuitRequested = true; }
-		public static event Action<string, string, LogType> logMessageReceived { add { } remove { } }
+		/// <summary>Raised for every Debug message, as Unity does (message, stack trace, type).</summary>
+		public static event LogCallback logMessageReceived;
+		[ThreadStatic] static bool raising;
+		/// <summary>Tells the handlers; a message logged by a handler itself is not sent again.</summary>
+		internal static void RaiseLog(string message, LogType type)
+		{
+			var handler = logMessageReceived;
+			if (handler == null || raising) return;
+			raising = true;
+			try { handler(message, Environment.StackTrace, type); }
+			finally { raising = false; }
+		}
+		/// <summary>The screenshots the game asked for (file names); nothing is drawn, so no file is written.</summary>
+		public static readonly List<string> Screenshots = new List<string>();
+		public static void CaptureScreenshot(string filename) { Screenshots.Add(filename); }
+		internal static void ResetStandIn() { Screenshots.Clear(); OpenedUrls.Clear(); QuitRequested = false; CrashReport.RemoveAll(); AudioListener.volume = 1f; }
 	}
 
 	public enum LogType { Error, Assert, Warning, Log, Exception }
+	public delegate void LogCallback(string condition, string stackTrace, LogType type);
 
 	public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
 
@@ -102,7 +119,7 @@ namespace UnityEngine
 		public static bool autorotateToLandscapeRight { get; set; }
 	}
 
-	public enum KeyCode { None, Escape, Return, Space, Backspace, Tab, UpArrow, DownArrow, LeftArrow, RightArrow, A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z, Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9, F1, F2, F3, F4, F5, Menu, JoystickButton0 }
+	public enum KeyCode { None, Escape, Return, Space, Backspace, Tab, UpArrow, DownArrow, LeftArrow, RightArrow, A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z, Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9, F1, F2, F3, F4, F5, Menu, LeftAlt, RightAlt, Mouse0, Mouse1, JoystickButton0, JoystickButton14 = 344, JoystickButton15 }
 
 	/// <summary>Keys are pressed for one frame by the player (Press); the mouse is never down.</summary>
 	public static class Input
@@ -111,6 +128,9 @@ namespace UnityEngine
 		static int pressedFrame = -1;
 		public static bool multiTouchEnabled { get; set; } = true;
 		public static int touchCount { get { return 0; } }
+		/// <summary>No finger is ever on the screen: taps come through the event system (Tap.Send).</summary>
+		public static Touch[] touches { get { return new Touch[0]; } }
+		public static Touch GetTouch(int index) { throw new ArgumentOutOfRangeException("index", "no touch"); }
 		public static Vector3 mousePosition { get; set; }
 		public static void Press(KeyCode key) { if (pressedFrame != Time.frameCount + 1) pressed.Clear(); pressed.Add(key); pressedFrame = Time.frameCount + 1; }
 		public static bool GetKeyDown(KeyCode key) { return pressedFrame == Time.frameCount && pressed.Contains(key); }
@@ -121,6 +141,17 @@ namespace UnityEngine
 		public static bool GetMouseButton(int button) { return false; }
 		public static float GetAxis(string axis) { return 0f; }
 		public static bool GetButtonDown(string button) { return false; }
+	}
+
+	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+	public struct Touch
+	{
+		public int fingerId { get; set; }
+		public Vector2 position { get; set; }
+		public Vector2 deltaPosition { get; set; }
+		public float deltaTime { get; set; }
+		public int tapCount { get; set; }
+		public TouchPhase phase { get; set; }
 	}
 
 	public static class QualitySettings
@@ -209,12 +240,63 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
 	[AttributeUsage(AttributeTargets.Field)] public sealed class TextAreaAttribute : Attribute { public TextAreaAttribute() { } public TextAreaAttribute(int min, int max) { } }
 	[AttributeUsage(AttributeTargets.Field)] public sealed class MultilineAttribute : Attribute { public MultilineAttribute() { } public MultilineAttribute(int lines) { } }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class FormerlySerializedAsAttribute : Attribute { public FormerlySerializedAsAttribute(string name) { } }
 	[AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
+	[AttributeUsage(AttributeTargets.Class)] public sealed class SelectionBaseAttribute : Attribute { }
 	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
 	[AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menu) { } }
 	[AttributeUsage(AttributeTargets.Class)] public sealed class CreateAssetMenuAttribute : Attribute { public string fileName { get; set; } public string menuName { get; set; } public int order { get; set; } }
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public sealed class RequireComponent : Attribute { public RequireComponent(Type t) { } public RequireComponent(Type a, Type b) { } }
 	[AttributeUsage(AttributeTargets.Method)] public sealed class ContextMenu : Attribute { public ContextMenu(string name) { } }
 	[AttributeUsage(AttributeTargets.Method)] public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute { }
+}
+
+namespace UnityEngine
+{
+	/// <summary>Heard by the serializer stand-in: OnAfterDeserialize once an asset's or copy's fields are set.</summary>
+	public interface ISerializationCallbackReceiver
+	{
+		void OnBeforeSerialize();
+		void OnAfterDeserialize();
+	}
+
+	/// <summary>Unity's JsonUtility: public and [SerializeField] fields only, no properties, through Newtonsoft.Json.</summary>
+	public static class JsonUtility
+	{
+		class FieldsOnly : Newtonsoft.Json.Serialization.DefaultContractResolver
+		{
+			protected override List<Newtonsoft.Json.Serialization.JsonProperty> CreateProperties(Type type, MemberSerialization memberSerialization)
+			{
+				var result = new List<Newtonsoft.Json.Serialization.JsonProperty>();
+				for (var t = type; t != null && t != typeof(object); t = t.BaseType)
+					foreach (var f in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+					{
+						if (f.IsNotSerialized || (!f.IsPublic && !Attribute.IsDefined(f, typeof(SerializeField)))) continue;
+						var p = CreateProperty(f, memberSerialization);
+						p.Readable = p.Writable = true;
+						result.Add(p);
+					}
+				return result;
+			}
+		}
+		static readonly JsonSerializerSettings settings = new JsonSerializerSettings { ContractResolver = new FieldsOnly(), ReferenceLoopHandling = ReferenceLoopHandling.Ignore };
+		public static string ToJson(object obj) { return obj == null ? "" : JsonConvert.SerializeObject(obj, settings); }
+		public static string ToJson(object obj, bool prettyPrint) { return obj == null ? "" : JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, settings); }
+		public static T FromJson<T>(string json) { return JsonConvert.DeserializeObject<T>(json, settings); }
+		public static object FromJson(string json, Type type) { return JsonConvert.DeserializeObject(json, type, settings); }
+		public static void FromJsonOverwrite(string json, object target) { JsonConvert.PopulateObject(json, target, settings); }
+	}
+
+	/// <summary>Unity's crash reports of earlier runs: none on this machine, unless a test adds one.</summary>
+	public sealed class CrashReport
+	{
+		static readonly List<CrashReport> all = new List<CrashReport>();
+		public readonly DateTime time;
+		public readonly string text;
+		public CrashReport(string text) { this.text = text; time = DateTime.UtcNow; }
+		public static CrashReport[] reports { get { return all.ToArray(); } }
+		public static CrashReport lastReport { get { return all.Count == 0 ? null : all[all.Count - 1]; } }
+		public static void Add(CrashReport report) { all.Add(report); }
+		public static void RemoveAll() { all.Clear(); }
+		public void Remove() { all.Remove(this); }
+	}
 }

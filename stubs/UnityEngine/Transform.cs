@@ -35,12 +35,13 @@ namespace UnityEngine
 			if (p == parent_) return;
 			var go = gameObject;
 			bool wasActive = go.activeInHierarchy;
+			bool asset = go.isAsset;
 			Vector3 world = position;
 			if (parent_ != null) parent_.children.Remove(this);
 			else Engine.RemoveRoot(go);
 			parent_ = p;
 			if (p != null) { p.children.Add(this); go.isAsset = p.gameObject.isAsset; }
-			else if (!go.isAsset) Engine.AddRoot(go);
+			else { go.isAsset = asset; if (!asset) Engine.AddRoot(go); }
 			if (worldPositionStays) position = world;
 			bool nowActive = go.activeInHierarchy;
 			if (wasActive != nowActive) Engine.ActivationChanged(go, nowActive);

@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using GameSound.Types;
-using Solitaire.Container;
 using Jalbelio.Base;
 using Jalbelio.Events;
 using AlraVex;
@@ -122,7 +120,7 @@ public class MagicButtonBase : LanmeLia, IPointerClickHandler
 
 	protected virtual void AtWhichCardWillMoveWithMagic(BoardChannel.WhichCardWillMoveWithMagic e)
 	{
-		boardViewModel.getModel().myBus.Publish(new BoardChannel.MoveCardWithMagic(e.cardToMoveWithMagic, e.fromPile, e.cardsuit));
+		boardViewModel.getModel().myBus.Publish(new BoardChannel.MoveCardWithMagic(e.cardToMoveWithMagic, e.fromPile, e.cardsuit, null));
 	}
 
 	protected virtual void UpdateCanPress(bool canPress)

@@ -39,9 +39,9 @@ namespace AlraVex
 			{
                 DRADAFEN.PayingStatus onlinePlayingStatus = DRADAFEN.PayingStatus.nonPayer;
 				if (cilManager != null 
-				    && cilManager.GetPayingStatus (forceSync: false) != DRADAFEN.PayingStatus.nonPayer)
+				    && cilManager.GetPayingStatus (onlyLocal: false) != DRADAFEN.PayingStatus.nonPayer)
 				{
-					onlinePlayingStatus = cilManager.GetPayingStatus (forceSync: false);
+					onlinePlayingStatus = cilManager.GetPayingStatus (onlyLocal: false);
 				}
 
 				//return the highest paying status per now

@@ -27,7 +27,7 @@ namespace AlraVex
 				new DebugChannel.AddDebugFunction {
 					name = "Various/Show nagging screen",
 					function = delegate () {
-						this.eventBus.Publish(new NavigationChannel.Open(new MHNavigationChannel.NaggingScreen(ScreenType.Modal),true));
+						this.eventBus.Publish(new NavigationChannel.Open(new MHNavigationChannel.NaggingScreen(Manager.ScreenType.Modal),true));
 					}
 				}
 			);

@@ -6,7 +6,7 @@ using UnityEngine.Events;
 using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.Currencies;
-using Jalbelio.Currencies.CurrenciesChannel;
+using static Jalbelio.Currencies.CurrenciesChannel;
 using Jalbelio.Navigation;
 using AlraVex;
 

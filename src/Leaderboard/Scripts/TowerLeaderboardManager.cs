@@ -149,7 +149,7 @@ namespace Jalbelio.Leaderboard
                 this.Log("MoveUserToNewLeaderboard Move failed" + result.response + result.statusCode.ToString());
             });
 
-            request.Execute(GetLeaderboardApiUrl(GetLeaderboardApiVersion(), "MoveToLdb"), paramList, new WebRequest.WebRequestCallback(onSuccess, onFail), paramSaveOffline: true);
+            request.Execute(GetLeaderboardApiUrl(GetLeaderboardApiVersion(), "MoveToLdb"), paramList, new WebRequest.WebRequestCallback(onSuccess, onFail));
         }
 
         /// <summary>

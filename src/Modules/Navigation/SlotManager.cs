@@ -75,7 +75,7 @@ public class SlotManager : LanmeLia
 		}
 		else
 		{
-			gameObjectToAttach.Clear();
+			GameObjectHelper.Clear(gameObjectToAttach, false);
 
 
 			if (foundSlot == null || attachEvent.insertable == null)
@@ -148,7 +148,7 @@ public class SlotManager : LanmeLia
 		}
 		else
 		{
-			gameObjectToAttach.gameObject.Clear();
+			GameObjectHelper.Clear(gameObjectToAttach.gameObject, false);
 
 
 			if (foundSlot == null)
@@ -374,10 +374,10 @@ public class SlotManager : LanmeLia
 		if (enabledLogging)
 		{
 			var logSlots = allChildrenSlots.Count == 0 ? "null" : string.Empty;
-			foreach (var slot in allChildrenSlots)
+			foreach (var childSlot in allChildrenSlots)
 			{
-				logSlots += slot.gameObject.name + " = [";
-				foreach (var label in slot.labels)
+				logSlots += childSlot.gameObject.name + " = [";
+				foreach (var label in childSlot.labels)
 				{
 					logSlots += label + ",";
 				}

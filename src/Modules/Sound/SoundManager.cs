@@ -286,7 +286,7 @@ public class SoundManager : LanmeLia
         {
             if (e.delay == 0.0f)
             {  
-                PlayOneShot(audioClipDictionary[e.soundName]);
+                PlayOneShot(audioClipDictionary[e.soundName], e.volume);
             }
             else
             {

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.DebugChannel;
+using static Jalbelio.Events.DebugChannel;
 
 public class DebugMenuRefresher : LanmeLia
 {

@@ -43,7 +43,7 @@ namespace Jalbelio.Coins
 
             EventBus.Instance.AddListener<CurrenciesChannel.UpdateCurrencyQuantity<Currency.Coins>>(this, AtCoinQuantityUpdate);
             EventBus.Instance.AddListener<ShopChannel.CurrencyPackReceived<Currency.Coins>>(this, AtCoinPackReceived);
-            EventBus.Instance.AddListener<CurrenciesChannel.RewardWasClaimed<Rewards.FreeCoinsCooldown>>(this, AtDailyFreeClaimed);
+            EventBus.Instance.AddListener<CurrenciesChannel.RewardWasClaimed<Currencies.Rewards.FreeCoinsCooldown>>(this, AtDailyFreeClaimed);
         }
 
 		protected override void AnimationForIconsFinished()
@@ -136,7 +136,7 @@ namespace Jalbelio.Coins
 			}
 		}
 
-        private void AtDailyFreeClaimed(CurrenciesChannel.RewardWasClaimed<Rewards.FreeCoinsCooldown> e)
+        private void AtDailyFreeClaimed(CurrenciesChannel.RewardWasClaimed<Currencies.Rewards.FreeCoinsCooldown> e)
         {
             if (!forceNoTimer)
             {

@@ -154,7 +154,7 @@ namespace Jalbelio.CardAnimations {
 			}
 			
 			cards = new List<CardViewModel>(52);
-			if(animationOptions.cardOrder == CardOrder.CARDS_IN_ORDER) {
+			if(animationOptions.cardOrder == CardAnimationOptions.CardOrder.Suite) {
 				for(int i = 0; i < suitOrder.Length; i++) {
 					cards.AddRange(pilesView[suitOrder[i]].GetAllCardViews());
 				}

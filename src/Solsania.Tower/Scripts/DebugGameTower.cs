@@ -40,7 +40,7 @@ namespace Jalbelio.Tower {
                 {
                     localPlayer.gameData.CardsSent = localPlayer.gameData.board.deckModel.GetItemsCount();
                     localPlayer.gameData.board.endGameManagerBus.Publish(
-                        new BoardChannel.UserFinishedGame(localPlayer, true));
+                        new BoardChannel.UserFinishedGame(localPlayer, true, false));
                 }
             });
             eventBus.Publish(new DebugChannel.AddDebugFunction
@@ -111,6 +111,7 @@ namespace Jalbelio.Tower {
                     SceneManager.LoadScene("floor_generator");
                 }
             });
+#if PROTOTYPE
             eventBus.Publish(new DebugChannel.AddDebugFunction
             {
                 name = "Floor G/Rebuild towers", function = () =>
@@ -132,6 +133,7 @@ namespace Jalbelio.Tower {
                     FindObjectOfType<TowerDebugTowerBig>().ColorsAll();
                 }
             });
+#endif
             eventBus.Publish(new DebugChannel.AddDebugFunction
             {
                 name = "Floor G/Mode: elevator", function = () =>
@@ -148,6 +150,7 @@ namespace Jalbelio.Tower {
                     elevatorMode.SetActive(false);                    
                 }
             });
+#if PROTOTYPE
             eventBus.Publish(new DebugChannel.AddDebugFunction
             {
                 name = "Floor G/Screenshot", function = () =>
@@ -155,6 +158,7 @@ namespace Jalbelio.Tower {
                     TowerDebugTowerBig.ScreenIt();
                 }
             });
+#endif
             eventBus.Publish(new DebugChannel.AddDebugFunction
             {
                 name = "Scores/Score +10", function = () =>
@@ -204,7 +208,7 @@ namespace Jalbelio.Tower {
             storage.ScoreCurrentMemory += amount;
             localPlayer.gameData.SetPlayerScore(storage.ScoreCurrentMemory);
             localPlayer.gameData.board.myBus.Publish(new BoardChannel.ScoreUpdateEvent(
-                storage.ScoreCurrentMemory, last, localPlayer));
+                storage.ScoreCurrentMemory, last, localPlayer, null));
         }
 
         private void Win4k() {

@@ -1,6 +1,6 @@
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.DebugChannel;
+using static Jalbelio.Events.DebugChannel;
 using Jalbelio.FTUE;
 using Jalbelio.Framework.FTUE;
 using UnityEngine;

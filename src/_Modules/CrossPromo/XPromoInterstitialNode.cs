@@ -95,12 +95,12 @@ namespace CrossPromo
             return isEnabled;
         }
 
-        public override void Attach(Jalbelio.Navigation.MHScreen screen, object args)
+        public override void Attach(MHScreen screen, object args)
         {
             AttachModalWithCallback(GetResourceSlug("XPromoInterstitialPrefab"), screen);
         }
 
-        public override void Deattach(Jalbelio.Navigation.MHScreen screen, object args)
+        public override void Deattach(MHScreen screen, object args)
         {
         }
         #endregion

@@ -3,7 +3,7 @@ using Jalbelio.Navigation;
 
 namespace CrossPromo
 {
-    public class XPromoInterstitialScreen : Jalbelio.Navigation.MHScreen
+    public class XPromoInterstitialScreen : MHScreen
     {
         public XPromoInterstitialScreen() : base(false)
         {

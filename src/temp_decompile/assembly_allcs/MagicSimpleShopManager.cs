@@ -1,7 +1,7 @@
 using Jalbelio.Base;
 using Jalbelio.Events;
 using static Jalbelio.Events.StickyChannel;
-using Jalbelio.Events.XPromoChannel;
+using static Jalbelio.Events.XPromoChannel;
 using DRADAFEN;
 using AlraVex;
 

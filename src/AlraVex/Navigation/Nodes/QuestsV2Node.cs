@@ -26,7 +26,7 @@ namespace Jalbelio.Navigation
         /// </summary>
         /// <param name="screen">Screen.</param>
         /// <param name="args">Arguments.</param>
-        public override void Attach(Jalbelio.Base.MHScreen screen, object args)
+        public override void Attach(MHScreen screen, object args)
         {		
             // Attach via modal slot prefab
             AttachModalWithCallback(GetResourceSlug("QuestsV2ViewModal"), screen);
@@ -37,7 +37,7 @@ namespace Jalbelio.Navigation
         /// </summary>
         /// <param name="screen">Screen.</param>
         /// <param name="args">Arguments.</param>
-        public override void Deattach(Jalbelio.Base.MHScreen screen, object args)
+        public override void Deattach(MHScreen screen, object args)
         {
 
         }

@@ -18,7 +18,7 @@ namespace Jalbelio.SinglePlayer
 		{
             screenFlow = new Dictionary<string, MHScreen[]>()
             {
-            	{ typeof( ApplicationStartMetaScreen ).Name, new []
+            	{ typeof( ApplicationStartMetaScreen ).Name, new MHScreen[]
             		{
 						new SplashScreenLoaderScreen(),
 						new XPromoInterstitialScreen(Navigation.Manager.ScreenType.Modal, new XPromoArgs { placementZone = MHxPromo.PlacementZone.INTERSTITIAL_START_APP, fromFlow = true } ),
@@ -26,10 +26,10 @@ namespace Jalbelio.SinglePlayer
 						new SinglePlayerNavigationChannel.GameScreen(Navigation.Manager.ScreenType.Screen),
             		}
             	},
-            	{ typeof( GameEndMetaScreen ).Name, new []
+            	{ typeof( GameEndMetaScreen ).Name, new MHScreen[]
 					{
 						new FourKingsAnimationScreen(), 
-						new GameResultsScreen(Navigation.Manager.ScreenType.Modal, new XPromoArgs { placementZone = MHxPromo.PlacementZone.BACK_SCREEN_DIALOG }),
+						new GameResultsScreen(Navigation.Manager.ScreenType.Modal),
 						new RateUsScreen(),
 					}
             	},

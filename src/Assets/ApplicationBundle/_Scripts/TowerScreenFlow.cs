@@ -4,7 +4,7 @@ using Jalbelio.Events;
 using Jalbelio.Base;
 using Jalbelio.Navigation;
 using DG.Tweening;
-using TowerNavigationChannel;
+using static TowerNavigationChannel;
 
 namespace Jalbelio.Tower
 {
@@ -16,7 +16,7 @@ namespace Jalbelio.Tower
 		{
             screenFlow = new Dictionary<string, MHScreen[]>()
             {
-            	{ typeof( AlraVex.MHNavigationChannel.ApplicationStartMetaScreen ).Name, new []
+            	{ typeof( AlraVex.MHNavigationChannel.ApplicationStartMetaScreen ).Name, new MHScreen[]
             		{
 						new AlraVex.MHNavigationChannel.SplashScreenLoaderScreen(),
 						new AlraVex.MHNavigationChannel.NaggingScreen(Navigation.Manager.ScreenType.Screen),
@@ -24,14 +24,14 @@ namespace Jalbelio.Tower
 						new TowerNavigationChannel.TowerScreen(Navigation.Manager.ScreenType.Screen)
             		}
             	},
-            	{ typeof( TowerGameMetaScreen ).Name, new []
+            	{ typeof( TowerGameMetaScreen ).Name, new MHScreen[]
 					{
 						new GameScreen(Navigation.Manager.ScreenType.Screen), 
 						new TowerLeaderboardScreen(Navigation.Manager.ScreenType.Modal),
 						new CrossPromo.XPromoInterstitialScreen(Navigation.Manager.ScreenType.Modal, new CrossPromo.XPromoArgs { placementZone = CrossPromo.MHxPromo.PlacementZone.INTERSTITIAL_AFTER_ROUND, fromFlow = true } ),
 					}
             	},
-				{ typeof( AlraVex.MHNavigationChannel.MagicShopMetaScreen ).Name, new []
+				{ typeof( AlraVex.MHNavigationChannel.MagicShopMetaScreen ).Name, new MHScreen[]
 					{
 						new AlraVex.MHNavigationChannel.MagicShopScreen(Navigation.Manager.ScreenType.Modal) 
 					}

@@ -2,7 +2,7 @@ using DG.Tweening;
 using UnityEngine;
 using UnityEngine.Events;
 using Jalbelio.Events;
-using Jalbelio.Events.DebugChannel;
+using static Jalbelio.Events.DebugChannel;
 using Jalbelio.Base;
 using AlraVex;
 using Jalbelio.Tower;

@@ -1,5 +1,5 @@
 public class VolumeEventChannel : Jalbelio.Events.GameEvent {
-	public string channelName = "TournamentChannel";
+	public string channelName = "VolumeEventChannel";
 
 	public class SoundButtonOpened : VolumeEventChannel
 	{

@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Jalbelio;
 using Jalbelio.Events;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Utils;
 using AlraVex;
 

@@ -32,7 +32,7 @@ namespace Jalbelio.Leaderboard
                 {
                     return null;
                 }
-                return new LeaderboardRanksRow(firstPlaceData["fbid"], firstPlaceData["rank"].AsInt, firstPlaceData["oldRank"].AsInt, firstPlaceData["points"].AsInt, firstPlaceData["oldPoints"].AsInt, firstPlaceData["country"].AsInt, firstPlaceData["name"], firstPlaceData["isMe"].AsBool);
+                return new LeaderboardRanksRow(firstPlaceData["fbid"], firstPlaceData["rank"].AsInt, firstPlaceData["oldRank"].AsInt, firstPlaceData["points"].AsInt, firstPlaceData["oldPoints"].AsInt, firstPlaceData["country"].AsInt, firstPlaceData["name"], firstPlaceData["isMe"].AsBool, 0);
             }
             else
             {
@@ -69,7 +69,7 @@ namespace Jalbelio.Leaderboard
         public bool UserIsInTopFour()
         {
             LeaderboardRanksRow user = GetUserRow(serverRanks);
-            if (user.rank <= 3)
+            if (user.rank <= 4)
             {
                 return true;
             }

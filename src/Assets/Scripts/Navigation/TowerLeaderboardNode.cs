@@ -1,8 +1,8 @@
-using UnityEngine.Assertions;
 using Jalbelio.Framework;
 using Jalbelio.Navigation;
 using Jalbelio.TelvoZo;
 using Jalbelio.Events;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Tower;
 using AlraVex;
 using Jalbelio.Leaderboard;
@@ -99,7 +99,7 @@ namespace Jalbelio.Navigation
             }
 
             //If previous tower ended, but now active ldb changed in the meantime
-            if (ldbManager.alreadyMovingUserToNewLdb)
+            if (ldbManager != null && ldbManager.alreadyMovingUserToNewLdb)
             {
                 show = false;
                 ldbManager.alreadyMovingUserToNewLdb = false;

@@ -145,8 +145,8 @@ namespace Jalbelio.SinglePlayer {
 			var statsWithLabels = new List<StatValueWithLabel>();
 			statsWithLabels.Add(new StatValueWithLabel ("GamesWon", this.tournamentWins, false));
 			statsWithLabels.Add(new StatValueWithLabel ("GamesPlayed", this.numPlayedTournaments, false));
-			statsWithLabels.Add(new StatValueWithLabel ("BestTime", this.bestTime, true, true));
-			statsWithLabels.Add(new StatValueWithLabel ("BestScore", this.bestScore, false, true));
+			statsWithLabels.Add(new StatValueWithLabel ("BestTime", this.bestTime, true, true, 0));
+			statsWithLabels.Add(new StatValueWithLabel ("BestScore", this.bestScore, false, true, 0));
 
 			return statsWithLabels;
 		}

@@ -3,7 +3,6 @@ using Jalbelio.Events;
 using DRADAFEN;
 using UnityEngine;
 using UnityEngine.Events;
-using ShopChannel = DRADAFEN.ShopChannel;
 
 namespace AlraVex
 {

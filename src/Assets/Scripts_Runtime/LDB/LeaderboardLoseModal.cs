@@ -1,5 +1,6 @@
 using Jalbelio.Base;
 using Jalbelio.Events;
+using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Navigation;
 using System;
 using System.Collections;

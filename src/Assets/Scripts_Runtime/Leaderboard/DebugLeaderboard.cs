@@ -2,7 +2,7 @@ using Jalbelio.Events;
 using UnityEngine;
 using Jalbelio.Base;
 using static Jalbelio.Events.StickyChannel;
-using Jalbelio.Events.DebugChannel;
+using static Jalbelio.Events.DebugChannel;
 using UnityEngine.Events;
 using Jalbelio.Navigation;
 using AlraVex;

@@ -2,11 +2,9 @@ using System;
 using UnityEngine;
 using System.Collections.Generic;
 
-using LocaleID = Jalbelio.Logic.Text.LocaleID;
 
 using Jalbelio.Currencies;
 
-using ChestLoadModuleId = AlraVex.ChestLoadModuleId;
 
 namespace DRADAFEN {
 	public class CoinPackage : CurrencyPackage {

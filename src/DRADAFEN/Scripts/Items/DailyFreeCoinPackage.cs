@@ -14,6 +14,12 @@ namespace DRADAFEN {
 
 		protected CoinProduct product = null;
 
+		public DailyFreeCoinPackage (string sku, PayingStatus target, OfferType type, System.Collections.Generic.List<ShopType> list) : base(sku, target, type, list, true)
+		{
+			this.isStorePackage = false;
+			EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<CoinManager>> (this, AtDailyFreeProvider);
+		}
+
 		public override bool IsValid ()
 		{
 			

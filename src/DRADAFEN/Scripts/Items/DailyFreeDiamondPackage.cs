@@ -14,6 +14,18 @@ namespace DRADAFEN {
 
 		protected DiamondProduct product = null;
 
+		public DailyFreeDiamondPackage (string sku, PayingStatus target, OfferType type, System.Collections.Generic.List<ShopType> list) : base(sku, target, type, list, true)
+		{
+			this.isStorePackage = false;
+			EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<DiamondsManager>> (this, ev => {
+				AtDailyFreeProvider (ev);
+				if (daily != null) {
+					product = new DiamondProduct (daily.GetQuantity (), "free");
+					products = new System.Collections.Generic.List<IAPProduct> { product };
+				}
+			});
+		}
+
 		public override bool IsValid ()
 		{
 			return this.daily != null && this.daily.CanBeClaimed ();

@@ -13,6 +13,12 @@ namespace DRADAFEN {
 
 		protected MagicProduct product = null;
 
+		public DailyFreeMagicPackage (string sku, PayingStatus target, OfferType type, System.Collections.Generic.List<ShopType> list) : base(sku, target, type, list, true)
+		{
+			this.isStorePackage = false;
+			EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<MagicManager>> (this, AtDailyFreeProvider);
+		}
+
 		public override bool IsValid ()
 		{
 			return this.daily != null && this.daily.CanBeClaimed ();

@@ -2,15 +2,12 @@ using System;
 using UnityEngine;
 using System.Collections.Generic;
 
-using LocaleID = Jalbelio.Logic.Text.LocaleID;
 
 using Jalbelio.Currencies;
 
-using ChestLoadModuleId = AlraVex.ChestLoadModuleId;
 using Jalbelio.Base;
 using Jalbelio.Events;
 
-using DialogId = Jalbelio.UI.Dialogs.DialogId;
 
 namespace DRADAFEN
 {

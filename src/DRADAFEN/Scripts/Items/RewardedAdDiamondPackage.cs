@@ -1,14 +1,11 @@
 using UnityEngine;
 
-using LocaleID = Jalbelio.Logic.Text.LocaleID;
 
 using Jalbelio.Currencies;
 
-using ChestLoadModuleId = AlraVex.ChestLoadModuleId;
 using Jalbelio.AdsFree;
 using Jalbelio.Events;
 using AlraVex;
-using iTalkingCSharp;
 using CrossPromo;
 
 namespace DRADAFEN {
@@ -19,6 +16,18 @@ namespace DRADAFEN {
 		private IRewardedAdProvider adsProvider;
 
 		private RewardedAdMHModule rewardedAdModuleInstance;
+
+		public RewardedAdDiamondPackage (string sku, PayingStatus target, OfferType type, System.Collections.Generic.List<ShopType> list) : base(sku, target, type, list, true)
+		{
+			this.isStorePackage = false;
+			rewardedAdModuleInstance = GetMHModule<RewardedAdMHModule> ();
+			EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<IRewardedAdProvider>> (this, AtRewardedAdProvider);
+			EventBus.Instance.AddListener<RewardedAdChannel.WatchEnd> (this, ev => {
+				product = new DiamondProduct (ev.quantityReward, "free");
+				products = new System.Collections.Generic.List<IAPProduct> { product };
+				AtWatchEnd (ev);
+			});
+		}
 							
 		public override bool IsValid ()
 		{

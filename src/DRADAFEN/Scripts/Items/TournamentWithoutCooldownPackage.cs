@@ -2,11 +2,9 @@ using System;
 using UnityEngine;
 using System.Collections.Generic;
 
-using LocaleID = Jalbelio.Logic.Text.LocaleID;
 
 using Jalbelio.Currencies;
 
-using ChestLoadModuleId = AlraVex.ChestLoadModuleId;
 
 namespace DRADAFEN {
 	public class TournamentWithoutCooldownPackage : CurrencyPackage {
@@ -14,6 +12,16 @@ namespace DRADAFEN {
 		public const int SKU_INDEX_QUANTITY = 0;
 
 		public const char SKU_SEPARATOR = '_';
+
+		public TournamentWithoutCooldownPackage (string sku,
+							PayingStatus target,
+							OfferType type,
+							List<ShopType> list,
+							bool isFree = false,
+							IEnumerable<TagType> tags = null ) : base(sku, target, type, list, isFree, tags) {
+
+			this.currencyType = CurrencyName.TournamentWithoutCooldown;
+		}
 
 		public override void ParseSku ()
 		{

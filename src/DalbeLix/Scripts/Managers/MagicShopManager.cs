@@ -4,7 +4,6 @@ using Jalbelio.Events;
 using static Jalbelio.Events.StickyChannel;
 using Jalbelio.SplitTests;
 using static Jalbelio.SplitTests.SplitTestChannel;
-using MageShopChannel;
 using DRADAFEN;
 
 namespace AlraVex

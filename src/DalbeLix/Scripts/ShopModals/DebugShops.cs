@@ -6,10 +6,9 @@ using static Jalbelio.Navigation.Manager;
 using DRADAFEN;
 using DG.Tweening;
 using AlraVex;
-using Jalbelio.Events.DebugChannel;
+using static Jalbelio.Events.DebugChannel;
 using Jalbelio.Base;
 using static Jalbelio.Events.ModalChannel;
-using MageShopChannel;
 using UnityEngine.EventSystems;
 
 public class DebugShops : LanmeLia

@@ -1,7 +1,7 @@
 using DRADAFEN;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.DebugChannel;
+using static Jalbelio.Events.DebugChannel;
 using Jalbelio.Navigation;
 using Jalbelio.SplitTests;
 using AlraVex;
@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using static Jalbelio.Events.ModalChannel;
 using SimpleJSON;
-using MageShopChannel;
 using DG.Tweening;
 using UnityEngine.EventSystems;
 using static Jalbelio.SplitTests.SplitTestChannel;
@@ -56,7 +55,7 @@ public class DebugShops_TOW1 : LanmeLia
                 name = "Shops/ABTest/TOW1 test1 v1",
                 function = () =>
                 {
-                    var splitTestsData = new SplitTestServerData(JSON.Parse("{{" +
+                    var splitTestsData = new SplitTestServerData(JSON.Parse("{" +
                         "\"status\":\"200\", " +
                         "\"data\":[ " +
                             "{" +
@@ -68,7 +67,7 @@ public class DebugShops_TOW1 : LanmeLia
                                     "{\"n\":\"packages_trackings_suffix\", \"v\":\"1\"} " +
                                 "]" +
                             "}" +
-                    "}"));
+                    "]}"));
 
                     EventBus.Instance.Publish(new SplitTestDataUpdate(null, splitTestsData));
                 }
@@ -80,7 +79,7 @@ public class DebugShops_TOW1 : LanmeLia
                 name = "Shops/ABTest/TOW1 test1 v2",
                 function = () =>
                 {
-                    var splitTestsData = new SplitTestServerData(JSON.Parse("{{" +
+                    var splitTestsData = new SplitTestServerData(JSON.Parse("{" +
                         "\"status\":\"200\", " +
                         "\"data\":[ " +
                             "{" +
@@ -92,7 +91,7 @@ public class DebugShops_TOW1 : LanmeLia
                                     "{\"n\":\"packages_trackings_suffix\", \"v\":\"2\"}  " +
                                 "]" +
                             "}" +
-                    "}"));
+                    "]}"));
 
                     EventBus.Instance.Publish(new SplitTestDataUpdate(null, splitTestsData));
                 }

@@ -9,13 +9,8 @@ using Jalbelio.Base;
 using UnityEngine;
 using SimpleJSON;
 using UnityEngine.UI;
-using MageShopChannel;
 using UnityEngine.EventSystems;
 using DG.Tweening;
-using ScreensChannel;
-using NavigationChannelInternal;
-using MHUtils.Jambala;
-using MHNarrowLoss;
 using Jalbelio.Navigation;
 using static Jalbelio.Navigation.Manager;
 

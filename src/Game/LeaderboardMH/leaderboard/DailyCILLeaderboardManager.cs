@@ -1,7 +1,7 @@
 using Jalbelio.Base;
 using Jalbelio.CIL;
 using Jalbelio.Events;
-using Jalbelio.Events.FacebookChannel;
+using static Jalbelio.Events.FacebookChannel;
 using AlraVex;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 using AlraVex;
 using Jalbelio.Currencies;
-using Jalbelio.Currencies.Currency;
+using static Jalbelio.Currencies.Currency;
 using Jalbelio.Events;
 using static Jalbelio.Events.StickyChannel;
 using Jalbelio.PiggyBank;

@@ -1,8 +1,8 @@
 using System;
 using Jalbelio.Base;
 using Jalbelio.Currencies;
-using Jalbelio.Currencies.CurrenciesChannel;
-using Jalbelio.Currencies.Currency;
+using static Jalbelio.Currencies.CurrenciesChannel;
+using static Jalbelio.Currencies.Currency;
 using Jalbelio.Currencies.Converters;
 using Jalbelio.Events;
 using static Jalbelio.Events.StickyChannel;

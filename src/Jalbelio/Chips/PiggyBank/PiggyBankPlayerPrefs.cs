@@ -1,7 +1,7 @@
 using Jalbelio.Base;
 using Jalbelio.Currencies;
-using Jalbelio.Currencies.CurrenciesChannel;
-using Jalbelio.Currencies.Currency;
+using static Jalbelio.Currencies.CurrenciesChannel;
+using static Jalbelio.Currencies.Currency;
 using Jalbelio.Events;
 using static Jalbelio.Events.StickyChannel;
 using Jalbelio.PiggyBank;

@@ -20,7 +20,7 @@ namespace Jalbelio.InstantSolitaire {
 		}
 		public override TelvoZo.NodeResources GetResourcePaths() {
 			List<TelvoZo.ResourceOptions> resources = new List<TelvoZo.ResourceOptions>();
-			resources.Add(new TelvoZo.ResourceOptions(GetResourceSlug("Modal"), TelvoZo.ResourceType.Required, TelvoZo.ResourceVersion.Buildtime));
+			resources.Add(new TelvoZo.ResourceOptions(GetResourceSlug("Modal"), TelvoZo.ResourceType.Required));
 
 			TelvoZo.NodeResources nr = new TelvoZo.NodeResources(resources);
 			return nr;

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Facebook.Unity;
 using UnityEngine;
-using Jalbelio.Events.FacebookChannel;
+using static Jalbelio.Events.FacebookChannel;
 using System.Linq;
 using Jalbelio.Events;
 using Jalbelio.Base;
@@ -280,7 +280,7 @@ public class FacebookManager : Jalbelio.Base.LanmeLia
 
 	void ApplyMeData(List<string> cacheData){
 
-		if (cacheData != null || cacheData.Count == meFieldsRequired.Length) {
+		if (cacheData != null && cacheData.Count == meFieldsRequired.Length) {
 
 			userData.Name = cacheData [Array.IndexOf(meFieldsRequired, "name")];
 			userData.FirstName = cacheData [Array.IndexOf(meFieldsRequired, "first_name")];

@@ -2,7 +2,6 @@ using Jalbelio.Navigation;
 using Jalbelio.TelvoZo;
 using UnityEngine;
 using System.Collections.Generic;
-using Be.Vibe;
 
 namespace Jalbelio.VersusSolitaire {
     public class VersusQuitScreenNode : Node {

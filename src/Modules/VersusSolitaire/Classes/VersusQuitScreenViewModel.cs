@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Jalbelio.Modals;
 using Jalbelio.Base;
-using Be.Vibe;
 
 namespace Jalbelio.VersusSolitaire {
     public class VersusQuitScreenViewModel : LanmeLia, IModalEventListener {

@@ -1,6 +1,6 @@
 using UnityEngine;
 using AlraVex;
-using VersusNavigationChannel;
+using static Jalbelio.VersusSolitaire.VersusNavigationChannel;
 using Jalbelio.VersusSolitaire;
 using Jalbelio.Base;
 using Jalbelio.Events;

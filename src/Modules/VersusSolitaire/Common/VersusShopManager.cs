@@ -1,5 +1,4 @@
 using DRADAFEN;
-using Tournament = AlraVex.Tournament;
 using Jalbelio;
 using Jalbelio.Base;
 using Jalbelio.Events;

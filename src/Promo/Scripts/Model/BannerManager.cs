@@ -1,13 +1,12 @@
 using CrossPromo;
-using MHxPromo;
+using static CrossPromo.MHxPromo;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 using SimpleJSON;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using CrossPromo.API;
-using Type = MHxPromo.Type;
+using Type = CrossPromo.MHxPromo.Type;
 
 namespace CrossPromo
 {
@@ -524,13 +523,13 @@ namespace CrossPromo
                             if (version.packNonPayer != string.Empty) {
                                 occurrances = new List<DRADAFEN.ShopType>();
                                 occurrances.Add(DRADAFEN.ShopType.sale);
-                                DRADAFEN.DefaultMagicPackages.Instance.AddPackage(version.packNonPayer, DRADAFEN.PayingStatus.non_payer, DRADAFEN.OfferType.sale, occurrances);
+                                DRADAFEN.DefaultMagicPackages.Instance.AddPackage(version.packNonPayer, DRADAFEN.PayingStatus.nonPayer, DRADAFEN.OfferType.sale, occurrances);
                             }
 
                             if (version.packRegular != string.Empty) {
                                 occurrances = new List<DRADAFEN.ShopType>();
                                 occurrances.Add(DRADAFEN.ShopType.sale);
-                                DRADAFEN.DefaultMagicPackages.Instance.AddPackage(version.packRegular, DRADAFEN.PayingStatus.payer, DRADAFEN.OfferType.sale, occurrances);
+                                DRADAFEN.DefaultMagicPackages.Instance.AddPackage(version.packRegular, DRADAFEN.PayingStatus.regular, DRADAFEN.OfferType.sale, occurrances);
                             }
 
                             if (version.packDolphin != string.Empty) {
@@ -542,13 +541,13 @@ namespace CrossPromo
                             if (version.oldPackNonPayer != string.Empty) {
                                 occurrances = new List<DRADAFEN.ShopType>();
                                 occurrances.Add(DRADAFEN.ShopType.sale);
-                                DRADAFEN.DefaultMagicPackages.Instance.AddPackage(version.oldPackNonPayer, DRADAFEN.PayingStatus.non_payer, DRADAFEN.OfferType.sale, occurrances);
+                                DRADAFEN.DefaultMagicPackages.Instance.AddPackage(version.oldPackNonPayer, DRADAFEN.PayingStatus.nonPayer, DRADAFEN.OfferType.sale, occurrances);
                             }
 
                             if (version.oldPackRegular != string.Empty) {
                                 occurrances = new List<DRADAFEN.ShopType>();
                                 occurrances.Add(DRADAFEN.ShopType.sale);
-                                DRADAFEN.DefaultMagicPackages.Instance.AddPackage(version.oldPackRegular, DRADAFEN.PayingStatus.payer, DRADAFEN.OfferType.sale, occurrances);
+                                DRADAFEN.DefaultMagicPackages.Instance.AddPackage(version.oldPackRegular, DRADAFEN.PayingStatus.regular, DRADAFEN.OfferType.sale, occurrances);
                             }
 
                             if (version.oldPackDolphin != string.Empty) {

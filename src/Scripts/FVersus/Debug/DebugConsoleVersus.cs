@@ -1,8 +1,7 @@
 using System.Collections.Generic;
 using Jalbelio.Base;
-using Jalbelio.DebugChannel;
 using Jalbelio.Events;
-using Jalbelio.Events.DebugChannel;
+using static Jalbelio.Events.DebugChannel;
 using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Navigation;
 using static Jalbelio.Navigation.NavigationChannel;

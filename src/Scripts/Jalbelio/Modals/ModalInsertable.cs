@@ -9,7 +9,7 @@ namespace Jalbelio.Modals
     /// </summary>
     public class ModalInsertable : Insertable
     {
-        public Options modalOptions = null;
+        public Options modalOptions = new Options();
         private IEventBus relayListeners = EventBus.BusFactory();
 
 

@@ -335,7 +335,7 @@ namespace AlraVex
             float stepTime = e.animationDuration * 0.45f;
 
             Tweener rotateStep1 = gameObject.transform.
-                DOLocalRotate(new Vector3(transform.rotation.x, -90, transform.rotation.z), stepTime).
+                DOLocalRotate(new Vector3(transform.localEulerAngles.x, -90, transform.localEulerAngles.z), stepTime).
                 SetEase(Ease.Linear);
             rotateStep1.OnComplete(() =>
                 {

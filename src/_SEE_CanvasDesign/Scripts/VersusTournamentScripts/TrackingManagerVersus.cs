@@ -1,13 +1,12 @@
 using Jalbelio.Events;
-using Jalbelio.Events.TrackingChannel;
+using static Jalbelio.Events.TrackingChannel;
 using Jalbelio.Navigation;
 using System.Collections.Generic;
-using Jalbelio.Events.FacebookChannel;
+using static Jalbelio.Events.FacebookChannel;
 using AlraVex;
 using static Jalbelio.Events.StickyChannel;
 using UnityEngine;
-using Jalbelio.Events.XPromoChannel;
-using Gameup.Utils;
+using static Jalbelio.Events.XPromoChannel;
 using System;
 using Jalbelio.Currencies;
 using DRADAFEN;
@@ -60,8 +59,8 @@ namespace Jalbelio.VersusSolitaire
             EventBus.Instance.AddListener<IAPChannel.PurchaseStart>(this, AtPurchaseStart);
             EventBus.Instance.AddListener<IAPChannel.PurchaseEnd>(this, AtPurchaseEnd);
 
-            EventBus.Instance.AddListener<CurrenciesChannel.RewardWasClaimed<Rewards.FreeMagicCooldown>>(this, AtDailyFreeMagicClaim);
-            EventBus.Instance.AddListener<CurrenciesChannel.RewardWasClaimed<Rewards.FreeCoinsCooldown>>(this, AtDailyFreeCoinsClaim);
+            EventBus.Instance.AddListener<CurrenciesChannel.RewardWasClaimed<Currencies.Rewards.FreeMagicCooldown>>(this, AtDailyFreeMagicClaim);
+            EventBus.Instance.AddListener<CurrenciesChannel.RewardWasClaimed<Currencies.Rewards.FreeCoinsCooldown>>(this, AtDailyFreeCoinsClaim);
             EventBus.Instance.AddListener<QuitScreenChannel.QuitAppMenuOpened>(this, AtQuitMenuOpened);
             EventBus.Instance.AddListener<QuitScreenChannel.QuitAppMenuClosed>(this, AtQuitMenuClosed);
         }
@@ -198,7 +197,7 @@ namespace Jalbelio.VersusSolitaire
         {
             if (e.GetDifference() > 0)
             {
-                if (e.source == CurrenciesChannel.CurrencyQuantityHasBeenUpdated<Currency.Magic>.Source.ONBOARDING)
+                if (e.source == CurrencyUpdateSource.FTUEReward)
                 {
                     LogEvent("Ftue", "Magic in", string.Format("{0} magic", e.GetDifference()));
                 }

@@ -209,7 +209,7 @@ public class DebugGameInstantSolitaire : LanmeLia
                 {
                     int cashBonus = (int)localPlayer.gameData.GetPlayerScore();
                     localPlayer.gameData.AddPlayerScore(1000);
-                    localPlayer.gameData.board.myBus.Publish(new BoardChannel.ScoreUpdateEvent(cashBonus + 1000, cashBonus, localPlayer));
+                    localPlayer.gameData.board.myBus.Publish(new BoardChannel.ScoreUpdateEvent(cashBonus + 1000, cashBonus, localPlayer, null));
                 }
             }
         });
@@ -222,7 +222,7 @@ public class DebugGameInstantSolitaire : LanmeLia
                 {
                     int bonus = (int)localPlayer.gameData.GetPlayerScore();
                     localPlayer.gameData.AddPlayerScore(100);
-                    localPlayer.gameData.board.myBus.Publish(new BoardChannel.ScoreUpdateEvent(bonus + 100, bonus, localPlayer));
+                    localPlayer.gameData.board.myBus.Publish(new BoardChannel.ScoreUpdateEvent(bonus + 100, bonus, localPlayer, null));
                 }
             }
         });

@@ -6,7 +6,6 @@ using DG.Tweening;
 
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
-using UnityEngine.Serialization;
 
 using Jalbelio.Base;
 using Jalbelio.Dashboard;
@@ -80,11 +79,11 @@ namespace Jalbelio.Dashboard
 
 		public override Selectable FindSelectableOnLeft()
 		{
-			if (navigation.mode == Navigation.Mode.Explicit)
+			if (navigation.mode == UnityEngine.UI.Navigation.Mode.Explicit)
 			{
 				return navigation.selectOnLeft;
 			}
-			if ((navigation.mode & Navigation.Mode.Horizontal) != 0)
+			if ((navigation.mode & UnityEngine.UI.Navigation.Mode.Horizontal) != 0)
 			{
 				return FindSelectableFromContainer(transform.rotation * Vector3.left);
 			}
@@ -93,11 +92,11 @@ namespace Jalbelio.Dashboard
 		
 		public override Selectable FindSelectableOnRight()
 		{
-			if (navigation.mode == Navigation.Mode.Explicit)
+			if (navigation.mode == UnityEngine.UI.Navigation.Mode.Explicit)
 			{
 				return navigation.selectOnRight;
 			}
-			if ((navigation.mode & Navigation.Mode.Horizontal) != 0)
+			if ((navigation.mode & UnityEngine.UI.Navigation.Mode.Horizontal) != 0)
 			{
 				return FindSelectableFromContainer(transform.rotation * Vector3.right);
 			}
@@ -106,11 +105,11 @@ namespace Jalbelio.Dashboard
 		
 		public override Selectable FindSelectableOnUp()
 		{
-			if (navigation.mode == Navigation.Mode.Explicit)
+			if (navigation.mode == UnityEngine.UI.Navigation.Mode.Explicit)
 			{
 				return navigation.selectOnUp;
 			}
-			if ((navigation.mode & Navigation.Mode.Vertical) != 0)
+			if ((navigation.mode & UnityEngine.UI.Navigation.Mode.Vertical) != 0)
 			{
 				return FindSelectableFromContainer(transform.rotation * Vector3.up);
 			}
@@ -119,11 +118,11 @@ namespace Jalbelio.Dashboard
 		
 		public override Selectable FindSelectableOnDown()
 		{
-			if (navigation.mode == Navigation.Mode.Explicit)
+			if (navigation.mode == UnityEngine.UI.Navigation.Mode.Explicit)
 			{
 				return navigation.selectOnDown;
 			}
-			if ((navigation.mode & Navigation.Mode.Vertical) != 0)
+			if ((navigation.mode & UnityEngine.UI.Navigation.Mode.Vertical) != 0)
 			{
 				return FindSelectableFromContainer(transform.rotation * Vector3.down);
 			}
@@ -174,7 +173,7 @@ namespace Jalbelio.Dashboard
 					if (sel == this || sel == null)
 						continue;
 					
-					if (!sel.IsInteractable() || sel.navigation.mode == Navigation.Mode.None)
+					if (!sel.IsInteractable() || sel.navigation.mode == UnityEngine.UI.Navigation.Mode.None)
 						continue;
 					
 					RectTransform selRect = sel.transform as RectTransform;

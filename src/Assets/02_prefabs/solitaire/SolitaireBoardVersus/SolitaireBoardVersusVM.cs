@@ -283,7 +283,7 @@ namespace Jalbelio.VersusSolitaire {
 		public override void AtAttachedTableau(SolitaireChannel.AttachedTableau e) {
 			base.AtAttachedTableau(e);
 			foreach (var item in pileModelToViewModel.Values) {
-				if (item.GetModel().pileType == CardPileModel.PileType.TABLEAU) {
+				if (item.GetModel().pileType == CardPileType.Tableau) {
 					var boardSize = e.view.GetComponent<RectTransform>().rect.height;
 					item.SetNewBehaviourDynamic(boardSize, true);
 				}

@@ -1,6 +1,7 @@
 using Jalbelio.Base;
 using UnityEngine;
 using Jalbelio.Modals;
+using Jalbelio.Events;
 
 public class QuitScreenModal : LanmeLia, IModalEventListener {
     private ModalViewModel myModalView;

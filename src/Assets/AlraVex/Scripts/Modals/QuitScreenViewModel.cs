@@ -115,7 +115,7 @@ public class QuitScreenViewModel : LanmeLia {
     }
 
     private void RemoveListeners() {
-        eventBus.RemoveAllListeners(this);
+        EventBus.Instance.RemoveAllListeners(this);
     }
 
     private void AtGameStarted(GameChannel.StartGame e)

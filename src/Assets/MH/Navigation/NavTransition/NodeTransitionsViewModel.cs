@@ -7,7 +7,6 @@ using Jalbelio.Modals;
 using static Jalbelio.Navigation.Manager;
 using Jalbelio.Events;
 using Jalbelio.Navigation;
-using Logger = UDB.Logger;
 
 /// <summary>
 /// handles node modals changes, entering and exiting. Runs node transitions.

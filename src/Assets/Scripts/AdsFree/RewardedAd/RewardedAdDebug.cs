@@ -1,6 +1,6 @@
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.Events.DebugChannel;
+using static Jalbelio.Events.DebugChannel;
 using UnityEngine;
 
 namespace Jalbelio.AdsFree

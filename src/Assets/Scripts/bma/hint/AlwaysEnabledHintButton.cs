@@ -10,7 +10,7 @@ public class AlwaysEnabledHintButton : HintButton
 		if(gameObject == null)
 			return;
 		
-		if(stateEvent.state != BoardChannel.HintState.NO_HINT)
+		if(stateEvent.state != HintPowerUp.HintState.Off)
 			lighted = true;
 		else
 			lighted = false;
@@ -24,7 +24,7 @@ public class AlwaysEnabledHintButton : HintButton
 			ImageRays.enabled = lighted;
 
 		if (button != null && button.IsActive()) {
-			if(stateEvent.state == BoardChannel.HintState.NO_HINT)
+			if(stateEvent.state == HintPowerUp.HintState.Off)
 				button.interactable = false;
 			else
 				button.interactable = true;

@@ -4,14 +4,13 @@ using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using Jalbelio.Base;
 using Jalbelio.Currencies;
-using Jalbelio.Currencies.CurrenciesChannel;
+using static Jalbelio.Currencies.CurrenciesChannel;
 using Jalbelio.Currencies.Rewards;
 using Jalbelio.Events;
 using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Framework.Modules;
 using Jalbelio.Navigation;
 using UnityEngine;
-using ShopChannel = DRADAFEN.ShopChannel;
 
 [System.Serializable]
 public class MagicMHModule : MHModule

@@ -40,7 +40,7 @@ namespace Jalbelio.VersusSolitaire {
 
             //If the event has package and is a shopPackage (free packages are childs of PackageFree
             if (e.package.IsStorePackage()) {
-                if (e.result == PurchaseResult.SUCCESS || e.result == PurchaseResult.notValid) {
+                if (e.result == PurchaseResult.success || e.result == PurchaseResult.notValid) {
                     switch (e.package.currencyType) {
 
                         case Jalbelio.Currencies.CurrencyName.Magic:

@@ -1,9 +1,6 @@
 using UnityEngine;
 using DG.Tweening;
 using System;
-using Tournament = AlraVex.Tournament;
-using Be.Vibe;
-using VersusNavigationChannel;
 using Jalbelio.Base;
 using Jalbelio.Events;
 

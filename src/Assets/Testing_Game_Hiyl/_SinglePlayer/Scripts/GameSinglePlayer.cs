@@ -8,13 +8,8 @@ using Jalbelio.TelvoZo;
 using Jalbelio.Events;
 using Jalbelio.Navigation;
 using AlraVex;
-using UI;
-using UI.display.Power_Up_Button;
 using Jalbelio.Modals;
-using UI.display.new_game_button;
-using UI.Popups;
 using CrossPromo;
-using UnityEngine.Analytics;
 
 namespace Jalbelio.SinglePlayer
 {

@@ -5,7 +5,6 @@ using Jalbelio.Base;
 using Jalbelio.Modals;
 using Jalbelio.Navigation;
 using Jalbelio.TelvoZo;
-using UI;
 
 namespace Jalbelio.SinglePlayer
 {

@@ -173,7 +173,7 @@ namespace AlraVex
 			ArrangeCardViews();
 
 			//subscribe to events on model
-			view.GetCard().myBus.AddListener<Jalbelio.Events.PrivateChannel.PropertyUpdate<CardFace>>( this, AtCardFaceChanged );
+			view.GetCard().myBus.AddListener<Jalbelio.Events.PrivateChannel.PropertyUpdateForView<CardFace>>( this, AtCardFaceChanged );
 		}
 
 		public void AddCardViews( List<CardViewModel> views )
@@ -196,7 +196,7 @@ namespace AlraVex
 					cardViews.Add( view );
 				}
 
-				view.GetCard().myBus.AddListener<Jalbelio.Events.PrivateChannel.PropertyUpdate<CardFace>>( this, AtCardFaceChanged );
+				view.GetCard().myBus.AddListener<Jalbelio.Events.PrivateChannel.PropertyUpdateForView<CardFace>>( this, AtCardFaceChanged );
 
 				if ( GetModel().pileType == CardPileType.Deck_Discard || GetModel().pileType == CardPileType.Foundation )
 				{

@@ -1,9 +1,8 @@
 using UnityEngine;
-using PlatformAgr;
 using DRADAFEN;
 using Jalbelio.Events;
 using Jalbelio.Currencies;
-using Jalbelio.Currencies.CurrenciesChannel;
+using static Jalbelio.Currencies.CurrenciesChannel;
 using Jalbelio.Base;
 
 using AlraVex;

@@ -1,13 +1,13 @@
 using Jalbelio.Base;
 using Jalbelio.Currencies;
 using Jalbelio.Currencies.Converters;
-using Jalbelio.Currencies.CurrenciesChannel;
+using static Jalbelio.Currencies.CurrenciesChannel;
 using Jalbelio.Events;
 using static Jalbelio.Events.StickyChannel;
 using DRADAFEN;
 using AlraVex;
 using UnityEngine;
-using Jalbelio.Events.XPromoChannel;
+using static Jalbelio.Events.XPromoChannel;
 
 namespace Jalbelio.Diamonds
 {

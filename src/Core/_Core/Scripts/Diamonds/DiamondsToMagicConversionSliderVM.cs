@@ -6,11 +6,10 @@ using Jalbelio.Events;
 using Jalbelio.Currencies.Converters;
 
 using Jalbelio.Currencies;
-using Jalbelio.Currencies.CurrenciesChannel;
+using static Jalbelio.Currencies.CurrenciesChannel;
 
-using PlatformAgr;
 using DRADAFEN;
-using DRADAFEN.IAPChannel;
+using static DRADAFEN.IAPChannel;
 using AlraVex;
 
 

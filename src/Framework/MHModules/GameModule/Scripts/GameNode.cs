@@ -8,7 +8,7 @@ using Jalbelio.Modals;
 using Jalbelio.Framework.FTUE;
 using Jalbelio.Events;
 using Jalbelio.Currencies;
-using Jalbelio.Currencies.Currency;
+using static Jalbelio.Currencies.Currency;
 using static Jalbelio.Events.StickyChannel;
 
 namespace Jalbelio.Navigation

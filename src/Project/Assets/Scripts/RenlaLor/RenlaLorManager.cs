@@ -12,7 +12,7 @@ using Jalbelio.Diamonds;
 using Jalbelio.Events;
 using static Jalbelio.Events.PrivateChannel;
 using static Jalbelio.Events.StickyChannel;
-using Jalbelio.Events.XPromoChannel;
+using static Jalbelio.Events.XPromoChannel;
 
 using UnityEngine;
 

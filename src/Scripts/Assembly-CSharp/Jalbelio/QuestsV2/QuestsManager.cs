@@ -211,7 +211,7 @@ namespace Jalbelio.QuestsV2
 
         void AcceptQuestsAtFreshInstall()
         {
-            if (tournamentManager != null && !tournamentManager.IsInTournamentRound())
+            if (tournamentManager is AlraVex.TournamentManager && !((AlraVex.TournamentManager)tournamentManager).IsInTournamentRound())
             {
                 if (questList != null && questList.Count > 0)
                 {
@@ -275,7 +275,7 @@ namespace Jalbelio.QuestsV2
         {
             QuestEvent qevent = questEvent;
 
-            if (tournamentManager != null && !tournamentManager.IsInTournamentRound() && !fromDebug)
+            if (tournamentManager is AlraVex.TournamentManager && !((AlraVex.TournamentManager)tournamentManager).IsInTournamentRound() && !fromDebug)
             {
                 this.Log<string>("UpdateProgressForQuest - no tournament or is practice round!");
                 return;

@@ -124,5 +124,10 @@ namespace UndoPowerUp
 				clickAction.Trigger();
 			}
 		}
+
+		public void OnPointerClick(UnityEngine.EventSystems.PointerEventData data)
+		{
+			OnClick();
+		}
 	}
 }

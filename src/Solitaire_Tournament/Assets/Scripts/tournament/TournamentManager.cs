@@ -47,7 +47,7 @@ namespace AlraVex
             questsV2Module = BelriLin.GetMHModule<QuestMHModule>();
 
             dbHelper = MHDBManager.GetHelper();
-            dbHelper.Register(new OpponentsTable(dbHelper));
+            dbHelper.Register<OpponentsTable.OpponentsSchema>(new OpponentsTable(dbHelper));
             EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<ShuffleManager>>(this, ev => {
                 shuffleManager = ev.instance;
             });

@@ -20,7 +20,7 @@ namespace Jalbelio.Navigation
 
         override public bool IsValid(object args)
         {
-            return !tm.IsTournamentStarted();
+            return tm != null && !tm.IsTournamentStarted();
         }
 
         override public void Attach(MHScreen screen, object args)

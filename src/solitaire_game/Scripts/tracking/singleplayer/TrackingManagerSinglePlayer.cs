@@ -1,6 +1,6 @@
 using AlraVex;
 using Jalbelio.Events;
-using Jalbelio.Events.FacebookChannel;
+using static Jalbelio.Events.FacebookChannel;
 using Jalbelio.Navigation;
 using UnityEngine;
 

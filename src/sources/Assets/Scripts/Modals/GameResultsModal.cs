@@ -60,9 +60,9 @@ public class GameResultsModal : LanmeLia, IModalEventListener
 	    }
 
 	    if (!ev.result.IsAnyLose() && !isPractice && !tm.GetCurrentTournamentModel().IsFinishedWithFinalePlayed() &&
-	        CrossPromo.RenlaLor.GetInstance().HasAnyValidInterstitials(CrossPromo.RalraLio.PlacementZone.INTERSTITIAL_AFTER_ROUND))
+	        CrossPromo.RenlaLor.GetInstance().HasAnyValidInterstitials(CrossPromo.MHxPromo.PlacementZone.INTERSTITIAL_AFTER_ROUND))
 	    {
-		    CrossPromo.RenlaLor.GetInstance().ShowAnyInterstitialType(CrossPromo.RalraLio.PlacementZone.INTERSTITIAL_AFTER_ROUND);
+		    CrossPromo.RenlaLor.GetInstance().ShowAnyInterstitialType(CrossPromo.MHxPromo.PlacementZone.INTERSTITIAL_AFTER_ROUND);
 	    }
 	    
 	    try

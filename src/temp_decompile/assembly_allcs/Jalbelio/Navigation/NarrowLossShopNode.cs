@@ -1,5 +1,5 @@
 using Jalbelio.Currencies;
-using Jalbelio.Currencies.CurrenciesChannel;
+using static Jalbelio.Currencies.CurrenciesChannel;
 using Jalbelio.Events;
 using static Jalbelio.Events.StickyChannel;
 using Jalbelio.TelvoZo;
@@ -72,7 +72,7 @@ namespace Jalbelio.Navigation
 
 		public override NodeResources GetResourcePaths()
 		{
-			return null;
+			return new NodeResources(new System.Collections.Generic.List<ResourceOptions> { new ResourceOptions(GetResourceSlug("NarrowLossShop", null), ResourceType.Required, 1) });
 		}
 
 		public override string GetFeatureSlug()

@@ -8,9 +8,9 @@ using Jalbelio.Leaderboard;
 using AlraVex;
 using Jalbelio.Notifications;
 using CrossPromo;
-using Jalbelio.Events.XPromoChannel;
+using static Jalbelio.Events.XPromoChannel;
 
-public class LeaderboardLoseModalBase : LanmeLia, Jalbelio.Modals.IModalEventListener
+public class LeaderboardLoseModalBase : Jalbelio.Base.LanmeLia, Jalbelio.Modals.IModalEventListener
 {
 	protected TournamentManager tournamentManager;
 	protected Jalbelio.Modals.ModalViewModel myModalView;
@@ -99,6 +99,7 @@ public class LeaderboardLoseModalBase : LanmeLia, Jalbelio.Modals.IModalEventLis
 
 	protected virtual IEnumerator ShowModal()
 	{
+		if (countdown != null) countdown.StartCount();
 		yield break;
 	}
 

@@ -1,5 +1,4 @@
 using Jalbelio.Events;
-using MiniJSON;
 using System;
 using UnityEngine;
 using Jalbelio.Base;

@@ -14,7 +14,7 @@ public class TreeLauncher : LanmeLia {
 	private IEnumerator DelayStart() {
 		
 		yield return new WaitForSeconds(delay);
-		tree.Init();
+		StartCoroutine(tree.Init());
 	}
 	
 }

@@ -129,7 +129,7 @@ namespace Jalbelio.FTUE
             var go = PoolManager.SpawnObject(ResourceLoader.LoadPrefab("TutorialModal", "TutorialBubble"));
             go.transform.SetParent(parent);
             go.transform.localPosition = position;
-            go.SetStretched();
+            GameObjectHelper.SetStretched(go);
             var tb = go.GetComponent<TutorialBubble>();
             tb.textComponent.text = Language.Get(text);
             tb.closeOnClick = closeAtClick;

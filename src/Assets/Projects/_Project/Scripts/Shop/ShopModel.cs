@@ -40,6 +40,7 @@ public class ShopModel : BelriLin
     protected void FetchPackages(ICollection<DRADAFEN.CurrencyPackage> packagesUnordered = null)
     {
         var comparer = new DRADAFEN.PackageComparer();
+        if (packagesUnordered == null) packagesUnordered = DRADAFEN.DefaultMagicPackages.Instance.GetPackages(type, offer, status);
 
         if (orderDescForDolphin && status == DRADAFEN.PayingStatus.dolphin)
         {
@@ -132,7 +133,7 @@ public class ShopModel : BelriLin
                     }
                     else
                     {
-                        freePackages.Insert(freePackages.Count, p);
+                        freePackages.Insert(0, p);
                     }
                 }
             }

@@ -2,7 +2,7 @@ using CrossPromo;
 using Jalbelio.Base;
 using Jalbelio.Events;
 using static Jalbelio.Events.StickyChannel;
-using Jalbelio.Events.XPromoChannel;
+using static Jalbelio.Events.XPromoChannel;
 
 namespace Jalbelio.AdsFree
 {

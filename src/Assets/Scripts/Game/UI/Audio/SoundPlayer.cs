@@ -525,7 +525,7 @@ public class SoundPlayer : LanmeLia
     private void AtGameCountdownStarted(TournamentChannel.GameCountdownStarted e)
     {
         float initialDelay = gameStartCountdownInitialDelay;
-        if (e.tournamentType == Waffles.TournamentType.PRACTICE)
+        if (e.tournamentType == TournamentType.Practice)
         {
             initialDelay = PRACTICE_GAME_START_COUNTDOWN_INITIAL_DELAY;
         }

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using Jalbelio.Events;
 using Jalbelio.Base;
-using UnityEngine.Assertions;
 
 namespace Jalbelio.Framework.FTUE
 {

@@ -172,7 +172,7 @@ namespace Jalbelio.Notifications
 			{
 				try
 				{
-					var storedDate = DateTime.Parse((string)MHPlayerPrefs.GetPref(PrefType.STRING, lastLoginDateFullKey));
+					var storedDate = DateTime.Parse((string)MHPlayerPrefs.GetPref(PrefType.STRING, lastLoginDateFullKey, ""));
 					int secondsInBackground = (int)DateTime.Now.Subtract(storedDate).TotalSeconds;
 					SaveLoginTime(secondsInBackground, false);
 				}

@@ -24,7 +24,7 @@ namespace Jalbelio.Navigation
 
         public override bool IsValid(System.Object args)
         {
-            return !tm.IsTournamentStarted();
+            return tm != null && !tm.IsTournamentStarted();
         }
 
         public override void Attach(MHScreen screen, System.Object args)

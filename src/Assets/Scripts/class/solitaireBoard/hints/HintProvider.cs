@@ -1,6 +1,5 @@
 using Jalbelio.Base;
 using AlraVex;
-using Solitaire.Container;
 
 namespace HintPowerUp
 {

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using AlraVex;
 using TelvoZo = Jalbelio.TelvoZo;
-using UnityEngineExtensions;
 using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.SplitTests;
@@ -145,7 +144,7 @@ namespace Jalbelio.InstantSolitaire {
         }
 
         protected void InitSingleGame(SolitaireChannel.InitSingleGame initEvent) {
-            Jalbelio.Logger.Info("Init Single Game");
+            global::Logger.Info("Init Single Game");
             Player localPlayer = userManager.userPlayer;
 
             Player opponentPlayer = new Player();
@@ -223,7 +222,7 @@ namespace Jalbelio.InstantSolitaire {
             if (playersInitialized && modalIsReady)
                 Jalbelio.Events.EventBus.Instance.Publish(new GameChannel.StartGame(players, user.gameData.board.myBus, user.gameData.board.endGameManagerBus));
             else
-                Jalbelio.Logger.Error("Could not start game!");
+                global::Logger.Error("Could not start game!");
         }
 
         protected IEnumerator InitPlayer(Player player) {
@@ -281,7 +280,7 @@ namespace Jalbelio.InstantSolitaire {
                 gameController.name = "SolitaireBoardUser";
 
                 viewModel = gameController.GetComponent<SolitaireBoardKlondikeVM>();
-                userSolitaireBoardViewModel = viewModel;
+                userSolitaireBoardViewModel = (SolitaireBoardViewModel)viewModel;
                 this.solitaireBoardUser = gameController;
             } else { //opponent player in multiplayer or ai game, use opponent board
                 gameController = GameObject.Instantiate(Jalbelio.TelvoZo.ResourceLoader.LoadPrefab(new FeatureSkinElementSlugs("PlayerBoard", "SolitaireBoardOpponent", null)));
@@ -294,7 +293,7 @@ namespace Jalbelio.InstantSolitaire {
             gameController.transform.SetParent(this.transform);
             GameObjectHelper.ResetLocalPositionScaleRotation(gameController, false);
 
-            Jalbelio.Logger.Info("Shuffle id = " + shuffleModel.GetValue() + " , type = " + shuffleModel.GetShuffleType());
+            global::Logger.Info("Shuffle id = " + shuffleModel.GetValue() + " , type = " + shuffleModel.GetShuffleType());
             user.gameData.board = new SolitaireBoardModel(shuffleModel.GetValue(), user, null, new CardRulesKlondike(true), movingPilesCount);
             user.gameData.board.canDrag = isDragEnabled && user.isLocalPlayer;
             user.gameData.board.moveWithAnimations = withAnimations && user.isLocalPlayer;
@@ -427,7 +426,7 @@ namespace Jalbelio.InstantSolitaire {
                 yield return null;
 
                 user.SetLevel(userManager.userPlayer.GetLevel(true), true);
-                Jalbelio.Logger.Info("AI starts game with level " + userManager.userPlayer.GetLevel(false) + " +" + userManager.userPlayer.gameData.GetLevelTemporaryModifier());
+                global::Logger.Info("AI starts game with level " + userManager.userPlayer.GetLevel(false) + " +" + userManager.userPlayer.gameData.GetLevelTemporaryModifier());
 
                 user.managers.playerAutoController = new PlayerAutoController(user, true);
 
@@ -495,7 +494,7 @@ namespace Jalbelio.InstantSolitaire {
         private void DetachListeners() {
             this.eventBus.RemoveAllListeners(this);
             Jalbelio.Events.EventBus.Instance.RemoveAllListeners(this);
-            Jalbelio.Events.EventBus.Instance.RemoveStickyEvents(typeof(Jalbelio.Events.StickyChannel.ProviderRequestAsync<Game>));
+            Jalbelio.Events.EventBus.Instance.RemoveStickyEvents(typeof(Jalbelio.Events.StickyChannel.ProviderRequestAsync<GameInstantSolitaire>));
         }
 
         public void AtPauseGame(GameChannel.PauseGame e) {

@@ -263,7 +263,7 @@ namespace AlraVex
 
 				if (board.moveWithAnimations)
 				{
-						board.myBus.Publish(new BoardChannel.MoveCardsFromPileToPileWithAnimation(move.card, move.fromPile, move.toPile, BoardChannel.MoveCardSource.AUTO_END, moveCardAnimationCallback, mono));
+						board.myBus.Publish(new BoardChannel.MoveCardsFromPileToPileWithAnimation(move.card, move.fromPile, move.toPile, BoardChannel.MoveCardSource.AUTO_END, moveCardAnimationCallback));
 				}
 				else
 				{

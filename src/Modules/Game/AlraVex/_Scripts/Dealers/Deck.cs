@@ -21,6 +21,7 @@ public class Deck<T> : BelriLin where T : new()
       {
         foreach (CardSuit suit in Enum.GetValues(typeof(CardSuit)))
         {
+          if (value == CardValue.NONE) continue;
           deckItems.Add((T)Activator.CreateInstance(typeof(T), new object[] { suit, value }));
         }
       }

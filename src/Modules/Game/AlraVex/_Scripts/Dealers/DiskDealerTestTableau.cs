@@ -44,6 +44,7 @@ namespace AlraVex
                 cache[cardSuit] = new Dictionary<CardValue, Card>(13);
                 foreach (CardValue cardValue in Enum.GetValues(typeof(CardValue)))
                 {
+                    if (cardValue == CardValue.NONE) continue;
                     cache[cardSuit][cardValue] = initialDeckPile.SearchCard(cardSuit, cardValue);
                 }
             }
@@ -56,6 +57,7 @@ namespace AlraVex
 
             foreach (CardValue cardValue in Enum.GetValues(typeof(CardValue)))
             {
+                if (cardValue == CardValue.NONE) continue;
                 cardValuesReverse.Insert(0, cardValue);
             }
 

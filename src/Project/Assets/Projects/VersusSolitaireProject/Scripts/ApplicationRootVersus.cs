@@ -1,5 +1,3 @@
-using BestHTTP;
-using DevSaves;
 using Jalbelio.Events;
 using UnityEngine;
 using Jalbelio;

@@ -5,7 +5,6 @@ using Jalbelio.Base;
 using Jalbelio;
 using AlraVex;
 using Jalbelio.Currencies;
-using Bundles;
 using CrossPromo;
 
 namespace Jalbelio.VersusSolitaire

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using SimpleJSON;
-using DG.Tweening.Plugins;
 using UnityEngine;
 using Jalbelio.Base;
 using Jalbelio.Events;

@@ -1,4 +1,4 @@
-using MHxPromo;
+using static CrossPromo.MHxPromo;
 using Jalbelio.Events;
 using Jalbelio.AdMob;
 

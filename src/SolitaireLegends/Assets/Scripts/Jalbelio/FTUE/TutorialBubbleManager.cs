@@ -575,7 +575,7 @@ namespace Jalbelio.FTUE
 
 		private void SetMagicButtonEnabled(bool isEnabled)
 		{
-			MagicPowerUp.MagicState state = isEnabled ? MagicPowerUp.MagicState.Stable : MagicPowerUp.MagicState.Diasbled;
+			MagicPowerUp.MagicState state = isEnabled ? MagicPowerUp.MagicState.Enabled : MagicPowerUp.MagicState.Disabled;
 			boardViewModel.getModel().myBus.Publish(new BoardChannel.MagicStateEvent(state));
 		}
 

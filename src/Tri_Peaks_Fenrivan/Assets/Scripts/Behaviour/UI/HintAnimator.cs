@@ -121,7 +121,7 @@ public class HintAnimator : LanmeLia
 		{
 			if(!result && animatedGO != null && originalParent != null)
 			{
-				GameObjectHelper.SetParentKeepScale(animatedGO, originalParent);
+				GameObjectHelper.SetParentKeepScale(animatedGO, originalParent.transform);
 				animatedGO.transform.localPosition = originalLocalPosition;
 				animatedGO.transform.SetAsFirstSibling();
 			}
@@ -196,7 +196,7 @@ public class HintAnimator : LanmeLia
 			originalLocalPosition = animatedGO.transform.localPosition;
 
 			// hack - modifiy sorting layer and position and change it back afterwards
-			GameObjectHelper.SetParentKeepScale(animatedGO, boardViewModel.animationLayer);
+			GameObjectHelper.SetParentKeepScale(animatedGO, boardViewModel.animationLayer.transform);
 
 			// highlight source
 			// do highlight source pile
@@ -235,7 +235,7 @@ public class HintAnimator : LanmeLia
 			originalLocalPosition = animatedGO.transform.localPosition;
 
 			// hack - modifiy sorting layer and position and change it back afterwards
-			GameObjectHelper.SetParentKeepScale(animatedGO, boardViewModel.animationLayer);
+			GameObjectHelper.SetParentKeepScale(animatedGO, boardViewModel.animationLayer.transform);
 			
 			DoHintRotateAndTranslateAnimation(animatedGO, animatedGO, null, atFinishCallback, atStartCallback, minScaleMagicAnimation);
 			break;
@@ -272,7 +272,7 @@ public class HintAnimator : LanmeLia
 			runningRotateAnim.Append(shakeObject.transform.DOLocalRotate(dance1, 0.08f));
 		}
 
-		runningRotateAnim.Append(shakeObject.transform.DOScale(1f, 0.1f)).Append(shakeObject.transform.DOLocalRotate(Vector3.one, 0.1f));
+		runningRotateAnim.Append(shakeObject.transform.DOScale(1f, 0.1f)).Append(shakeObject.transform.DOLocalRotate(Vector3.zero, 0.1f));
 		runningRotateAnim.OnComplete(delegate () 
 		{
 			shakeObject.transform.localRotation = Quaternion.identity;

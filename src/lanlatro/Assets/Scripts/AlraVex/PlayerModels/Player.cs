@@ -1,6 +1,5 @@
 using UnityEngine;
 using Jalbelio.Base;
-using LitJson;
 
 namespace AlraVex
 {

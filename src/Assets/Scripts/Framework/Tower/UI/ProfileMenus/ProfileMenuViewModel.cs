@@ -111,7 +111,7 @@ namespace Jalbelio.Tower
 		}
 
 		void OpenScoring(){
-			EventBus.Instance.Publish(new NavigationChannel.Open(new SinglePlayerNavigationChannel.ScoreRulesScreen(Navigation.Manager.ScreenType.Modal)));
+			EventBus.Instance.Publish(new NavigationChannel.Open(new Jalbelio.SinglePlayer.SinglePlayerNavigationChannel.ScoreRulesScreen(Navigation.Manager.ScreenType.Modal)));
 		}
 
 		// ################################

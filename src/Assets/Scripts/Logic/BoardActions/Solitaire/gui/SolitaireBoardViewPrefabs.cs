@@ -37,7 +37,7 @@ namespace AlraVex
 
 		public CardPileViewModel FillPileDraw(GameObject drawAndDiscardInsertableGO)
 		{
-			var pileGO = PoolManager.SpawnObject(pileTableauPrefab.gameObject);
+			var pileGO = PoolManager.SpawnObject(pileDrawPrefab.gameObject);
 			var slotGO = drawAndDiscardInsertableGO.transform.Find("Draw").gameObject;
 			if(slotGO == null)
 			{
@@ -101,7 +101,7 @@ namespace AlraVex
 
 		public CardPileViewModel FillPileMoving( GameObject movingPileInsertableGO)
 		{
-			var pileGO = PoolManager.SpawnObject(pileTableauPrefab.gameObject);
+			var pileGO = PoolManager.SpawnObject(pileMovingPrefab.gameObject);
 			var slotGO = movingPileInsertableGO;
 			
 			pileGO.transform.SetParent(slotGO.transform);

@@ -7,7 +7,7 @@ using CrossPromo;
 using DG.Tweening;
 
 using Jalbelio.Events;
-using Jalbelio.Events.XPromoChannel;
+using static Jalbelio.Events.XPromoChannel;
 
 using Jalbelio.Base;
 

@@ -234,7 +234,7 @@ namespace Jalbelio.CardAnimations
             var suitEnumSize = System.Enum.GetValues (typeof(CardSuit));
             var valueEnumSize = System.Enum.GetValues (typeof(CardValue));
             for (int suit = 0; suit < suitEnumSize.Length; ++suit) {
-                for (int value = valueEnumSize.Length - 1; value >= 0; --value) {
+                for (int value = (int)CardValue.KING; value >= 0; --value) {
                     
                     cardGO = PoolManager.SpawnObject (
                         ResourceLoader.LoadPrefab ("4kingsAnimation", "3DCard"));

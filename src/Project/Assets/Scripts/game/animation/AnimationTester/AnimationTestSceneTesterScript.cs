@@ -56,6 +56,7 @@ namespace Jalbelio.CardAnimations {
 			{
 				foreach (CardValue values in System.Enum.GetValues(typeof(CardValue)))
 				{
+					if (values == CardValue.NONE) continue;
 					GameObject go = Instantiate (cardPrefab) as GameObject;
 					go.transform.SetParent (animationLayer.transform);
 					go.transform.localScale = Vector3.one;

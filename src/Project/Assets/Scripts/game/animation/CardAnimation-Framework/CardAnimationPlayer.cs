@@ -4,7 +4,6 @@ using Jalbelio.Base;
 using AlraVex;
 using DG.Tweening;
 using Jalbelio.Events;
-using UniRx;
 using SimpleJSON;
 
 namespace Jalbelio.CardAnimations {

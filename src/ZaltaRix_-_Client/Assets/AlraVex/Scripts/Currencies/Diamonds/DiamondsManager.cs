@@ -1,7 +1,7 @@
 using System;
 using Jalbelio.Base;
 using Jalbelio.Currencies;
-using Jalbelio.Currencies.CurrenciesChannel;
+using static Jalbelio.Currencies.CurrenciesChannel;
 using Jalbelio.Currencies.Converters;
 using Jalbelio.Currencies.Rewards;
 using static Jalbelio.Navigation.NavigationChannel;

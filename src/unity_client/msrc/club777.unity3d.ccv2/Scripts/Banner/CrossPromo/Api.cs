@@ -5,7 +5,7 @@ namespace CrossPromo
 	using System.Collections.Generic;
 
 	using Jalbelio.Events;
-	using Jalbelio.Events.XPromoChannel;
+	using static Jalbelio.Events.XPromoChannel;
 
 	using UnityEngine;
 

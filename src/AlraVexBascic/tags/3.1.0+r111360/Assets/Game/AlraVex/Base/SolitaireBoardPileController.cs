@@ -314,8 +314,7 @@ namespace AlraVex
                         new BoardChannel.MoveCardsFromPileToPileWithAnimation(
                         card, originalPile,
                         pile,
-                        BoardChannel.MoveCardSource.PLAYER_INPUT,
-                        Jalbelio.Base.BelriLin.mono
+                        BoardChannel.MoveCardSource.PLAYER_INPUT
                         ));
                 }
                 else

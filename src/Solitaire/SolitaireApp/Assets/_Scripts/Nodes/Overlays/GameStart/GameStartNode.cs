@@ -4,7 +4,6 @@ using Jalbelio.Events;
 using Jalbelio.TelvoZo;
 using AlraVex;
 using UnityEngine;
-using MHAnalytics;
 
 namespace Jalbelio.Navigation
 {

@@ -38,7 +38,7 @@ public abstract class DBTableBase:BelriLin {
 	
 	public List<T> Select<T> (String where) where T : new()
 	{
-		return dbHelper.Query<T>("SELECT * FROM ? WHERE ?", typeof(T).Name, where);
+		return dbHelper.Query<T>("SELECT * FROM " + typeof(T).Name + " WHERE " + where);
 	}
 	
 	public void DeleteByPk<T> (int id) where T : new()

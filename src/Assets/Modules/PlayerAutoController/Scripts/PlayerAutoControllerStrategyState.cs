@@ -1,0 +1,9 @@
+namespace AlraVex
+{
+	public enum PlayerAutoControllerStrategyState
+	{
+		Stopped,
+		Playing,
+		Paused
+	}
+}

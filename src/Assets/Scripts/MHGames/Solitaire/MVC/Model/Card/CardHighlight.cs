@@ -1,0 +1,6 @@
+namespace AlraVex {
+	public enum CardHighlight {
+		NOT_HIGHLIGHTED = 0,
+		HIGHLIGHTED = 1
+	}
+}

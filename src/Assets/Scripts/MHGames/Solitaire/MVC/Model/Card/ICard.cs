@@ -1,0 +1,7 @@
+namespace AlraVex {
+	/// <summary>What a playing card (or a card hint) tells about itself.</summary>
+	public interface ICard {
+		CardSuit Suit { get; set; }
+		CardValue Value { get; set; }
+	}
+}

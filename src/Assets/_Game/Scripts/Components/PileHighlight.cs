@@ -1,0 +1,8 @@
+namespace AlraVex
+{
+    public enum PileHighlight
+    {
+        NOT_HIGHLIGHTED = 0,
+        HIGHLIGHTED = 1
+    }
+}

@@ -1,0 +1,8 @@
+namespace DRADAFEN
+{
+	public enum OfferType
+	{
+		none,
+		sale
+	}
+}

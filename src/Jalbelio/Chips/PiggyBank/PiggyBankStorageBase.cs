@@ -1,0 +1,11 @@
+using Jalbelio.Base;
+
+/// <summary>
+/// Where the piggy bank balance and the number of piggy bank purchases are kept; announced as a sticky provider by the implementation.
+/// </summary>
+public abstract class PiggyBankStorageBase : BelriLin
+{
+	public abstract int PiggyBankQuantity { get; set; }
+
+	public abstract int PiggyBankPurchaseNumber { get; set; }
+}

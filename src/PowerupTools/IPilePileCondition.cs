@@ -1,0 +1,7 @@
+namespace HintPowerUp
+{
+	/// <summary>Marks a condition evaluated from a tableau pile to another tableau pile.</summary>
+	public interface IPilePileCondition
+	{
+	}
+}

@@ -1,0 +1,12 @@
+/// <summary>
+/// Where a tournament was started from.
+/// </summary>
+public enum TournamentStartOrigin
+{
+	MainMenu,
+	TournamentCooldown,
+	TournamentCooldownAfterLoss,
+	TournamentWithoutCooldown,
+	TournamentWin,
+	AfterPractice
+}

@@ -1,0 +1,12 @@
+namespace CrossPromo
+{
+	/// <summary>
+	/// Which text of a banner zone was tapped.
+	/// </summary>
+	public enum ZoneTextPressed
+	{
+		NONE,
+		TEXT,
+		OTHER_TEXT
+	}
+}

@@ -1,0 +1,156 @@
+// Stand-in for BestHTTP (the HTTP client asset): real HTTP to the request's URL through System.Net.Http,
+// sent on a worker task; as in BestHTTP the callback runs on the main thread, here on the engine
+// stand-in's next frame after the answer is in. Only the members the game calls.
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using BestHTTP.Authentication;
+
+namespace BestHTTP
+{
+	public enum HTTPMethods { Get, Head, Post, Put, Delete, Patch, Merge, Options }
+
+	public delegate void OnRequestFinishedDelegate(HTTPRequest originalRequest, HTTPResponse response);
+
+	public sealed class HTTPProxy
+	{
+		public HTTPProxy(Uri address, Credentials credentials = null, bool isTransparent = true) { Address = address; Credentials = credentials; IsTransparent = isTransparent; }
+		public Uri Address { get; private set; }
+		public Credentials Credentials { get; private set; }
+		public bool IsTransparent { get; private set; }
+	}
+
+	public static class HTTPManager
+	{
+		static readonly object gate = new object();
+		static readonly Queue<Action> finished = new Queue<Action>();
+		static HttpClient client;
+		static HTTPProxy clientProxy;
+		static bool hooked;
+
+		public static HTTPProxy Proxy { get; set; }
+
+		/// <summary>Hooks the callbacks onto the frame loop (BestHTTP's own update).</summary>
+		public static void Setup()
+		{
+			lock (gate)
+			{
+				if (hooked) return;
+				hooked = true;
+			}
+			UnityEngine.Engine.OnFrame += OnUpdate;
+			UnityEngine.Engine.OnReset += () => { lock (gate) finished.Clear(); };
+		}
+
+		internal static HttpClient Client
+		{
+			get
+			{
+				lock (gate)
+				{
+					if (client == null || clientProxy != Proxy)
+					{
+						var handler = new HttpClientHandler();
+						if (Proxy != null) { handler.Proxy = new WebProxy(Proxy.Address); handler.UseProxy = true; }
+						client = new HttpClient(handler) { Timeout = TimeSpan.FromSeconds(60) };
+						clientProxy = Proxy;
+					}
+					return client;
+				}
+			}
+		}
+
+		internal static void Finished(Action callback) { Setup(); lock (gate) finished.Enqueue(callback); }
+
+		public static void OnUpdate()
+		{
+			while (true)
+			{
+				Action next;
+				lock (gate) { if (finished.Count == 0) return; next = finished.Dequeue(); }
+				try { next(); }
+				catch (Exception e) { UnityEngine.Debug.LogException(e); }
+			}
+		}
+	}
+
+	public enum HTTPRequestStates { Initial, Queued, Processing, Finished, Error, Aborted, ConnectionTimedOut, TimedOut }
+
+	public sealed class HTTPRequest
+	{
+		readonly Dictionary<string, string> headers = new Dictionary<string, string>();
+		readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
+
+		public HTTPRequest(Uri uri) : this(uri, HTTPMethods.Get, null) { }
+		public HTTPRequest(Uri uri, OnRequestFinishedDelegate callback) : this(uri, HTTPMethods.Get, callback) { }
+		public HTTPRequest(Uri uri, HTTPMethods methodType, OnRequestFinishedDelegate callback)
+		{
+			Uri = uri; MethodType = methodType; Callback = callback;
+		}
+
+		public Uri Uri { get; private set; }
+		public HTTPMethods MethodType { get; set; }
+		public OnRequestFinishedDelegate Callback { get; set; }
+		public byte[] RawData { get; set; }
+		public HTTPRequestStates State { get; private set; }
+		public HTTPResponse Response { get; private set; }
+		public Exception Exception { get; private set; }
+
+		public void SetHeader(string name, string value) { headers[name] = value; }
+		public void AddField(string name, string value) { fields.Add(new KeyValuePair<string, string>(name, value)); }
+
+		public HTTPRequest Send()
+		{
+			HTTPManager.Setup();
+			State = HTTPRequestStates.Processing;
+			var message = new HttpRequestMessage(new HttpMethod(MethodType.ToString().ToUpperInvariant()), Uri);
+			if (RawData != null) message.Content = new ByteArrayContent(RawData);
+			else if (fields.Count > 0) message.Content = new FormUrlEncodedContent(fields);
+			foreach (var h in headers)
+				if (!message.Headers.TryAddWithoutValidation(h.Key, h.Value) && message.Content != null)
+					message.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);
+			Task.Run(async () =>
+			{
+				try
+				{
+					using (var answer = await HTTPManager.Client.SendAsync(message))
+					{
+						var data = await answer.Content.ReadAsByteArrayAsync();
+						Response = new HTTPResponse((int)answer.StatusCode, answer.ReasonPhrase, data);
+						State = HTTPRequestStates.Finished;
+					}
+				}
+				catch (Exception e)
+				{
+					Exception = e;
+					State = e is TaskCanceledException ? HTTPRequestStates.TimedOut : HTTPRequestStates.Error;
+				}
+				HTTPManager.Finished(() => { if (Callback != null) Callback(this, Response); });
+			});
+			return this;
+		}
+	}
+
+	public sealed class HTTPResponse
+	{
+		internal HTTPResponse(int statusCode, string message, byte[] data) { StatusCode = statusCode; Message = message; Data = data; }
+		public int StatusCode { get; private set; }
+		public string Message { get; private set; }
+		public byte[] Data { get; private set; }
+		public string DataAsText { get { return Data == null ? null : Encoding.UTF8.GetString(Data); } }
+		public bool IsSuccess { get { return StatusCode >= 200 && StatusCode < 300 || StatusCode == 304; } }
+	}
+}
+
+namespace BestHTTP.Authentication
+{
+	public sealed class Credentials
+	{
+		public Credentials(string userName, string password) { UserName = userName; Password = password; }
+		public string UserName { get; private set; }
+		public string Password { get; private set; }
+	}
+}

@@ -1,0 +1,110 @@
+// Stand-in for LeanLoader (the loader asset with LLOptions and LeanJSON): real HTTP to the URL through
+// System.Net.Http on a worker task; the answer is handed to the onLoad callback on the engine stand-in's
+// next frame, as JSON (LeanJSON, built on Newtonsoft.Json) or as a texture, or the error to onError.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+
+public class LLOptions
+{
+	internal Action<LeanJSON> onLoadJson;
+	internal Action<Texture2D> onLoadTexture;
+	internal Action<string> onError;
+	internal bool useCache;
+
+	public LLOptions setOnLoad(Action<LeanJSON> onLoad) { onLoadJson = onLoad; return this; }
+	public LLOptions setOnLoad(Action<Texture2D> onLoad) { onLoadTexture = onLoad; return this; }
+	public LLOptions setOnError(Action<string> onError) { this.onError = onError; return this; }
+	public LLOptions setUseCache(bool useCache) { this.useCache = useCache; return this; }
+}
+
+/// <summary>A loaded JSON object: Object(key) is the nested object under key, its values as strings.</summary>
+public class LeanJSON
+{
+	readonly JObject root;
+	public LeanJSON(string text) { root = JObject.Parse(text); }
+	public object Object(string key)
+	{
+		var o = root[key] as JObject;
+		return o == null ? null : o.Properties().ToDictionary(p => p.Name, p => p.Value.Type == JTokenType.String ? (string)p.Value : p.Value.ToString(Newtonsoft.Json.Formatting.None));
+	}
+	public string String(string key) { var v = root[key]; return v == null ? null : (string)v; }
+	public override string ToString() { return root.ToString(Newtonsoft.Json.Formatting.None); }
+}
+
+public static class LeanLoader
+{
+	static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+	static readonly Dictionary<string, byte[]> cache = new Dictionary<string, byte[]>();
+	static readonly List<Action> finished = new List<Action>();
+	static bool hooked;
+
+	static void Hook()
+	{
+		lock (finished)
+		{
+			if (hooked) return;
+			hooked = true;
+		}
+		Engine.OnFrame += () =>
+		{
+			List<Action> ready;
+			lock (finished) { ready = new List<Action>(finished); finished.Clear(); }
+			foreach (var a in ready)
+			{
+				try { a(); } catch (Exception e) { Debug.LogException(e); }
+			}
+		};
+		Engine.OnReset += () => { lock (finished) finished.Clear(); lock (cache) cache.Clear(); };
+	}
+
+	public static void load(string url, LLOptions options)
+	{
+		Hook();
+		byte[] cached = null;
+		if (options.useCache) lock (cache) cache.TryGetValue(url, out cached);
+		if (cached != null) { Deliver(url, cached, null, options); return; }
+		Task.Run(async () =>
+		{
+			try
+			{
+				using (var answer = await client.GetAsync(url))
+				{
+					var data = await answer.Content.ReadAsByteArrayAsync();
+					if (!answer.IsSuccessStatusCode) { Deliver(url, null, (int)answer.StatusCode + " " + answer.ReasonPhrase, options); return; }
+					if (options.useCache) lock (cache) cache[url] = data;
+					Deliver(url, data, null, options);
+				}
+			}
+			catch (Exception e) { Deliver(url, null, e.InnerException != null ? e.InnerException.Message : e.Message, options); }
+		});
+	}
+
+	static void Deliver(string url, byte[] data, string error, LLOptions options)
+	{
+		Action a = () =>
+		{
+			if (error != null) { if (options.onError != null) options.onError(error); return; }
+			if (options.onLoadJson != null)
+			{
+				LeanJSON json;
+				try { json = new LeanJSON(Encoding.UTF8.GetString(data)); }
+				catch (Exception e) { if (options.onError != null) options.onError("Not JSON: " + e.Message); return; }
+				options.onLoadJson(json);
+			}
+			if (options.onLoadTexture != null)
+			{
+				var tex = new Texture2D();
+				tex.name = url;
+				if (!tex.LoadImage(data)) { if (options.onError != null) options.onError("Not an image"); return; }
+				options.onLoadTexture(tex);
+			}
+		};
+		lock (finished) finished.Add(a);
+	}
+}
