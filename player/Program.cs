@@ -1,0 +1,51 @@
+// The player: `dotnet run --project player -- tournament|singleplayer|versus|tower`, then commands on
+// standard input, one a line: tap PATH, wait SECONDS, show, quit. Debug.Log goes to standard error.
+using System;
+using System.Globalization;
+using UnityEngine;
+
+namespace Player
+{
+	public static class Program
+	{
+		public static int Main(string[] args)
+		{
+			if (args.Length != 1 || Array.IndexOf(Scene.Flavours, args[0]) < 0)
+			{
+				Console.Error.WriteLine("usage: player " + string.Join("|", Scene.Flavours));
+				return 2;
+			}
+			Scene.Build(args[0]);
+			string line;
+			while ((line = Console.ReadLine()) != null)
+			{
+				line = line.Trim();
+				if (line.Length == 0) continue;
+				int space = line.IndexOf(' ');
+				string command = space < 0 ? line : line.Substring(0, space);
+				string argument = space < 0 ? "" : line.Substring(space + 1).Trim();
+				switch (command)
+				{
+					case "tap":
+						if (!Scene.Tap(argument)) Console.WriteLine("no active object " + argument);
+						break;
+					case "wait":
+						float seconds;
+						if (!float.TryParse(argument, NumberStyles.Float, CultureInfo.InvariantCulture, out seconds)) Console.WriteLine("wait SECONDS");
+						else Engine.Run(seconds);
+						break;
+					case "show":
+						Console.Write(Scene.Show());
+						break;
+					case "quit":
+						return 0;
+					default:
+						Console.WriteLine("commands: tap PATH, wait SECONDS, show, quit");
+						break;
+				}
+				Console.Out.Flush();
+			}
+			return 0;
+		}
+	}
+}

@@ -1,0 +1,123 @@
+// The player's part of Unity: it builds what each flavour's Unity scene holds at its root, selects the
+// flavour's module bundle, and drives the frame loop. Everything the game does happens in src/.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Jalbelio.DebugMenu;
+using Jalbelio.Framework.Modules;
+using Jalbelio.Navigation;
+using Jalbelio.SinglePlayer;
+using Jalbelio.TelvoZo;
+using Jalbelio.Tower;
+using Jalbelio.VersusSolitaire;
+using Jalbelio.SplitTests;
+using Jalbelio.InstantSolitaire;
+using AlraVex;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace Player
+{
+	public static class Scene
+	{
+		public static readonly string[] Flavours = { "tournament", "singleplayer", "versus", "tower" };
+
+		/// <summary>Builds the flavour's scene roots and runs its first frame.</summary>
+		public static void Build(string flavour)
+		{
+			if (!Flavours.Contains(flavour)) throw new ArgumentException("unknown flavour " + flavour + "; one of " + string.Join(", ", Flavours));
+			MHModuleBundle.currentBundleResourcesPath = "Bundles/" + flavour + "/MHModuleBundle";
+
+			new GameObject("Main Camera", typeof(Camera));
+			new GameObject("EventSystem", typeof(EventSystem));
+			new GameObject("AnimationManager", typeof(ModelAnimator));
+			new GameObject("DebugMenu", typeof(DebugMenuHost));
+			new GameObject("MHModuleManager", typeof(MHModuleManager));
+			new GameObject("ResourceLoader", typeof(ResourceLoader));
+
+			var nav = new GameObject("MHNavManager", typeof(SlotManager), typeof(NodeTransitionsViewModel), typeof(BackButtonManager));
+			foreach (Manager.ScreenType layer in Enum.GetValues(typeof(Manager.ScreenType)))
+			{
+				var canvas = new GameObject("Canvas" + layer, typeof(Canvas));
+				canvas.transform.SetParent(nav.transform, false);
+			}
+
+			new GameObject("SoundManager", typeof(SoundManager));
+			new GameObject("SoundPlayer", flavour == "versus" ? typeof(VersusSoundPlayer) : typeof(SoundPlayer));
+			new GameObject("ApplicationPause", typeof(ApplicationPause));
+			new GameObject("UIConfig", typeof(UIConfig));
+			new GameObject("MHDBManager", typeof(MHDBManager));
+			new GameObject("SplitTestsManager", typeof(SplitTestsManager));
+			new GameObject("StatsManager", flavour == "singleplayer" ? typeof(SinglePlayerStatsManager) : flavour == "tournament" ? typeof(InstantSolitaireStatsManager) : typeof(StatsManager));
+			new GameObject("FacebookManager", typeof(FacebookManager));
+			new GameObject("NotificationsManager", typeof(Jalbelio.Notifications.NotificationsManager));
+			new GameObject("LeaderboardNotificationsManager", typeof(Jalbelio.Notifications.LeaderboardNotificationsManager));
+			new GameObject("TournamentWithoutCooldownManager", typeof(TournamentWithoutCooldownManager));
+			new GameObject("EndGameTimerManager", typeof(EndGameTimerManager));
+			new GameObject("OnlineUsersManager", typeof(OnlineUsersManager));
+
+			new GameObject("Starter", Starter(flavour));
+			Engine.Step();
+		}
+
+		static Type Starter(string flavour)
+		{
+			switch (flavour)
+			{
+				case "singleplayer": return typeof(SinglePlayerManagerStarter);
+				case "versus": return typeof(VersusManagerStarter);
+				case "tower": return typeof(TowerManagerStarter);
+				default: return typeof(ManagerStarter);
+			}
+		}
+
+		/// <summary>The active object at a hierarchy path ("MHNavManager/CanvasModal/..."), else the first active one of that name.</summary>
+		public static GameObject Find(string path)
+		{
+			var parts = path.Trim('/').Split('/');
+			foreach (var root in Engine.Roots().Where(r => r.activeInHierarchy && r.name == parts[0]))
+			{
+				var t = parts.Length == 1 ? root.transform : root.transform.Find(string.Join("/", parts.Skip(1)));
+				if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
+			}
+			return Engine.Roots().SelectMany(r => r.GetComponentsInChildren<Transform>(false)).Select(t => t.gameObject).FirstOrDefault(g => g.name == path);
+		}
+
+		/// <summary>Taps the object as a finger does, then runs one frame.</summary>
+		public static bool Tap(string path)
+		{
+			var go = Find(path);
+			if (go == null) return false;
+			UnityEngine.EventSystems.Tap.Send(go);
+			Engine.Step();
+			return true;
+		}
+
+		/// <summary>The active hierarchy, one object a line, with each Text's string, toggles and sliders.</summary>
+		public static string Show()
+		{
+			var sb = new StringBuilder();
+			foreach (var root in Engine.Roots().Where(r => r.activeInHierarchy)) Show(root.transform, 0, sb);
+			return sb.ToString();
+		}
+
+		static void Show(Transform t, int depth, StringBuilder sb)
+		{
+			var go = t.gameObject;
+			sb.Append(new string(' ', depth * 2)).Append(go.name);
+			var text = go.GetComponent<Text>();
+			if (text != null && text.enabled) sb.Append(" \"").Append(text.text).Append('"');
+			var toggle = go.GetComponent<Toggle>();
+			if (toggle != null) sb.Append(" [toggle ").Append(toggle.isOn ? "on" : "off").Append(']');
+			var slider = go.GetComponent<Slider>();
+			if (slider != null) sb.Append(" [slider ").Append(slider.value.ToString("0.##")).Append(']');
+			var button = go.GetComponent<Button>();
+			if (button != null) sb.Append(button.IsInteractable() ? " [button]" : " [button, disabled]");
+			sb.Append('\n');
+			foreach (Transform child in t)
+				if (child.gameObject.activeSelf) Show(child, depth + 1, sb);
+		}
+	}
+}
