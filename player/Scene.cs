@@ -27,13 +27,16 @@ namespace Player
 		/// <summary>Builds the flavour's scene roots and runs its first frame.</summary>
 		public static void Build(string flavour)
 		{
+			GameServer.Start();
 			if (!Flavours.Contains(flavour)) throw new ArgumentException("unknown flavour " + flavour + "; one of " + string.Join(", ", Flavours));
 			MHModuleBundle.currentBundleResourcesPath = "Bundles/" + flavour + "/MHModuleBundle";
+			Resources.Overlay = "Bundles/" + flavour; // the flavour's own assets (Features/GameModal...) before the shared ones
 
 			new GameObject("Main Camera", typeof(Camera));
 			new GameObject("EventSystem", typeof(EventSystem));
 			new GameObject("AnimationManager", typeof(ModelAnimator));
 			new GameObject("DebugMenu", typeof(DebugMenuHost));
+			new GameObject("MHDBManager", typeof(MHDBManager));
 			new GameObject("MHModuleManager", typeof(MHModuleManager));
 			new GameObject("ResourceLoader", typeof(ResourceLoader));
 
@@ -48,7 +51,6 @@ namespace Player
 			new GameObject("SoundPlayer", flavour == "versus" ? typeof(VersusSoundPlayer) : typeof(SoundPlayer));
 			new GameObject("ApplicationPause", typeof(ApplicationPause));
 			new GameObject("UIConfig", typeof(UIConfig));
-			new GameObject("MHDBManager", typeof(MHDBManager));
 			new GameObject("SplitTestsManager", typeof(SplitTestsManager));
 			new GameObject("StatsManager", flavour == "singleplayer" ? typeof(SinglePlayerStatsManager) : flavour == "tournament" ? typeof(InstantSolitaireStatsManager) : typeof(StatsManager));
 			new GameObject("FacebookManager", typeof(FacebookManager));

@@ -27,6 +27,7 @@ namespace BestHTTP
 	{
 		static readonly object gate = new object();
 		static readonly Queue<Action> finished = new Queue<Action>();
+		static readonly List<Task> unwaited = new List<Task>();
 		static HttpClient client;
 		static HTTPProxy clientProxy;
 		static bool hooked;
@@ -42,7 +43,7 @@ namespace BestHTTP
 				hooked = true;
 			}
 			UnityEngine.Engine.OnFrame += OnUpdate;
-			UnityEngine.Engine.OnReset += () => { lock (gate) finished.Clear(); };
+			UnityEngine.Engine.OnReset += () => { lock (gate) { finished.Clear(); unwaited.Clear(); } };
 		}
 
 		internal static HttpClient Client
@@ -64,9 +65,15 @@ namespace BestHTTP
 		}
 
 		internal static void Finished(Action callback) { Setup(); lock (gate) finished.Enqueue(callback); }
+		internal static void Sending(Task sending) { lock (gate) unwaited.Add(sending); }
 
 		public static void OnUpdate()
 		{
+			// A device's frames last real time, so a quick answer is in a frame later; the fixed-step loop runs
+			// far faster, so the first update after a send waits (up to 5 s) for its answer, and runs repeat.
+			Task[] pending;
+			lock (gate) { pending = unwaited.ToArray(); unwaited.Clear(); }
+			if (pending.Length > 0) Task.WaitAny(Task.WhenAll(pending), Task.Delay(5000));
 			while (true)
 			{
 				Action next;
@@ -112,7 +119,7 @@ namespace BestHTTP
 			foreach (var h in headers)
 				if (!message.Headers.TryAddWithoutValidation(h.Key, h.Value) && message.Content != null)
 					message.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);
-			Task.Run(async () =>
+			HTTPManager.Sending(Task.Run(async () =>
 			{
 				try
 				{
@@ -129,7 +136,7 @@ namespace BestHTTP
 					State = e is TaskCanceledException ? HTTPRequestStates.TimedOut : HTTPRequestStates.Error;
 				}
 				HTTPManager.Finished(() => { if (Callback != null) Callback(this, Response); });
-			});
+			}));
 			return this;
 		}
 	}

@@ -160,10 +160,10 @@ namespace DG.Tweening
 			if (backwards) return;
 			complete = true;
 			onComplete?.Invoke();
-			if (autoKill) Kill(false);
+			if (autoKill) DoKill(false);
 		}
 
-		public void Kill(bool complete = false)
+		internal void DoKill(bool complete)
 		{
 			if (killed) return;
 			if (complete && !this.complete) { MoveTo(Length); if (killed) return; }
@@ -317,8 +317,10 @@ namespace DG.Tweening
 		public static T OnStart<T>(this T t, TweenCallback action) where T : Tween { t.onStart = action; return t; }
 		public static T OnStepComplete<T>(this T t, TweenCallback action) where T : Tween { t.onStepComplete = action; return t; }
 		public static T OnKill<T>(this T t, TweenCallback action) where T : Tween { t.onKill = action; return t; }
-		public static T Play<T>(this T t) where T : Tween { t.DoPlay(); return t; }
-		public static T Pause<T>(this T t) where T : Tween { t.DoPause(); return t; }
+		// As DOTween: on a null tween these do nothing (DOTween only logs a warning).
+		public static T Play<T>(this T t) where T : Tween { if (t != null) t.DoPlay(); return t; }
+		public static T Pause<T>(this T t) where T : Tween { if (t != null) t.DoPause(); return t; }
+		public static void Kill(this Tween t, bool complete = false) { if (t != null) t.DoKill(complete); }
 	}
 
 	public static class ShortcutExtensions

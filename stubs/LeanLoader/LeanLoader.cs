@@ -42,6 +42,7 @@ public static class LeanLoader
 	static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 	static readonly Dictionary<string, byte[]> cache = new Dictionary<string, byte[]>();
 	static readonly List<Action> finished = new List<Action>();
+	static readonly List<Task> unwaited = new List<Task>();
 	static bool hooked;
 
 	static void Hook()
@@ -53,6 +54,11 @@ public static class LeanLoader
 		}
 		Engine.OnFrame += () =>
 		{
+			// A device's frames last real time, so a quick answer is in a frame later; the fixed-step loop runs
+			// far faster, so the first frame after a load waits (up to 5 s) for its answer, and runs repeat.
+			Task[] pending;
+			lock (finished) { pending = unwaited.ToArray(); unwaited.Clear(); }
+			if (pending.Length > 0) Task.WaitAny(Task.WhenAll(pending), Task.Delay(5000));
 			List<Action> ready;
 			lock (finished) { ready = new List<Action>(finished); finished.Clear(); }
 			foreach (var a in ready)
@@ -60,7 +66,7 @@ public static class LeanLoader
 				try { a(); } catch (Exception e) { Debug.LogException(e); }
 			}
 		};
-		Engine.OnReset += () => { lock (finished) finished.Clear(); lock (cache) cache.Clear(); };
+		Engine.OnReset += () => { lock (finished) { finished.Clear(); unwaited.Clear(); } lock (cache) cache.Clear(); };
 	}
 
 	public static void load(string url, LLOptions options)
@@ -69,7 +75,7 @@ public static class LeanLoader
 		byte[] cached = null;
 		if (options.useCache) lock (cache) cache.TryGetValue(url, out cached);
 		if (cached != null) { Deliver(url, cached, null, options); return; }
-		Task.Run(async () =>
+		var sending = Task.Run(async () =>
 		{
 			try
 			{
@@ -83,6 +89,7 @@ public static class LeanLoader
 			}
 			catch (Exception e) { Deliver(url, null, e.InnerException != null ? e.InnerException.Message : e.Message, options); }
 		});
+		lock (finished) unwaited.Add(sending);
 	}
 
 	static void Deliver(string url, byte[] data, string error, LLOptions options)

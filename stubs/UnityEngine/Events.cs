@@ -21,10 +21,12 @@ namespace UnityEngine.Events
 		internal void Invoke(object[] args)
 		{
 			if (target == null) return;
-			var m = Engine.FindMethod(target.GetType(), method);
-			if (m == null) throw new MissingMethodException(target.GetType().Name, method);
+			// a prefab names its object ("/Path"): the call goes to the component of that object that has the method
+			var holder = target is GameObject go ? go.GetComponents<Component>().FirstOrDefault(c => Engine.FindMethod(c.GetType(), method) != null) ?? target : target;
+			var m = Engine.FindMethod(holder.GetType(), method);
+			if (m == null) throw new MissingMethodException(holder.GetType().Name, method);
 			var ps = m.GetParameters();
-			Engine.CallMessage(target, method, ps.Length == 0 ? null : argument != null ? Convert.ChangeType(argument, ps[0].ParameterType) : args.FirstOrDefault());
+			Engine.CallMessage(holder, method, ps.Length == 0 ? null : argument != null ? Convert.ChangeType(argument, ps[0].ParameterType) : args.FirstOrDefault());
 		}
 	}
 

@@ -17,7 +17,11 @@ namespace UnityEngine
 	{
 		static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();
 
-		internal static void ClearCache() { cache.Clear(); }
+		internal static void ClearCache() { cache.Clear(); Overlay = null; }
+
+		/// <summary>A folder under Resources holding one flavour's own assets (in Unity each flavour is a project of its
+		/// own, with its own Resources): an asset there stands before the shared one of the same path. Set by the player.</summary>
+		public static string Overlay;
 
 		public static string Folder
 		{
@@ -35,6 +39,7 @@ namespace UnityEngine
 		{
 			if (string.IsNullOrEmpty(path)) return null;
 			path = path.Trim('/');
+			if (!string.IsNullOrEmpty(Overlay) && File.Exists(Path.Combine(Folder, Overlay, path + ".json"))) path = Overlay + "/" + path;
 			Object asset;
 			if (!cache.TryGetValue(path, out asset) || asset == null)
 			{

@@ -28,6 +28,8 @@ namespace UnityEngine
 		static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 
 		volatile bool done;
+		bool waited;
+		readonly System.Threading.ManualResetEventSlim answered = new System.Threading.ManualResetEventSlim();
 		byte[] body = new byte[0];
 		string failure;
 		Dictionary<string, string> headers = new Dictionary<string, string>();
@@ -80,13 +82,15 @@ namespace UnityEngine
 			{
 				failure = e.InnerException != null ? e.InnerException.Message : e.Message;
 			}
-			finally { done = true; }
+			finally { done = true; answered.Set(); }
 		}
 
 		public string url { get; private set; }
 		public bool isDone { get { return done; } }
 		public float progress { get { return done ? 1f : 0f; } }
-		public override bool keepWaiting { get { return !done; } }
+		// On a device a frame lasts real time, so a quick answer is in a frame later; the fixed-step loop runs far
+		// faster, so the first wait on a WWW blocks (up to 5 s) for its answer, and runs repeat.
+		public override bool keepWaiting { get { if (!done && !waited) { waited = true; answered.Wait(TimeSpan.FromSeconds(5)); } return !done; } }
 		public string error { get { return done ? failure : null; } }
 		public byte[] bytes { get { return done ? body : new byte[0]; } }
 		public int bytesDownloaded { get { return bytes.Length; } }

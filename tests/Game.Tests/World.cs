@@ -22,9 +22,13 @@ namespace Game.Tests
 			dataDir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
 			Environment.SetEnvironmentVariable("GAME_DATA_DIR", dataDir);
 			Engine.Reset();
+			GameServer.Clear();
 			EventBus.Instance.ClearAllEventListeners();
 			foreach (var type in new[] { typeof(LanmeLia), typeof(BelriLin) })
 				type.GetField("moduleMaster", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+			// singletons a fresh start makes anew (RenlaLor registers the xpromo screen with the new flow when made)
+			typeof(CrossPromo.RenlaLor).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+			typeof(Jalbelio.Navigation.Manager).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 		}
 
 		/// <summary>The scene object every model-side coroutine runs on.</summary>

@@ -192,7 +192,7 @@ namespace UndoPowerUp
 
 				
 			if (boardModel.moveWithAnimations) {
-				boardModel.myBus.Publish(new BoardChannel.MoveCardsFromPileToPileWithAnimation(data.movedCards, data.originalDestination, data.originalSource, BoardChannel.MoveCardSource.UNDO, atFinish));
+				boardModel.myBus.Publish(new BoardChannel.MoveCardsFromPileToPileWithAnimation(data.movedCards, data.originalDestination, data.originalSource, BoardChannel.MoveCardSource.UNDO, atFinish, false));
 			} else {
 				boardModel.myBus.Publish (new BoardChannel.UndoActionEventValid());
 				boardModel.myBus.Publish (new BoardChannel.MoveCardsFromPileToPile(data.movedCards, data.originalDestination, data.originalSource, BoardChannel.MoveCardSource.UNDO, false));

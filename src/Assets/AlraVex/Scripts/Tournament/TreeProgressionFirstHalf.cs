@@ -31,7 +31,7 @@ namespace AlraVex {
 
 		public int GetMaxNumberOfRounds() {
 			if (generatedPlayerMatches.Count > 0) {
-				return generatedPlayerMatches[0].Count - 1;
+				return Mathf.RoundToInt(Mathf.Log(generatedPlayerMatches[0].Count * 2, 2));
 			}
 			return 0;
 		}

@@ -155,7 +155,7 @@ public class SplashScreenLoaderModal : LanmeLia, IModalEventListener
                     yield return true;
                 }
 
-                UpdateProgressBar(i * step);
+                UpdateProgressBar((i + 1) * step);
             }
             else
             {

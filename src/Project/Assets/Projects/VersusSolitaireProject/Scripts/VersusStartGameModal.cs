@@ -19,7 +19,7 @@ namespace Jalbelio.VersusSolitaire
 
         public void AtModalShow(ModalChannel.AtModalShow e)
         {
-            eventBus.AddListener<GameVersusChannel.PlayersReady>(this, AtPlayersReady);
+            EventBus.Instance.AddListener<GameVersusChannel.PlayersReady>(this, AtPlayersReady);
         }
 
         public void AtModalClickOverlay(ModalChannel.AtModalClickOverlay e)

@@ -65,6 +65,11 @@ namespace AlraVex
 				throw new UnityException("SolitaireBoardKlondikeVM: no pile view for " + pileModel);
 			}
 			pileView.gameObject.SetActive(true);
+			// the pile's tap input (deck reset, empty pile hints) reaches the board through this view
+			DrawTouchInput drawInput = pileView.GetComponent<DrawTouchInput>();
+			if (drawInput != null) {
+				drawInput.boardViewModel = this;
+			}
 			pileView.AttachModel(pileModel);
 			pileModelToViewModel[pileModel] = pileView;
 			return pileView;
