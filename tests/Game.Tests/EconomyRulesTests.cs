@@ -193,6 +193,62 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void RewardedAdsPayDiamondsUntilTheSessionLimitThenTheDailyLimitWhichANewDayLifts()
+		{
+			var limits = new List<string>();
+			System.Func<RewardedAdMHModule> start = () =>
+			{
+				EventBus.Instance.AddListener<Jalbelio.AdsFree.RewardedAdChannel.RewardedAdLimitReached>(this, e => limits.Add(e.limitType + " " + e.currency));
+				ModulesTests.StartModules("tournament");
+				const string sku = "free_diamonds_0_ad";
+				var package = DefaultMagicPackages.Instance.GetPackage(sku) ?? DefaultMagicPackages.Instance.AddPackage(sku, PayingStatus.any, OfferType.none, DefaultMagicPackages.StoreShops());
+				Assert.IsType<RewardedAdDiamondPackage>(package);
+				return ModulesTests.Module<RewardedAdMHModule>();
+			};
+			System.Action watched = () => EventBus.Instance.Publish(new Jalbelio.AdsFree.RewardedAdChannel.WatchEnd(true, 3));
+			var ads = start();
+			int perSession = ads.session_limit_max_count.AsInt, perDay = ads.daily_limit_max_count.AsInt;
+			Assert.True(perSession < perDay && perDay <= 2 * perSession);
+			int diamonds = Balance<Currency.Diamonds>();
+
+			Assert.True(ads.cooldown.CanBeClaimed());
+			EventBus.Instance.Publish(new Jalbelio.AdsFree.RewardedAdChannel.WatchEnd(false, 0));   // an ad that did not play pays nothing
+			Assert.Equal(diamonds, Balance<Currency.Diamonds>());
+			int watchedToday = 1;
+			while (ads.cooldown.CanBeClaimed())
+			{
+				watched();
+				watchedToday++;
+				Assert.True(watchedToday <= perSession);
+			}
+			Assert.Equal(perSession, watchedToday);
+			Assert.Equal(diamonds + 3 * (perSession - 1), Balance<Currency.Diamonds>());
+			Assert.Equal(new[] { "Session Diamonds" }, limits);
+
+			// The next session may watch again, up to the daily limit.
+			ModulesTests.Restart();
+			ads = start();
+			Assert.True(ads.cooldown.CanBeClaimed());
+			while (ads.cooldown.CanBeClaimed())
+			{
+				watched();
+				watchedToday++;
+				Assert.True(watchedToday <= perDay);
+			}
+			Assert.Equal(perDay, watchedToday);
+			Assert.Equal(perDay == 2 * perSession
+				? new[] { "Session Diamonds", "Session Diamonds", "Daily Diamonds" }
+				: new[] { "Session Diamonds", "Daily Diamonds" }, limits);
+			ModulesTests.Restart();
+			ads = start();
+			Assert.False(ads.cooldown.CanBeClaimed());
+
+			// A new day lifts the daily limit.
+			MHPlayerPrefs.SetPref(PrefType.INT, "ads_free_unix", DateTimeUtil.GetUnixTimestampDate() - 86400);
+			Assert.True(ads.cooldown.CanBeClaimed());
+		}
+
+		[Fact]
 		public void FreeCoinsGatherPerIntervalUpToTheMaximumAndFreeMagicWaitsItsDailyCooldown()
 		{
 			ModulesTests.StartModules("versus");

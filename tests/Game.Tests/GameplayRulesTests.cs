@@ -332,29 +332,35 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void AnUndoRestoresBothPilesAndACardSentHomeInATournamentStaysThere()
+		public void UndoRestoresBothPilesLastMoveFirstAndACardSentHomeInATournamentStaysThere()
 		{
 			AddAnimationManager();
-			int id = FindShuffle(b => Pairs().Any(p => p.from > 0 && GoesOn(Top(b, p.from), Top(b, p.to)))
-				&& Enumerable.Range(0, 7).Any(i => Top(b, i).Value == CardValue.ACE));
+			// Two moves off face-down cards on four different piles, and an Ace on top
+			Func<SolitaireBoardModel, IEnumerable<((int from, int to) a, (int from, int to) b)>> twoMoves = b =>
+				Pairs().Where(p => p.from > 0 && GoesOn(Top(b, p.from), Top(b, p.to))).SelectMany(x =>
+					Pairs().Where(p => p.from > 0 && GoesOn(Top(b, p.from), Top(b, p.to)) && new[] { x.from, x.to, p.from, p.to }.Distinct().Count() == 4)
+						.Select(y => (x, y)));
+			int id = FindShuffle(b => twoMoves(b).Any() && Enumerable.Range(0, 7).Any(i => Top(b, i).Value == CardValue.ACE));
 			var user = NewPlayer(true);
 			var board = Deal(user, id);
 			var undo = new UndoPowerUp.UndoManager(user);
 			var undoButton = new List<bool>();
 			board.myBus.AddListener<BoardChannel.UndoButtonChangeState>(this, e => undoButton.Add(e.shouldBeActive));
-			var legal = Pairs().First(p => p.from > 0 && GoesOn(Top(board, p.from), Top(board, p.to)));
-			CardPileModel from = board.pilesTableau[legal.from], to = board.pilesTableau[legal.to];
-			string fromBefore = Show(from), toBefore = Show(to);
+			var (first, second) = twoMoves(board).First();
+			string atStart = ShowBoard(board);
 
-			Assert.True(Move(board, Top(board, legal.from), from, to));
-			Assert.NotEqual(fromBefore, Show(from));
-			Assert.True(undo.HasAvailableMoves());
+			Assert.True(Move(board, Top(board, first.from), board.pilesTableau[first.from], board.pilesTableau[first.to]));
+			string afterFirst = ShowBoard(board);
+			Assert.True(Move(board, Top(board, second.from), board.pilesTableau[second.from], board.pilesTableau[second.to]));
 			Assert.True(undoButton.Last());
 
 			board.myBus.Publish(new BoardChannel.UndoActionEvent());
 			Engine.Run(1f);
-			Assert.Equal(fromBefore, Show(from));
-			Assert.Equal(toBefore, Show(to));
+			Assert.Equal(afterFirst, ShowBoard(board));
+			Assert.True(undoButton.Last());
+			board.myBus.Publish(new BoardChannel.UndoActionEvent());
+			Engine.Run(1f);
+			Assert.Equal(atStart, ShowBoard(board));
 			Assert.False(undo.HasAvailableMoves());
 			Assert.False(undoButton.Last());
 
