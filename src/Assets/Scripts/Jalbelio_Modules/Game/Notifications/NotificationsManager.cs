@@ -90,7 +90,7 @@ namespace Jalbelio.Notifications
 				return;
 			}
 
-			if (ev.notificationType == NotificationType.CooldownReset) 
+			if (ev.notificationType == NotificationType.CooldownCleared) 
 			{
 				ScheduleCooldownNotification();
 			}
@@ -102,7 +102,7 @@ namespace Jalbelio.Notifications
 
 		void AtCancelNotificationEvent(NotificationsChannel.CancelNotification e)
 		{
-			if (e.notificationType == NotificationType.CooldownReset)
+			if (e.notificationType == NotificationType.CooldownCleared)
 			{
 				StartCoroutine(CancelNotification(COOLDOWN_NOTIFICATION_ID));
 			}
