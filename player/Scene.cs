@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Jalbelio.DebugMenu;
 using Jalbelio.Framework.Modules;
 using Jalbelio.Navigation;
 using Jalbelio.SinglePlayer;
@@ -35,7 +34,6 @@ namespace Player
 			new GameObject("Main Camera", typeof(Camera));
 			new GameObject("EventSystem", typeof(EventSystem));
 			new GameObject("AnimationManager", typeof(ModelAnimator));
-			new GameObject("DebugMenu", typeof(DebugMenuHost));
 			new GameObject("MHDBManager", typeof(MHDBManager));
 			new GameObject("MHModuleManager", typeof(MHModuleManager));
 			new GameObject("ResourceLoader", typeof(ResourceLoader));
