@@ -35,11 +35,6 @@ namespace AlraVex
 			return CanAddCards(new List<Card> { card }, toPile, fromPile);
 		}
 
-		public bool CanAddCards(List<Card> cards, CardPileModel toPile)
-		{
-			return CanAddCards(cards, toPile, null);
-		}
-
 		public bool CanAddCards(List<Card> cards, CardPileModel toPile, CardPileModel fromPile)
 		{
 			if (cards == null || cards.Count == 0 || toPile == null || cards[0] == null) {

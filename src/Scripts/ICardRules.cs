@@ -10,7 +10,6 @@ namespace AlraVex
 	{
 		bool CanAddCards(Card card, CardPileModel toPile);
 		bool CanAddCards(Card card, CardPileModel toPile, CardPileModel fromPile);
-		bool CanAddCards(List<Card> cards, CardPileModel toPile);
 		bool CanAddCards(List<Card> cards, CardPileModel toPile, CardPileModel fromPile);
 
 		/// <summary>Recomputes Card.IsInteractable for every card of the pile.</summary>

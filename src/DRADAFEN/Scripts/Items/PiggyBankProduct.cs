@@ -54,11 +54,6 @@ namespace DRADAFEN
 			});
 		}
 
-		public int GetPurchaseNumber ()
-		{
-			return purchaseNumber;
-		}
-
 		public override void Consume (PurchaseResult result)
 		{
 			if (result != PurchaseResult.success && result != PurchaseResult.skippedFlow) {

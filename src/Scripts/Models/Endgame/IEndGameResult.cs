@@ -7,6 +7,4 @@ public interface IEndGameResult
 	int GetLocalUserScore();
 	int GetLocalUserCardsSent();
 	int GetLocalUserCardsSentFirst();
-	int GetLossPointDifference();
-	bool GetWasFullTimeElapsed();
 }

@@ -60,24 +60,5 @@ namespace Jalbelio.VersusSolitaire
         {
             return winner;
         }
-
-        public Player GetLoser()
-        {
-            if (winner == null)
-            {
-                return null;
-            }
-            return winner == bottom ? top : bottom;
-        }
-
-        public Player GetBottomPlayer()
-        {
-            return bottom;
-        }
-
-        public Player GetTopPlayer()
-        {
-            return top;
-        }
     }
 }

@@ -7,8 +7,6 @@ namespace Jalbelio.AdsFree
     {
         bool HasAd();
 
-        int GetNextRewardQuantity();
-
         void WatchAd();
     }
 }

@@ -9,7 +9,6 @@ namespace AlraVex
 	/// </summary>
 	public class BonusManager : BelriLin
 	{
-		protected List<Player> players = new List<Player>();
 		protected Dictionary<int, Player> firstSenders = new Dictionary<int, Player>(52);
 
 		public BonusManager()
@@ -18,7 +17,6 @@ namespace AlraVex
 
 		public void Init(List<Player> players)
 		{
-			this.players = new List<Player>(players);
 			firstSenders.Clear();
 		}
 
@@ -50,15 +48,5 @@ namespace AlraVex
 			return false;
 		}
 
-		public bool WasSentFirstBy(Player player, Card card)
-		{
-			Player owner;
-			return firstSenders.TryGetValue(Key(card), out owner) && owner == player;
-		}
-
-		public List<Player> GetPlayers()
-		{
-			return players;
-		}
 	}
 }

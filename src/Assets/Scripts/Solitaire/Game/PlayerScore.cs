@@ -11,21 +11,17 @@ namespace AlraVex
 	/// A card taken back from a foundation loses its points. Every change is told with BoardChannel.ScoreUpdateEvent,
 	/// and all cards home with BoardChannel.PlayerSentAllCards.
 	/// </summary>
-	public class PlayerScore : BelriLin, IPlayerScore
+	public class PlayerScore : PlayerScoreBase, IPlayerScore
 	{
 		public const int POINTS_CARD_SENT = 1;
 		public const int POINTS_CARD_SENT_FIRST = 1;
 		public const int POINTS_KINGS_BONUS = 50;
 
-		protected Player player;
 		protected BonusManager bonusManager;
-		protected SolitaireBoardModel board;
 
-		public PlayerScore(Player player, BonusManager bonusManager)
+		public PlayerScore(Player player, BonusManager bonusManager) : base(player)
 		{
-			this.player = player;
 			this.bonusManager = bonusManager;
-			this.board = player.gameData.board;
 			AttachListeners();
 		}
 
@@ -37,23 +33,10 @@ namespace AlraVex
 			EventBus.Instance.AddListener<GameChannel.StopGame>(this, AtStopGame);
 		}
 
-		protected void RemoveListeners()
-		{
-			if (board != null) {
-				board.myBus.RemoveAllListeners(this);
-			}
-			EventBus.Instance.RemoveAllListeners(this);
-		}
-
 		protected virtual void AtAfterCardsReachedDestination(BoardChannel.AfterCardsReachedDestination e)
 		{
-			if (e.cards == null || e.cards.Count == 0) {
-				return;
-			}
-			CardPileModel from = e.GetOriginalFrom();
-			bool fromFoundation = from != null && from.pileType == CardPileType.Foundation;
-			bool toFoundation = e.pileTo.pileType == CardPileType.Foundation;
-			if (fromFoundation == toFoundation) {
+			bool toFoundation;
+			if (!CrossesFoundation(e, out toFoundation)) {
 				return;
 			}
 
@@ -124,15 +107,6 @@ namespace AlraVex
 			player.gameData.CardsSentFirst = 0;
 			player.gameData.KingsBonus = 0;
 			UpdateScore(oldScore, new List<Card>(), false);
-		}
-
-		protected virtual void AtStopGame(GameChannel.StopGame e)
-		{
-			try {
-				RemoveListeners();
-			} catch (Exception ex) {
-				UnityEngine.Debug.LogException(ex);
-			}
 		}
 	}
 }

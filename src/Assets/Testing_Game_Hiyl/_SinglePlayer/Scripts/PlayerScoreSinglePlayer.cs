@@ -11,10 +11,8 @@ namespace AlraVex
 	/// and, when all cards are home, the bonuses for no undo, no wrong move and every second under the bonus time.
 	/// Moves count once EnableScore was called (the deal does not score).
 	/// </summary>
-	public class PlayerScoreSinglePlayer : BelriLin, IPlayerScore
+	public class PlayerScoreSinglePlayer : PlayerScoreBase, IPlayerScore
 	{
-		protected Player player;
-		protected SolitaireBoardModel board;
 		protected SingleScoreMHModule module;
 		protected PlayerScoreSinglePlayerData data = new PlayerScoreSinglePlayerData();
 
@@ -23,10 +21,8 @@ namespace AlraVex
 		protected bool wrongMoveMade;
 		protected bool bonusesGiven;
 
-		public PlayerScoreSinglePlayer(Player player)
+		public PlayerScoreSinglePlayer(Player player) : base(player)
 		{
-			this.player = player;
-			this.board = player.gameData.board;
 			module = GetMHModule<SingleScoreMHModule>();
 			AttachListeners();
 		}
@@ -80,23 +76,10 @@ namespace AlraVex
 			EventBus.Instance.AddListener<GameChannel.StopGame>(this, AtStopGame);
 		}
 
-		protected void RemoveListeners()
-		{
-			if (board != null) {
-				board.myBus.RemoveAllListeners(this);
-			}
-			EventBus.Instance.RemoveAllListeners(this);
-		}
-
 		protected void AtAfterCardsReachedDestination(BoardChannel.AfterCardsReachedDestination e)
 		{
-			if (e.cards == null || e.cards.Count == 0) {
-				return;
-			}
-			CardPileModel from = e.GetOriginalFrom();
-			bool fromFoundation = from != null && from.pileType == CardPileType.Foundation;
-			bool toFoundation = e.pileTo.pileType == CardPileType.Foundation;
-			if (fromFoundation == toFoundation) {
+			bool toFoundation;
+			if (!CrossesFoundation(e, out toFoundation)) {
 				return;
 			}
 			bool isUndo = e.moveCardSource == BoardChannel.MoveCardSource.UNDO;
@@ -150,15 +133,6 @@ namespace AlraVex
 			int secondsPlayed = player.gameData.boardTimer != null ? player.gameData.boardTimer.GetSecondsPlayed() : 0;
 			data.scoreTimeBonus = TimeBonus(secondsPlayed);
 			PublishScore(oldScore, new List<Card>(), true);
-		}
-
-		protected void AtStopGame(GameChannel.StopGame e)
-		{
-			try {
-				RemoveListeners();
-			} catch (Exception ex) {
-				UnityEngine.Debug.LogException(ex);
-			}
 		}
 		#endregion
 

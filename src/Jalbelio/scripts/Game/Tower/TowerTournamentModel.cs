@@ -35,11 +35,6 @@ namespace Jalbelio.Tower
             return shuffleModel;
         }
 
-        public int GetNumberOfPlayers()
-        {
-            return 1;
-        }
-
         /// <summary>
         /// The tower has no last floor.
         /// </summary>

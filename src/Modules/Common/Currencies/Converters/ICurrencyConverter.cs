@@ -6,11 +6,6 @@ namespace Jalbelio.Currencies.Converters
 	public interface ICurrencyConverter
 	{
 		/// <summary>
-		/// True when availableFrom buys at least one unit of the target currency.
-		/// </summary>
-		bool CanConvertAtLeastOne(int availableFrom);
-
-		/// <summary>
 		/// How many units of the target currency availableFrom buys.
 		/// </summary>
 		int GetMaximumConvertableValue(int availableFrom);

@@ -5,16 +5,5 @@ namespace Jalbelio.Currencies
 	/// </summary>
 	public interface IFreeCurrencyReward
 	{
-		bool CanBeClaimed();
-
-		void AtClaim(DRADAFEN.CurrencyPackage package);
-
-		void SetLastClaim(int secondsAgo = 0);
-
-		int GetRemainingSeconds();
-
-		CurrencyName GetCurrencyType();
-
-		int GetQuantity();
 	}
 }

@@ -18,11 +18,6 @@ public class FeatureSkinInventory
 	public string slug;
 	public List<Resource> resources = new List<Resource>();
 
-	public string Slug
-	{
-		get { return slug; }
-	}
-
 	public List<Resource> Resources
 	{
 		get { return resources; }

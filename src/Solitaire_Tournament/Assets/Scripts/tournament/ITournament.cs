@@ -7,8 +7,6 @@ namespace AlraVex
 	{
 		ShuffleModel GetCurrentShuffle();
 
-		int GetNumberOfPlayers();
-
 		int GetNumberOfRounds();
 
 		int GetRoundNumber();

@@ -4,25 +4,14 @@ using UnityEngine;
 
 /// <summary>
 /// Timed breadcrumbs: each Track(category, action) notes how long after the previous step of the same
-/// category it came (the first step of a category counts from 0), keeps the step, and leaves it in the
+/// category it came (the first step of a category counts from 0) and leaves it in the
 /// crash reporter's "breadcrumbs" tab, so a report shows where and how slowly a flow (e.g. a tree round) went.
 /// </summary>
 public class BreadcrumbsTimeTracker
 {
-	public class Breadcrumb
-	{
-		public string category;
-		public string action;
-		public float time;
-		public float secondsSincePrevious;
-	}
-
-	private const int MaxBreadcrumbs = 50;
-
 	private static BreadcrumbsTimeTracker instance;
 
 	private readonly Dictionary<string, float> lastTimeByCategory = new Dictionary<string, float>();
-	private readonly List<Breadcrumb> breadcrumbs = new List<Breadcrumb>();
 
 	public static BreadcrumbsTimeTracker Instance
 	{
@@ -36,23 +25,12 @@ public class BreadcrumbsTimeTracker
 		}
 	}
 
-	public IList<Breadcrumb> Breadcrumbs
-	{
-		get { return breadcrumbs.AsReadOnly(); }
-	}
-
 	public void Track(string category, string action)
 	{
 		float now = Time.realtimeSinceStartup;
 		float last;
 		float sincePrevious = lastTimeByCategory.TryGetValue(category, out last) ? now - last : 0f;
 		lastTimeByCategory[category] = now;
-
-		breadcrumbs.Add(new Breadcrumb { category = category, action = action, time = now, secondsSincePrevious = sincePrevious });
-		if (breadcrumbs.Count > MaxBreadcrumbs)
-		{
-			breadcrumbs.RemoveAt(0);
-		}
 
 		string seconds = sincePrevious.ToString("0.00", CultureInfo.InvariantCulture);
 		Bugsnag.AddToTab("breadcrumbs", category, action + " (+" + seconds + "s)");

@@ -12,7 +12,6 @@ namespace Jalbelio.Events
 		void ClearAllEventListeners();
 		void Publish<T>(T e) where T : GameEvent;
 		int PublishWithFeedback<T>(T e) where T : GameEvent;
-		int GetNumberOfListeners<T>() where T : GameEvent;
 		void SetNameForDebug(string newName);
 		string GetNameForDebug();
 	}

@@ -12,13 +12,8 @@ namespace Jalbelio.Framework.FTUE
 		void SetStepFor(int newValue, string progressKey = "main");
 		bool HasFinished(string progressKey = "main");
 		void SetFinished(bool newValue, string progressKey = "main");
-		byte GetVersion();
-		int GetVersionInWhichFinished(string progressKey = "main");
 		void Reset(string progressKey = "main");
 		Dictionary<string, int> GetMaxSteps();
 		bool IsFTUEGame();
-		bool IsPracticeGame();
-		bool ShouldLoadFTUE();
-		bool ShoudlShowFTUEButton();
 	}
 }

@@ -10,7 +10,7 @@ namespace Jalbelio.AdMob
     /// show request ends at once through the "failed to load" handler.
     /// Handlers: loaded, failed to load, opening (shown), closed, leaving the app (clicked).
     /// </summary>
-    public class AdMobManager : BelriLin
+    public class AdMobManager : AdNetworkManager
     {
         public class BannerData
         {
@@ -19,12 +19,6 @@ namespace Jalbelio.AdMob
 
         protected bool interstitialLoaded;
         protected BannerData bannerData;
-
-        protected EventHandler onLoaded;
-        protected EventHandler onFailedToLoad;
-        protected EventHandler onOpening;
-        protected EventHandler onClosed;
-        protected EventHandler onLeavingApp;
 
         public AdMobManager()
         {
@@ -46,31 +40,12 @@ namespace Jalbelio.AdMob
         /// </summary>
         public bool AddInterstitialCallbacks(EventHandler loaded, EventHandler failedToLoad, EventHandler opening, EventHandler closed, EventHandler leavingApp)
         {
-            onLoaded = loaded;
-            onFailedToLoad = failedToLoad;
-            onOpening = opening;
-            onClosed = closed;
-            onLeavingApp = leavingApp;
-            return true;
+            return SetCallbacks(loaded, failedToLoad, opening, closed, leavingApp);
         }
 
         public void ShowInterstitial()
         {
-            if (!interstitialLoaded)
-            {
-                Log("AdMob: no interstitial loaded");
-                if (onFailedToLoad != null)
-                {
-                    onFailedToLoad(this, EventArgs.Empty);
-                }
-                return;
-            }
-
-            interstitialLoaded = false;
-            if (onOpening != null)
-            {
-                onOpening(this, EventArgs.Empty);
-            }
+            Show(ref interstitialLoaded, "AdMob: no interstitial loaded");
         }
     }
 }

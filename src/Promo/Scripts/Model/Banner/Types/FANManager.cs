@@ -10,17 +10,11 @@ namespace Jalbelio.FAN
     /// loaded, no ad is shown, and a show request ends at once through the "failed to load" handler.
     /// Handlers: loaded, failed to load, opening (shown), closed, leaving the app (clicked).
     /// </summary>
-    public class FANManager : BelriLin
+    public class FANManager : AdNetworkManager
     {
         protected bool interstitialLoaded;
         protected bool bannerLoaded;
         protected bool nativeAdLoaded;
-
-        protected EventHandler onLoaded;
-        protected EventHandler onFailedToLoad;
-        protected EventHandler onOpening;
-        protected EventHandler onClosed;
-        protected EventHandler onLeavingApp;
 
         public FANManager()
         {
@@ -44,12 +38,7 @@ namespace Jalbelio.FAN
 
         public bool AddInterstitialCallbacks(EventHandler loaded, EventHandler failedToLoad, EventHandler opening, EventHandler closed, EventHandler leavingApp)
         {
-            onLoaded = loaded;
-            onFailedToLoad = failedToLoad;
-            onOpening = opening;
-            onClosed = closed;
-            onLeavingApp = leavingApp;
-            return true;
+            return SetCallbacks(loaded, failedToLoad, opening, closed, leavingApp);
         }
 
         /// <summary>
@@ -57,21 +46,7 @@ namespace Jalbelio.FAN
         /// </summary>
         public void ShowInterstitial(GameObject host)
         {
-            if (!interstitialLoaded)
-            {
-                Log("FAN: no interstitial loaded");
-                if (onFailedToLoad != null)
-                {
-                    onFailedToLoad(this, EventArgs.Empty);
-                }
-                return;
-            }
-
-            interstitialLoaded = false;
-            if (onOpening != null)
-            {
-                onOpening(this, EventArgs.Empty);
-            }
+            Show(ref interstitialLoaded, "FAN: no interstitial loaded");
         }
     }
 }

@@ -22,14 +22,6 @@ namespace AlraVex
 		protected System.Random random = new System.Random();
 		protected Dictionary<int, ShuffleModel.ShuffleType> knownTypes = new Dictionary<int, ShuffleModel.ShuffleType>();
 
-		/// <summary>Chances (percent intervals) of each kind of deal in a tournament's first round.</summary>
-		protected Dictionary<int[], ShuffleModel.ShuffleType> firstRoundChances = new Dictionary<int[], ShuffleModel.ShuffleType>
-		{
-			{ new int[] { 0, 70 }, ShuffleModel.ShuffleType.FourK },
-			{ new int[] { 70, 90 }, ShuffleModel.ShuffleType.EasyNo4K },
-			{ new int[] { 90, 100 }, ShuffleModel.ShuffleType.HardNo4K },
-		};
-
 		public ShuffleManager()
 		{
 			EventBus.Instance.Publish(new StickyChannel.ProviderRequestAsync<ShuffleManager>(this));

@@ -11,11 +11,6 @@ public class ExtrasButton : LanmeLia, IPointerClickHandler
 {
 	public GameObject extrasPanel;
 
-	public bool IsOpen
-	{
-		get { return GetPanel() != null && GetPanel().activeSelf; }
-	}
-
 	protected GameObject GetPanel()
 	{
 		if (extrasPanel == null)

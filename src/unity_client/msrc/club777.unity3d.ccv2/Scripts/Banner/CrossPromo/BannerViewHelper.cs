@@ -17,27 +17,6 @@ namespace CrossPromo
 
 		private class BannerAttacher : IBannerAttacher
 		{
-			public List<Banner> banners = new List<Banner>();
-			public List<GameObject> views = new List<GameObject>();
-
-			public List<Banner> GetBanners()
-			{
-				return banners;
-			}
-
-			public List<GameObject> GetViews()
-			{
-				return views;
-			}
-
-			public void Release()
-			{
-				foreach (var view in views)
-				{
-					ReleaseView(view);
-				}
-				views.Clear();
-			}
 		}
 
 		/// <summary>
@@ -65,8 +44,6 @@ namespace CrossPromo
 			{
 				return attacher;
 			}
-			attacher.banners.AddRange(banners);
-
 			var callbacks = MHxPromoCallback.LoggingTo(placementZone);
 			var orientation = BannerManager.GetOrientation();
 
@@ -124,7 +101,6 @@ namespace CrossPromo
 						handler.version = shownVersion;
 						handler.placementZone = placementZone;
 						handler.callbacks = callbacks;
-						attacher.views.Add(go);
 					}), parentBannerGO));
 
 				if (modal == null && callbacks.onView != null)

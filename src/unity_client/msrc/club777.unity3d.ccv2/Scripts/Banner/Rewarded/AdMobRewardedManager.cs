@@ -10,15 +10,9 @@ namespace Jalbelio.AdMob.Rewarded
     /// loaded, and a show request ends at once through the "failed to load" handler.
     /// Handlers: loaded, failed to load, opening (shown), closed (args: RewardedAdResultEventArgs), leaving the app.
     /// </summary>
-    public class AdMobRewardedManager : BelriLin
+    public class AdMobRewardedManager : AdNetworkManager
     {
         protected bool videoLoaded;
-
-        protected EventHandler onLoaded;
-        protected EventHandler onFailedToLoad;
-        protected EventHandler onOpening;
-        protected EventHandler onClosed;
-        protected EventHandler onLeavingApp;
 
         public AdMobRewardedManager()
         {
@@ -32,31 +26,12 @@ namespace Jalbelio.AdMob.Rewarded
 
         public bool AddRewardedVideoCallbacks(EventHandler loaded, EventHandler failedToLoad, EventHandler opening, EventHandler closed, EventHandler leavingApp)
         {
-            onLoaded = loaded;
-            onFailedToLoad = failedToLoad;
-            onOpening = opening;
-            onClosed = closed;
-            onLeavingApp = leavingApp;
-            return true;
+            return SetCallbacks(loaded, failedToLoad, opening, closed, leavingApp);
         }
 
         public void ShowRewardedVideo()
         {
-            if (!videoLoaded)
-            {
-                Log("AdMob: no rewarded video loaded");
-                if (onFailedToLoad != null)
-                {
-                    onFailedToLoad(this, EventArgs.Empty);
-                }
-                return;
-            }
-
-            videoLoaded = false;
-            if (onOpening != null)
-            {
-                onOpening(this, EventArgs.Empty);
-            }
+            Show(ref videoLoaded, "AdMob: no rewarded video loaded");
         }
     }
 }

@@ -1,7 +1,5 @@
 namespace AlraVex {
 	/// <summary>What a playing card (or a card hint) tells about itself.</summary>
 	public interface ICard {
-		CardSuit Suit { get; set; }
-		CardValue Value { get; set; }
 	}
 }
