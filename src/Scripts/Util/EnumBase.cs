@@ -52,18 +52,6 @@ public abstract class EnumBase<TSelf, TValue> where TSelf : EnumBase<TSelf, TVal
 		return null;
 	}
 
-	public static TSelf Parse(TValue value)
-	{
-		foreach (TSelf item in All)
-		{
-			if (EqualityComparer<TValue>.Default.Equals(item.Value, value))
-			{
-				return item;
-			}
-		}
-		return null;
-	}
-
 	public override string ToString()
 	{
 		return Name;

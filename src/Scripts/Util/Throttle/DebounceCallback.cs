@@ -11,14 +11,12 @@ public class DebounceCallback
 	public float throttleTime = 1f;
 
 	private readonly Action action;
-	private readonly string name;
 	private float dueTime;
 	private bool pending;
 
 	public DebounceCallback(Action action, string name = "DebounceCallback")
 	{
 		this.action = action;
-		this.name = name;
 	}
 
 	public void Trigger()

@@ -39,8 +39,6 @@ namespace Jalbelio.Timers
 		public StringUnityEvent StepChanged = new StringUnityEvent();
 		public StatusUnityEvent StatusChanged = new StatusUnityEvent();
 
-		protected string name;
-		protected object owner;
 		protected int step = 1;
 		protected int currentValue;
 		protected Coroutine ticking;
@@ -49,8 +47,6 @@ namespace Jalbelio.Timers
 
 		public SmarterCountdown(string name, object owner = null)
 		{
-			this.name = name;
-			this.owner = owner;
 			CurrentStatus = Status.NotStarted;
 		}
 

@@ -7,12 +7,10 @@ namespace AlraVex
 	/// <summary>Deals the same game again: a tap asks for a new single player game that is a redeal.</summary>
 	public class ReplayButton : LanmeLia, IPointerClickHandler
 	{
-		protected SolitaireBoardModel board;
 		protected ThrottleCallback eventTrigger;
 
 		public void AttachToBoard(SolitaireBoardModel board)
 		{
-			this.board = board;
 			eventTrigger = new ThrottleCallback(() => {
 				EventBus.Instance.Publish(new GameChannel.NewGameSinglePlayerPressed(true));
 			}, "ReplayButton");
