@@ -168,17 +168,18 @@ namespace UnityEngine.EventSystems
 		}
 	}
 
-	/// <summary>Sends a tap to an object as a device's touch does: down, up, then click, each to the nearest handler upwards.</summary>
+	/// <summary>Sends a tap to an object as a device's touch does: down, up, then click, each to the handlers of the nearest
+	/// object upwards that has one (as Unity's ExecuteEvents, every handler component of that object).</summary>
 	public static class Tap
 	{
-		static T Handler<T>(GameObject go) where T : class
+		static T[] Handler<T>(GameObject go) where T : class
 		{
 			for (var t = go.transform; t != null; t = t.parent)
 			{
-				var h = t.gameObject.GetComponents<MonoBehaviour>().FirstOrDefault(c => c is T && c.isActiveAndEnabled);
-				if (h != null) return h as T;
+				var h = t.gameObject.GetComponents<MonoBehaviour>().Where(c => c is T && c.isActiveAndEnabled).Cast<T>().ToArray();
+				if (h.Length > 0) return h;
 			}
-			return null;
+			return new T[0];
 		}
 
 		public static void Send(GameObject go)
@@ -186,12 +187,9 @@ namespace UnityEngine.EventSystems
 			var data = new PointerEventData(EventSystem.current) { pointerPress = go, rawPointerPress = go, pointerEnter = go, position = go.transform.position, pressPosition = go.transform.position };
 			data.pointerCurrentRaycast = new RaycastResult { gameObject = go, worldPosition = go.transform.position, screenPosition = go.transform.position };
 			data.pointerPressRaycast = data.pointerCurrentRaycast;
-			var down = Handler<IPointerDownHandler>(go);
-			down?.OnPointerDown(data);
-			var up = Handler<IPointerUpHandler>(go);
-			up?.OnPointerUp(data);
-			var click = Handler<IPointerClickHandler>(go);
-			click?.OnPointerClick(data);
+			foreach (var down in Handler<IPointerDownHandler>(go)) down.OnPointerDown(data);
+			foreach (var up in Handler<IPointerUpHandler>(go)) up.OnPointerUp(data);
+			foreach (var click in Handler<IPointerClickHandler>(go)) click.OnPointerClick(data);
 		}
 	}
 }

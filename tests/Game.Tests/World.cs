@@ -29,6 +29,7 @@ namespace Game.Tests
 			// singletons a fresh start makes anew (RenlaLor registers the xpromo screen with the new flow when made)
 			typeof(CrossPromo.RenlaLor).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 			typeof(Jalbelio.Navigation.Manager).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+			DRADAFEN.DefaultMagicPackages.Instance.Clear(); // the shop packages, each bound to its start's wallets
 		}
 
 		/// <summary>The scene object every model-side coroutine runs on.</summary>

@@ -105,7 +105,8 @@ namespace DRADAFEN
 			if (Store == null)
 			{
 				Logger.Info("IAPLayer: no store, purchase of " + sku + " canceled");
-				Answer(PurchaseResult.canceled, new PurchaseResponse(sku, false, null), validated, finished);
+				// as a store does, the answer comes after the call, once its callers have seen the purchase start
+				Jalbelio.Base.BelriLin.mono.StartCoroutine(AnswerNextFrame(PurchaseResult.canceled, new PurchaseResponse(sku, false, null), validated, finished));
 				return;
 			}
 
@@ -127,6 +128,12 @@ namespace DRADAFEN
 				Logger.Info("IAPLayer: purchase of " + sku + " ended " + result);
 				Answer(result, new PurchaseResponse(sku, paid, receipt), validated, finished);
 			});
+		}
+
+		private static System.Collections.IEnumerator AnswerNextFrame(PurchaseResult result, PurchaseResponse response, PurchaseFinishedAndValidatedCallback validated, PurchaseFinishedCallback finished)
+		{
+			yield return null;
+			Answer(result, response, validated, finished);
 		}
 
 		private static void Answer(PurchaseResult result, PurchaseResponse response, PurchaseFinishedAndValidatedCallback validated, PurchaseFinishedCallback finished)

@@ -213,6 +213,7 @@ namespace Jalbelio.SinglePlayer
             user.managers.playerMagicManager.init(user);
 			eventBus.Publish(new SlotChannel.AttachPrefab("HintButton", "ButtonHint", "board_powerup_hint", (GameObject go) => {
 				GameObjectHelper.ResetLocalPositionScaleRotation(go, true);
+				go.GetComponent<HintButton>().AttachToBoardBus(user.gameData.board.myBus);
                 go.GetComponent<HintAnimator>().Init(userSolitaireBoardViewModel, userSolitaireBoardViewModel.deckResetGO, userSolitaireBoardViewModel.magicBtnGO);
 				go.GetComponent<AutoHint>().SetBoardViewModel(userSolitaireBoardViewModel);
 			}));

@@ -19,7 +19,6 @@ namespace AlraVex
 
 		public int forceShuffleId = -1;
 
-		protected System.Random random = new System.Random();
 		protected Dictionary<int, ShuffleModel.ShuffleType> knownTypes = new Dictionary<int, ShuffleModel.ShuffleType>();
 
 		public ShuffleManager()
@@ -43,7 +42,7 @@ namespace AlraVex
 			}
 			else
 			{
-				type = GetShuffleTypeForRandomWithChance(GetChancesForRound(round), random.Next(0, 100));
+				type = GetShuffleTypeForRandomWithChance(GetChancesForRound(round), UnityEngine.Random.Range(0, 100));
 			}
 			return new ShuffleModel(GetRandomShuffleIdOfType(type, 0), type);
 		}
@@ -85,7 +84,7 @@ namespace AlraVex
 			int fallback = -1;
 			for (int i = 0; i < MAX_TRIES; i++)
 			{
-				int id = random.Next(1, MAX_SHUFFLE_ID);
+				int id = UnityEngine.Random.Range(1, MAX_SHUFFLE_ID);
 				if (id == avoidShuffleId)
 				{
 					continue;
