@@ -111,6 +111,7 @@ namespace Jalbelio.Tower
         //powerups
         public void AtConnectPowerUp(SolitaireChannel.ConnectPowerUpToBoardBus<GameBoardInsertable.UseHint> e)
         {
+            e.prefabInstance.GetComponent<HintButton>().AttachToBoardBus(boardModel.myBus);
             e.prefabInstance.GetComponent<HintAnimator>().Init(this, deckResetGO, magicBtnGO);
             e.prefabInstance.GetComponent<AutoHint>().SetBoardViewModel(this);
         }
