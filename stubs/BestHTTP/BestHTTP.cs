@@ -1,8 +1,9 @@
 // Stand-in for BestHTTP (the HTTP client asset): real HTTP to the request's URL through System.Net.Http,
 // sent on a worker task; as in BestHTTP the callback runs on the main thread, here on the engine
-// stand-in's next frame after the answer is in. Only the members the game calls.
+// stand-in's first frame after the answer is in, never the frame of the request. Only the members the game calls.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
@@ -26,8 +27,8 @@ namespace BestHTTP
 	public static class HTTPManager
 	{
 		static readonly object gate = new object();
-		static readonly Queue<Action> finished = new Queue<Action>();
-		static readonly List<Task> unwaited = new List<Task>();
+		static readonly List<KeyValuePair<int, Action>> finished = new List<KeyValuePair<int, Action>>();
+		static readonly List<KeyValuePair<int, Task>> unwaited = new List<KeyValuePair<int, Task>>();
 		static HttpClient client;
 		static HTTPProxy clientProxy;
 		static bool hooked;
@@ -64,20 +65,27 @@ namespace BestHTTP
 			}
 		}
 
-		internal static void Finished(Action callback) { Setup(); lock (gate) finished.Enqueue(callback); }
-		internal static void Sending(Task sending) { lock (gate) unwaited.Add(sending); }
+		internal static void Finished(int frame, Action callback) { Setup(); lock (gate) finished.Add(new KeyValuePair<int, Action>(frame, callback)); }
+		internal static void Sending(int frame, Task sending) { lock (gate) unwaited.Add(new KeyValuePair<int, Task>(frame, sending)); }
 
 		public static void OnUpdate()
 		{
 			// A device's frames last real time, so a quick answer is in a frame later; the fixed-step loop runs
-			// far faster, so the first update after a send waits (up to 5 s) for its answer, and runs repeat.
+			// far faster, so the first update after the frame of a send waits (up to 5 s) for its answer, and runs repeat.
+			int frame = UnityEngine.Time.frameCount;
 			Task[] pending;
-			lock (gate) { pending = unwaited.ToArray(); unwaited.Clear(); }
+			lock (gate) { pending = unwaited.Where(u => u.Key < frame).Select(u => u.Value).ToArray(); unwaited.RemoveAll(u => u.Key < frame); }
 			if (pending.Length > 0) Task.WaitAny(Task.WhenAll(pending), Task.Delay(5000));
 			while (true)
 			{
 				Action next;
-				lock (gate) { if (finished.Count == 0) return; next = finished.Dequeue(); }
+				lock (gate)
+				{
+					int i = finished.FindIndex(f => f.Key < frame);
+					if (i < 0) return;
+					next = finished[i].Value;
+					finished.RemoveAt(i);
+				}
 				try { next(); }
 				catch (Exception e) { UnityEngine.Debug.LogException(e); }
 			}
@@ -112,6 +120,7 @@ namespace BestHTTP
 		public HTTPRequest Send()
 		{
 			HTTPManager.Setup();
+			int frame = UnityEngine.Time.frameCount;
 			State = HTTPRequestStates.Processing;
 			var message = new HttpRequestMessage(new HttpMethod(MethodType.ToString().ToUpperInvariant()), Uri);
 			if (RawData != null) message.Content = new ByteArrayContent(RawData);
@@ -119,7 +128,7 @@ namespace BestHTTP
 			foreach (var h in headers)
 				if (!message.Headers.TryAddWithoutValidation(h.Key, h.Value) && message.Content != null)
 					message.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);
-			HTTPManager.Sending(Task.Run(async () =>
+			HTTPManager.Sending(frame, Task.Run(async () =>
 			{
 				try
 				{
@@ -135,7 +144,7 @@ namespace BestHTTP
 					Exception = e;
 					State = e is TaskCanceledException ? HTTPRequestStates.TimedOut : HTTPRequestStates.Error;
 				}
-				HTTPManager.Finished(() => { if (Callback != null) Callback(this, Response); });
+				HTTPManager.Finished(frame, () => { if (Callback != null) Callback(this, Response); });
 			}));
 			return this;
 		}

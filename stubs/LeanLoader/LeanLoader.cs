@@ -1,6 +1,6 @@
 // Stand-in for LeanLoader (the loader asset with LLOptions and LeanJSON): real HTTP to the URL through
 // System.Net.Http on a worker task; the answer is handed to the onLoad callback on the engine stand-in's
-// next frame, as JSON (LeanJSON, built on Newtonsoft.Json) or as a texture, or the error to onError.
+// first frame after it is in, never the frame of the request, as JSON (LeanJSON, built on Newtonsoft.Json) or as a texture, or the error to onError.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -41,8 +41,8 @@ public static class LeanLoader
 {
 	static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 	static readonly Dictionary<string, byte[]> cache = new Dictionary<string, byte[]>();
-	static readonly List<Action> finished = new List<Action>();
-	static readonly List<Task> unwaited = new List<Task>();
+	static readonly List<KeyValuePair<int, Action>> finished = new List<KeyValuePair<int, Action>>();
+	static readonly List<KeyValuePair<int, Task>> unwaited = new List<KeyValuePair<int, Task>>();
 	static bool hooked;
 
 	static void Hook()
@@ -55,12 +55,13 @@ public static class LeanLoader
 		Engine.OnFrame += () =>
 		{
 			// A device's frames last real time, so a quick answer is in a frame later; the fixed-step loop runs
-			// far faster, so the first frame after a load waits (up to 5 s) for its answer, and runs repeat.
+			// far faster, so the first frame after the frame of a load waits (up to 5 s) for its answer, and runs repeat.
+			int frame = Time.frameCount;
 			Task[] pending;
-			lock (finished) { pending = unwaited.ToArray(); unwaited.Clear(); }
+			lock (finished) { pending = unwaited.Where(u => u.Key < frame).Select(u => u.Value).ToArray(); unwaited.RemoveAll(u => u.Key < frame); }
 			if (pending.Length > 0) Task.WaitAny(Task.WhenAll(pending), Task.Delay(5000));
 			List<Action> ready;
-			lock (finished) { ready = new List<Action>(finished); finished.Clear(); }
+			lock (finished) { ready = finished.Where(f => f.Key < frame).Select(f => f.Value).ToList(); finished.RemoveAll(f => f.Key < frame); }
 			foreach (var a in ready)
 			{
 				try { a(); } catch (Exception e) { Debug.LogException(e); }
@@ -72,9 +73,10 @@ public static class LeanLoader
 	public static void load(string url, LLOptions options)
 	{
 		Hook();
+		int frame = Time.frameCount;
 		byte[] cached = null;
 		if (options.useCache) lock (cache) cache.TryGetValue(url, out cached);
-		if (cached != null) { Deliver(url, cached, null, options); return; }
+		if (cached != null) { Deliver(frame, url, cached, null, options); return; }
 		var sending = Task.Run(async () =>
 		{
 			try
@@ -82,17 +84,17 @@ public static class LeanLoader
 				using (var answer = await client.GetAsync(url))
 				{
 					var data = await answer.Content.ReadAsByteArrayAsync();
-					if (!answer.IsSuccessStatusCode) { Deliver(url, null, (int)answer.StatusCode + " " + answer.ReasonPhrase, options); return; }
+					if (!answer.IsSuccessStatusCode) { Deliver(frame, url, null, (int)answer.StatusCode + " " + answer.ReasonPhrase, options); return; }
 					if (options.useCache) lock (cache) cache[url] = data;
-					Deliver(url, data, null, options);
+					Deliver(frame, url, data, null, options);
 				}
 			}
-			catch (Exception e) { Deliver(url, null, e.InnerException != null ? e.InnerException.Message : e.Message, options); }
+			catch (Exception e) { Deliver(frame, url, null, e.InnerException != null ? e.InnerException.Message : e.Message, options); }
 		});
-		lock (finished) unwaited.Add(sending);
+		lock (finished) unwaited.Add(new KeyValuePair<int, Task>(frame, sending));
 	}
 
-	static void Deliver(string url, byte[] data, string error, LLOptions options)
+	static void Deliver(int frame, string url, byte[] data, string error, LLOptions options)
 	{
 		Action a = () =>
 		{
@@ -112,6 +114,6 @@ public static class LeanLoader
 				options.onLoadTexture(tex);
 			}
 		};
-		lock (finished) finished.Add(a);
+		lock (finished) finished.Add(new KeyValuePair<int, Action>(frame, a));
 	}
 }

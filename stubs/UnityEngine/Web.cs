@@ -1,5 +1,6 @@
 // Stand-in for Unity's WWW and WWWForm: real HTTP to the URL given, through System.Net.Http, on a worker
-// task; the WWW is a yield instruction that the frame loop waits on until the answer is in. As in Unity:
+// task; the WWW is a yield instruction that the frame loop waits on until the answer is in, which is never
+// the frame of the request (as on a network: the answer is in on a later frame). As in Unity:
 // a form or body makes a POST, else a GET; responseHeaders has the upper-cased headers and "STATUS"
 // ("HTTP/1.1 200 OK"); error is null on success, else the status line or the network error.
 using System;
@@ -29,6 +30,7 @@ namespace UnityEngine
 
 		volatile bool done;
 		bool waited;
+		readonly int requestFrame = Time.frameCount;
 		readonly System.Threading.ManualResetEventSlim answered = new System.Threading.ManualResetEventSlim();
 		byte[] body = new byte[0];
 		string failure;
@@ -86,16 +88,24 @@ namespace UnityEngine
 		}
 
 		public string url { get; private set; }
-		public bool isDone { get { return done; } }
-		public float progress { get { return done ? 1f : 0f; } }
 		// On a device a frame lasts real time, so a quick answer is in a frame later; the fixed-step loop runs far
-		// faster, so the first wait on a WWW blocks (up to 5 s) for its answer, and runs repeat.
-		public override bool keepWaiting { get { if (!done && !waited) { waited = true; answered.Wait(TimeSpan.FromSeconds(5)); } return !done; } }
-		public string error { get { return done ? failure : null; } }
-		public byte[] bytes { get { return done ? body : new byte[0]; } }
+		// faster, so the first look at a WWW after the frame of its request blocks (up to 5 s) for the answer,
+		// and runs repeat.
+		bool Arrived()
+		{
+			if (Time.frameCount == requestFrame) return false;
+			if (!done && !waited) { waited = true; answered.Wait(TimeSpan.FromSeconds(5)); }
+			return done;
+		}
+
+		public bool isDone { get { return Arrived(); } }
+		public float progress { get { return Arrived() ? 1f : 0f; } }
+		public override bool keepWaiting { get { return !Arrived(); } }
+		public string error { get { return Arrived() ? failure : null; } }
+		public byte[] bytes { get { return Arrived() ? body : new byte[0]; } }
 		public int bytesDownloaded { get { return bytes.Length; } }
 		public string text { get { return Encoding.UTF8.GetString(bytes); } }
-		public Dictionary<string, string> responseHeaders { get { return done ? headers : new Dictionary<string, string>(); } }
+		public Dictionary<string, string> responseHeaders { get { return Arrived() ? headers : new Dictionary<string, string>(); } }
 		public Texture2D texture
 		{
 			get { var t = new Texture2D(); t.LoadImage(bytes); t.name = url; return t; }
