@@ -15,7 +15,7 @@ public static partial class GameServer
 	{
 		public string CilId;
 		public JObject Globals;
-		public readonly List<JObject> Games = new List<JObject>();
+		public List<JObject> Games = new List<JObject>();
 	}
 
 	static readonly List<CilUserDocument> cilDocuments = new List<CilUserDocument>();

@@ -16,8 +16,8 @@ public static partial class GameServer
 		public bool Daily;
 		public int Version;
 		public DateTime EndsAt;
-		public readonly Dictionary<string, int> Points = new Dictionary<string, int>();
-		public readonly Dictionary<string, int> Joined = new Dictionary<string, int>();
+		public Dictionary<string, int> Points = new Dictionary<string, int>();
+		public Dictionary<string, int> Joined = new Dictionary<string, int>();
 		public Board Last;
 
 		public void Put(string id, int points)

@@ -26,7 +26,11 @@ namespace UnityEngine
 
 	public class WWW : CustomYieldInstruction, IDisposable
 	{
-		static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+		// The game-server stand-in's own certificate (its HTTPS content server) is trusted, as a device trusts the real servers'.
+		static readonly HttpClient client = new HttpClient(new HttpClientHandler
+		{
+			ServerCertificateCustomValidationCallback = (message, certificate, chain, errors) => errors == System.Net.Security.SslPolicyErrors.None || global::GameServer.IsOwnCertificate(certificate)
+		}) { Timeout = TimeSpan.FromSeconds(30) };
 
 		volatile bool done;
 		bool waited;
