@@ -7,7 +7,8 @@ namespace CrossPromo
 	/// <summary>
 	/// Puts banners in a cross-promo slot. An interstitial modal on the slot's object gets the banners, their versions
 	/// and callbacks that log views, clicks and closes (XPromoChannel.LogEvent). Each cross-promo banner version gets a
-	/// view (XpromoModalsAndBanners/XPromoBannerBackground) attached in the slot with a click handler; ad-network banners
+	/// view (XpromoModalsAndBanners/XPromoBannerBackground) attached in the slot with a click handler, and the close button
+	/// of that view gets the version's zone that closes the banner ("close_modal"); ad-network banners
 	/// have no view of ours.
 	/// </summary>
 	public static class BannerViewHelper
@@ -101,6 +102,17 @@ namespace CrossPromo
 						handler.version = shownVersion;
 						handler.placementZone = placementZone;
 						handler.callbacks = callbacks;
+						// the version's zone that closes the banner, on the view's close button (none: no close button)
+						var closeZone = shownVersion != null ? shownVersion.zones.Find(z => z.closeModal) : null;
+						foreach (var close in go.GetComponentsInChildren<XPromoCloseButtonClickHandler>(true))
+						{
+							close.banner = shownBanner;
+							close.version = shownVersion;
+							close.zone = closeZone;
+							close.placementZone = placementZone;
+							close.callbacks = callbacks;
+							close.gameObject.SetActive(closeZone != null);
+						}
 					}), parentBannerGO));
 
 				if (modal == null && callbacks.onView != null)
