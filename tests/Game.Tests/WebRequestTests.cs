@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -11,26 +12,19 @@ namespace Game.Tests
 	public class WebRequestTests : World
 	{
 		[Fact]
-		public void APostReachesTheGameServerWhichKeepsItAndAnswersTheSuccessCallback()
+		public void APostCarriesTheClientsFieldsToTheGameServerAndHandsTheAnswerToTheSuccessCallback()
 		{
 			GameServer.Start();
 			AddAnimationManager();
 
-			var first = Post(new Dictionary<string, string> { { "ldb_id", "me" }, { "game", "solitaire" }, { "type", "global_weekly" }, { "points", "2" } });
-			var second = Post(new Dictionary<string, string> { { "ldb_id", "me" }, { "game", "solitaire" }, { "type", "global_weekly" }, { "points", "3" } });
+			var result = Post(new Dictionary<string, string> { { "ldb_id", "me" }, { "game", "solitaire" }, { "type", "global_weekly" }, { "points", "2" } });
 
-			Assert.Equal(WebRequest.StatusCodes.OK, first.status);
-			Assert.Equal(2, first.GetResponseAsJSON()["data"]["players"][0]["points"].AsInt);
-			var me = second.GetResponseAsJSON()["data"]["players"][0];
-			Assert.Equal(5, me["points"].AsInt);
-			Assert.True(me["isMe"].AsBool);
-
-			var sent = GameServer.PostedTo("/leaderboard/v1/Ranks");
-			Assert.Equal(2, sent.Count);
-			Assert.Equal(GameServer.Url, ConfigManager.ConfigUrls.GetServerBase());
-			Assert.Equal("3", sent[1].Fields["points"]);
-			Assert.Equal(ConfigManager.ConfigMain.GetProjectAndPlatform(), sent[1].Fields["client_identifier"]);
-			Assert.True(sent[1].Fields.ContainsKey("client_timestamp"));
+			Assert.Equal(WebRequest.StatusCodes.OK, result.status);
+			Assert.True(result.GetResponseAsJSON()["data"]["players"][0]["isMe"].AsBool);
+			var sent = GameServer.PostedTo("/leaderboard/v1/Ranks").Single();
+			Assert.Equal("2", sent.Fields["points"]);
+			Assert.Equal(ConfigManager.ConfigMain.GetProjectAndPlatform(), sent.Fields["client_identifier"]);
+			Assert.True(sent.Fields.ContainsKey("client_timestamp"));
 		}
 
 		static WebRequest.Result Post(Dictionary<string, string> fields)

@@ -1,0 +1,162 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Area730.Notifications;
+using Jalbelio.Base;
+using Jalbelio.Events;
+using Jalbelio.Leaderboard;
+using Jalbelio.QuestsV2;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// The jobs that rest on the game's servers (JOBS.md A11, H1, H2, H3, M2, K1, F1), with the content a user places in
+	/// the server stand-in's folder ($GAME_DATA_DIR/server/) and what it keeps between starts.
+	/// </summary>
+	public class ServerJobsTests : World
+	{
+		const string Modals = "MHNavManager/CanvasModal/";
+		const string Interstitial = Modals + "XPromoInterstitial/modal_base(Clone)/Content/XPromoInterstitialPrefab(Clone)";
+		const string Nag = Modals + "NaggingScreen/modal_base(Clone)/Content/NaggingScreen(Clone)";
+		const string InGameBanner = "MHNavManager/CanvasScreen/GameModal/modal_base(Clone)/Content/GameModal(Clone)/BannerArea/GameBanner/BannerSlot";
+		const string NewerVersion = "{\"update_fields\": {\"latestAppVersion\": \"1.3.0\"}, \"config_fields\": {\"sessionsAvailable\": \"3\", \"isEnabled\": \"1\"}}";
+
+		/// <summary>A file placed in the server's folder, as a user places it.</summary>
+		void Place(string route, string content)
+		{
+			string file = Path.Combine(dataDir, "server", route);
+			Directory.CreateDirectory(Path.GetDirectoryName(file));
+			File.WriteAllText(file, content);
+		}
+
+		/// <summary>One campaign of the cross-promo file: a banner of that type on that placement, with its image.</summary>
+		void PlaceCampaign(string type, string placement, string zones = "")
+		{
+			Place("cdn/banners/towers.png", "PNG");
+			Place("xpromo/CrossFetch", "{\"banners\": [{\"slug\": \"towers\", \"type\": \"" + type + "\", \"chance\": 1, \"url\": \"https://example.com/towers\"," +
+				" \"placeholders\": [\"" + placement + "\"], \"conditions\": {\"AND\": [{\"param\": \"is_jalbelio\", \"op\": \"=\", \"val\": \"1\"}]}," +
+				" \"versions\": [{\"slug\": \"v1\", \"image\": {\"short\": \"banners/towers.png\", \"size\": {\"width\": 640, \"height\": 100}}, \"packages\": {}, \"zones\": [" + zones + "]}]}]}");
+		}
+
+		/// <summary>The app is closed and opened again on the same data.</summary>
+		static void Restart(string flavour)
+		{
+			Engine.Reset();
+			DBHelper.ResetInstance("mhdb");
+			EventBus.Instance.ClearAllEventListeners();
+			foreach (var type in new[] { typeof(LanmeLia), typeof(BelriLin) })
+				type.GetField("moduleMaster", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+			typeof(CrossPromo.RenlaLor).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+			typeof(Jalbelio.Navigation.Manager).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+			Player.Scene.Build(flavour);
+			Engine.Run(8f);
+		}
+
+		/// <summary>A11: a newer version file on the content server opens the nag; its button opens the store page.</summary>
+		[Fact]
+		public void ANewerVersionFileOpensTheNagWhoseButtonOpensTheStore()
+		{
+			Place("cdn/nagging/config.json", NewerVersion);
+			Player.Scene.Build("tournament");
+			Engine.Run(3f);
+
+			Assert.True(Player.Scene.Tap(Nag + "/Button"));
+
+			Assert.Equal(new[] { ConfigManager.ConfigStore.GetFullStoreUrl() }, Application.OpenedUrls);
+		}
+
+		/// <summary>H1: a campaign for the single player's in-game banner fills its cross-promo slot.</summary>
+		[Fact]
+		public void ACampaignFileFillsTheInGameBannerSlot()
+		{
+			PlaceCampaign("MOBILE_BANNER", "MOBILE_BANNER_IN_GAME_ROUND_SP");
+			Player.Scene.Build("singleplayer");
+			Engine.Run(6f);
+
+			Assert.NotNull(Player.Scene.Find(InGameBanner + "/XPromoBannerBackground"));
+		}
+
+		/// <summary>H2: an interstitial before the nag shows its banner; its close goes on to the next queued screen, the nag.</summary>
+		[Fact]
+		public void TheInterstitialBeforeTheNagClosesIntoTheNag()
+		{
+			PlaceCampaign("MOBILE_INTERSTITIAL", "MOBILE_INTERSTITIAL_BEFORE_NAGGING");
+			Place("cdn/nagging/config.json", NewerVersion);
+			Player.Scene.Build("tournament");
+			Engine.Run(3f);
+			Assert.NotNull(Player.Scene.Find(Interstitial + "/BannerSlot/XPromoBannerBackground"));
+			Assert.Null(Player.Scene.Find(Nag));
+
+			Assert.True(Player.Scene.Tap(Interstitial + "/CloseButton"));
+			Engine.Run(1f);
+
+			Assert.Null(Player.Scene.Find(Interstitial));
+			Assert.NotNull(Player.Scene.Find(Nag));
+		}
+
+		/// <summary>H3: a tap on the banner opens its URL; its close zone takes the banner out of the slot.</summary>
+		[Fact]
+		public void ABannerTapOpensItsUrlAndItsCloseDetachesIt()
+		{
+			PlaceCampaign("MOBILE_BANNER", "MOBILE_BANNER_IN_GAME_ROUND_SP",
+				"{\"name\": \"close\", \"type\": \"close_button\", \"close_modal\": 1, \"position\": {\"top\": 0, \"left\": 600}, \"size\": {\"width\": 40, \"height\": 40}}");
+			Player.Scene.Build("singleplayer");
+			Engine.Run(6f);
+
+			Assert.True(Player.Scene.Tap(InGameBanner + "/XPromoBannerBackground"));
+			Assert.Equal(new[] { "https://example.com/towers" }, Application.OpenedUrls);
+
+			Assert.True(Player.Scene.Tap(InGameBanner + "/XPromoBannerBackground/XPromoBannerCloseButton"));
+			Engine.Run(0.5f);
+			Assert.Equal(0, Player.Scene.Find(InGameBanner).transform.childCount);
+		}
+
+		/// <summary>M2: the start keeps the login hour and schedules the leaderboard-reset notification once the first ranks are in.</summary>
+		[Fact]
+		public void TheFirstRanksScheduleTheLeaderboardResetNotification()
+		{
+			Player.Scene.Build("tournament");
+			Engine.Run(1f);
+
+			Assert.Equal(1, PlayerPrefs.GetInt("ppKeyLastLoginTimes"));
+			Assert.Contains(AndroidNotifications.Scheduled, n => n.id == 4 && n.title == "DAILY_LDB_RESET_NOTIFICATION_TITLE");
+		}
+
+		/// <summary>K1: the quests accepted after the practice game are still accepted on the next start.</summary>
+		[Fact]
+		public void QuestsAcceptedAfterThePracticeGameAreKeptForTheNextStart()
+		{
+			Player.Scene.Build("tournament");
+			Engine.Run(8f);
+			Assert.True(Player.Scene.Tap(Modals + "FTUE/modal_base(Clone)/Content/FTUEModal(Clone)/Next"));
+			Engine.Run(8f);
+			Assert.True(Player.Scene.Tap("MHNavManager/CanvasScreen/GameModal/modal_base(Clone)/CloseButton/Button"));
+			Assert.True(Player.Scene.Tap("MHNavManager/CanvasPopup/QuitScreen/modal_base(Clone)/Content/QuitScreenModal(Clone)/RibbonBackground/QuitButton"));
+			Engine.Run(3f);
+			var accepted = ModulesTests.Provided<QuestManager>().GetAcceptedQuests().Select(q => q.id).OrderBy(id => id).ToList();
+			Assert.Equal(2, accepted.Count);
+
+			Restart("tournament");
+
+			Assert.Equal(accepted, ModulesTests.Provided<QuestManager>().GetAcceptedQuests().Select(q => q.id).OrderBy(id => id).ToList());
+		}
+
+		/// <summary>F1: a won tournament posts its weekly point and the ranks come back with it, on this start and the next.</summary>
+		[Fact]
+		public void AWonTournamentsPointIsInTheWeeklyRanksNowAndOnTheNextStart()
+		{
+			Player.Scene.Build("tournament");
+			Engine.Run(3f);
+
+			EventBus.Instance.Publish(new TournamentChannel.TournamentEnded(true));
+			Engine.Run(1f);
+			Assert.Equal(1, ModulesTests.Provided<LeaderboardBase>().GetLatestRank(LeaderboardTypes.Types.GLOBAL_WEEKLY).GetCurrentVersionPoints());
+
+			Restart("tournament");
+
+			Assert.Equal(1, ModulesTests.Provided<LeaderboardBase>().GetLatestRank(LeaderboardTypes.Types.GLOBAL_WEEKLY).GetCurrentVersionPoints());
+		}
+	}
+}
