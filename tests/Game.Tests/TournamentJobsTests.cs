@@ -30,10 +30,10 @@ namespace Game.Tests
 
 			var afterPractice = Player.Scene.Find("MHNavManager/CanvasModal/AfterPractice/modal_base(Clone)/Content/AfterPracticePrefab(Clone)");
 			Assert.NotNull(afterPractice);
-			Assert.Equal("FTUE_END_REWARD_MAGIC", afterPractice.transform.Find("Panel/MainText").GetComponent<UnityEngine.UI.Text>().text);
+			int reward = ModulesTests.Module<FtueMHModule>().ftue_finished_reward.AsInt;
+			Assert.Equal("You get " + reward + " Magic", afterPractice.transform.Find("Panel/MainText").GetComponent<UnityEngine.UI.Text>().text);
 			Assert.NotNull(afterPractice.transform.Find("slot_balance").GetComponentInChildren<BalanceHolder>());
 			Assert.NotNull(afterPractice.transform.Find("Panel/StartButton"));
-			int reward = ModulesTests.Module<FtueMHModule>().ftue_finished_reward.AsInt;
 			Assert.Equal(magicAtStart + reward, PlayerPrefs.GetInt("ppKeyMagicQuantity"));
 			Assert.Equal(2, PlayerPrefs.GetInt("ftue_4_val_main"));
 		}
@@ -96,8 +96,9 @@ namespace Game.Tests
 			}
 			Assert.NotNull(results);
 			Assert.Equal("ANONYMOUS_PLAYER_NAME", results.transform.Find("User/Name").GetComponent<UnityEngine.UI.Text>().text);
-			Assert.NotEqual("", results.transform.Find("Opponent/Name").GetComponent<UnityEngine.UI.Text>().text);
-			Assert.StartsWith("GAME_END_TIME_UP", results.transform.Find("RibbonText").GetComponent<UnityEngine.UI.Text>().text);
+			string opponent = results.transform.Find("Opponent/Name").GetComponent<UnityEngine.UI.Text>().text;
+			Assert.NotEqual("", opponent);
+			Assert.Contains(opponent, results.transform.Find("RibbonText").GetComponent<UnityEngine.UI.Text>().text);
 		}
 
 		/// <summary>Second start, main menu, Play: the tree runs, then the first round is dealt.</summary>
