@@ -59,7 +59,26 @@ namespace Player
 			new GameObject("OnlineUsersManager", typeof(OnlineUsersManager));
 
 			new GameObject("Starter", Starter(flavour));
+
+			// a debug build's scene: the debug menu (versus's is the console its DebugConsoleVersus instantiates) and the
+			// debug tools of the flavour's managers, which start after the starter and publish their entries to the menu
+			if (flavour != "versus") UnityEngine.Object.Instantiate(Resources.Load<GameObject>("DebugMenu/DebugMenu")).name = "DebugMenu";
+			foreach (var tool in DebugTools(flavour)) new GameObject(tool.Name, tool);
+			if (flavour == "versus") UnityEngine.Object.FindObjectOfType<DebugConsoleVersus>().debugConsolePrefab = Resources.Load<Transform>("DebugMenu/DebugMenu");
 			Engine.Step();
+		}
+
+		static Type[] DebugTools(string flavour)
+		{
+			switch (flavour)
+			{
+				case "singleplayer": return new[] { typeof(DebugGameSP) };
+				case "versus": return new[] { typeof(DebugConsoleVersus) };
+				case "tower": return new[] { typeof(DebugGameTower), typeof(DebugShops_TOW1), typeof(Jalbelio.Leaderboard.DebugTowerLeaderboard) };
+				default: return new[] { typeof(DebugGameInstantSolitaire), typeof(Jalbelio.Leaderboard.DebugLeaderboard), typeof(DebugQuests), typeof(DebugShops),
+					typeof(DebugUserManager), typeof(Jalbelio.AdsFree.RewardedAdDebug), typeof(Jalbelio.Notifications.DebugLeaderboardNotifications),
+					typeof(DebugNaggingManager), typeof(FTUEDebug), typeof(TournamentWithoutCooldownDebug) };
+			}
 		}
 
 		static Type Starter(string flavour)

@@ -6,9 +6,8 @@ using Jalbelio.TelvoZo;
 namespace Jalbelio.Navigation
 {
 	/// <summary>
-	/// The debug menu: keeps the entries debug tools publish (DebugChannel.AddDebugFunction(WithParam),
-	/// RemoveDebugFunction) in a DebugMenuTree from the moment the flow registers it, and shows them in its
-	/// modal (DebugModalViewModel), one level of the tree at a time.
+	/// The debug menu as a modal: shows the scene's debug menu (DebugMenuHost's DebugMenuTree, with the entries the
+	/// debug tools publish) in its modal (DebugModalViewModel), one level of the tree at a time.
 	/// </summary>
 	public class DebugModalNode : Node
 	{
@@ -16,19 +15,9 @@ namespace Jalbelio.Navigation
 
 		public DebugModalNode()
 		{
-			menu = new DebugMenuTree();
-
-			EventBus.Instance.AddListener<DebugChannel.AddDebugFunction>(this, (ev) =>
+			EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<DebugMenuTree>>(this, (ev) =>
 			{
-				menu.Add(ev.name, ev.function);
-			});
-			EventBus.Instance.AddListener<DebugChannel.AddDebugFunctionWithParam>(this, (ev) =>
-			{
-				menu.Add(ev.name, ev.functionWithParam, ev.defaultParamvalue);
-			});
-			EventBus.Instance.AddListener<DebugChannel.RemoveDebugFunction>(this, (ev) =>
-			{
-				menu.Remove(ev.name);
+				menu = ev.instance;
 			});
 		}
 
