@@ -169,27 +169,17 @@ namespace UnityEngine.EventSystems
 	}
 
 	/// <summary>Sends a tap to an object as a device's touch does: down, up, then click, each to the handlers of the nearest
-	/// object upwards that has one (as Unity's ExecuteEvents, every handler component of that object).</summary>
+	/// object upwards that has one (as Unity's ExecuteEvents, every handler component of that object; an exception in a handler is logged).</summary>
 	public static class Tap
 	{
-		static T[] Handler<T>(GameObject go) where T : class
-		{
-			for (var t = go.transform; t != null; t = t.parent)
-			{
-				var h = t.gameObject.GetComponents<MonoBehaviour>().Where(c => c is T && c.isActiveAndEnabled).Cast<T>().ToArray();
-				if (h.Length > 0) return h;
-			}
-			return new T[0];
-		}
-
 		public static void Send(GameObject go)
 		{
 			var data = new PointerEventData(EventSystem.current) { pointerPress = go, rawPointerPress = go, pointerEnter = go, position = go.transform.position, pressPosition = go.transform.position };
 			data.pointerCurrentRaycast = new RaycastResult { gameObject = go, worldPosition = go.transform.position, screenPosition = go.transform.position };
 			data.pointerPressRaycast = data.pointerCurrentRaycast;
-			foreach (var down in Handler<IPointerDownHandler>(go)) down.OnPointerDown(data);
-			foreach (var up in Handler<IPointerUpHandler>(go)) up.OnPointerUp(data);
-			foreach (var click in Handler<IPointerClickHandler>(go)) click.OnPointerClick(data);
+			ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler);
+			ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerUpHandler);
+			ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerClickHandler);
 		}
 	}
 }
