@@ -1,6 +1,7 @@
 // Stand-in for Unity's UnityEngine.SceneManagement and UnityEngine.Assertions. LoadScene does what a scene
 // switch does to the hierarchy: every root object not marked DontDestroyOnLoad goes at the end of the
-// frame, and the scene's content, the prefab Resources/Scenes/<name> if there is one, is put in its place.
+// frame, and the scene's content, the prefab Resources/Scenes/<name>, is put in its place. A scene that is not there
+// (in Unity, not in the build) is an error logged, and the current scene stays.
 using System;
 using System.Linq;
 
@@ -16,11 +17,11 @@ namespace UnityEngine.SceneManagement
 		public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
 		public static void LoadScene(string sceneName, LoadSceneMode mode)
 		{
+			var content = Resources.Load<GameObject>("Scenes/" + sceneName);
+			if (content == null) { Debug.LogError("Scene '" + sceneName + "' couldn't be loaded: no Resources/Scenes/" + sceneName); return; }
 			if (mode == LoadSceneMode.Single)
 				foreach (var root in Engine.Roots().Where(r => !r.keptOnLoad)) Object.Destroy(root);
-			var content = Resources.Load<GameObject>("Scenes/" + sceneName);
-			if (content == null) Debug.LogError("Scene '" + sceneName + "' couldn't be loaded: no Resources/Scenes/" + sceneName);
-			else Object.Instantiate(content).name = sceneName;
+			Object.Instantiate(content).name = sceneName;
 			activeSceneName = sceneName;
 		}
 	}
