@@ -21,11 +21,12 @@ namespace Player
 {
 	public static class Scene
 	{
-		public static readonly string[] Flavours = { "tournament", "singleplayer", "versus", "tower" };
+		public static readonly string[] Flavours = { "tournament", "singleplayer", "versus", "tower", "animationtest" };
 
 		/// <summary>Builds the flavour's scene roots and runs its first frame.</summary>
 		public static void Build(string flavour)
 		{
+			if (flavour == "animationtest") { AnimationTest(); return; }
 			GameServer.Start();
 			if (!Flavours.Contains(flavour)) throw new ArgumentException("unknown flavour " + flavour + "; one of " + string.Join(", ", Flavours));
 			MHModuleBundle.currentBundleResourcesPath = "Bundles/" + flavour + "/MHModuleBundle";
@@ -65,6 +66,14 @@ namespace Player
 			if (flavour != "versus") UnityEngine.Object.Instantiate(Resources.Load<GameObject>("DebugMenu/DebugMenu")).name = "DebugMenu";
 			foreach (var tool in DebugTools(flavour)) new GameObject(tool.Name, tool);
 			if (flavour == "versus") UnityEngine.Object.FindObjectOfType<DebugConsoleVersus>().debugConsolePrefab = Resources.Load<Transform>("DebugMenu/DebugMenu");
+			Engine.Step();
+		}
+
+		/// <summary>The Unity project's animation test scene (Resources/Scenes/animationtest): AnimationTestSceneTesterScript deals
+		/// the 52 cards on the foundation piles and makes a play-menu button per four-kings animation of its players.</summary>
+		static void AnimationTest()
+		{
+			UnityEngine.SceneManagement.SceneManager.LoadScene("animationtest");
 			Engine.Step();
 		}
 
