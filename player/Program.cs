@@ -1,5 +1,6 @@
 // The player: `dotnet run --project player -- tournament|singleplayer|versus|tower`, then commands on
-// standard input, one a line: tap PATH, wait SECONDS, show, quit. Debug.Log goes to standard error.
+// standard input, one a line: tap PATH, swipe PATH DX DY (a drag by DX, DY from the object), wait SECONDS, show,
+// quit. Debug.Log goes to standard error.
 using System;
 using System.Globalization;
 using UnityEngine;
@@ -29,6 +30,17 @@ namespace Player
 					case "tap":
 						if (!Scene.Tap(argument)) Console.WriteLine("no active object " + argument);
 						break;
+					case "swipe":
+						var parts = argument.Split(' ');
+						float dx, dy;
+						if (parts.Length < 3 || !float.TryParse(parts[parts.Length - 2], NumberStyles.Float, CultureInfo.InvariantCulture, out dx)
+							|| !float.TryParse(parts[parts.Length - 1], NumberStyles.Float, CultureInfo.InvariantCulture, out dy)) Console.WriteLine("swipe PATH DX DY");
+						else
+						{
+							string path = string.Join(" ", parts, 0, parts.Length - 2);
+							if (!Scene.Swipe(path, dx, dy)) Console.WriteLine("no active object " + path);
+						}
+						break;
 					case "wait":
 						float seconds;
 						if (!float.TryParse(argument, NumberStyles.Float, CultureInfo.InvariantCulture, out seconds)) Console.WriteLine("wait SECONDS");
@@ -40,7 +52,7 @@ namespace Player
 					case "quit":
 						return 0;
 					default:
-						Console.WriteLine("commands: tap PATH, wait SECONDS, show, quit");
+						Console.WriteLine("commands: tap PATH, swipe PATH DX DY, wait SECONDS, show, quit");
 						break;
 				}
 				Console.Out.Flush();

@@ -95,6 +95,40 @@ namespace Player
 			return true;
 		}
 
+		/// <summary>Frames a swipe lasts (0.3 s): longer than the cards' tap-or-drag threshold, as a finger's drag is.</summary>
+		const int SwipeFrames = 6;
+
+		/// <summary>Drags the object by (dx, dy) as a finger does, in Unity's order: pointer down; begin drag on the nearest
+		/// drag handler upwards; a drag each frame along the way; then pointer up, the drop on what lies under the finger,
+		/// and end drag; then one frame runs.</summary>
+		public static bool Swipe(string path, float dx, float dy)
+		{
+			var go = Find(path);
+			if (go == null) return false;
+			Vector2 start = go.transform.position;
+			var data = new PointerEventData(EventSystem.current) { position = start, pressPosition = start, rawPointerPress = go, pointerEnter = go };
+			data.pointerPress = ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler);
+			data.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(go);
+			data.dragging = true;
+			data.eligibleForClick = false;
+			ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.beginDragHandler);
+			for (int i = 1; i <= SwipeFrames; i++)
+			{
+				var next = start + new Vector2(dx, dy) * i / SwipeFrames;
+				data.delta = next - data.position;
+				data.position = next;
+				ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.dragHandler);
+				Engine.Step();
+			}
+			ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
+			var under = new List<RaycastResult>();
+			EventSystem.current.RaycastAll(data, under);
+			ExecuteEvents.ExecuteHierarchy(under.Count > 0 ? under[0].gameObject : null, data, ExecuteEvents.dropHandler);
+			ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.endDragHandler);
+			Engine.Step();
+			return true;
+		}
+
 		/// <summary>The active hierarchy, one object a line, with each Text's string, toggles and sliders.</summary>
 		public static string Show()
 		{

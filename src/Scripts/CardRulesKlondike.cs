@@ -107,8 +107,11 @@ namespace AlraVex
 				return pile.GetLastCard() == card;
 			case CardPileType.Foundation:
 				return foundationCardsCanMove && pile.GetLastCard() == card;
+			case CardPileType.Moving:
+				// The cards a finger drags wait in a moving pile until they are dropped (CardViewInput.CanDrag); cards in
+				// transit are held back by their hasViewInTransit, and a touch by CardViewInput.CanTouch.
+				return true;
 			}
-			// Moving piles are in transit.
 			return false;
 		}
 

@@ -1,7 +1,8 @@
 // Stand-in for Unity's UI (UnityEngine.UI) and event system (UnityEngine.EventSystems): texts, images,
 // buttons, toggles and sliders that keep their state; selectables show their state (normal, highlighted,
 // pressed, disabled) by their transition; a tap reaches a Button's onClick or an object's pointer handlers;
-// ExecuteEvents sends an event to an object's handlers. Nothing is drawn. Only the members the game calls.
+// ExecuteEvents sends an event (pointer, drag and drop, select, submit, move) to an object's handlers.
+// Nothing is drawn. Only the members the game calls.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -116,11 +117,23 @@ namespace UnityEngine.EventSystems
 			return null;
 		}
 
+		/// <summary>The nearest object upwards from root that has an active handler of type T.</summary>
+		public static GameObject GetEventHandler<T>(GameObject root) where T : IEventSystemHandler
+		{
+			for (var t = root == null ? null : root.transform; t != null; t = t.parent)
+				if (t.gameObject.GetComponents<MonoBehaviour>().Any(c => c is T && c.isActiveAndEnabled)) return t.gameObject;
+			return null;
+		}
+
 		public static EventFunction<IPointerEnterHandler> pointerEnterHandler { get { return (h, d) => h.OnPointerEnter(ValidateEventData<PointerEventData>(d)); } }
 		public static EventFunction<IPointerExitHandler> pointerExitHandler { get { return (h, d) => h.OnPointerExit(ValidateEventData<PointerEventData>(d)); } }
 		public static EventFunction<IPointerDownHandler> pointerDownHandler { get { return (h, d) => h.OnPointerDown(ValidateEventData<PointerEventData>(d)); } }
 		public static EventFunction<IPointerUpHandler> pointerUpHandler { get { return (h, d) => h.OnPointerUp(ValidateEventData<PointerEventData>(d)); } }
 		public static EventFunction<IPointerClickHandler> pointerClickHandler { get { return (h, d) => h.OnPointerClick(ValidateEventData<PointerEventData>(d)); } }
+		public static EventFunction<IBeginDragHandler> beginDragHandler { get { return (h, d) => h.OnBeginDrag(ValidateEventData<PointerEventData>(d)); } }
+		public static EventFunction<IDragHandler> dragHandler { get { return (h, d) => h.OnDrag(ValidateEventData<PointerEventData>(d)); } }
+		public static EventFunction<IEndDragHandler> endDragHandler { get { return (h, d) => h.OnEndDrag(ValidateEventData<PointerEventData>(d)); } }
+		public static EventFunction<IDropHandler> dropHandler { get { return (h, d) => h.OnDrop(ValidateEventData<PointerEventData>(d)); } }
 		public static EventFunction<ISelectHandler> selectHandler { get { return (h, d) => h.OnSelect(d); } }
 		public static EventFunction<IDeselectHandler> deselectHandler { get { return (h, d) => h.OnDeselect(d); } }
 		public static EventFunction<ISubmitHandler> submitHandler { get { return (h, d) => h.OnSubmit(d); } }
