@@ -1,6 +1,7 @@
 // The player: `dotnet run --project player -- tournament|singleplayer|versus|tower`, then commands on
-// standard input, one a line: tap PATH, swipe PATH DX DY (a drag by DX, DY from the object), wait SECONDS, show,
-// quit. Debug.Log goes to standard error.
+// standard input, one a line: tap PATH, swipe PATH DX DY (a drag by DX, DY from the object), key NAME (a KeyCode:
+// Escape is the back key, arrows and JoystickButton14 the TV remote's), pause SECONDS (the app in the background that
+// long), wait SECONDS, show, quit. Debug.Log goes to standard error.
 using System;
 using System.Globalization;
 using UnityEngine;
@@ -41,6 +42,14 @@ namespace Player
 							if (!Scene.Swipe(path, dx, dy)) Console.WriteLine("no active object " + path);
 						}
 						break;
+					case "key":
+						if (!Scene.Key(argument)) Console.WriteLine("no key " + argument + " (a KeyCode name: Escape, RightArrow, Return...)");
+						break;
+					case "pause":
+						float away;
+						if (!float.TryParse(argument, NumberStyles.Float, CultureInfo.InvariantCulture, out away) || away < 0) Console.WriteLine("pause SECONDS");
+						else Scene.Pause(away);
+						break;
 					case "wait":
 						float seconds;
 						if (!float.TryParse(argument, NumberStyles.Float, CultureInfo.InvariantCulture, out seconds)) Console.WriteLine("wait SECONDS");
@@ -52,7 +61,7 @@ namespace Player
 					case "quit":
 						return 0;
 					default:
-						Console.WriteLine("commands: tap PATH, swipe PATH DX DY, wait SECONDS, show, quit");
+						Console.WriteLine("commands: tap PATH, swipe PATH DX DY, key NAME, pause SECONDS, wait SECONDS, show, quit");
 						break;
 				}
 				Console.Out.Flush();

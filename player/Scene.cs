@@ -129,6 +129,27 @@ namespace Player
 			return true;
 		}
 
+		/// <summary>Presses the key (a KeyCode name) as Unity reports a key press to the frame that reads it (GetKeyDown,
+		/// GetKeyUp), then runs that frame.</summary>
+		public static bool Key(string name)
+		{
+			KeyCode key;
+			if (!Enum.TryParse(name, out key) || !Enum.IsDefined(typeof(KeyCode), key)) return false;
+			Input.Press(key);
+			Engine.Step();
+			return true;
+		}
+
+		/// <summary>Sends the app to the background as a device does: OnApplicationPause(true), the seconds pass on the
+		/// clock with no frame run, then OnApplicationPause(false) and one frame.</summary>
+		public static void Pause(float seconds)
+		{
+			Engine.SetPaused(true);
+			System.Threading.Thread.Sleep(TimeSpan.FromSeconds(seconds));
+			Engine.SetPaused(false);
+			Engine.Step();
+		}
+
 		/// <summary>The active hierarchy, one object a line, with each Text's string, toggles and sliders.</summary>
 		public static string Show()
 		{

@@ -15,6 +15,35 @@ namespace Game.Tests
 
 		static string PathOf(Transform t) { return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name; }
 
+		/// <summary>A9: the app sent to the background and back tells how long it was away.</summary>
+		[Fact]
+		public void APauseEndsInResumedWithTheSecondsAway()
+		{
+			Player.Scene.Build("versus");
+			Engine.Run(3f);
+			int resumed = -1;
+			EventBus.Instance.AddListener<ApplicationChannel.ApplicationResumed>(this, e => resumed = e.secondsPaused);
+
+			Player.Scene.Pause(1.5f);
+
+			Assert.InRange(resumed, 1, 2);
+		}
+
+		/// <summary>A10: the back key on the main menu closes it as a back touch does, which asks for the quit menu.</summary>
+		[Fact]
+		public void TheBackKeyOnTheMainMenuAsksForTheQuitMenu()
+		{
+			Player.Scene.Build("versus");
+			Engine.Run(3f);
+			var opened = new System.Collections.Generic.List<string>();
+			EventBus.Instance.AddListener<Jalbelio.Navigation.NavigationChannel.Open>(this, e => opened.Add(e.screen.GetType().Name));
+
+			Assert.True(Player.Scene.Key("Escape"));
+			Engine.Run(1f);
+
+			Assert.Contains("QuitMenuScreen", opened);
+		}
+
 		[Fact]
 		public void ACardDraggedWhereNoPileTakesItGoesBackToItsPile()
 		{
