@@ -35,6 +35,14 @@ namespace Player
 			new GameObject("EventSystem", typeof(EventSystem));
 			new GameObject("AnimationManager", typeof(ModelAnimator));
 			new GameObject("MHDBManager", typeof(MHDBManager));
+			// the trackers, crash reporters and navigation view of a debug build's scene; they start before the modules
+			// (MHModuleManager), so they hear the app's first events
+			new GameObject("GoogleAnalytics", typeof(GoogleAnalyticsFather));
+			new GameObject("MHAnalyticsTracker", typeof(Jalbelio.Analytics.MHAnalyticsTracker));
+			new GameObject("CrashReportManager", typeof(Jalbelio.Crash.CrashReportManager), typeof(Jalbelio.Crash.CrashReporterGA), typeof(Jalbelio.Crash.CrashReporterLoggly));
+			new GameObject("BugsnagSessionInfo", typeof(BugsnagSessionInfo));
+			new GameObject("RenlaLorAnalyticsTracker", typeof(CrossPromo.RenlaLorAnalyticsTracker));
+			new GameObject("DebugNavigation", typeof(DebugNavigation));
 			new GameObject("MHModuleManager", typeof(MHModuleManager));
 			new GameObject("ResourceLoader", typeof(ResourceLoader));
 

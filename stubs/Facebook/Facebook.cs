@@ -1,7 +1,8 @@
 // Stand-in for the Facebook SDK for Unity (Facebook.Unity): a plain sign-in that signs in one local user,
 // with no network. Init succeeds; a login grants the asked permissions to the local user (LocalUserId,
 // LocalUserName) and is kept in PlayerPrefs like the SDK keeps its token on the device; the Graph API
-// answers /me and /me/permissions from that user. App events are kept in LoggedEvents.
+// answers /me and /me/permissions from that user. App events are kept in LoggedEvents and written to standard
+// error ("Facebook app event ...").
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -131,14 +132,15 @@ namespace Facebook.Unity
 			if (callback != null) callback(result);
 		}
 
-		public static void ActivateApp() { LoggedEvents.Add("fb_mobile_activate_app"); }
+		static void KeepEvent(string logged) { LoggedEvents.Add(logged); Console.Error.WriteLine("Facebook app event " + logged); }
+		public static void ActivateApp() { KeepEvent("fb_mobile_activate_app"); }
 		public static void LogAppEvent(string logEvent, float? valueToSum = null, Dictionary<string, object> parameters = null)
 		{
-			LoggedEvents.Add(valueToSum.HasValue ? logEvent + ":" + valueToSum.Value : logEvent);
+			KeepEvent(valueToSum.HasValue ? logEvent + ":" + valueToSum.Value : logEvent);
 		}
 		public static void LogPurchase(float logPurchase, string currency = null, Dictionary<string, object> parameters = null)
 		{
-			LoggedEvents.Add("fb_mobile_purchase:" + logPurchase + " " + currency);
+			KeepEvent("fb_mobile_purchase:" + logPurchase + " " + currency);
 		}
 	}
 }

@@ -1,5 +1,6 @@
 // Stand-in for Google Analytics for Unity (GoogleAnalyticsV4 and its hit builders): keeps every hit the
-// game sends, in memory (Hits), under the tracking code of the platform, instead of sending it.
+// game sends, in memory (Hits), under the tracking code of the platform, instead of sending it, and writes
+// it to standard error ("GA event ...").
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -34,7 +35,9 @@ public class GoogleAnalyticsV4 : MonoBehaviour
 
 	void Send(string kind, Dictionary<string, string> parameters)
 	{
-		Hits.Add(new Hit { kind = kind, trackingCode = TrackingCode, parameters = parameters });
+		var hit = new Hit { kind = kind, trackingCode = TrackingCode, parameters = parameters };
+		Hits.Add(hit);
+		System.Console.Error.WriteLine("GA " + hit);
 	}
 
 	public void LogEvent(string eventCategory, string eventAction, string eventLabel, long value)

@@ -1,0 +1,152 @@
+using System.Collections.Generic;
+using System.Linq;
+using Jalbelio.Events;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// The trackers, crash reporters and modules each flavour's scene and bundle hold, seen from the flavour's start:
+	/// what they send reaches the stand-ins of their services (GA, Facebook, Bugsnag, the game server).
+	/// </summary>
+	public class AppServicesTests : World
+	{
+		/// <summary>Runs frames with the wall clock going on (the senders work on threads and HTTP) until done, 10 s at most.</summary>
+		static void RunUntil(System.Func<bool> done)
+		{
+			for (int i = 0; i < 200 && !done(); i++)
+			{
+				Engine.Step();
+				System.Threading.Thread.Sleep(50);
+			}
+		}
+
+		static List<TrackingChannel.LogEvent> Logged(object owner)
+		{
+			var logged = new List<TrackingChannel.LogEvent>();
+			EventBus.Instance.AddListener<TrackingChannel.LogEvent>(owner, e => logged.Add(e));
+			return logged;
+		}
+
+		/// <summary>I1: the single player's tracking manager logs the game start.</summary>
+		[Fact]
+		public void TheSinglePlayerGameStartIsTracked()
+		{
+			var logged = Logged(this);
+			Player.Scene.Build("singleplayer");
+			Engine.Run(6f);
+
+			Assert.Contains(logged, e => e.category == "Game" && e.action == "Play");
+		}
+
+		/// <summary>I2: each tracked event is one Google Analytics hit.</summary>
+		[Fact]
+		public void EachTrackedEventIsOneGoogleAnalyticsHit()
+		{
+			var logged = Logged(this);
+			Player.Scene.Build("versus");
+			Engine.Run(3f);
+
+			var hits = GoogleAnalyticsV4.getInstance().Hits.Select(h => h.parameters["category"] + "|" + h.parameters["action"]);
+			Assert.NotEmpty(logged);
+			Assert.Equal(logged.Select(e => e.category + "|" + e.action), hits);
+		}
+
+		/// <summary>I3: tracked events are kept in the database, posted to the analytics server, then removed.</summary>
+		[Fact]
+		public void TrackedEventsArePostedToTheAnalyticsServerAndLeaveTheDatabase()
+		{
+			Player.Scene.Build("versus");
+			Engine.Run(3f);
+			var db = MHDBManager.GetHelper();
+			Assert.NotEqual(0, db.ExecuteScalar<int>("SELECT COUNT(*) FROM MHAnalyticsSchema"));
+
+			RunUntil(() => GameServer.Analytics.Any(a => (string)a["_project"] == "solitaire") && db.ExecuteScalar<int>("SELECT COUNT(*) FROM MHAnalyticsSchema") == 0);
+
+			var posted = GameServer.Analytics.Where(a => (string)a["_project"] == "solitaire").SelectMany(a => a["e"]).ToList();
+			Assert.Contains(posted, e => e.ToString().Contains("Session"));
+			Assert.Equal(0, db.ExecuteScalar<int>("SELECT COUNT(*) FROM MHAnalyticsSchema"));
+		}
+
+		/// <summary>I4: Facebook app events are on: coming back from the background logs ActivateApp.</summary>
+		[Fact]
+		public void ComingBackFromTheBackgroundActivatesTheAppOnFacebook()
+		{
+			Player.Scene.Build("versus");
+			Engine.Run(3f);
+			int before = Facebook.Unity.FB.LoggedEvents.Count(e => e == "fb_mobile_activate_app");
+
+			Player.Scene.Pause(0.1f);
+
+			Assert.Equal(before + 1, Facebook.Unity.FB.LoggedEvents.Count(e => e == "fb_mobile_activate_app"));
+		}
+
+		/// <summary>I5: a logged exception is posted to the Loggly route and sent to GA as an exception hit.</summary>
+		[Fact]
+		public void ALoggedExceptionReachesLogglyAndGoogleAnalytics()
+		{
+			Player.Scene.Build("tournament");
+			Engine.Run(3f);
+
+			Debug.LogException(new System.InvalidOperationException("the pile is gone"));
+			RunUntil(() => GameServer.PostedTo("/loggly/inputs/").Any(r => r.Body.Contains("the pile is gone")));
+
+			var report = GameServer.PostedTo("/loggly/inputs/").Single(r => r.Body.Contains("the pile is gone"));
+			Assert.Contains("\"errorClass\":\"InvalidOperationException\"", report.Body);
+			Assert.Contains("unity_error", report.Path);
+			Assert.Contains(GoogleAnalyticsV4.getInstance().Hits, h => h.kind == "exception" && h.parameters["description"] == "the pile is gone");
+		}
+
+		/// <summary>I6: Bugsnag's session tab holds the session id, and its navigation tab the screens opened.</summary>
+		[Fact]
+		public void BugsnagKeepsTheSessionAndTheNavigation()
+		{
+			Player.Scene.Build("versus");
+			Engine.Run(3f);
+
+			Assert.Equal(MHSessionID.Get(), Bugsnag.Tabs["session"]["MHSessionID"]);
+			Assert.Equal("MainMenuScreen", Bugsnag.Tabs["navigation"]["last_AttachNode"]);
+		}
+
+		/// <summary>B4: the debug build's navigation view shows the stack, one text per screen.</summary>
+		[Fact]
+		public void TheNavigationViewShowsTheScreensOpen()
+		{
+			Player.Scene.Build("versus");
+			Engine.Run(3f);
+
+			var texts = Player.Scene.Find("DebugNavigation").GetComponentsInChildren<Text>().Select(t => t.text).ToList();
+			Assert.Contains("Splash Screen Loader Screen", texts);
+			Assert.Contains("Main Menu Screen", texts);
+		}
+
+		/// <summary>H4: AppLovin starts with the app and preloads an interstitial; the splash waits for it, then ends.</summary>
+		[Fact]
+		public void AppLovinPreloadsAnInterstitialAndTheSplashEnds()
+		{
+			Player.Scene.Build("versus");
+			Engine.Run(3f);
+
+			Assert.Equal(new[] { "SetUnityAdListener DummyAppLovinListener", "InitializeSdk", "PreloadInterstitial" }, AppLovin.Calls.Take(3));
+			Assert.NotNull(Player.Scene.Find("MHNavManager/CanvasScreen/MainMenu/modal_base(Clone)/Content/VersusMainMenu(Clone)"));
+		}
+
+		/// <summary>H8: the install referrer is read once, kept in installReferralKey, and its INSTALL event is sent
+		/// to the cross-promo analytics.</summary>
+		[Fact]
+		public void TheInstallReferrerIsKeptAndSentToTheCrossPromoAnalytics()
+		{
+			AndroidJavaObject.Answers["com.jalbelio.installtracker.InstallReceiver.getRef"] = "b=banner7&v=2&p=MOBILE_INTERSTITIAL_START_APP&z=top&s_app=vs&t_app=solitaire";
+			Player.Scene.Build("versus");
+			Engine.Run(31f); // the cross-promo events go out every Mhanalytics_send_interval seconds
+
+			RunUntil(() => GameServer.Analytics.Any(a => (string)a["_project"] == "crossmobile"));
+
+			Assert.Equal(1, PlayerPrefs.GetInt("installReferralKey"));
+			var sent = GameServer.Analytics.Where(a => (string)a["_project"] == "crossmobile").SelectMany(a => a["e"]).Single();
+			Assert.Equal("banner7", (string)sent["b"]);
+		}
+	}
+}
