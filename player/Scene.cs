@@ -36,6 +36,14 @@ namespace Player
 			new GameObject("EventSystem", typeof(EventSystem));
 			new GameObject("AnimationManager", typeof(ModelAnimator));
 			new GameObject("MHDBManager", typeof(MHDBManager));
+			// the trackers, crash reporters and navigation view of a debug build's scene; they start before the modules
+			// (MHModuleManager), so they hear the app's first events
+			new GameObject("GoogleAnalytics", typeof(GoogleAnalyticsFather));
+			new GameObject("MHAnalyticsTracker", typeof(Jalbelio.Analytics.MHAnalyticsTracker));
+			new GameObject("CrashReportManager", typeof(Jalbelio.Crash.CrashReportManager), typeof(Jalbelio.Crash.CrashReporterGA), typeof(Jalbelio.Crash.CrashReporterLoggly));
+			new GameObject("BugsnagSessionInfo", typeof(BugsnagSessionInfo));
+			new GameObject("RenlaLorAnalyticsTracker", typeof(CrossPromo.RenlaLorAnalyticsTracker));
+			new GameObject("DebugNavigation", typeof(DebugNavigation));
 			new GameObject("MHModuleManager", typeof(MHModuleManager));
 			new GameObject("ResourceLoader", typeof(ResourceLoader));
 
@@ -121,6 +129,61 @@ namespace Player
 			UnityEngine.EventSystems.Tap.Send(go);
 			Engine.Step();
 			return true;
+		}
+
+		/// <summary>Frames a swipe lasts (0.3 s): longer than the cards' tap-or-drag threshold, as a finger's drag is.</summary>
+		const int SwipeFrames = 6;
+
+		/// <summary>Drags the object by (dx, dy) as a finger does, in Unity's order: pointer down; begin drag on the nearest
+		/// drag handler upwards; a drag each frame along the way; then pointer up, the drop on what lies under the finger,
+		/// and end drag; then one frame runs.</summary>
+		public static bool Swipe(string path, float dx, float dy)
+		{
+			var go = Find(path);
+			if (go == null) return false;
+			Vector2 start = go.transform.position;
+			var data = new PointerEventData(EventSystem.current) { position = start, pressPosition = start, rawPointerPress = go, pointerEnter = go };
+			data.pointerPress = ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler);
+			data.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(go);
+			data.dragging = true;
+			data.eligibleForClick = false;
+			ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.beginDragHandler);
+			for (int i = 1; i <= SwipeFrames; i++)
+			{
+				var next = start + new Vector2(dx, dy) * i / SwipeFrames;
+				data.delta = next - data.position;
+				data.position = next;
+				ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.dragHandler);
+				Engine.Step();
+			}
+			ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
+			var under = new List<RaycastResult>();
+			EventSystem.current.RaycastAll(data, under);
+			ExecuteEvents.ExecuteHierarchy(under.Count > 0 ? under[0].gameObject : null, data, ExecuteEvents.dropHandler);
+			ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.endDragHandler);
+			Engine.Step();
+			return true;
+		}
+
+		/// <summary>Presses the key (a KeyCode name) as Unity reports a key press to the frame that reads it (GetKeyDown,
+		/// GetKeyUp), then runs that frame.</summary>
+		public static bool Key(string name)
+		{
+			KeyCode key;
+			if (!Enum.TryParse(name, out key) || !Enum.IsDefined(typeof(KeyCode), key)) return false;
+			Input.Press(key);
+			Engine.Step();
+			return true;
+		}
+
+		/// <summary>Sends the app to the background as a device does: OnApplicationPause(true), the seconds pass on the
+		/// clock with no frame run, then OnApplicationPause(false) and one frame.</summary>
+		public static void Pause(float seconds)
+		{
+			Engine.SetPaused(true);
+			System.Threading.Thread.Sleep(TimeSpan.FromSeconds(seconds));
+			Engine.SetPaused(false);
+			Engine.Step();
 		}
 
 		/// <summary>The active hierarchy, one object a line, with each Text's string, toggles and sliders.</summary>
