@@ -188,6 +188,7 @@ namespace Jalbelio.VersusSolitaire
                 function = () =>
                 {
                     e.user_top.gameData.AddPlayerScore(200);
+                    e.user_top.gameData.board.myBus.Publish(new BoardChannel.ScoreUpdateEvent(e.user_top.gameData.GetPlayerScore(), e.user_top.gameData.GetPlayerScore() - 200, e.user_top, null));
                 }
             });
 
