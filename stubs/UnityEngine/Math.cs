@@ -228,11 +228,11 @@ namespace UnityEngine
 		public static int NextPowerOfTwo(int v) { int p = 1; while (p < v) p <<= 1; return p; }
 	}
 
-	/// <summary>Seeded from a fixed value so runs repeat; InitState reseeds.</summary>
+	/// <summary>Seeded anew at each launch (Reset), as Unity seeds it; InitState reseeds.</summary>
 	public static class Random
 	{
-		static System.Random rng = new System.Random(12345);
-		internal static void Reset() { rng = new System.Random(12345); }
+		static System.Random rng = new System.Random();
+		internal static void Reset() { rng = new System.Random(); }
 		public static void InitState(int seed) { rng = new System.Random(seed); }
 		public static int seed { set { InitState(value); } }
 		public static float value { get { return (float)rng.NextDouble(); } }
