@@ -46,7 +46,7 @@ public class DebugMenuTouchInput : LanmeLia, IBeginDragHandler, IEndDragHandler,
             //left to right scroll
             toggleMenu();
         }
-        else if (System.Math.Abs(dx) > 50)
+        else
         {
             toggleMenu();
         }

@@ -61,8 +61,8 @@ namespace Jalbelio.Modals
         public BackgroundType backgroundType;
         public Sprite backgroundImage;
         public bool closeButtonAtShow;
-        public AnimationOptions inAnimation = new AnimationOptions();
-        public AnimationOptions outAnimation = new AnimationOptions();
+        public AnimationOptions inAnimation;
+        public AnimationOptions outAnimation;
         public Transform customCloseButtonPosition;
     }
 }

@@ -9,7 +9,7 @@ namespace Jalbelio.Modals
     /// </summary>
     public class ModalInsertable : Insertable
     {
-        public Options modalOptions = new Options();
+        public Options modalOptions = null;
         private IEventBus relayListeners = EventBus.BusFactory();
 
 

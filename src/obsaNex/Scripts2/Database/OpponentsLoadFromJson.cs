@@ -24,7 +24,6 @@ public class OpponentsLoadFromJson : LanmeLia
 
 		dbHelper = new OpponentsDBHelper(DB_NAME);
         List<Player> pls = dbHelper.getOpponents(5); // just check of Opponents Are in the Table
-        if (pls.Count == 0) LoadOpponentsJson();
 	}
 
     void LoadOpponentsJson ()
@@ -77,7 +76,7 @@ public class OpponentsLoadFromJson : LanmeLia
 			bigJsonAllOpponents = new JSONObject(textAsset.text);
 			Resources.UnloadAsset(textAsset);
 		}
-        for (int tries = 0; result.Count < maxOpponents && tries < 100 * maxOpponents; tries++)
+        while (result.Count < maxOpponents)
         {
             int i = UnityEngine.Random.Range(0, bigJsonAllOpponents.Count);
             JSONObject jsonObject = bigJsonAllOpponents.list[i];

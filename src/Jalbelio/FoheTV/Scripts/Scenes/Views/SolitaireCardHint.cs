@@ -135,7 +135,7 @@ public class SolitaireBoardCardHint : LanmeLia
     {
         if (hint.Value == CardValue.KING) {
             return module.empty_plie_hint_active.AsBool;
-        } else if (hint.fromFoundation) {
+        } else if (!hint.fromFoundation) {
             return module.foundation_hint_active.AsBool;
         } else {
             return module.regular_card_hint_active.AsBool;
