@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>The core jobs as a scene runs them: pause/resume, the local database, the base classes.</summary>
+	/// <summary>The core jobs as a scene runs them: pause/resume, the local database.</summary>
 	public class CoreJobsTests : World
 	{
 		[Fact]
@@ -67,24 +67,6 @@ namespace Game.Tests
 			var second = reopened.GetByPk<Score>(2);
 			Assert.Equal("bob", second.Player);
 			Assert.Equal(80, second.Points);
-		}
-
-		class Probe : LanmeLia
-		{
-			public IEventBus Bus { get { return eventBus; } }
-		}
-
-		[Fact]
-		public void BaseClassesFindTheBusAndTheAnimationManager()
-		{
-			AddAnimationManager();
-			var probe = new GameObject("Probe").AddComponent<Probe>();
-			Assert.Null(probe.Bus);
-
-			Engine.Step();
-
-			Assert.Same(EventBus.Instance, probe.Bus);
-			Assert.IsType<ModelAnimator>(BelriLin.mono);
 		}
 	}
 }

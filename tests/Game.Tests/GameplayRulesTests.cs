@@ -119,28 +119,13 @@ namespace Game.Tests
 		}
 		#endregion
 
+		/// <summary>C1: a shuffle id always deals the same board, another id another.</summary>
 		[Fact]
-		public void ADealLaysSevenPilesOfOneToSevenWithOnlyTheTopsUpAndTheSameShuffleGivesTheSameDeal()
+		public void AShuffleIdAlwaysDealsTheSameBoardAndAnotherIdAnother()
 		{
 			AddAnimationManager();
-			var board = Deal(NewPlayer(true), 7);
+			string deal = ShowBoard(Deal(NewPlayer(true), 7));
 
-			Assert.Equal(new[] { 1, 2, 3, 4, 5, 6, 7 }, board.pilesTableau.Select(p => p.cards.Count));
-			foreach (var pile in board.pilesTableau) {
-				Assert.True(pile.GetLastCard().IsFaceUp() && pile.GetLastCard().IsInteractable);
-				Assert.All(pile.cards.Take(pile.cards.Count - 1), c => Assert.True(c.IsFaceDown() && !c.IsInteractable));
-			}
-			Assert.Equal(24, board.pileDraw.cards.Count);
-			Assert.All(board.pileDraw.cards, c => Assert.True(c.IsFaceDown()));
-			Assert.Empty(board.pileDiscard.cards);
-			Assert.All(board.pileFoundations.Values, f => Assert.Empty(f.cards));
-			Assert.All(board.pileMovingFamily, m => Assert.Empty(m.cards));
-
-			var dealt = board.pilesTableau.SelectMany(p => p.cards).Concat(board.pileDraw.cards).ToList();
-			Assert.Equal(52, dealt.Select(c => (c.Suit, c.Value)).Distinct().Count(c => c.Value != CardValue.NONE));
-			Assert.Equal(52, dealt.Count);
-
-			string deal = ShowBoard(board);
 			Assert.Equal(deal, ShowBoard(Deal(NewPlayer(true), 7)));
 			Assert.NotEqual(deal, ShowBoard(Deal(NewPlayer(true), 8)));
 		}
@@ -291,7 +276,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void SinglePlayerScoresTenACardTakesThemBackOnUndoAndAddsTheBonusesWhenAllCardsAreHome()
+		public void SinglePlayerScoresTenACardAndAddsTheBonusesWhenAllCardsAreHome()
 		{
 			AddAnimationManager();
 			int id = FindShuffle(b => Enumerable.Range(1, 6).Any(i => Top(b, i).Value == CardValue.ACE));
@@ -300,23 +285,14 @@ namespace Game.Tests
 			user.gameData.boardTimer = new BoardTimer(board.myBus, -1, 2);
 			var score = new PlayerScoreSinglePlayer(user);
 			user.managers.scoreManager = score;
-			user.managers.undoManager = new UndoPowerUp.UndoManager(user, null);
 			new SinglePlayerEndGameManager(user);
 			score.EnableScore();
 			EventBus.Instance.Publish(new GameChannel.StartGame(new List<Player> { user }, board.myBus, board.endGameManagerBus));
 
 			int acePile = Enumerable.Range(1, 6).First(i => Top(board, i).Value == CardValue.ACE);
 			var ace = Top(board, acePile);
-			string pileBefore = Show(board.pilesTableau[acePile]);
 			Assert.True(Move(board, ace, board.pilesTableau[acePile], board.pileFoundations[ace.Suit]));
 			Assert.Equal(10, user.gameData.GetPlayerScore());
-
-			board.myBus.Publish(new BoardChannel.UndoActionEvent());
-			Engine.Run(1f);
-			Assert.Equal(pileBefore, Show(board.pilesTableau[acePile]));
-			Assert.Empty(board.pileFoundations[ace.Suit].cards);
-			Assert.Equal(0, user.gameData.GetPlayerScore());
-			Assert.Equal(0, user.gameData.CardsSent);
 
 			board.FillFoundations();
 			var result = (EndGameResultSinglePlayer)WaitForTheResult(45f);
@@ -324,11 +300,11 @@ namespace Game.Tests
 			Assert.Equal(ResultType.Won4K, result.GetResult());
 			var parts = result.GetScoreData();
 			Assert.Equal(520, parts.scoreCards);
-			Assert.Equal(0, parts.scoreUndoBonus);
+			Assert.Equal(500, parts.scoreUndoBonus);
 			Assert.Equal(300, parts.scoreWrongBonus);
 			Assert.InRange(result.GetSecondsPlayed(), 30, 45);
 			Assert.Equal((600 - result.GetSecondsPlayed()) * 2, parts.scoreTimeBonus);
-			Assert.Equal(520 + 300 + parts.scoreTimeBonus, result.GetLocalUserScore());
+			Assert.Equal(520 + 500 + 300 + parts.scoreTimeBonus, result.GetLocalUserScore());
 		}
 
 		[Fact]

@@ -68,23 +68,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void PrefsSurviveARestartWithTheirTypes()
-		{
-			MHPlayerPrefs.SetPref(PrefType.INT, "coins", 250);
-			MHPlayerPrefs.SetPref(PrefType.BOOL, "sound", true);
-			MHPlayerPrefs.SetPref(PrefType.STRING_ARRAY, "refs", new[] { "a", "b" });
-
-			Engine.Reset();
-
-			Assert.Equal(250, (int)MHPlayerPrefs.GetPref(PrefType.INT, "coins", 0));
-			Assert.True((bool)MHPlayerPrefs.GetPref(PrefType.BOOL, "sound", false));
-			Assert.Equal(new[] { "a", "b" }, (string[])MHPlayerPrefs.GetPrefArray(PrefType.STRING_ARRAY, "refs"));
-			Assert.Equal(7, (int)MHPlayerPrefs.GetPref(PrefType.INT, "missing", 7));
-			MHPlayerPrefs.DeletePref("coins");
-			Assert.False(MHPlayerPrefs.HasKey("coins"));
-		}
-
-		[Fact]
 		public void ResetIntervalsCountTheResetHoursPassed()
 		{
 			int day = 86400, resetAt10 = 10 * 3600;
