@@ -1,5 +1,7 @@
 using System;
 using AlraVex;
+using Jalbelio.Currencies;
+using Jalbelio.Events;
 using UnityEngine;
 
 /// <summary>
@@ -47,7 +49,10 @@ public class MagicButtonLimitedUsage : MagicButtonBase
 			try
 			{
 				canPressButton = false;
+				// a versus player's Magic balance is this tournament's magic: it answers the board's balance check
+				EventBus.Instance.AddListener<CurrenciesChannel.CheckAvailableCurrency<Currency.Magic>>(this, e => e.callback(usage == null || !usage.IsDepleted()));
 				boardViewModel.getModel().myBus.Publish(new BoardChannel.MagicActionEvent());
+				EventBus.Instance.RemoveAllListeners<CurrenciesChannel.CheckAvailableCurrency<Currency.Magic>>(this);
 				if (usage != null)
 				{
 					usage.Use();

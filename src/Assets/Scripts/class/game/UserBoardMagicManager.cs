@@ -1,3 +1,4 @@
+using System.Collections;
 using Jalbelio.Currencies;
 using Jalbelio.Events;
 using static Jalbelio.Currencies.CurrenciesChannel;
@@ -32,22 +33,16 @@ namespace AlraVex
 				return;
 			}
 
-			// Pay one Magic. When a balance keeper answers, its answer decides; without one, magic is free.
-			bool answered = false;
-			bool hasMagic = false;
-			EventBus.Instance.Publish(new CheckAvailableCurrency<Currency.Magic>(ok => { answered = true; hasMagic = ok; }));
-			if (answered && !hasMagic)
+			// Pay one Magic: the balance keeper answers (with none left it opens the magic shop).
+			EventBus.Instance.Publish(new CheckAvailableCurrency<Currency.Magic>(hasMagic =>
 			{
-				Finish(actionEv, false);
-				return;
-			}
-			if (answered)
-			{
-				EventBus.Instance.Publish(new UpdateCurrencyQuantity<Currency.Magic>(-1, CurrencyUpdateSource.InGame));
-			}
-
-			UseMagic();
-			Finish(actionEv, true);
+				if (hasMagic)
+				{
+					EventBus.Instance.Publish(new UpdateCurrencyQuantity<Currency.Magic>(-1, CurrencyUpdateSource.InGame));
+					UseMagic();
+				}
+				Finish(actionEv, hasMagic);
+			}));
 		}
 
 		protected void Finish(BoardChannel.MagicActionEvent actionEv, bool success)
@@ -56,6 +51,16 @@ namespace AlraVex
 			{
 				actionEv.callback(success);
 			}
+			if (success)
+			{
+				// the button takes itself out of play once it has sent its press: tell it the state after that
+				mono.StartCoroutine(CheckMagicButtonStateNextFrame());
+			}
+		}
+
+		private IEnumerator CheckMagicButtonStateNextFrame()
+		{
+			yield return null;
 			CheckMagicButtonState();
 		}
 
