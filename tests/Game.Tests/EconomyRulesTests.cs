@@ -200,9 +200,7 @@ namespace Game.Tests
 			{
 				EventBus.Instance.AddListener<Jalbelio.AdsFree.RewardedAdChannel.RewardedAdLimitReached>(this, e => limits.Add(e.limitType + " " + e.currency));
 				ModulesTests.StartModules("tournament");
-				const string sku = "free_diamonds_0_ad";
-				var package = DefaultMagicPackages.Instance.GetPackage(sku) ?? DefaultMagicPackages.Instance.AddPackage(sku, PayingStatus.any, OfferType.none, DefaultMagicPackages.StoreShops());
-				Assert.IsType<RewardedAdDiamondPackage>(package);
+				Assert.IsType<RewardedAdDiamondPackage>(DefaultMagicPackages.Instance.GetPackage(IAPMHModule.REWARDED_AD_DIAMONDS_SKU));
 				return ModulesTests.Module<RewardedAdMHModule>();
 			};
 			System.Action watched = () => EventBus.Instance.Publish(new Jalbelio.AdsFree.RewardedAdChannel.WatchEnd(true, 3));

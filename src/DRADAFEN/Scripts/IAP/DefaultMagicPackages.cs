@@ -6,9 +6,9 @@ namespace DRADAFEN
 {
 	/// <summary>
 	/// The catalog of packages the shops offer, built from skus:
-	/// "{quantity}_magic_{price}[_time_{seconds}]", "{quantity}_diamonds_{price}", "{quantity}_coins_{price}",
-	/// "{quantity}_twncd_{price}", "{purchaseNumber}_piggybank_{price}", and the free ones
-	/// "free_magic_0_daily", "free_diamonds_0_daily", "free_coins_0_daily", "free_diamonds_0_ad".
+	/// "{quantity}_magic_{price}[_time_{minutes}]", "{quantity}_diamonds_{price}", "{quantity}_coins_{price}",
+	/// "{quantity}_twncd_{price}", "{purchaseNumber}_piggybank_{price}", and the free ones (their quantity comes from
+	/// their cooldown or ad) "0_magic_0_free", "0_diamonds_0_free", "0_coins_0_free", "1_diamonds_0_free_ad".
 	/// </summary>
 	public class DefaultMagicPackages
 	{
@@ -19,10 +19,7 @@ namespace DRADAFEN
 		/// </summary>
 		public static List<ShopType> StoreShops()
 		{
-			return new List<ShopType> {
-				ShopType.defaultShop, ShopType.zeroShop, ShopType.welcomeShop, ShopType.newGameShop,
-				ShopType.narrowLoss, ShopType.convertDuringRound, ShopType.upsell
-			};
+			return new List<ShopType> { ShopType.defaultShop, ShopType.zeroShop, ShopType.newGameShop };
 		}
 
 		private static DefaultMagicPackages instance;
@@ -140,9 +137,9 @@ namespace DRADAFEN
 			}
 
 			string currency = tokens[1];
-			if (tokens[0] == "free")
+			if (tokens.Length > 3 && tokens[3] == "free")
 			{
-				bool isAd = tokens.Length > 3 && tokens[3] == "ad";
+				bool isAd = tokens.Length > 4 && tokens[4] == "ad";
 				if (currency.StartsWith("magic"))
 				{
 					return new DailyFreeMagicPackage(sku, target, offer, shops);

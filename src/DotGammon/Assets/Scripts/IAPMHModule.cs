@@ -8,6 +8,8 @@ using DRADAFEN;
 /// <summary>
 /// In-app purchases: the packages the shops offer (comma separated skus, see DefaultMagicPackages) for each currency the
 /// build keeps, the purchase manager, and the shop manager that picks the shop to open (magic, simple, diamonds or versus).
+/// The store shops list the store and daily free packages; the welcome shop its one magic pack, the narrow loss shop
+/// its magic and extra time pack.
 /// </summary>
 [System.Serializable]
 public class IAPMHModule : MHModule
@@ -16,13 +18,16 @@ public class IAPMHModule : MHModule
 	public MHModuleProperty coins_packages = new MHModuleProperty("coins_packages", "100_coins_0.99,300_coins_2.99,700_coins_5.99,1500_coins_9.99");
 	public MHModuleProperty diamonds_packages = new MHModuleProperty("diamonds_packages", "20_diamonds_1.99,50_diamonds_3.99,120_diamonds_7.99,300_diamonds_14.99");
 	public MHModuleProperty piggybank_packages = new MHModuleProperty("piggybank_packages", "1_piggybank_2.99,2_piggybank_4.99,3_piggybank_4.99");
+	public MHModuleProperty welcome_package = new MHModuleProperty("welcome_package", "10_magic_0.99");
+	public MHModuleProperty narrow_loss_package = new MHModuleProperty("narrow_loss_package", "3_magic_0.99_time_1");
 	public MHModuleProperty extra_packages = new MHModuleProperty("extra_packages", "");
 	public MHModuleProperty shop_manager = new MHModuleProperty("shop_manager", "magic");
 	public MHModuleProperty convert_during_round = new MHModuleProperty("convert_during_round", false);
 
-	public const string DAILY_FREE_MAGIC_SKU = "free_magic_0_daily";
-	public const string DAILY_FREE_COINS_SKU = "free_coins_0_daily";
-	public const string DAILY_FREE_DIAMONDS_SKU = "free_diamonds_0_daily";
+	public const string DAILY_FREE_MAGIC_SKU = "0_magic_0_free";
+	public const string DAILY_FREE_COINS_SKU = "0_coins_0_free";
+	public const string DAILY_FREE_DIAMONDS_SKU = "0_diamonds_0_free";
+	public const string REWARDED_AD_DIAMONDS_SKU = "1_diamonds_0_free_ad";
 
 	public override void AtStartApp()
 	{
@@ -39,6 +44,8 @@ public class IAPMHModule : MHModule
 				AddPackages(DAILY_FREE_MAGIC_SKU);
 			}
 			AddPackages(magic_packages.AsString);
+			AddPackages(welcome_package.AsString, ShopType.welcomeShop);
+			AddPackages(narrow_loss_package.AsString, ShopType.narrowLoss);
 		}
 
 		CoinsMHModule coinsModule = GetOtherModule<CoinsMHModule>();
@@ -56,6 +63,12 @@ public class IAPMHModule : MHModule
 				AddPackages(DAILY_FREE_DIAMONDS_SKU);
 			}
 			AddPackages(diamonds_packages.AsString);
+		}
+
+		RewardedAdMHModule rewardedAdModule = GetOtherModule<RewardedAdMHModule>();
+		if (rewardedAdModule != null && rewardedAdModule.enabled.AsBool)
+		{
+			AddPackages(REWARDED_AD_DIAMONDS_SKU);
 		}
 
 		PiggyBankMHModule piggyBankModule = GetOtherModule<PiggyBankMHModule>();
@@ -99,13 +112,14 @@ public class IAPMHModule : MHModule
 		return getModuleManager.ModuleManager != null ? getModuleManager.ModuleManager.GetModuleFromBuild<T>() : null;
 	}
 
-	private void AddPackages(string skus)
+	/// <summary>Adds the skus to the one shop given, else to the store shops.</summary>
+	private void AddPackages(string skus, ShopType? shop = null)
 	{
 		foreach (string sku in skus.Split(','))
 		{
 			if (sku.Trim().Length > 0)
 			{
-				DefaultMagicPackages.Instance.AddPackage(sku.Trim(), PayingStatus.any, OfferType.none, DefaultMagicPackages.StoreShops());
+				DefaultMagicPackages.Instance.AddPackage(sku.Trim(), PayingStatus.any, OfferType.none, shop.HasValue ? new List<ShopType> { shop.Value } : DefaultMagicPackages.StoreShops());
 			}
 		}
 	}

@@ -201,7 +201,7 @@ public class ShopModal : LanmeLia, IModalEventListener
     
     protected virtual void AtPurchaseEnd(DRADAFEN.IAPChannel.PurchaseEnd e)
     {
-        if (e != null && (e.result == DRADAFEN.PurchaseResult.success || e.result == DRADAFEN.PurchaseResult.notValid))
+        if (e != null && e.result == DRADAFEN.PurchaseResult.success || e.result == DRADAFEN.PurchaseResult.notValid)
         {
             purchased = true;
 

@@ -133,7 +133,7 @@ public class ShopModel : BelriLin
                     }
                     else
                     {
-                        freePackages.Insert(0, p);
+                        freePackages.Insert(freePackages.Count, p);
                     }
                 }
             }
