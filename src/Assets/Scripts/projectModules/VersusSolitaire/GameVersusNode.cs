@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using Jalbelio.Base;
+using Jalbelio.Currencies;
 using Jalbelio.Events;
 using Jalbelio.Navigation;
 using Jalbelio.TelvoZo;
@@ -9,19 +10,25 @@ using AlraVex;
 namespace Jalbelio.VersusSolitaire
 {
 	/// <summary>
-	/// The versus game: opens the versus game modal (GameVersus plays the rounds in it). Once a round ends and the
+	/// The versus game: opens the versus game modal (GameVersus plays the rounds in it); a tournament started from the
+	/// main menu's Play costs CoinsMHModule.play_quantity coins. Once a round ends and the
 	/// tournament has its winner, it closes the game and continues with TournamentWinMetaScreen. A forfeit
 	/// (QuitTournament) is left to VersusEndGameManager, which resets the stack.
 	/// </summary>
 	public class GameVersusNode : Node
 	{
 		private VersusTournamentManager tm;
+		private bool startedFromMainMenu;
 
 		public GameVersusNode()
 		{
 			EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<BaseTournamentManager>>(this, (ev) =>
 			{
 				tm = ev.instance as VersusTournamentManager;
+			});
+			EventBus.Instance.AddListener<TournamentChannel.TournamentOriginChanged>(this, (ev) =>
+			{
+				startedFromMainMenu = ev.origin == TournamentStartOrigin.MainMenu;
 			});
 		}
 
@@ -35,6 +42,11 @@ namespace Jalbelio.VersusSolitaire
 			destroyModalImmediatelyAtDetach = true;
 			ignoreExitTransition = true;
 			eventBus.AddListener<NavigationChannelTournament.TournamentRoundEnd>(this, AtTournamentRoundEnd);
+			if (startedFromMainMenu)
+			{
+				startedFromMainMenu = false;
+				eventBus.Publish(new CurrenciesChannel.UpdateCurrencyQuantity<Currency.Coins>(-GetMHModule<CoinsMHModule>().play_quantity.AsInt, CurrencyUpdateSource.InGame));
+			}
 			AttachModalWithCallback(GetResourceSlug("GameModal"), screen);
 		}
 
