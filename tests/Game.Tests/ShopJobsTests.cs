@@ -1,4 +1,6 @@
 using AlraVex;
+using Jalbelio.Events;
+using Jalbelio.Navigation;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -30,19 +32,56 @@ namespace Game.Tests
 			Assert.NotNull(Player.Scene.Find(Products + "ShopProductPrefab"));
 		}
 
+		/// <summary>A store that takes every payment (a test's own; the game's billing stand-in answers unpaid).</summary>
+		class PayingStore : DRADAFEN.IBillingStore
+		{
+			public void Purchase(string sku, System.Action<bool, string> done) { done(true, "receipt " + sku); }
+		}
+
+		/// <summary>G6: without a store a pack's purchase ends cancelled and credits nothing; a store that takes the
+		/// payment credits the pack's coins (PurchaseManager.Consume) and the shop closes on the menu's new balance.</summary>
 		[Fact]
-		public void VersusShopPackBuyEndsCanceledWithoutBillingAndCreditsNothing()
+		public void APackIsCreditedOnlyWhenTheStoreTakesThePayment()
 		{
 			OpenVersusShopWithFiveCoins();
 			Assert.Equal("$0.99", Player.Scene.Find(Products + "ShopProductPrefab/Price").GetComponent<Text>().text);
+			Assert.Equal("100", Player.Scene.Find(Products + "ShopProductPrefab/TextQuantity").GetComponent<Text>().text);
 
 			Assert.True(Player.Scene.Tap(Products + "ShopProductPrefab/Button"));
 			Engine.Run(2f);
-
 			Assert.Equal(5, CoinsPref());
 			Assert.Equal("5", Player.Scene.Find(ShopBalance).GetComponent<Text>().text);
-			Assert.NotNull(Player.Scene.Find(Shop + "CloseButton/Button"));
 			Assert.True(Player.Scene.Find(Products + "ShopProductPrefab/Button").GetComponent<Button>().IsInteractable());
+
+			DRADAFEN.IAPLayer.Store = new PayingStore();
+			try
+			{
+				Assert.True(Player.Scene.Tap(Products + "ShopProductPrefab/Button"));
+				Engine.Run(4f);
+			}
+			finally
+			{
+				DRADAFEN.IAPLayer.Store = null;
+			}
+			Assert.Equal(105, CoinsPref());
+			Assert.Null(Player.Scene.Find("DefaultMagicShop(Clone)"));
+			Assert.Equal("105", Player.Scene.Find(Menu + "CoinsBalance/MagicBalancePrefab/NoTimer/Amount").GetComponent<Text>().text);
+		}
+
+		/// <summary>O1/G2: Play with enough coins starts the versus tournament and spends its play cost.</summary>
+		[Fact]
+		public void VersusPlayStartsTheGameAndSpendsThePlayCost()
+		{
+			Player.Scene.Build("versus");
+			Engine.Run(3f);
+			Assert.Equal("20", Player.Scene.Find(Menu + "CoinsBalance/MagicBalancePrefab/NoTimer/Amount").GetComponent<Text>().text);
+			Assert.Equal("10", Player.Scene.Find(Menu + "PlayButton/PlayCost").GetComponent<Text>().text);
+
+			Assert.True(Player.Scene.Tap("PlayButton"));
+			Engine.Run(6f);
+
+			Assert.Equal(10, CoinsPref());
+			Assert.NotNull(Player.Scene.Find("MHNavManager/CanvasScreen/GameModal/modal_base(Clone)/Content/GameVersus(Clone)"));
 		}
 
 		[Fact]
@@ -85,6 +124,78 @@ namespace Game.Tests
 			Assert.Null(Player.Scene.Find("NewGameShopModal(Clone)"));
 			Assert.Equal(4, MagicPref());
 			Assert.Equal("4", quantity.text);
+		}
+
+		static int DiamondsPref() { return (int)MHPlayerPrefs.GetPref(PrefType.INT, "ppKeyDiamondsQuantity", -1); }
+
+		/// <summary>Tournament, fresh start: splash, the FTUE page's Next, the practice game.</summary>
+		static void StartTheTournamentPracticeGame()
+		{
+			Player.Scene.Build("tournament");
+			Engine.Run(8f);
+			Assert.True(Player.Scene.Tap(Modals + "FTUE/modal_base(Clone)/Content/FTUEModal(Clone)/Next"));
+			Engine.Run(8f);
+		}
+
+		/// <summary>G3/G10: the convert-during-round shop, opened as the shop debug tool opens it, shows how much Magic the
+		/// player's diamonds make; Convert turns them into Magic.</summary>
+		[Fact]
+		public void ConvertDuringRoundTurnsTheDiamondsIntoMagic()
+		{
+			MHPlayerPrefs.SetPref(PrefType.INT, "ppKeyDiamondsQuantity", 30);
+			MHPlayerPrefs.SetPref(PrefType.INT, MagicManager.magicQuantityKey, 0);
+			StartTheTournamentPracticeGame();
+
+			EventBus.Instance.Publish(new NavigationChannel.Open(new MHNavigationChannel.ConvertDuringRoundScreen(Manager.ScreenType.Modal), DRADAFEN.ShopType.convertDuringRound));
+			Engine.Run(2f);
+			string slider = Modals + "ConvertDuringRoundModal/modal_base(Clone)/Content/ConvertDuringRoundModal(Clone)/ConvertSlider/ConversionSlider";
+			Assert.Equal("30", Player.Scene.Find(slider + "/Conversion/Movable/Diamonds").GetComponent<Text>().text);
+			Assert.Equal("3", Player.Scene.Find(slider + "/Conversion/Movable/Magic").GetComponent<Text>().text);
+
+			Assert.True(Player.Scene.Tap(slider + "/ConvertButton"));
+			Engine.Run(3f);
+
+			Assert.Equal(0, DiamondsPref());
+			Assert.Equal(3, MagicPref());
+		}
+
+		/// <summary>G8: the narrow loss shop, opened as the end of a round (or the shop debug tool) opens it, offers its
+		/// Magic and extra minutes at the pack's price; a purchase the store does not take closes it with nothing bought.</summary>
+		[Fact]
+		public void TheNarrowLossShopOffersMagicAndTimeAndClosesWhenThePurchaseIsCancelled()
+		{
+			MHPlayerPrefs.SetPref(PrefType.INT, MagicManager.magicQuantityKey, 0);
+			StartTheTournamentPracticeGame();
+
+			EventBus.Instance.Publish(new NavigationChannel.Open(new MHNavigationChannel.NarrowLossShopScreen(Manager.ScreenType.Modal), true));
+			Engine.Run(2f);
+			string shop = Modals + "NarrowLossShop/modal_base(Clone)/Content/NarrowLossShop(Clone)";
+			Assert.StartsWith("3 ", Player.Scene.Find(shop + "/Offer/MagicText").GetComponent<Text>().text);
+			Assert.StartsWith("1 ", Player.Scene.Find(shop + "/Offer/TimeText").GetComponent<Text>().text);
+			Assert.Equal("$0.99", Player.Scene.Find(shop + "/BuyButton/Price").GetComponent<Text>().text);
+
+			Assert.True(Player.Scene.Tap(shop + "/BuyButton"));
+			Engine.Run(2f);
+
+			Assert.Null(Player.Scene.Find(shop));
+			Assert.Equal(0, MagicPref());
+		}
+
+		/// <summary>G12: the tournament shop holds the ads-free tile of the rewarded ad pack, hidden while no rewarded ad
+		/// can be shown (no cross-promo campaign is served).</summary>
+		[Fact]
+		public void TheShopHoldsTheAdsFreeTileOfTheRewardedAdPack()
+		{
+			MHPlayerPrefs.SetPref(PrefType.INT, MagicManager.magicQuantityKey, 0);
+			MHPlayerPrefs.SetPref(PrefType.BOOL, "alreadyShownWelcomeShopKey", true);
+			StartTheTournamentPracticeGame();
+			Assert.True(Player.Scene.Tap("ButtonUseMagicGame"));
+			Engine.Run(2f);
+
+			var products = Player.Scene.Find(Modals + "ZeroMagicShopPrefab/modal_base(Clone)/Content/ZeroMagicShopPrefab(Clone)/Products/ShopProductsListViewPrefab");
+			var tile = products.transform.Find("FreePackage 1_diamonds_0_free_ad");
+			Assert.NotNull(tile.GetComponent<DailyFreeViewModel>());
+			Assert.False(tile.gameObject.activeSelf);
 		}
 	}
 }
