@@ -49,7 +49,7 @@ namespace Game.Tests
 			Player.Scene.Build("versus");
 			Engine.Run(3f);
 
-			var hits = GoogleAnalyticsV4.getInstance().Hits.Select(h => h.parameters["category"] + "|" + h.parameters["action"]);
+			var hits = GoogleAnalyticsV4.getInstance().Hits.Where(h => h.kind == "event").Select(h => h.parameters["category"] + "|" + h.parameters["action"]);
 			Assert.NotEmpty(logged);
 			Assert.Equal(logged.Select(e => e.category + "|" + e.action), hits);
 		}
