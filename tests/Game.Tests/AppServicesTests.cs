@@ -1,5 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using AlraVex;
+using Jalbelio.Base;
 using Jalbelio.Events;
 using UnityEngine;
 using UnityEngine.UI;
@@ -39,6 +42,47 @@ namespace Game.Tests
 			Engine.Run(6f);
 
 			Assert.Contains(logged, e => e.category == "Game" && e.action == "Play");
+		}
+
+		/// <summary>K1: the end of a tournament round gives the quests its events (QuestEventsTrackingManager, made by the
+		/// tournament's tracking manager): here the cards the player sent home.</summary>
+		[Fact]
+		public void TheEndOfATournamentRoundLogsItsQuestEvents()
+		{
+			const string Game = "MHNavManager/CanvasScreen/GameModal/modal_base(Clone)";
+			const string Board = Game + "/Content/GameModal(Clone)";
+			Player.Scene.Build("tournament"); // the practice game, left; then the app opened again on the main menu
+			Engine.Run(8f);
+			Assert.True(Player.Scene.Tap("MHNavManager/CanvasModal/FTUE/modal_base(Clone)/Content/FTUEModal(Clone)/Next"));
+			Engine.Run(8f);
+			Assert.True(Player.Scene.Tap(Game + "/CloseButton/Button"));
+			Assert.True(Player.Scene.Tap("MHNavManager/CanvasPopup/QuitScreen/modal_base(Clone)/Content/QuitScreenModal(Clone)/RibbonBackground/QuitButton"));
+			Engine.Run(5f);
+			Engine.Reset();
+			DBHelper.ResetInstance("mhdb");
+			EventBus.Instance.ClearAllEventListeners();
+			foreach (var type in new[] { typeof(LanmeLia), typeof(BelriLin) })
+				type.GetField("moduleMaster", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+			typeof(CrossPromo.RenlaLor).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+			typeof(Jalbelio.Navigation.Manager).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+			var logged = Logged(this);
+			Player.Scene.Build("tournament");
+			Engine.Run(8f);
+			Assert.True(Player.Scene.Tap("MHNavManager/CanvasScreen/MainMenu/modal_base(Clone)/Content/MainMenuPrefab(Clone)/Panel/play"));
+			Engine.Run(15f);
+
+			string drawPile = Board + "/slot_deck_draw_1/DeckContainer/Draw/Deck_Draw";
+			for (int i = 0; i < 100 && Player.Scene.Find("NewGameButton") == null; i++)
+			{
+				var top = Player.Scene.Find(drawPile).GetComponentsInChildren<CardViewModel>().LastOrDefault();
+				Assert.True(Player.Scene.Tap(top != null ? drawPile + "/" + top.name : drawPile));
+				Engine.Run(0.4f);
+			}
+			Assert.True(Player.Scene.Tap("NewGameButton"));
+			Engine.Run(40f);
+
+			Assert.Contains(logged, e => e.category == "Game" && e.action == "Lose");
+			Assert.Contains(logged, e => e.category + "|" + e.action + "|" + e.label == "Quest|Condition|Foundation cards");
 		}
 
 		/// <summary>I2: each tracked event is one Google Analytics hit.</summary>
