@@ -85,6 +85,22 @@ namespace Game.Tests
 			Assert.Contains(logged, e => e.category + "|" + e.action + "|" + e.label == "Quest|Condition|Foundation cards");
 		}
 
+		/// <summary>N3: the volume toggle in the single player's menu turns the sound effects off, and the setting is kept.</summary>
+		[Fact]
+		public void TheVolumeToggleTurnsTheSoundOff()
+		{
+			Player.Scene.Build("singleplayer");
+			Engine.Run(6f);
+			Assert.True(Player.Scene.Tap("NewGameMenuButton"));
+			Engine.Run(1f);
+
+			Assert.True(Player.Scene.Tap("VolumeToggleParent"));
+			Engine.Run(1f);
+
+			Assert.Equal("SOUND_OFF", Player.Scene.Find("VolumeToggleParent").transform.Find("Text").GetComponent<Text>().text);
+			Assert.Equal(0, PlayerPrefs.GetInt("soundEffectsSettingKey"));
+		}
+
 		/// <summary>I2: each tracked event is one Google Analytics hit.</summary>
 		[Fact]
 		public void EachTrackedEventIsOneGoogleAnalyticsHit()

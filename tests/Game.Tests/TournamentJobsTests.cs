@@ -34,6 +34,7 @@ namespace Game.Tests
 			Assert.NotNull(afterPractice.transform.Find("slot_balance").GetComponentInChildren<BalanceHolder>());
 			Assert.NotNull(afterPractice.transform.Find("Panel/StartButton"));
 			int reward = ModulesTests.Module<FtueMHModule>().ftue_finished_reward.AsInt;
+			Assert.True(reward > 0);
 			Assert.Equal(magicAtStart + reward, PlayerPrefs.GetInt("ppKeyMagicQuantity"));
 			Assert.Equal(2, PlayerPrefs.GetInt("ftue_4_val_main"));
 		}
