@@ -51,9 +51,12 @@ namespace Game.Tests
 		{
 			const string Game = "MHNavManager/CanvasScreen/GameModal/modal_base(Clone)";
 			const string Board = Game + "/Content/GameModal(Clone)";
+			const string Next = "MHNavManager/CanvasModal/FTUE/modal_base(Clone)/Content/FTUEModal(Clone)/Next";
+			const string Play = "MHNavManager/CanvasScreen/MainMenu/modal_base(Clone)/Content/MainMenuPrefab(Clone)/Panel/play";
 			Player.Scene.Build("tournament"); // the practice game, left; then the app opened again on the main menu
 			Engine.Run(8f);
-			Assert.True(Player.Scene.Tap("MHNavManager/CanvasModal/FTUE/modal_base(Clone)/Content/FTUEModal(Clone)/Next"));
+			RunUntil(() => Player.Scene.Find(Next) != null); // the start waits for the servers' answers
+			Assert.True(Player.Scene.Tap(Next));
 			Engine.Run(8f);
 			Assert.True(Player.Scene.Tap(Game + "/CloseButton/Button"));
 			Assert.True(Player.Scene.Tap("MHNavManager/CanvasPopup/QuitScreen/modal_base(Clone)/Content/QuitScreenModal(Clone)/RibbonBackground/QuitButton"));
@@ -68,7 +71,8 @@ namespace Game.Tests
 			var logged = Logged(this);
 			Player.Scene.Build("tournament");
 			Engine.Run(8f);
-			Assert.True(Player.Scene.Tap("MHNavManager/CanvasScreen/MainMenu/modal_base(Clone)/Content/MainMenuPrefab(Clone)/Panel/play"));
+			RunUntil(() => Player.Scene.Find(Play) != null);
+			Assert.True(Player.Scene.Tap(Play));
 			Engine.Run(15f);
 
 			string drawPile = Board + "/slot_deck_draw_1/DeckContainer/Draw/Deck_Draw";
