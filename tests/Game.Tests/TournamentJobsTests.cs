@@ -34,6 +34,7 @@ namespace Game.Tests
 			Assert.Equal("You get " + reward + " Magic", afterPractice.transform.Find("Panel/MainText").GetComponent<UnityEngine.UI.Text>().text);
 			Assert.NotNull(afterPractice.transform.Find("slot_balance").GetComponentInChildren<BalanceHolder>());
 			Assert.NotNull(afterPractice.transform.Find("Panel/StartButton"));
+			Assert.True(reward > 0);
 			Assert.Equal(magicAtStart + reward, PlayerPrefs.GetInt("ppKeyMagicQuantity"));
 			Assert.Equal(2, PlayerPrefs.GetInt("ftue_4_val_main"));
 		}
