@@ -1,0 +1,66 @@
+using System.Linq;
+using System.Reflection;
+using AlraVex;
+using Jalbelio.Base;
+using Jalbelio.Events;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// The tournament's screens that open from its start once their prefabs are in (issue 7): the tree's avatars and
+	/// flags (J3/D6), ...
+	/// </summary>
+	public class TournamentScreensTests : World
+	{
+		const string Screens = "MHNavManager/CanvasScreen/";
+		const string Modals = "MHNavManager/CanvasModal/";
+		const string Play = Screens + "MainMenu/modal_base(Clone)/Content/MainMenuPrefab(Clone)/Panel/play";
+		const string Tree = Modals + "TournamentTree/modal_base(Clone)/Content/TournamentTreePrefab(Clone)";
+
+		/// <summary>J3/D6: the tree shows the 7 opponents drawn from the roster, each with its name, its photo and its
+		/// country's flag, both loaded from the images by path.</summary>
+		[Fact]
+		public void TheTreeShowsSevenOpponentsWithTheirNamesPhotosAndFlags()
+		{
+			ToTheMainMenu();
+			Assert.True(Player.Scene.Tap(Play));
+			Engine.Run(5.5f);
+
+			var avatars = Player.Scene.Find(Tree + "/TourneyTree/Round1").GetComponentsInChildren<AvatarView>();
+			var opponents = avatars.Where(a => !a.GetModel().isLocalPlayer).ToList();
+			Assert.Equal(7, opponents.Count);
+			Assert.All(opponents, a =>
+			{
+				Assert.Equal("Avatar " + a.GetModel().GetFirstName(), a.name);
+				Assert.Equal("Images/opponents_avatar/" + a.GetModel().GetFacebookId(), a.transform.Find("PhotoMask/PhotoImage").GetComponent<Image>().sprite.name);
+				Assert.Equal("Images/flags/flag_" + a.GetModel().GetCountry(), a.transform.Find("FlagMask/Flag").GetComponent<RawImage>().texture.name);
+			});
+		}
+
+		/// <summary>Fresh start: the FTUE page, the practice game left with close and Quit; then the app opens again on
+		/// the same data, at the main menu.</summary>
+		void ToTheMainMenu(System.Action beforeRestart = null)
+		{
+			Player.Scene.Build("tournament");
+			Engine.Run(8f);
+			Assert.True(Player.Scene.Tap(Modals + "FTUE/modal_base(Clone)/Content/FTUEModal(Clone)/Next"));
+			Engine.Run(8f);
+			Assert.True(Player.Scene.Tap(Screens + "GameModal/modal_base(Clone)/CloseButton/Button"));
+			Assert.True(Player.Scene.Tap("MHNavManager/CanvasPopup/QuitScreen/modal_base(Clone)/Content/QuitScreenModal(Clone)/RibbonBackground/QuitButton"));
+			Engine.Run(5f);
+			if (beforeRestart != null) beforeRestart();
+			Engine.Reset();
+			DBHelper.ResetInstance("mhdb");
+			EventBus.Instance.ClearAllEventListeners();
+			foreach (var type in new[] { typeof(LanmeLia), typeof(BelriLin) })
+				type.GetField("moduleMaster", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+			typeof(CrossPromo.RenlaLor).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+			typeof(Jalbelio.Navigation.Manager).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+			Player.Scene.Build("tournament");
+			Engine.Run(8f);
+		}
+	}
+}
