@@ -40,6 +40,31 @@ namespace Game.Tests
 			});
 		}
 
+		/// <summary>F3: a weekly reward saved on the device stops the start at the reward modal with its magic balance;
+		/// Get pays 5 Magic, counted up on that balance, and the start goes on to the main menu.</summary>
+		[Fact]
+		public void APendingWeeklyRewardIsPaidBeforeTheMainMenu()
+		{
+			ToTheMainMenu(() => MHPlayerPrefs.SetPref(PrefType.INT, "ldb_reward_q_GLOBAL_WEEKLY_0", 5));
+			const string Reward = Modals + "LeaderboardReward/modal_base(Clone)/Content/LeaderboardRewardModal(Clone)";
+			int magic = PlayerPrefs.GetInt(MagicManager.magicQuantityKey);
+			Assert.Null(Player.Scene.Find(Play));
+			Assert.StartsWith("5 ", Text(Reward + "/RewardRibbon/Text"));
+			Assert.Equal(magic.ToString(), Text(Reward + "/slot_balance/BalanceHolderPrefab/MagicBalance/Amount"));
+
+			Assert.True(Player.Scene.Tap(Reward + "/GetButton"));
+			Engine.Run(3f);
+
+			Assert.Equal(magic + 5, PlayerPrefs.GetInt(MagicManager.magicQuantityKey));
+			Assert.NotNull(Player.Scene.Find(Play));
+			Assert.Equal(0, PlayerPrefs.GetInt("ldb_reward_q_GLOBAL_WEEKLY_0"));
+		}
+
+		static string Text(string path)
+		{
+			return Player.Scene.Find(path).GetComponent<Text>().text;
+		}
+
 		/// <summary>Fresh start: the FTUE page, the practice game left with close and Quit; then the app opens again on
 		/// the same data, at the main menu.</summary>
 		void ToTheMainMenu(System.Action beforeRestart = null)
