@@ -11,7 +11,8 @@ namespace Game.Tests
 {
 	/// <summary>
 	/// The tournament's screens that open from its start once their prefabs are in (issue 7): the tree's avatars and
-	/// flags (J3/D6), ...
+	/// flags (J3/D6), the
+	/// weekly reward (F3), the cooldown's lose modal and its tokens (E6/E7), ...
 	/// </summary>
 	public class TournamentScreensTests : World
 	{
@@ -58,6 +59,60 @@ namespace Game.Tests
 			Assert.Equal(magic + 5, PlayerPrefs.GetInt(MagicManager.magicQuantityKey));
 			Assert.NotNull(Player.Scene.Find(Play));
 			Assert.Equal(0, PlayerPrefs.GetInt("ldb_reward_q_GLOBAL_WEEKLY_0"));
+		}
+
+		const string Lose = Modals + "LeaderboardLose/modal_base(Clone)/Content/LeaderboardLoseModal(Clone)";
+
+		/// <summary>E6: during the cooldown a lost tournament leaves, Play opens the lose modal with the player's rank and the
+		/// countdown; Start there takes 1 Magic and opens the tree.</summary>
+		[Fact]
+		public void PlayDuringTheCooldownOpensTheLoseModalWhereOneMagicStartsATournament()
+		{
+			ToTheMainMenu(AfterALostTournament);
+			int magic = PlayerPrefs.GetInt(MagicManager.magicQuantityKey);
+			Assert.True(Player.Scene.Tap(Play));
+			Engine.Run(3f);
+
+			Assert.Matches(@"^0:1[45]:\d\d$", Text(Lose + "/Reset/Slide2/TimeToNext/CooldownText"));
+			Assert.Equal("1", Text(Lose + "/RanksSlot/LeaderboardSlotsAndTimer/Elements/Row1/RankNumber"));
+			Assert.Null(Player.Scene.Find(Lose + "/Reset/Slide2TWNCD"));
+			Assert.Null(Player.Scene.Find(Tree));
+
+			Assert.True(Player.Scene.Tap(Lose + "/Reset/Slide2/StartButton"));
+			Engine.Run(3f);
+			Assert.Equal(magic - 1, PlayerPrefs.GetInt(MagicManager.magicQuantityKey));
+			Assert.NotNull(Player.Scene.Find(Tree + "/TourneyTree"));
+		}
+
+		/// <summary>E7: with a free-tournament token the lose modal shows it on its balance and on the token slide, whose
+		/// Start spends the token instead of Magic.</summary>
+		[Fact]
+		public void AFreeTournamentTokenShowsOnTheLoseModalAndSkipsTheCooldown()
+		{
+			ToTheMainMenu(() =>
+			{
+				AfterALostTournament();
+				MHPlayerPrefs.SetPref(PrefType.INT, TournamentWithoutCooldownManager.freeTournamentsQuantityKey, 1);
+			});
+			int magic = PlayerPrefs.GetInt(MagicManager.magicQuantityKey);
+			Assert.True(Player.Scene.Tap(Play));
+			Engine.Run(3f);
+
+			Assert.Equal("1", Text(Lose + "/slot_balance/BalanceHolderPrefab/TournamentsNoCooldownBalance/Amount"));
+			Assert.Equal("1 X", Text(Lose + "/Reset/Slide2TWNCD/balance_twncd/Balance"));
+			Assert.True(Player.Scene.Tap(Lose + "/Reset/Slide2TWNCD/StartButton"));
+			Engine.Run(3f);
+
+			Assert.Equal(0, PlayerPrefs.GetInt(TournamentWithoutCooldownManager.freeTournamentsQuantityKey));
+			Assert.Equal(magic, PlayerPrefs.GetInt(MagicManager.magicQuantityKey));
+			Assert.NotNull(Player.Scene.Find(Tree + "/TourneyTree"));
+		}
+
+		/// <summary>What a lost tournament saves: the cooldown started now, a second tournament played.</summary>
+		static void AfterALostTournament()
+		{
+			MHPlayerPrefs.SetPref(PrefType.INT, "ppKeyTournamentCooldownTimeStarted", DateTimeUtil.GetUnixTimestamp());
+			MHPlayerPrefs.SetPref(PrefType.INT, MHSessionID.Get() + "_tournamentsPlayed", 2);
 		}
 
 		static string Text(string path)
