@@ -108,6 +108,54 @@ namespace Game.Tests
 			Assert.NotNull(Player.Scene.Find(Tree + "/TourneyTree"));
 		}
 
+		/// <summary>K2/K3: the main menu's quests button shows how many quests wait (the two given at install); it opens
+		/// the quests modal, whose tiles mark them seen. A finished quest (as the debug menu's "Finish First Quest" makes
+		/// it) shows on the badge again; opening the modal claims it and pays its reward.</summary>
+		[Fact]
+		public void TheQuestsButtonCountsTheWaitingQuestsAndItsModalPaysAFinishedOne()
+		{
+			ToTheMainMenu();
+			Jalbelio.QuestsV2.QuestManager quests = null;
+			EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<Jalbelio.QuestsV2.QuestManager>>(this, e => quests = e.instance);
+			const string Button = Screens + "MainMenu/modal_base(Clone)/Content/MainMenuPrefab(Clone)/quests_button/QuestsV2Btn";
+			const string QuestsModal = Screens + "QuestsV2/modal_base(Clone)";
+			const string Tiles = QuestsModal + "/Content/QuestsV2ViewModal(Clone)/slot_quests_v2_prefab/MainPrefab/QuestsSlots";
+			Assert.Equal("2", Text(Button + "/Notification/Quantity"));
+
+			Assert.True(Player.Scene.Tap(Button));
+			Engine.Run(2f);
+			var tiles = Player.Scene.Find(Tiles).GetComponentsInChildren<Jalbelio.QuestsV2.QuestV2NewViewModel>();
+			Assert.Equal(quests.GetAllQuests().Where(q => q.acceptedAtTimestamp > 0).Select(q => q.title), tiles.Select(t => t.questTitle.text));
+			Assert.True(Player.Scene.Tap(QuestsModal + "/CloseButton/Button"));
+			Engine.Run(2f);
+			Assert.Null(Player.Scene.Find(Button + "/Notification"));
+
+			var finished = quests.GetOpenQuests()[0];
+			quests.FinishQuest(finished.id);
+			Engine.Run(1f);
+			Assert.Equal("1", Text(Button + "/Notification/Quantity"));
+			int diamonds = PlayerPrefs.GetInt(Jalbelio.Diamonds.DiamondsManager.diamondsQuantityKey);
+			Assert.True(Player.Scene.Tap(Button));
+			Engine.Run(2f);
+			Assert.Equal(finished.title, Player.Scene.Find(Tiles).GetComponentInChildren<Jalbelio.QuestsV2.QuestV2FinishedViewModel>().questTitle.text);
+			Assert.Equal(diamonds + finished.rewardValue, PlayerPrefs.GetInt(Jalbelio.Diamonds.DiamondsManager.diamondsQuantityKey));
+		}
+
+		/// <summary>K3: with quests on, the tournament's tree is the one with the piggy bank and quests panels: after the
+		/// practice game, the first tree shows the balances and the quests given at install.</summary>
+		[Fact]
+		public void TheTreeShowsTheBalanceAndTheQuestsPanel()
+		{
+			PlayThePracticeGame();
+			Assert.True(Player.Scene.Tap(Modals + "AfterPractice/modal_base(Clone)/Content/AfterPracticePrefab(Clone)/Panel/StartButton"));
+			Engine.Run(3f);
+
+			var tree = Player.Scene.Find(Tree);
+			Assert.IsType<TreeViewModelPiggyBankAndQuests>(tree.GetComponent<TreeViewModel>());
+			Assert.Equal(PlayerPrefs.GetInt(MagicManager.magicQuantityKey).ToString(), Text(Tree + "/slot_balance/BalanceHolderPrefab/MagicBalance/Amount"));
+			Assert.Equal(2, Player.Scene.Find(Tree + "/slot_quests_v2_prefab/MainPrefab/QuestsSlots").GetComponentsInChildren<Jalbelio.QuestsV2.QuestV2NewViewModel>().Length);
+		}
+
 		/// <summary>What a lost tournament saves: the cooldown started now, a second tournament played.</summary>
 		static void AfterALostTournament()
 		{
@@ -120,17 +168,10 @@ namespace Game.Tests
 			return Player.Scene.Find(path).GetComponent<Text>().text;
 		}
 
-		/// <summary>Fresh start: the FTUE page, the practice game left with close and Quit; then the app opens again on
-		/// the same data, at the main menu.</summary>
+		/// <summary>The practice game played, then the app opened again on the same data, at the main menu.</summary>
 		void ToTheMainMenu(System.Action beforeRestart = null)
 		{
-			Player.Scene.Build("tournament");
-			Engine.Run(8f);
-			Assert.True(Player.Scene.Tap(Modals + "FTUE/modal_base(Clone)/Content/FTUEModal(Clone)/Next"));
-			Engine.Run(8f);
-			Assert.True(Player.Scene.Tap(Screens + "GameModal/modal_base(Clone)/CloseButton/Button"));
-			Assert.True(Player.Scene.Tap("MHNavManager/CanvasPopup/QuitScreen/modal_base(Clone)/Content/QuitScreenModal(Clone)/RibbonBackground/QuitButton"));
-			Engine.Run(5f);
+			PlayThePracticeGame();
 			if (beforeRestart != null) beforeRestart();
 			Engine.Reset();
 			DBHelper.ResetInstance("mhdb");
@@ -141,6 +182,18 @@ namespace Game.Tests
 			typeof(Jalbelio.Navigation.Manager).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 			Player.Scene.Build("tournament");
 			Engine.Run(8f);
+		}
+
+		/// <summary>Fresh start: the FTUE page, the practice game left with close and Quit.</summary>
+		static void PlayThePracticeGame()
+		{
+			Player.Scene.Build("tournament");
+			Engine.Run(8f);
+			Assert.True(Player.Scene.Tap(Modals + "FTUE/modal_base(Clone)/Content/FTUEModal(Clone)/Next"));
+			Engine.Run(8f);
+			Assert.True(Player.Scene.Tap(Screens + "GameModal/modal_base(Clone)/CloseButton/Button"));
+			Assert.True(Player.Scene.Tap("MHNavManager/CanvasPopup/QuitScreen/modal_base(Clone)/Content/QuitScreenModal(Clone)/RibbonBackground/QuitButton"));
+			Engine.Run(5f);
 		}
 	}
 }
