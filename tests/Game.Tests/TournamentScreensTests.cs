@@ -156,6 +156,34 @@ namespace Game.Tests
 			Assert.Equal(2, Player.Scene.Find(Tree + "/slot_quests_v2_prefab/MainPrefab/QuestsSlots").GetComponentsInChildren<Jalbelio.QuestsV2.QuestV2NewViewModel>().Length);
 		}
 
+		/// <summary>L2: in the practice game, once the player has gone through the deck, a tutorial bubble points at the
+		/// magic button, with the tap hand's clicker over it; tapping it casts the magic and the bubble goes.</summary>
+		[Fact]
+		public void ThePracticeGameShowsATutorialBubbleAfterTheFirstTripThroughTheDeck()
+		{
+			Player.Scene.Build("tournament");
+			Engine.Run(8f);
+			Assert.True(Player.Scene.Tap(Modals + "FTUE/modal_base(Clone)/Content/FTUEModal(Clone)/Next"));
+			Engine.Run(8f);
+			const string Tutorial = Screens + "GameModal/modal_base(Clone)/Content/GameModal(Clone)/TutorialBubbleManager";
+			string drawPile = Screens + "GameModal/modal_base(Clone)/Content/GameModal(Clone)/slot_deck_draw_1/DeckContainer/Draw/Deck_Draw";
+			CardViewModel top;
+			do
+			{
+				Assert.Null(Player.Scene.Find(Tutorial + "/MagicTutorialBubbleSlot/TutorialBubble"));
+				top = Player.Scene.Find(drawPile).GetComponentsInChildren<CardViewModel>().LastOrDefault();
+				Assert.True(Player.Scene.Tap(top != null ? drawPile + "/" + top.name : drawPile));
+				Engine.Run(0.6f);
+			} while (top != null);
+
+			Assert.Equal("FTUE_USE_MAGIC", Text(Tutorial + "/MagicTutorialBubbleSlot/TutorialBubble/Text"));
+			int magic = PlayerPrefs.GetInt(MagicManager.magicQuantityKey);
+			Assert.True(Player.Scene.Tap(Tutorial + "/AnimationContainer/DummyClicker"));
+			Engine.Run(1f);
+			Assert.Null(Player.Scene.Find(Tutorial + "/MagicTutorialBubbleSlot/TutorialBubble"));
+			Assert.Equal(magic - 1, PlayerPrefs.GetInt(MagicManager.magicQuantityKey));
+		}
+
 		/// <summary>What a lost tournament saves: the cooldown started now, a second tournament played.</summary>
 		static void AfterALostTournament()
 		{
