@@ -184,6 +184,30 @@ namespace Game.Tests
 			Assert.Equal(magic - 1, PlayerPrefs.GetInt(MagicManager.magicQuantityKey));
 		}
 
+		/// <summary>B3: the player's avatar flies from the tree into the start ribbon (Tree→Start), from the ribbon onto the
+		/// board's canvas (Start→Game), and the board's own avatars show in their slots.</summary>
+		[Fact]
+		public void ThePlayersAvatarFliesFromTheTreeToTheRibbonAndOntoTheBoard()
+		{
+			ToTheMainMenu();
+			Assert.True(Player.Scene.Tap(Play));
+			const string UserSlot = Modals + "StartRibbon/modal_base(Clone)/Content/StartRibbon(Clone)/StartRibbonElements/UserAvatar";
+			AvatarView flown = null;
+			bool onTheBoardCanvas = false;
+			for (int i = 0; i < 80 && !onTheBoardCanvas; i++)
+			{
+				Engine.Run(0.25f);
+				var slot = Player.Scene.Find(UserSlot);
+				if (slot != null && flown == null) flown = slot.GetComponentInChildren<AvatarView>();
+				onTheBoardCanvas = flown != null && flown.transform.parent == Player.Scene.Find("MHNavManager/CanvasScreen").transform;
+			}
+			Assert.True(flown.GetModel().isLocalPlayer);
+			Assert.True(onTheBoardCanvas);
+			Engine.Run(1.5f);
+			var boardAvatar = Player.Scene.Find(Screens + "GameModal/modal_base(Clone)/Content/GameModal(Clone)/slot_user_avatar").GetComponentInChildren<AvatarView>();
+			Assert.True(boardAvatar.GetModel().isLocalPlayer);
+		}
+
 		/// <summary>What a lost tournament saves: the cooldown started now, a second tournament played.</summary>
 		static void AfterALostTournament()
 		{
