@@ -208,6 +208,59 @@ namespace Game.Tests
 			Assert.True(boardAvatar.GetModel().isLocalPlayer);
 		}
 
+		/// <summary>E4/F2: winning the final (three rounds won as the debug menu's "Game/Win game" ends them, until the
+		/// wins arrive by play) runs the tree's end, the cup screen the player's avatar flies into, then the weekly
+		/// leaderboard with the player's own row, its timer and Play, which starts the next tournament from the win.</summary>
+		[Fact]
+		public void WinningTheFinalShowsTheCupThenTheLeaderboardWithThePlayersRow()
+		{
+			ToTheMainMenu();
+			var debug = WinDebugFunctions();
+			Assert.True(Player.Scene.Tap(Play));
+			for (int round = 1; round <= 3; round++) PlayUntilTheRoundStartsAndWinIt(debug);
+			const string Cup = Modals + "TournamentWinTransition/modal_base(Clone)/Content/TournamentWinTransitionPrefab(Clone)";
+			const string Ldb = Modals + "LeaderboardWin/modal_base(Clone)/Content/LeaderboardWinModal(Clone)";
+			for (int i = 0; i < 60 && Player.Scene.Find(Cup + "/Avatar ANONYMOUS_PLAYER_NAME") == null; i++) Engine.Run(0.25f);
+
+			Assert.True(Player.Scene.Find(Cup + "/Avatar ANONYMOUS_PLAYER_NAME").GetComponent<AvatarView>().GetModel().isLocalPlayer);
+			Engine.Run(1f);
+			Assert.Contains("CupIN", Player.Scene.Find(Cup).GetComponent<Animator>().triggersSet);
+			for (int i = 0; i < 40 && Player.Scene.Find(Ldb + "/PlayButton") == null; i++) Engine.Run(0.25f);
+
+			var row = Player.Scene.Find(Ldb + "/RanksSlot/LeaderboardSlotsAndTimer/Elements/Row1");
+			Assert.Equal("ANONYMOUS_PLAYER_NAME", row.transform.Find("UserName").GetComponent<Text>().text);
+			Assert.Equal("1", row.transform.Find("TournamentsNumber").GetComponent<Text>().text);
+			Assert.Equal("RowBackgroundUser", row.GetComponent<Image>().sprite.name);
+			Assert.Matches(@"^\d+d \d+h$", Text(Ldb + "/Reset/TimerSlot/TimerWin/DaysHoursMinsSecs"));
+			TournamentStartOrigin? origin = null;
+			EventBus.Instance.AddListener<TournamentChannel.TournamentOriginChanged>(this, e => origin = e.origin);
+			Assert.True(Player.Scene.Tap(Ldb + "/PlayButton"));
+			Engine.Run(1f);
+			Assert.Equal(TournamentStartOrigin.TournamentWin, origin);
+			Assert.Null(Player.Scene.Find(Ldb));
+		}
+
+		/// <summary>The debug menu's game functions (DebugGameInstant.cs), as a debug build's scene holds them.</summary>
+		System.Collections.Generic.Dictionary<string, UnityEngine.Events.UnityAction> WinDebugFunctions()
+		{
+			var debug = new System.Collections.Generic.Dictionary<string, UnityEngine.Events.UnityAction>();
+			EventBus.Instance.AddListener<Jalbelio.Events.DebugChannel.AddDebugFunction>(this, e => debug[e.name] = e.function);
+			new GameObject("DebugGameInstant").AddComponent<DebugGameInstantSolitaire>();
+			return debug;
+		}
+
+		/// <summary>Waits for the next round to start (tree, ribbon, deal), then wins it with the debug menu's "Game/Win game".</summary>
+		void PlayUntilTheRoundStartsAndWinIt(System.Collections.Generic.Dictionary<string, UnityEngine.Events.UnityAction> debug, string win = "Game/Win game")
+		{
+			bool started = false;
+			EventBus.EventDelegate<GameChannel.StartGame> atStart = e => started = true;
+			EventBus.Instance.AddListener(this, atStart);
+			for (int i = 0; i < 120 && !started; i++) Engine.Run(0.5f);
+			EventBus.Instance.RemoveListener(this, atStart);
+			Assert.True(started);
+			debug[win]();
+		}
+
 		/// <summary>What a lost tournament saves: the cooldown started now, a second tournament played.</summary>
 		static void AfterALostTournament()
 		{
