@@ -240,6 +240,32 @@ namespace Game.Tests
 			Assert.Null(Player.Scene.Find(Ldb));
 		}
 
+		/// <summary>C13: a round won by sending all 52 cards (the debug menu's "Game/Win game 4K" sends them, until such wins
+		/// arrive by play) plays the four-kings animation with the 52 3D cards; a tap on its overlay doubles its speed;
+		/// then the round's results.</summary>
+		[Fact]
+		public void ARoundWonWithAllFiftyTwoCardsPlaysTheFourKingsThenTheResults()
+		{
+			ToTheMainMenu();
+			var debug = WinDebugFunctions();
+			Assert.True(Player.Scene.Tap(Play));
+			PlayUntilTheRoundStartsAndWinIt(debug, "Game/Win game 4K");
+			const string FourKings = Modals + "FourKingsAnimation/modal_base(Clone)";
+			for (int i = 0; i < 240 && Object.FindObjectsOfType<Jalbelio.CardAnimations.Card3D>().Length == 0; i++) Engine.Run(0.5f);
+
+			Assert.NotNull(Player.Scene.Find(FourKings + "/Content/4KingsAnimationModal(Clone)"));
+			var cards = Object.FindObjectsOfType<Jalbelio.CardAnimations.Card3D>();
+			Assert.Equal(52, cards.Select(c => c.name).Distinct().Count());
+			Assert.Contains(cards, c => c.name == "KING SPADE");
+			Assert.True(Player.Scene.Tap(FourKings + "/Overlay/Fullscreen"));
+			var player = Player.Scene.Find(FourKings + "/Content/4KingsAnimationModal(Clone)/Card3DAnimationPlayer").GetComponent<Jalbelio.CardAnimations.Card3DAnimationPlayer>();
+			Assert.All(player.animationTweens, t => Assert.Equal(2f, t.timeScale));
+			for (int i = 0; i < 20 && Player.Scene.Find("GameResults(Clone)") == null; i++) Engine.Run(0.5f);
+
+			Assert.NotNull(Player.Scene.Find(Modals + "GameResults/modal_base(Clone)/Content/GameResults(Clone)"));
+			Assert.Null(Player.Scene.Find(FourKings));
+		}
+
 		/// <summary>The debug menu's game functions (DebugGameInstant.cs), as a debug build's scene holds them.</summary>
 		System.Collections.Generic.Dictionary<string, UnityEngine.Events.UnityAction> WinDebugFunctions()
 		{
