@@ -11,8 +11,9 @@ namespace Game.Tests
 {
 	/// <summary>
 	/// The tournament's screens that open from its start once their prefabs are in (issue 7): the tree's avatars and
-	/// flags (J3/D6), the
-	/// weekly reward (F3), the cooldown's lose modal and its tokens (E6/E7), ...
+	/// flags (J3/D6), the weekly reward (F3), the cooldown's lose modal and its tokens (E6/E7), the quests modal, badge
+	/// and panels (K2/K3), the in-game tutorial (L2), the avatar flights (B3), the win sequence (E4/F2) and the four
+	/// kings (C13).
 	/// </summary>
 	public class TournamentScreensTests : World
 	{
@@ -28,10 +29,13 @@ namespace Game.Tests
 		{
 			ToTheMainMenu();
 			Assert.True(Player.Scene.Tap(Play));
-			Engine.Run(5.5f);
-
-			var avatars = Player.Scene.Find(Tree + "/TourneyTree/Round1").GetComponentsInChildren<AvatarView>();
-			var opponents = avatars.Where(a => !a.GetModel().isLocalPlayer).ToList();
+			var opponents = new System.Collections.Generic.List<AvatarView>();
+			for (int i = 0; i < 40 && opponents.Count < 7; i++)
+			{
+				Engine.Run(0.25f); // the tree shows its avatars one by one, each after its own loading time
+				var round1 = Player.Scene.Find(Tree + "/TourneyTree/Round1");
+				if (round1 != null) opponents = round1.GetComponentsInChildren<AvatarView>().Where(a => a.GetModel() != null && !a.GetModel().isLocalPlayer && a.transform.Find("FlagMask").gameObject.activeSelf).ToList();
+			}
 			Assert.Equal(7, opponents.Count);
 			Assert.All(opponents, a =>
 			{
@@ -176,7 +180,7 @@ namespace Game.Tests
 				Engine.Run(0.6f);
 			} while (top != null);
 
-			Assert.Equal("FTUE_USE_MAGIC", Text(Tutorial + "/MagicTutorialBubbleSlot/TutorialBubble/Text"));
+			Assert.Equal(Language.Get("FTUE_USE_MAGIC"), Text(Tutorial + "/MagicTutorialBubbleSlot/TutorialBubble/Text"));
 			int magic = PlayerPrefs.GetInt(MagicManager.magicQuantityKey);
 			Assert.True(Player.Scene.Tap(Tutorial + "/AnimationContainer/DummyClicker"));
 			Engine.Run(1f);
@@ -220,15 +224,21 @@ namespace Game.Tests
 			for (int round = 1; round <= 3; round++) PlayUntilTheRoundStartsAndWinIt(debug);
 			const string Cup = Modals + "TournamentWinTransition/modal_base(Clone)/Content/TournamentWinTransitionPrefab(Clone)";
 			const string Ldb = Modals + "LeaderboardWin/modal_base(Clone)/Content/LeaderboardWinModal(Clone)";
-			for (int i = 0; i < 60 && Player.Scene.Find(Cup + "/Avatar ANONYMOUS_PLAYER_NAME") == null; i++) Engine.Run(0.25f);
+			AvatarView flown = null;
+			for (int i = 0; i < 60 && flown == null; i++)
+			{
+				Engine.Run(0.25f);
+				var cup = Player.Scene.Find(Cup);
+				flown = cup == null ? null : cup.GetComponentInChildren<AvatarView>();
+			}
 
-			Assert.True(Player.Scene.Find(Cup + "/Avatar ANONYMOUS_PLAYER_NAME").GetComponent<AvatarView>().GetModel().isLocalPlayer);
+			Assert.True(flown.GetModel().isLocalPlayer);
 			Engine.Run(1f);
 			Assert.Contains("CupIN", Player.Scene.Find(Cup).GetComponent<Animator>().triggersSet);
 			for (int i = 0; i < 40 && Player.Scene.Find(Ldb + "/PlayButton") == null; i++) Engine.Run(0.25f);
 
 			var row = Player.Scene.Find(Ldb + "/RanksSlot/LeaderboardSlotsAndTimer/Elements/Row1");
-			Assert.Equal("ANONYMOUS_PLAYER_NAME", row.transform.Find("UserName").GetComponent<Text>().text);
+			Assert.Equal(Language.Get("ANONYMOUS_PLAYER_NAME"), row.transform.Find("UserName").GetComponent<Text>().text);
 			Assert.Equal("1", row.transform.Find("TournamentsNumber").GetComponent<Text>().text);
 			Assert.Equal("RowBackgroundUser", row.GetComponent<Image>().sprite.name);
 			Assert.Matches(@"^\d+d \d+h$", Text(Ldb + "/Reset/TimerSlot/TimerWin/DaysHoursMinsSecs"));
