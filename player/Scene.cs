@@ -21,11 +21,12 @@ namespace Player
 {
 	public static class Scene
 	{
-		public static readonly string[] Flavours = { "tournament", "singleplayer", "versus", "tower" };
+		public static readonly string[] Flavours = { "tournament", "singleplayer", "versus", "tower", "animationtest" };
 
 		/// <summary>Builds the flavour's scene roots and runs its first frame.</summary>
 		public static void Build(string flavour)
 		{
+			if (flavour == "animationtest") { AnimationTest(); return; }
 			GameServer.Start();
 			if (!Flavours.Contains(flavour)) throw new ArgumentException("unknown flavour " + flavour + "; one of " + string.Join(", ", Flavours));
 			MHModuleBundle.currentBundleResourcesPath = "Bundles/" + flavour + "/MHModuleBundle";
@@ -35,6 +36,14 @@ namespace Player
 			new GameObject("EventSystem", typeof(EventSystem));
 			new GameObject("AnimationManager", typeof(ModelAnimator));
 			new GameObject("MHDBManager", typeof(MHDBManager));
+			// the trackers, crash reporters and navigation view of a debug build's scene; they start before the modules
+			// (MHModuleManager), so they hear the app's first events
+			new GameObject("GoogleAnalytics", typeof(GoogleAnalyticsFather));
+			new GameObject("MHAnalyticsTracker", typeof(Jalbelio.Analytics.MHAnalyticsTracker));
+			new GameObject("CrashReportManager", typeof(Jalbelio.Crash.CrashReportManager), typeof(Jalbelio.Crash.CrashReporterGA), typeof(Jalbelio.Crash.CrashReporterLoggly));
+			new GameObject("BugsnagSessionInfo", typeof(BugsnagSessionInfo));
+			new GameObject("RenlaLorAnalyticsTracker", typeof(CrossPromo.RenlaLorAnalyticsTracker));
+			new GameObject("DebugNavigation", typeof(DebugNavigation));
 			new GameObject("MHModuleManager", typeof(MHModuleManager));
 			new GameObject("ResourceLoader", typeof(ResourceLoader));
 
@@ -59,7 +68,34 @@ namespace Player
 			new GameObject("OnlineUsersManager", typeof(OnlineUsersManager));
 
 			new GameObject("Starter", Starter(flavour));
+
+			// a debug build's scene: the debug menu (versus's is the console its DebugConsoleVersus instantiates) and the
+			// debug tools of the flavour's managers, which start after the starter and publish their entries to the menu
+			if (flavour != "versus") UnityEngine.Object.Instantiate(Resources.Load<GameObject>("DebugMenu/DebugMenu")).name = "DebugMenu";
+			foreach (var tool in DebugTools(flavour)) new GameObject(tool.Name, tool);
+			if (flavour == "versus") UnityEngine.Object.FindObjectOfType<DebugConsoleVersus>().debugConsolePrefab = Resources.Load<Transform>("DebugMenu/DebugMenu");
 			Engine.Step();
+		}
+
+		/// <summary>The Unity project's animation test scene (Resources/Scenes/animationtest): AnimationTestSceneTesterScript deals
+		/// the 52 cards on the foundation piles and makes a play-menu button per four-kings animation of its players.</summary>
+		static void AnimationTest()
+		{
+			UnityEngine.SceneManagement.SceneManager.LoadScene("animationtest");
+			Engine.Step();
+		}
+
+		static Type[] DebugTools(string flavour)
+		{
+			switch (flavour)
+			{
+				case "singleplayer": return new[] { typeof(DebugGameSP) };
+				case "versus": return new[] { typeof(DebugConsoleVersus) };
+				case "tower": return new[] { typeof(DebugGameTower), typeof(DebugShops_TOW1), typeof(Jalbelio.Leaderboard.DebugTowerLeaderboard) };
+				default: return new[] { typeof(DebugGameInstantSolitaire), typeof(Jalbelio.Leaderboard.DebugLeaderboard), typeof(DebugQuests), typeof(DebugShops),
+					typeof(DebugUserManager), typeof(Jalbelio.AdsFree.RewardedAdDebug), typeof(Jalbelio.Notifications.DebugLeaderboardNotifications),
+					typeof(DebugNaggingManager), typeof(FTUEDebug), typeof(TournamentWithoutCooldownDebug) };
+			}
 		}
 
 		static Type Starter(string flavour)
@@ -93,6 +129,61 @@ namespace Player
 			UnityEngine.EventSystems.Tap.Send(go);
 			Engine.Step();
 			return true;
+		}
+
+		/// <summary>Frames a swipe lasts (0.3 s): longer than the cards' tap-or-drag threshold, as a finger's drag is.</summary>
+		const int SwipeFrames = 6;
+
+		/// <summary>Drags the object by (dx, dy) as a finger does, in Unity's order: pointer down; begin drag on the nearest
+		/// drag handler upwards; a drag each frame along the way; then pointer up, the drop on what lies under the finger,
+		/// and end drag; then one frame runs.</summary>
+		public static bool Swipe(string path, float dx, float dy)
+		{
+			var go = Find(path);
+			if (go == null) return false;
+			Vector2 start = go.transform.position;
+			var data = new PointerEventData(EventSystem.current) { position = start, pressPosition = start, rawPointerPress = go, pointerEnter = go };
+			data.pointerPress = ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler);
+			data.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(go);
+			data.dragging = true;
+			data.eligibleForClick = false;
+			ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.beginDragHandler);
+			for (int i = 1; i <= SwipeFrames; i++)
+			{
+				var next = start + new Vector2(dx, dy) * i / SwipeFrames;
+				data.delta = next - data.position;
+				data.position = next;
+				ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.dragHandler);
+				Engine.Step();
+			}
+			ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
+			var under = new List<RaycastResult>();
+			EventSystem.current.RaycastAll(data, under);
+			ExecuteEvents.ExecuteHierarchy(under.Count > 0 ? under[0].gameObject : null, data, ExecuteEvents.dropHandler);
+			ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.endDragHandler);
+			Engine.Step();
+			return true;
+		}
+
+		/// <summary>Presses the key (a KeyCode name) as Unity reports a key press to the frame that reads it (GetKeyDown,
+		/// GetKeyUp), then runs that frame.</summary>
+		public static bool Key(string name)
+		{
+			KeyCode key;
+			if (!Enum.TryParse(name, out key) || !Enum.IsDefined(typeof(KeyCode), key)) return false;
+			Input.Press(key);
+			Engine.Step();
+			return true;
+		}
+
+		/// <summary>Sends the app to the background as a device does: OnApplicationPause(true), the seconds pass on the
+		/// clock with no frame run, then OnApplicationPause(false) and one frame.</summary>
+		public static void Pause(float seconds)
+		{
+			Engine.SetPaused(true);
+			System.Threading.Thread.Sleep(TimeSpan.FromSeconds(seconds));
+			Engine.SetPaused(false);
+			Engine.Step();
 		}
 
 		/// <summary>The active hierarchy, one object a line, with each Text's string, toggles and sliders.</summary>

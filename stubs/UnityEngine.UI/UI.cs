@@ -1,7 +1,8 @@
 // Stand-in for Unity's UI (UnityEngine.UI) and event system (UnityEngine.EventSystems): texts, images,
 // buttons, toggles and sliders that keep their state; selectables show their state (normal, highlighted,
 // pressed, disabled) by their transition; a tap reaches a Button's onClick or an object's pointer handlers;
-// ExecuteEvents sends an event to an object's handlers. Nothing is drawn. Only the members the game calls.
+// ExecuteEvents sends an event (pointer, drag and drop, select, submit, move) to an object's handlers.
+// Nothing is drawn. Only the members the game calls.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -116,11 +117,23 @@ namespace UnityEngine.EventSystems
 			return null;
 		}
 
+		/// <summary>The nearest object upwards from root that has an active handler of type T.</summary>
+		public static GameObject GetEventHandler<T>(GameObject root) where T : IEventSystemHandler
+		{
+			for (var t = root == null ? null : root.transform; t != null; t = t.parent)
+				if (t.gameObject.GetComponents<MonoBehaviour>().Any(c => c is T && c.isActiveAndEnabled)) return t.gameObject;
+			return null;
+		}
+
 		public static EventFunction<IPointerEnterHandler> pointerEnterHandler { get { return (h, d) => h.OnPointerEnter(ValidateEventData<PointerEventData>(d)); } }
 		public static EventFunction<IPointerExitHandler> pointerExitHandler { get { return (h, d) => h.OnPointerExit(ValidateEventData<PointerEventData>(d)); } }
 		public static EventFunction<IPointerDownHandler> pointerDownHandler { get { return (h, d) => h.OnPointerDown(ValidateEventData<PointerEventData>(d)); } }
 		public static EventFunction<IPointerUpHandler> pointerUpHandler { get { return (h, d) => h.OnPointerUp(ValidateEventData<PointerEventData>(d)); } }
 		public static EventFunction<IPointerClickHandler> pointerClickHandler { get { return (h, d) => h.OnPointerClick(ValidateEventData<PointerEventData>(d)); } }
+		public static EventFunction<IBeginDragHandler> beginDragHandler { get { return (h, d) => h.OnBeginDrag(ValidateEventData<PointerEventData>(d)); } }
+		public static EventFunction<IDragHandler> dragHandler { get { return (h, d) => h.OnDrag(ValidateEventData<PointerEventData>(d)); } }
+		public static EventFunction<IEndDragHandler> endDragHandler { get { return (h, d) => h.OnEndDrag(ValidateEventData<PointerEventData>(d)); } }
+		public static EventFunction<IDropHandler> dropHandler { get { return (h, d) => h.OnDrop(ValidateEventData<PointerEventData>(d)); } }
 		public static EventFunction<ISelectHandler> selectHandler { get { return (h, d) => h.OnSelect(d); } }
 		public static EventFunction<IDeselectHandler> deselectHandler { get { return (h, d) => h.OnDeselect(d); } }
 		public static EventFunction<ISubmitHandler> submitHandler { get { return (h, d) => h.OnSubmit(d); } }
@@ -169,27 +182,17 @@ namespace UnityEngine.EventSystems
 	}
 
 	/// <summary>Sends a tap to an object as a device's touch does: down, up, then click, each to the handlers of the nearest
-	/// object upwards that has one (as Unity's ExecuteEvents, every handler component of that object).</summary>
+	/// object upwards that has one (as Unity's ExecuteEvents, every handler component of that object; an exception in a handler is logged).</summary>
 	public static class Tap
 	{
-		static T[] Handler<T>(GameObject go) where T : class
-		{
-			for (var t = go.transform; t != null; t = t.parent)
-			{
-				var h = t.gameObject.GetComponents<MonoBehaviour>().Where(c => c is T && c.isActiveAndEnabled).Cast<T>().ToArray();
-				if (h.Length > 0) return h;
-			}
-			return new T[0];
-		}
-
 		public static void Send(GameObject go)
 		{
 			var data = new PointerEventData(EventSystem.current) { pointerPress = go, rawPointerPress = go, pointerEnter = go, position = go.transform.position, pressPosition = go.transform.position };
 			data.pointerCurrentRaycast = new RaycastResult { gameObject = go, worldPosition = go.transform.position, screenPosition = go.transform.position };
 			data.pointerPressRaycast = data.pointerCurrentRaycast;
-			foreach (var down in Handler<IPointerDownHandler>(go)) down.OnPointerDown(data);
-			foreach (var up in Handler<IPointerUpHandler>(go)) up.OnPointerUp(data);
-			foreach (var click in Handler<IPointerClickHandler>(go)) click.OnPointerClick(data);
+			ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler);
+			ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerUpHandler);
+			ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerClickHandler);
 		}
 	}
 }
