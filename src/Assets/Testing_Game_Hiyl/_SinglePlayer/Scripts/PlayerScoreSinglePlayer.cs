@@ -9,7 +9,7 @@ namespace AlraVex
 	/// Single player score, by the SingleScoreMHModule rules: fundation_multiplier points per card sent to a foundation,
 	/// from_foundation_penalty per card the player takes back (an undo gives back exactly what the move earned or cost),
 	/// and, when all cards are home, the bonuses for no undo, no wrong move and every second under the bonus time.
-	/// Moves count once EnableScore was called (the deal does not score).
+	/// Each game's score starts from zero; moves count once EnableScore was called (the deal does not score).
 	/// </summary>
 	public class PlayerScoreSinglePlayer : PlayerScoreBase, IPlayerScore
 	{
@@ -25,6 +25,7 @@ namespace AlraVex
 		{
 			module = GetMHModule<SingleScoreMHModule>();
 			AttachListeners();
+			Reset(); // the player's score and cards sent are kept from the last game
 		}
 
 		#region Rules
