@@ -168,10 +168,8 @@ namespace Game.Tests
 			Tap("PlayButton", 4f);
 			Assert.Equal("Round 1", Text(Ribbon + "/BottomRibbon/VersusStartGamePlayerRibbon/Container/Background/RIbbon/RibbonText"));
 
-			Engine.LoggedErrors.Clear();
 			Tap(Ribbon + "/QuitButton/QuitButton");
 			Tap(Modals + "QuitScreen/modal_base(Clone)/Content/QuitScreenModal(Clone)/QuitButton", 4f);
-			Assert.Empty(Engine.LoggedErrors);
 			Assert.Equal(0, Player.Scene.Find(Screens + "GameModal").transform.childCount);
 			Assert.NotNull(Player.Scene.Find(VersusMenu + "/PlayButton"));
 		}

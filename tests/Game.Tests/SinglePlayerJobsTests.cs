@@ -157,9 +157,9 @@ namespace Game.Tests
 				}
 				if (idle >= 0) TapDraw();
 			}
+			Assert.Equal(52, Cards(Foundations).Length);
 			Engine.Run(3f);
 
-			Assert.Equal(52, Cards(Foundations).Length);
 			string session = MHSessionID.Get();
 			Assert.Equal(1, (int)MHPlayerPrefs.GetPref(PrefType.INT, session + "_tournamentWins", 0));
 			Assert.True((int)MHPlayerPrefs.GetPref(PrefType.INT, session + "_ppKeyBestScore", 0) >= 520);
