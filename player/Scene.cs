@@ -44,6 +44,9 @@ namespace Player
 			new GameObject("BugsnagSessionInfo", typeof(BugsnagSessionInfo));
 			new GameObject("RenlaLorAnalyticsTracker", typeof(CrossPromo.RenlaLorAnalyticsTracker));
 			new GameObject("DebugNavigation", typeof(DebugNavigation));
+			// the TV build's input, in the flavour whose board (Bundles/tournament/PlayerBoard) its dashboard drives: the
+			// remote's controller and the dashboard's event system, which moves the board's cursor
+			if (flavour == "tournament") new GameObject("EventSystemDashboard", typeof(Jalbelio.TVOS.DashboardControllerTvOs), typeof(Jalbelio.Dashboard.EventSystemDashboard));
 			new GameObject("MHModuleManager", typeof(MHModuleManager));
 			new GameObject("ResourceLoader", typeof(ResourceLoader));
 

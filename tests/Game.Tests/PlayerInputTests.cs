@@ -44,6 +44,29 @@ namespace Game.Tests
 			Assert.Contains("QuitMenuScreen", opened);
 		}
 
+		/// <summary>R1: tournament, the TV build's board: the remote's right arrow moves the cursor to the next pile, whose card
+		/// is lit.</summary>
+		[Fact]
+		public void TheRightArrowLightsTheNextPile()
+		{
+			Player.Scene.Build("tournament");
+			Engine.Run(8f);
+			Assert.True(Player.Scene.Tap("MHNavManager/CanvasModal/FTUE/modal_base(Clone)/Content/FTUEModal(Clone)/Next"));
+			Engine.Run(8f);
+			Assert.Equal(new[] { "Pile1" }, LitPiles());
+
+			Assert.True(Player.Scene.Key("RightArrow"));
+
+			Assert.Equal(new[] { "Pile2" }, LitPiles());
+		}
+
+		/// <summary>The tableau piles (Tableau/GameboardPiles/PileN/Pile/card) whose card shows the dashboard's light.</summary>
+		static string[] LitPiles()
+		{
+			return Engine.Roots().SelectMany(r => r.GetComponentsInChildren<Transform>()).Where(t => t.name == "Selected")
+				.Select(t => t.parent.parent.parent.name).ToArray();
+		}
+
 		[Fact]
 		public void ACardDraggedWhereNoPileTakesItGoesBackToItsPile()
 		{
