@@ -29,19 +29,22 @@ namespace Game.Tests
 			Assert.InRange(resumed, 1, 2);
 		}
 
-		/// <summary>A10: the back key on the main menu closes it as a back touch does, which asks for the quit menu.</summary>
+		/// <summary>A10: tournament, once the FTUE is over: the back key on the main menu opens the quit menu.</summary>
 		[Fact]
 		public void TheBackKeyOnTheMainMenuAsksForTheQuitMenu()
 		{
-			Player.Scene.Build("versus");
-			Engine.Run(3f);
-			var opened = new System.Collections.Generic.List<string>();
-			EventBus.Instance.AddListener<Jalbelio.Navigation.NavigationChannel.Open>(this, e => opened.Add(e.screen.GetType().Name));
+			PlayerPrefs.SetInt("ftue_4_val_main", 2); // the FTUE's saved end, as the practice game leaves it
+			PlayerPrefs.SetInt("ftue_4_ver_main", 4);
+			PlayerPrefs.SetInt("ftue_4_fin_main", 1);
+			PlayerPrefs.SetInt("ftue_4_fin_ver_main", 4);
+			Player.Scene.Build("tournament");
+			Engine.Run(8f);
+			Assert.NotNull(Player.Scene.Find("MHNavManager/CanvasScreen/MainMenu/modal_base(Clone)/Content/MainMenuPrefab(Clone)"));
 
 			Assert.True(Player.Scene.Key("Escape"));
 			Engine.Run(1f);
 
-			Assert.Contains("QuitMenuScreen", opened);
+			Assert.NotNull(Player.Scene.Find("MHNavManager/CanvasModal/QuitMenu/modal_base(Clone)/Content/QuitMenuModal(Clone)/YesButton"));
 		}
 
 		/// <summary>R1: tournament, the TV build's board: the remote's right arrow moves the cursor to the next pile, whose card
