@@ -105,6 +105,22 @@ namespace Game.Tests
 			Assert.Equal(0, PlayerPrefs.GetInt("soundEffectsSettingKey"));
 		}
 
+		/// <summary>N3: versus (no menu bar of its own toggle): SoundToggleMHModule puts the volume toggle on the popup layer;
+		/// its Off turns the sound effects off, its On back on.</summary>
+		[Fact]
+		public void ThePopupVolumeToggleTurnsTheSoundOffAndOn()
+		{
+			const string Toggle = "MHNavManager/CanvasPopup/slot_toggle_volume/VolumeToggleParent(Clone)/Toggle/";
+			Player.Scene.Build("versus");
+			Engine.Run(3f);
+
+			Assert.True(Player.Scene.Tap(Toggle + "SoundOff"));
+			Assert.Equal(0, PlayerPrefs.GetInt("soundEffectsSettingKey"));
+
+			Assert.True(Player.Scene.Tap(Toggle + "SoundOn"));
+			Assert.Equal(1, PlayerPrefs.GetInt("soundEffectsSettingKey"));
+		}
+
 		/// <summary>I2: each tracked event is one Google Analytics hit.</summary>
 		[Fact]
 		public void EachTrackedEventIsOneGoogleAnalyticsHit()
