@@ -1,3 +1,4 @@
+using System.IO;
 using AlraVex;
 using Jalbelio.Events;
 using Jalbelio.Navigation;
@@ -181,21 +182,37 @@ namespace Game.Tests
 			Assert.Equal(0, MagicPref());
 		}
 
-		/// <summary>G12: the tournament shop holds the ads-free tile of the rewarded ad pack, hidden while no rewarded ad
-		/// can be shown (no cross-promo campaign is served).</summary>
+		/// <summary>G12: with a rewarded-in-shop campaign served and today's daily free packs taken, the zero-magic shop shows
+		/// the ads-free tile of the rewarded ad pack; with the debug menu's mock ad provider, its ad pays a diamond after 3 s.</summary>
 		[Fact]
 		public void TheShopHoldsTheAdsFreeTileOfTheRewardedAdPack()
 		{
+			string server = Path.Combine(dataDir, "server"); // the campaign a user places in the game server's content folder
+			Directory.CreateDirectory(Path.Combine(server, "xpromo"));
+			Directory.CreateDirectory(Path.Combine(server, "cdn"));
+			File.WriteAllText(Path.Combine(server, "cdn", "ad.png"), "PNG");
+			File.WriteAllText(Path.Combine(server, "xpromo", "CrossFetch"), "{\"banners\": [{\"slug\": \"ad\", \"type\": \"MOBILE_INTERSTITIAL\", \"chance\": 1," +
+				" \"url\": \"https://example.com/ad\", \"placeholders\": [\"MOBILE_REWARDED_IN_SHOP\"], \"conditions\": {\"AND\": [{\"param\": \"is_jalbelio\", \"op\": \"=\", \"val\": \"1\"}]}," +
+				" \"versions\": [{\"slug\": \"v1\", \"image\": {\"short\": \"ad.png\", \"size\": {\"width\": 640, \"height\": 960}}, \"packages\": {}, \"zones\": []}]}]}");
 			MHPlayerPrefs.SetPref(PrefType.INT, MagicManager.magicQuantityKey, 0);
 			MHPlayerPrefs.SetPref(PrefType.BOOL, "alreadyShownWelcomeShopKey", true);
+			MHPlayerPrefs.SetPref(PrefType.INT, "rewardCooldownKey", DateTimeUtil.GetUnixTimestamp()); // the daily free magic, taken
+			MHPlayerPrefs.SetPref(PrefType.INT, "diamondsCooldownKey", DateTimeUtil.GetUnixTimestamp()); // and diamonds
 			StartTheTournamentPracticeGame();
+			Assert.True(Player.Scene.Swipe("DebugMenu", 100, 0));
+			foreach (var entry in new[] { "Rewarded ads", "CreateDummyProvider", "Rewarded ads", "Dummy-Has Ad" })
+				Assert.True(Player.Scene.Tap("DebugMenu/Panel/Entries/" + entry));
 			Assert.True(Player.Scene.Tap("ButtonUseMagicGame"));
 			Engine.Run(2f);
 
-			var products = Player.Scene.Find(Modals + "ZeroMagicShopPrefab/modal_base(Clone)/Content/ZeroMagicShopPrefab(Clone)/Products/ShopProductsListViewPrefab");
-			var tile = products.transform.Find("FreePackage 1_diamonds_0_free_ad");
-			Assert.NotNull(tile.GetComponent<DailyFreeViewModel>());
-			Assert.False(tile.gameObject.activeSelf);
+			string tile = Modals + "ZeroMagicShopPrefab/modal_base(Clone)/Content/ZeroMagicShopPrefab(Clone)/Products/ShopProductsListViewPrefab/FreePackage 1_diamonds_0_free_ad";
+			Assert.NotNull(Player.Scene.Find(tile).GetComponent<DailyFreeViewModel>());
+			Assert.True(Player.Scene.Tap(tile + "/Button"));
+			Engine.Run(2.5f);
+			Assert.Equal(0, (int)MHPlayerPrefs.GetPref(PrefType.INT, "ppKeyDiamondsQuantity", -1));
+			Engine.Run(1f);
+
+			Assert.Equal(1, (int)MHPlayerPrefs.GetPref(PrefType.INT, "ppKeyDiamondsQuantity", -1));
 		}
 	}
 }
