@@ -1,6 +1,6 @@
 // Stand-in for Unity's static services: Debug (to standard error), Time (the fixed-step clock),
 // Application (persistentDataPath from GAME_DATA_DIR, default ./data), PlayerPrefs (kept in a file there),
-// Screen, Input (no touches), QualitySettings, SystemInfo, JsonUtility (on Newtonsoft.Json), CrashReport, and the
+// Screen, Input (keys, and the TV remote's touch surface for the arrows), QualitySettings, SystemInfo, JsonUtility (on Newtonsoft.Json), CrashReport, and the
 // attributes, interfaces and exception the game uses.
 // Not Unity: the plain part the game calls.
 using System;
@@ -126,13 +126,34 @@ namespace UnityEngine
 	{
 		static readonly HashSet<KeyCode> pressed = new HashSet<KeyCode>();
 		static int pressedFrame = -1;
+		static Vector2 swipe;
+		static int swipeFrame = -1;
+		static Input() { Engine.OnReset += () => { pressedFrame = -1; swipeFrame = -1; }; }
 		public static bool multiTouchEnabled { get; set; } = true;
-		public static int touchCount { get { return 0; } }
-		/// <summary>No finger is ever on the screen: taps come through the event system (Tap.Send).</summary>
-		public static Touch[] touches { get { return new Touch[0]; } }
+		public static int touchCount { get { return touches.Length; } }
+		/// <summary>No finger is ever on the screen (taps come through the event system, Tap.Send), but the TV remote's
+		/// touch surface, which Unity reports as touches: an arrow pressed is a swipe across it that way, down on the
+		/// press's frame, moved the next one, up the one after.</summary>
+		public static Touch[] touches
+		{
+			get
+			{
+				int frame = Time.frameCount - swipeFrame;
+				if (swipeFrame < 0 || frame < 0 || frame > 2) return new Touch[0];
+				return new[] { new Touch { phase = frame == 0 ? TouchPhase.Began : frame == 1 ? TouchPhase.Moved : TouchPhase.Ended,
+					deltaPosition = frame == 1 ? swipe : Vector2.zero, deltaTime = Time.deltaTime, tapCount = 1 } };
+			}
+		}
 		public static Touch GetTouch(int index) { throw new ArgumentOutOfRangeException("index", "no touch"); }
 		public static Vector3 mousePosition { get; set; }
-		public static void Press(KeyCode key) { if (pressedFrame != Time.frameCount + 1) pressed.Clear(); pressed.Add(key); pressedFrame = Time.frameCount + 1; }
+		public static void Press(KeyCode key)
+		{
+			if (pressedFrame != Time.frameCount + 1) pressed.Clear();
+			pressed.Add(key);
+			pressedFrame = Time.frameCount + 1;
+			var arrows = new Dictionary<KeyCode, Vector2> { { KeyCode.RightArrow, new Vector2(300, 0) }, { KeyCode.LeftArrow, new Vector2(-300, 0) }, { KeyCode.UpArrow, new Vector2(0, 300) }, { KeyCode.DownArrow, new Vector2(0, -300) } };
+			if (arrows.TryGetValue(key, out swipe)) swipeFrame = pressedFrame;
+		}
 		public static bool GetKeyDown(KeyCode key) { return pressedFrame == Time.frameCount && pressed.Contains(key); }
 		public static bool GetKeyUp(KeyCode key) { return GetKeyDown(key); }
 		public static bool GetKey(KeyCode key) { return GetKeyDown(key); }

@@ -47,8 +47,8 @@ namespace Game.Tests
 			Assert.NotNull(Player.Scene.Find("MHNavManager/CanvasModal/QuitMenu/modal_base(Clone)/Content/QuitMenuModal(Clone)/YesButton"));
 		}
 
-		/// <summary>R1: tournament, the TV build's board: the remote's right arrow moves the cursor to the next pile, whose card
-		/// is lit.</summary>
+		/// <summary>R1: tournament, the TV build's board: the remote's right arrow (a swipe on its touch surface) moves the
+		/// cursor to the next pile, whose card is lit.</summary>
 		[Fact]
 		public void TheRightArrowLightsTheNextPile()
 		{
@@ -59,6 +59,7 @@ namespace Game.Tests
 			Assert.Equal(new[] { "Pile1" }, LitPiles());
 
 			Assert.True(Player.Scene.Key("RightArrow"));
+			Engine.Run(0.1f); // the swipe on the remote's touch surface ends two frames after the press
 
 			Assert.Equal(new[] { "Pile2" }, LitPiles());
 		}

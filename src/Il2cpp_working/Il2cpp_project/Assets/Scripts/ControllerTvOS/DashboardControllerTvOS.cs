@@ -69,7 +69,6 @@ namespace Jalbelio.TVOS
         {
             ProcessTouch();  //处理触摸
             ProcessButtons(); //处理按钮
-            ProcessEditor();
         }
 
         /// <summary>
