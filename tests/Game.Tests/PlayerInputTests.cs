@@ -29,19 +29,46 @@ namespace Game.Tests
 			Assert.InRange(resumed, 1, 2);
 		}
 
-		/// <summary>A10: the back key on the main menu closes it as a back touch does, which asks for the quit menu.</summary>
+		/// <summary>A10: tournament, once the FTUE is over: the back key on the main menu opens the quit menu.</summary>
 		[Fact]
 		public void TheBackKeyOnTheMainMenuAsksForTheQuitMenu()
 		{
-			Player.Scene.Build("versus");
-			Engine.Run(3f);
-			var opened = new System.Collections.Generic.List<string>();
-			EventBus.Instance.AddListener<Jalbelio.Navigation.NavigationChannel.Open>(this, e => opened.Add(e.screen.GetType().Name));
+			PlayerPrefs.SetInt("ftue_4_val_main", 2); // the FTUE's saved end, as the practice game leaves it
+			PlayerPrefs.SetInt("ftue_4_ver_main", 4);
+			PlayerPrefs.SetInt("ftue_4_fin_main", 1);
+			PlayerPrefs.SetInt("ftue_4_fin_ver_main", 4);
+			Player.Scene.Build("tournament");
+			Engine.Run(8f);
+			Assert.NotNull(Player.Scene.Find("MHNavManager/CanvasScreen/MainMenu/modal_base(Clone)/Content/MainMenuPrefab(Clone)"));
 
 			Assert.True(Player.Scene.Key("Escape"));
 			Engine.Run(1f);
 
-			Assert.Contains("QuitMenuScreen", opened);
+			Assert.NotNull(Player.Scene.Find("MHNavManager/CanvasModal/QuitMenu/modal_base(Clone)/Content/QuitMenuModal(Clone)/YesButton"));
+		}
+
+		/// <summary>R1: tournament, the TV build's board: the remote's right arrow (a swipe on its touch surface) moves the
+		/// cursor to the next pile, whose card is lit.</summary>
+		[Fact]
+		public void TheRightArrowLightsTheNextPile()
+		{
+			Player.Scene.Build("tournament");
+			Engine.Run(8f);
+			Assert.True(Player.Scene.Tap("MHNavManager/CanvasModal/FTUE/modal_base(Clone)/Content/FTUEModal(Clone)/Next"));
+			Engine.Run(8f);
+			Assert.Equal(new[] { "Pile1" }, LitPiles());
+
+			Assert.True(Player.Scene.Key("RightArrow"));
+			Engine.Run(0.1f); // the swipe on the remote's touch surface ends two frames after the press
+
+			Assert.Equal(new[] { "Pile2" }, LitPiles());
+		}
+
+		/// <summary>The tableau piles (Tableau/GameboardPiles/PileN/Pile/card) whose card shows the dashboard's light.</summary>
+		static string[] LitPiles()
+		{
+			return Engine.Roots().SelectMany(r => r.GetComponentsInChildren<Transform>()).Where(t => t.name == "Selected")
+				.Select(t => t.parent.parent.parent.name).ToArray();
 		}
 
 		[Fact]
