@@ -5,7 +5,7 @@ namespace Jalbelio.Navigation
 	/// <summary>
 	/// The node of a flavour's root screen: it stays at the bottom of the navigation stack and, whenever it
 	/// comes on top (at start, or after the stack was reset or the start flow ran out), opens the start flow
-	/// AlraVex.MHNavigationChannel.ApplicationStartMetaScreen. It attaches no modal of its own.
+	/// AlraVex.MHNavigationChannel.ApplicationStartMetaScreen, or the screen a stack reset names. It attaches no modal of its own.
 	/// </summary>
 	public class ApplicationRootNode : Node
 	{
@@ -29,6 +29,12 @@ namespace Jalbelio.Navigation
 		public override void Resume(object args)
 		{
 			base.Resume(args);
+			// a stack reset to a screen (ResetStack(screen): after a won or lost tournament) goes on with that screen
+			if (args is MHScreen)
+			{
+				eventBus.Publish(new NavigationChannel.Open((MHScreen)args));
+				return;
+			}
 			OpenStartFlow();
 		}
 
