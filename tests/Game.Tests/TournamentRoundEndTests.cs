@@ -55,18 +55,20 @@ namespace Game.Tests
 			Assert.True(roundsStarted > before, "no round started");
 		}
 
-		/// <summary>Fresh start with these dev tools in the scene, as a dev places them, and the deal of this seed: the
-		/// FTUE page, the practice game left, AfterPractice's Start; the first round is dealt and started.</summary>
+		/// <summary>Fresh start with a fixed seed: the FTUE page, the practice game left, these dev tools placed in the scene
+		/// as a dev places them (GameTester acts on the first game it sees), AfterPractice's Start; the first round is dealt
+		/// and started.</summary>
 		void StartTheFirstRound(params Type[] devTools)
 		{
 			Player.Scene.Build("tournament");
 			UnityEngine.Random.InitState(11);
-			foreach (var tool in devTools) new GameObject(tool.Name, tool);
 			EventBus.Instance.AddListener<GameChannel.StartGame>(this, e => roundsStarted++);
 			Engine.Run(8f);
 			Tap(Modals + "FTUE/modal_base(Clone)/Content/FTUEModal(Clone)/Next", 8f);
 			Tap(Screens + "GameModal/modal_base(Clone)/CloseButton/Button", 0f);
 			Tap("MHNavManager/CanvasPopup/QuitScreen/modal_base(Clone)/Content/QuitScreenModal(Clone)/RibbonBackground/QuitButton", 5f);
+			foreach (var tool in devTools) new GameObject(tool.Name, tool);
+			Engine.Step();
 			Tap(Modals + "AfterPractice/modal_base(Clone)/Content/AfterPracticePrefab(Clone)/Panel/StartButton", 0f);
 			RunUntilTheNextRound();
 		}
@@ -121,6 +123,195 @@ namespace Game.Tests
 
 			RunUntilShown(Results, 200f);
 			Assert.NotNull(Player.Scene.Find(Results + "/Ribbon/Ribbon(Clone)/BackgroundGameResultWin"));
+		}
+
+		/// <summary>C17, E3: with GameTester in the scene (its defaults) the opponent stops, the player's auto end is off (the
+		/// draws send nothing home), and the round the debug menu's "End game" ends is a draw (its scores made even): the
+		/// results say so and the round is dealt again against the same opponent.</summary>
+		[Fact]
+		public void GameTesterTurnsTheAutoEndOffAndMakesTheEndedRoundADrawThatIsReplayed()
+		{
+			StartTheFirstRound(typeof(GameTester));
+			string opponent = Text(Game + "/slot_player_names/PlayersNamesContainer/TextOpponentName");
+			int score = Score("TextPlayerScore");
+			DrawUntilStuck();
+			Assert.Equal(score, Score("TextPlayerScore"));
+			Assert.NotNull(Player.Scene.Find(Game + "/slot_end_game_timer/EndGameTimer/Time"));
+
+			DebugGame("End game");
+			RunUntilShown(Results);
+			Assert.Equal(Text(Results + "/User/TotalScore"), Text(Results + "/Opponent/TotalScore"));
+			RunUntilShown(RibbonTitle);
+			Assert.Equal("Round 1", Text(RibbonTitle));
+			RunUntilTheNextRound();
+			Assert.Equal(opponent, Text(Game + "/slot_player_names/PlayersNamesContainer/TextOpponentName"));
+		}
+
+		/// <summary>E3, C16, G4: a won round (the debug menu's "Win game") shows the results, then the tree at round 2, where the
+		/// player's win fills the piggy bank; the ribbon says "Round 2" and the next round is dealt.</summary>
+		[Fact]
+		public void AWonRoundFillsThePiggyBankAndTheTreeGoesOnToRoundTwo()
+		{
+			StartTheFirstRound();
+			int piggy = PlayerPrefs.GetInt(PiggyBankPlayerPrefs.piggyBankQuantityKey);
+			DebugGame("Win game");
+			RunUntilShown(Results + "/Ribbon/Ribbon(Clone)/BackgroundGameResultWin", 5f);
+
+			RunUntilShown(TreeTitle);
+			Assert.Equal("Round 2", Text(TreeTitle));
+			RunUntilShown(RibbonTitle);
+			Assert.Equal("Round 2", Text(RibbonTitle));
+			Assert.Equal(piggy + 1, PlayerPrefs.GetInt(PiggyBankPlayerPrefs.piggyBankQuantityKey));
+			RunUntilTheNextRound();
+		}
+
+		/// <summary>C7: the results follow from the scores and the cards sent: the opponent sending all 52 cards (the debug
+		/// menu's "Lose game 4K") is a four kings loss.</summary>
+		[Fact]
+		public void TheOpponentsFiftyTwoCardsHomeAreAFourKingsLoss()
+		{
+			StartTheFirstRound();
+			DebugGame("Lose game 4K");
+			RunUntilShown(Results);
+			Assert.Equal("GAME_END_4K_LOSE", Text(Results + "/RibbonText"));
+			Assert.NotNull(Player.Scene.Find(Results + "/Ribbon/Ribbon(Clone)/BackgroundGameResultLose"));
+		}
+
+		/// <summary>C14: a round won before the final, with an after-round interstitial campaign served, shows the interstitial
+		/// after the results; its close goes on to the tree's round 2.</summary>
+		[Fact]
+		public void ARoundWonMidTournamentShowsTheAfterRoundInterstitial()
+		{
+			PlaceCampaigns("MOBILE_INTERSTITIAL_AFTER_ROUND", "MOBILE_INTERSTITIAL");
+			StartTheFirstRound();
+			DebugGame("Win game");
+			RunUntilShown(Interstitial + "/BannerSlot/XPromoBannerBackground", 20f);
+			Assert.Null(Player.Scene.Find(TreeTitle));
+
+			Tap(Interstitial + "/CloseButton", 2f);
+			RunUntilShown(TreeTitle);
+			Assert.Equal("Round 2", Text(TreeTitle));
+		}
+
+		/// <summary>H5: AdMob and FAN interstitial campaigns after the round: with no ad loaded neither can show, and the won
+		/// round goes on from its results to the tree's round 2.</summary>
+		[Fact]
+		public void AdMobAndFanInterstitialsAfterTheRoundCannotShowAndTheTournamentGoesOn()
+		{
+			PlaceCampaigns("MOBILE_INTERSTITIAL_AFTER_ROUND", "MOBILE_ADMOB_INTERSTITIAL", "MOBILE_FAN_INTERSTITIAL");
+			StartTheFirstRound();
+			DebugGame("Win game");
+			RunUntilShown(TreeTitle, 20f);
+			Assert.Null(Player.Scene.Find(Modals + "XPromoInterstitial/modal_base(Clone)"));
+			Assert.Equal("Round 2", Text(TreeTitle));
+		}
+
+		/// <summary>C14: a round given up (close, Quit) is a forfeit: no results, the tournament is left for the main menu.</summary>
+		[Fact]
+		public void AForfeitedRoundShowsNoResults()
+		{
+			StartTheFirstRound();
+			ResultType? result = null;
+			EventBus.Instance.AddListener<GameChannel.TheGameHasFinished>(this, e => result = e.gameResult.GetResult());
+			Tap(Screens + "GameModal/modal_base(Clone)/CloseButton/Button");
+			Tap("MHNavManager/CanvasPopup/QuitScreen/modal_base(Clone)/Content/QuitScreenModal(Clone)/RibbonBackground/QuitButton", 0f);
+			for (int i = 0; i < 40; i++)
+			{
+				Engine.Run(0.25f);
+				Assert.Null(Player.Scene.Find(Results));
+			}
+			Assert.Equal(ResultType.Forfeit, result);
+			Assert.NotNull(Player.Scene.Find(Screens + "MainMenu/modal_base(Clone)/Content/MainMenuPrefab(Clone)/Panel/play"));
+		}
+
+		/// <summary>E4, F1, B6: the final won (three rounds as the debug menu's "Win game" ends them): the cup, the weekly
+		/// leaderboard with the tournament's point posted to the server; its Play asks to rate us, whose two yeses open the
+		/// store page once; then the next tournament's tree at round 1.</summary>
+		[Fact]
+		public void AfterTheWonTournamentsLeaderboardRateUsThenTheNextTournament()
+		{
+			StartTheFirstRound();
+			for (int round = 1; round <= 3; round++)
+			{
+				if (round > 1) RunUntilTheNextRound();
+				DebugGame("Win game");
+			}
+			const string Ldb = Modals + "LeaderboardWin/modal_base(Clone)/Content/LeaderboardWinModal(Clone)";
+			RunUntilShown(Modals + "TournamentWinTransition/modal_base(Clone)/Content/TournamentWinTransitionPrefab(Clone)");
+			RunUntilShown(Ldb + "/PlayButton");
+			Assert.Equal("1", Text(Ldb + "/RanksSlot/LeaderboardSlotsAndTimer/Elements/Row1/TournamentsNumber"));
+			Assert.Contains(GameServer.PostedTo("/leaderboard/v1/Ranks"), r => r.Fields["points"] == "1");
+
+			Tap(Ldb + "/PlayButton");
+			const string RateUs = Modals + "RateUs/modal_base(Clone)/Content/RateUs(Clone)/Panel";
+			Assert.Equal("Do you like Solitaire?", Text(RateUs + "/do_you_like_text"));
+			Tap(RateUs + "/yes_button");
+			Tap(RateUs + "/yes_button");
+			Assert.Equal(new[] { ConfigManager.ConfigStore.GetFullStoreUrl() }, Application.OpenedUrls);
+			Assert.True(RateHelper.WasRateModalShown());
+			RunUntilShown(TreeTitle);
+			Assert.Equal("Round 1", Text(TreeTitle));
+		}
+
+		/// <summary>G8: with no Magic left (all used on the board) the player says "I'm stuck" while behind by 1 to 3 points:
+		/// the round ends as a narrow loss and the narrow loss shop opens over the board.</summary>
+		[Fact]
+		public void StuckBehindByThreeOrLessWithNoMagicOpensTheNarrowLossShop()
+		{
+			StartTheFirstRound();
+			while (PlayerPrefs.GetInt(MagicManager.magicQuantityKey) > 0) Tap(Game + "/board_powerup_magic/MagicButton/ButtonUseMagicGame", 1.5f);
+			DrawUntilStuck();
+			for (int i = 0; i < 1200 && !(Score("TextOpponentScore") - Score("TextPlayerScore") is int behind && behind >= 1 && behind <= 3); i++) Engine.Run(0.25f);
+
+			Tap("NewGameButton", 2f);
+			Assert.NotNull(Player.Scene.Find(Screens + "NarrowLossShop/modal_base(Clone)/Content/NarrowLossShop(Clone)/BuyButton"));
+		}
+
+		/// <summary>N2: the tournament's events play their clips: the start ribbon's countdown, and a won round's results.</summary>
+		[Fact]
+		public void TheRibbonAndAWonRoundsResultsPlayTheirClips()
+		{
+			StartTheFirstRound();
+			Func<string[]> clips = () => UnityEngine.Object.FindObjectOfType<SoundManager>().GetComponents<AudioSource>().SelectMany(a => a.oneShots).Select(c => c.name).ToArray();
+			Assert.Equal(new[] { "321 numbers", "321 numbers", "321 numbers", "321_go" }, clips().Where(c => c.StartsWith("321")));
+			int before = clips().Length;
+
+			DebugGame("Win game");
+			Engine.Run(2f);
+			Assert.Equal(new[] { "end_round_animation_in", "win" }, clips().Skip(before).Take(2));
+		}
+
+		/// <summary>C12: the opponent scores first; the player's draws send cards home (the auto end) until the player leads,
+		/// and the board says so.</summary>
+		[Fact]
+		public void TakingTheLeadShowsItsBoardMessage()
+		{
+			StartTheFirstRound();
+			const string Message = Game + "/board_message_spawner/MessageSpawner/BoardMessage/Text";
+			for (int i = 0; i < 200 && Player.Scene.Find(Message) == null; i++)
+			{
+				var top = Player.Scene.Find(Draw).GetComponentsInChildren<CardViewModel>().LastOrDefault();
+				Tap(top != null ? PathOf(top.transform) : Draw, 0.3f);
+			}
+			Assert.Equal("BOARD_MESSAGE_TAKE_THE_LEAD", Text(Message));
+			Assert.True(Score("TextPlayerScore") > Score("TextOpponentScore"));
+		}
+
+		/// <summary>C15: in the player's first games, a tapped card that cannot move gets a marker with the card it waits for;
+		/// the board never holds more than two.</summary>
+		[Fact]
+		public void TheFirstGamesShowAtMostTwoHintMarkers()
+		{
+			StartTheFirstRound();
+			const string Hints = Game + "/card_hint_manager/CardHintManager";
+			int most = 0;
+			for (int pile = 1; pile <= 7; pile++)
+			{
+				var last = Player.Scene.Find(Game + "/slot_tableau/GameboardPiles/Pile" + pile).GetComponentsInChildren<CardViewModel>().Last();
+				Tap(PathOf(last.transform), 0.2f);
+				most = Math.Max(most, Player.Scene.Find(Hints).transform.Cast<Transform>().Count(t => t.gameObject.activeSelf));
+			}
+			Assert.Equal(2, most);
 		}
 	}
 }

@@ -57,10 +57,17 @@ namespace AlraVex
             }
 
             if (disableAIAtStart) {
-                this.Log("GameTester", "Disable Auto controller for player ", otherRandomPlayer.ToString());
-                otherRandomPlayer.managers.playerAutoController.Stop();
+                StartCoroutine(DisableAI(otherRandomPlayer));
             }
 
+        }
+
+        // the AI's controller starts on this same StartGame, after this listener (it is made with each round): stop it once the event has gone round
+        System.Collections.IEnumerator DisableAI(Player otherRandomPlayer)
+        {
+            yield return null;
+            this.Log("GameTester", "Disable Auto controller for player ", otherRandomPlayer.ToString());
+            otherRandomPlayer.managers.playerAutoController.Stop();
         }
 
         void AtStopGame(GameChannel.StopGame e)
