@@ -55,10 +55,10 @@ namespace Game.Tests
 			Assert.True(roundsStarted > before, "no round started");
 		}
 
-		/// <summary>Fresh start with a fixed seed: the FTUE page, the practice game left, these dev tools placed in the scene
-		/// as a dev places them (GameTester acts on the first game it sees), AfterPractice's Start; the first round is dealt
-		/// and started.</summary>
-		void StartTheFirstRound(params Type[] devTools)
+		/// <summary>Fresh start with a fixed seed: the FTUE page, the practice game left, the dev tools placed in the scene as a
+		/// dev places them (GameTester acts on the first game it sees), AfterPractice's Start; the first round is dealt and
+		/// started.</summary>
+		void StartTheFirstRound(Action placeDevTools = null)
 		{
 			Player.Scene.Build("tournament");
 			UnityEngine.Random.InitState(11);
@@ -67,7 +67,7 @@ namespace Game.Tests
 			Tap(Modals + "FTUE/modal_base(Clone)/Content/FTUEModal(Clone)/Next", 8f);
 			Tap(Screens + "GameModal/modal_base(Clone)/CloseButton/Button", 0f);
 			Tap("MHNavManager/CanvasPopup/QuitScreen/modal_base(Clone)/Content/QuitScreenModal(Clone)/RibbonBackground/QuitButton", 5f);
-			foreach (var tool in devTools) new GameObject(tool.Name, tool);
+			if (placeDevTools != null) placeDevTools();
 			Engine.Step();
 			Tap(Modals + "AfterPractice/modal_base(Clone)/Content/AfterPracticePrefab(Clone)/Panel/StartButton", 0f);
 			RunUntilTheNextRound();
@@ -112,7 +112,7 @@ namespace Game.Tests
 		[Fact]
 		public void WithTheOpponentStoppedTheRoundTimerRunsOutAndTheRoundIsWon()
 		{
-			StartTheFirstRound(typeof(AutoStopOpponent));
+			StartTheFirstRound(() => new GameObject("AutoStopOpponent", typeof(AutoStopOpponent)));
 			RunUntilShown(Game + "/slot_end_game_timer/EndGameTimer/Time", 30f);
 			Assert.Matches(@"^[0-3]:[0-5]\d$", Text(Game + "/slot_end_game_timer/EndGameTimer/Time"));
 
@@ -131,7 +131,7 @@ namespace Game.Tests
 		[Fact]
 		public void GameTesterTurnsTheAutoEndOffAndMakesTheEndedRoundADrawThatIsReplayed()
 		{
-			StartTheFirstRound(typeof(GameTester));
+			StartTheFirstRound(() => new GameObject("GameTester", typeof(GameTester)));
 			string opponent = Text(Game + "/slot_player_names/PlayersNamesContainer/TextOpponentName");
 			int score = Score("TextPlayerScore");
 			DrawUntilStuck();
@@ -145,6 +145,33 @@ namespace Game.Tests
 			Assert.Equal("Round 1", Text(RibbonTitle));
 			RunUntilTheNextRound();
 			Assert.Equal(opponent, Text(Game + "/slot_player_names/PlayersNamesContainer/TextOpponentName"));
+		}
+
+		/// <summary>C17, C8, C13: GameTester in the scene set (as in its inspector) for the rigged deal only, with the opponent
+		/// stopped: the tableau holds the nines to kings face up and the draw pile the rest; each card the player draws goes
+		/// home by itself (the auto end), then the tableau's; all 52 home is a four kings win: the four kings, then the results.</summary>
+		[Fact]
+		public void OnTheRiggedDealThePlayersDrawsSendAllCardsHomeForAFourKingsWin()
+		{
+			StartTheFirstRound(() =>
+			{
+				var tester = new GameObject("GameTester").AddComponent<GameTester>();
+				tester.disableAutoEndAtStart = false;
+				tester.alwaysMakeDraw = false;
+			});
+			var tableau = Player.Scene.Find(Game + "/slot_tableau/GameboardPiles").GetComponentsInChildren<CardViewModel>().Select(c => c.GetCard()).ToList();
+			Assert.Equal(20, tableau.Count);
+			Assert.All(tableau, c => Assert.True(c.IsFaceUp()));
+
+			var kings = Modals + "FourKingsAnimation/modal_base(Clone)/Content/4KingsAnimationModal(Clone)";
+			for (int i = 0; i < 60 && Player.Scene.Find(kings) == null; i++)
+			{
+				var top = Player.Scene.Find(Draw).GetComponentsInChildren<CardViewModel>().LastOrDefault();
+				Tap(top != null ? PathOf(top.transform) : Draw, 0.5f);
+			}
+			RunUntilShown(kings, 30f);
+			RunUntilShown(Results, 30f);
+			Assert.Equal("GAME_END_4K_WIN", Text(Results + "/RibbonText"));
 		}
 
 		/// <summary>E3, C16, G4: a won round (the debug menu's "Win game") shows the results, then the tree at round 2, where the

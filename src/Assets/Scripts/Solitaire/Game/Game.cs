@@ -252,9 +252,9 @@ public class Game : LanmeLia, IGameRecycler, IGameStarter
 		
 		yield return null;
 
-		yield return StartCoroutine(InitBoardPrefabs(player));
-		
 		eventBus.Publish<GameChannel.BoardReadyAfterInitPlayer> (new GameChannel.BoardReadyAfterInitPlayer (player.gameData.board));
+		
+		yield return StartCoroutine(InitBoardPrefabs(player));
 		
 		//	Power-ups.
 
