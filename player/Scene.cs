@@ -70,7 +70,7 @@ namespace Player
 			new GameObject("EndGameTimerManager", typeof(EndGameTimerManager));
 			new GameObject("OnlineUsersManager", typeof(OnlineUsersManager));
 
-			new GameObject("Starter", Starter(flavour));
+			nav.AddComponent(Starter(flavour)); // the scene's root above the nav manager (QuestsV2ViewModal finds the main menu through it)
 
 			// a debug build's scene: the debug menu (versus's is the console its DebugConsoleVersus instantiates) and the
 			// debug tools of the flavour's managers, which start after the starter and publish their entries to the menu
