@@ -7,7 +7,8 @@ namespace Jalbelio.Tower
     /// <summary>
     /// Runs the tower: each game is a round on the next floor. A won round moves the player one floor up and keeps the
     /// score; a lost round ends the tower, and the next game starts a new tower from the ground floor with a new score
-    /// (the multiplier keeps a part of the one reached, see TowerScoreMHModule.GetMultiplierAfterReset).
+    /// (the multiplier keeps a part of the one reached, see TowerScoreMHModule.GetMultiplierAfterReset). A round given up
+    /// (a new game asked for, NewGameSinglePlayerPressed) is lost.
     /// Published as the sticky BaseTournamentManager.
     /// </summary>
     public class TowerTournamentManager : BaseTournamentManager
@@ -31,6 +32,7 @@ namespace Jalbelio.Tower
             tournamentModel = modelAsTower;
 
             EventBus.Instance.AddListener<GameChannel.TheGameHasFinished>(this, AtGameFinished);
+            EventBus.Instance.AddListener<GameChannel.NewGameSinglePlayerPressed>(this, AtNewGamePressed);
 
             EventBus.Instance.Publish(new StickyChannel.ProviderRequestAsync<BaseTournamentManager>(this));
         }
@@ -146,6 +148,17 @@ namespace Jalbelio.Tower
             if (!result.IsAnyWin())
             {
                 EndTournament(false);
+            }
+        }
+
+        /// <summary>
+        /// A new game asked for during a round (the new-game shop's quit) gives the round up: it ends lost.
+        /// </summary>
+        private void AtNewGamePressed(GameChannel.NewGameSinglePlayerPressed e)
+        {
+            if (user != null && user.gameData.board != null && user.gameData.board.endGameManagerBus != null)
+            {
+                user.gameData.SetStuck(true);
             }
         }
 
