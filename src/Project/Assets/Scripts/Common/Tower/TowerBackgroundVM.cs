@@ -145,6 +145,7 @@ public class TowerBackgroundVM : LanmeLia {
 		seq.AppendCallback(delegate() {
 			if (!instant) {
 				this.RecycleBottomToTop();
+				EventBus.Instance.Publish(new TowerChannel.ElevatorUpFinished());
 			}
 		});
 
