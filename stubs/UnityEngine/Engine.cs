@@ -43,6 +43,7 @@ namespace UnityEngine
 			PlayerPrefs.Reload();
 			Resources.ClearCache();
 			Application.ResetStandIn();
+			Input.ResetStandIn();
 			OnReset?.Invoke();
 		}
 

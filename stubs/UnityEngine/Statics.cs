@@ -141,6 +141,8 @@ namespace UnityEngine
 		public static bool GetMouseButton(int button) { return false; }
 		public static float GetAxis(string axis) { return 0f; }
 		public static bool GetButtonDown(string button) { return false; }
+		/// <summary>A new launch starts with no key pressed (frame numbers start again, so a kept press would come back).</summary>
+		internal static void ResetStandIn() { pressed.Clear(); pressedFrame = -1; }
 	}
 
 	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
