@@ -1,6 +1,7 @@
 // Stand-in for Frankfort.Threading's Loom: worker threads, and work handed from them to Unity's main thread.
 // The main thread is the one running the engine stand-in's frames: work dispatched from it runs at once,
 // work dispatched from another thread waits in a queue that the next frame runs (the caller may wait for it).
+// The app's end (Engine.Reset) ends the worker threads, as a closed app's process takes them along.
 using System;
 using System.Threading;
 using Frankfort.Threading.Internal;
@@ -30,6 +31,7 @@ namespace Frankfort.Threading
 		public static Thread StartSingleThread(ThreadStart targetMethod, ThreadPriority priority = ThreadPriority.Normal, bool autoStartThread = true)
 		{
 			var thread = new Thread(targetMethod) { IsBackground = true, Priority = priority };
+			MainThreadDispatcher.Started(thread);
 			if (autoStartThread) thread.Start();
 			return thread;
 		}
@@ -45,11 +47,29 @@ namespace Frankfort.Threading.Internal
 
 		static readonly object gate = new object();
 		static readonly System.Collections.Generic.Queue<Job> queue = new System.Collections.Generic.Queue<Job>();
+		static readonly System.Collections.Generic.List<Thread> workers = new System.Collections.Generic.List<Thread>();
 
 		static MainThreadDispatcher()
 		{
 			UnityEngine.Engine.OnFrame += RunQueued;
-			UnityEngine.Engine.OnReset += () => { lock (gate) queue.Clear(); };
+			UnityEngine.Engine.OnEnd += EndWorkers;
+		}
+
+		internal static void Started(Thread worker) { lock (gate) workers.Add(worker); }
+
+		/// <summary>
+		/// The app's end: its worker threads are interrupted (out of their sleeps and waits) and waited for, so none
+		/// outlives its scene, nor uses the database that is closed after the scene, nor sends to the next start.
+		/// </summary>
+		static void EndWorkers()
+		{
+			Thread[] ending;
+			lock (gate) { ending = workers.ToArray(); workers.Clear(); }
+			foreach (var worker in ending)
+				if (worker.IsAlive) worker.Interrupt();
+			foreach (var worker in ending)
+				if (worker.IsAlive) worker.Join(TimeSpan.FromSeconds(30));
+			lock (gate) queue.Clear();
 		}
 
 		public static bool IsMainThread { get { return Thread.CurrentThread.ManagedThreadId == UnityEngine.Engine.MainThreadId; } }

@@ -25,15 +25,19 @@ namespace UnityEngine
 
 		/// <summary>Called once a frame after Update (tweens of the DOTween stand-in run here).</summary>
 		public static event Action OnFrame;
+		/// <summary>Called by Reset first, as the app ends: other stand-ins end what the app's process takes along (worker threads).</summary>
+		public static event Action OnEnd;
 		/// <summary>Called by Reset, so other stand-ins clear their state too.</summary>
 		public static event Action OnReset;
 		/// <summary>Errors and exceptions logged since the last Reset.</summary>
 		public static readonly List<string> LoggedErrors = new List<string>();
+		internal static void LogError(string error) { lock (LoggedErrors) LoggedErrors.Add(error); }
 
 		class Invocation { public MonoBehaviour target; public string method; public float time; public float repeat; }
 
 		public static void Reset()
 		{
+			OnEnd?.Invoke();
 			foreach (var r in roots.ToList()) DestroyNow(r);
 			roots.Clear(); pendingStart.Clear(); coroutines.Clear(); destroyQueue.Clear(); invocations.Clear(); timers.Clear();
 			LoggedErrors.Clear();

@@ -20,10 +20,10 @@ namespace UnityEngine
 		public static void LogWarning(object message) { Console.Error.WriteLine("Warning: " + message); Application.RaiseLog("" + message, LogType.Warning); }
 		public static void LogWarning(object message, Object context) { LogWarning(message); }
 		public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
-		public static void LogError(object message) { Engine.LoggedErrors.Add("" + message); Console.Error.WriteLine("Error: " + message); Application.RaiseLog("" + message, LogType.Error); }
+		public static void LogError(object message) { Engine.LogError("" + message); Console.Error.WriteLine("Error: " + message); Application.RaiseLog("" + message, LogType.Error); }
 		public static void LogError(object message, Object context) { LogError(message); }
 		public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
-		public static void LogException(Exception exception) { Engine.LoggedErrors.Add(exception.ToString()); Console.Error.WriteLine("Exception: " + exception); Application.RaiseLog(exception.GetType().Name + ": " + exception.Message, LogType.Exception); }
+		public static void LogException(Exception exception) { Engine.LogError(exception.ToString()); Console.Error.WriteLine("Exception: " + exception); Application.RaiseLog(exception.GetType().Name + ": " + exception.Message, LogType.Exception); }
 		public static void LogException(Exception exception, Object context) { LogException(exception); }
 		public static void Assert(bool condition, object message = null) { if (!condition) LogError("Assertion failed " + message); }
 		public static void DrawLine(Vector3 a, Vector3 b, Color c = default(Color), float d = 0f) { }
@@ -84,11 +84,11 @@ namespace UnityEngine
 		/// <summary>Raised for every Debug message, as Unity does (message, stack trace, type).</summary>
 		public static event LogCallback logMessageReceived;
 		[ThreadStatic] static bool raising;
-		/// <summary>Tells the handlers; a message logged by a handler itself is not sent again.</summary>
+		/// <summary>Tells the handlers, on the main thread only, as Unity does; a message logged by a handler itself is not sent again.</summary>
 		internal static void RaiseLog(string message, LogType type)
 		{
 			var handler = logMessageReceived;
-			if (handler == null || raising) return;
+			if (handler == null || raising || System.Threading.Thread.CurrentThread.ManagedThreadId != Engine.MainThreadId) return;
 			raising = true;
 			try { handler(message, Environment.StackTrace, type); }
 			finally { raising = false; }
