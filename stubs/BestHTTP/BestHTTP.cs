@@ -1,6 +1,7 @@
 // Stand-in for BestHTTP (the HTTP client asset): real HTTP to the request's URL through System.Net.Http,
 // sent on a worker task; as in BestHTTP the callback runs on the main thread, here on the engine
-// stand-in's first frame after the answer is in, never the frame of the request. Only the members the game calls.
+// stand-in's first frame after the answer is in, never the frame of the request; the app's end (Engine.Reset)
+// waits for the requests still out, so the server has them all before the next start. Only the members the game calls.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -44,7 +45,13 @@ namespace BestHTTP
 				hooked = true;
 			}
 			UnityEngine.Engine.OnFrame += OnUpdate;
-			UnityEngine.Engine.OnReset += () => { lock (gate) { finished.Clear(); unwaited.Clear(); } };
+			UnityEngine.Engine.OnReset += () =>
+			{
+				Task[] outstanding;
+				lock (gate) outstanding = unwaited.Select(u => u.Value).ToArray();
+				Task.WaitAll(outstanding);
+				lock (gate) { finished.Clear(); unwaited.Clear(); }
+			};
 		}
 
 		internal static HttpClient Client
@@ -71,11 +78,12 @@ namespace BestHTTP
 		public static void OnUpdate()
 		{
 			// A device's frames last real time, so a quick answer is in a frame later; the fixed-step loop runs
-			// far faster, so the first update after the frame of a send waits (up to 5 s) for its answer, and runs repeat.
+			// far faster, so the first update after the frame of a send waits for its answer (the client's timeout
+			// ends a request that gets none), and runs repeat however slow the machine.
 			int frame = UnityEngine.Time.frameCount;
 			Task[] pending;
 			lock (gate) { pending = unwaited.Where(u => u.Key < frame).Select(u => u.Value).ToArray(); unwaited.RemoveAll(u => u.Key < frame); }
-			if (pending.Length > 0) Task.WaitAny(Task.WhenAll(pending), Task.Delay(5000));
+			if (pending.Length > 0) Task.WaitAll(pending);
 			while (true)
 			{
 				Action next;

@@ -1,6 +1,7 @@
 // Stand-in for LeanLoader (the loader asset with LLOptions and LeanJSON): real HTTP to the URL through
 // System.Net.Http on a worker task; the answer is handed to the onLoad callback on the engine stand-in's
-// first frame after it is in, never the frame of the request, as JSON (LeanJSON, built on Newtonsoft.Json) or as a texture, or the error to onError.
+// first frame after it is in, never the frame of the request, as JSON (LeanJSON, built on Newtonsoft.Json) or as a texture, or the error to onError;
+// the app's end (Engine.Reset) waits for the loads still out.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -55,11 +56,12 @@ public static class LeanLoader
 		Engine.OnFrame += () =>
 		{
 			// A device's frames last real time, so a quick answer is in a frame later; the fixed-step loop runs
-			// far faster, so the first frame after the frame of a load waits (up to 5 s) for its answer, and runs repeat.
+			// far faster, so the first frame after the frame of a load waits for its answer (the client's timeout
+			// ends a load that gets none), and runs repeat however slow the machine.
 			int frame = Time.frameCount;
 			Task[] pending;
 			lock (finished) { pending = unwaited.Where(u => u.Key < frame).Select(u => u.Value).ToArray(); unwaited.RemoveAll(u => u.Key < frame); }
-			if (pending.Length > 0) Task.WaitAny(Task.WhenAll(pending), Task.Delay(5000));
+			if (pending.Length > 0) Task.WaitAll(pending);
 			List<Action> ready;
 			lock (finished) { ready = finished.Where(f => f.Key < frame).Select(f => f.Value).ToList(); finished.RemoveAll(f => f.Key < frame); }
 			foreach (var a in ready)
@@ -67,7 +69,14 @@ public static class LeanLoader
 				try { a(); } catch (Exception e) { Debug.LogException(e); }
 			}
 		};
-		Engine.OnReset += () => { lock (finished) { finished.Clear(); unwaited.Clear(); } lock (cache) cache.Clear(); };
+		Engine.OnReset += () =>
+		{
+			Task[] outstanding;
+			lock (finished) outstanding = unwaited.Select(u => u.Value).ToArray();
+			Task.WaitAll(outstanding);
+			lock (finished) { finished.Clear(); unwaited.Clear(); }
+			lock (cache) cache.Clear();
+		};
 	}
 
 	public static void load(string url, LLOptions options)

@@ -1,6 +1,7 @@
 // Stand-in for Unity's WWW and WWWForm: real HTTP to the URL given, through System.Net.Http, on a worker
 // task; the WWW is a yield instruction that the frame loop waits on until the answer is in, which is never
-// the frame of the request (as on a network: the answer is in on a later frame). As in Unity:
+// the frame of the request (as on a network: the answer is in on a later frame). The app's end (Engine.Reset)
+// waits for the requests still out, so the server has them all before the next start. As in Unity:
 // a form or body makes a POST, else a GET; responseHeaders has the upper-cased headers and "STATUS"
 // ("HTTP/1.1 200 OK"); error is null on success, else the status line or the network error.
 using System;
@@ -31,6 +32,18 @@ namespace UnityEngine
 		{
 			ServerCertificateCustomValidationCallback = (message, certificate, chain, errors) => errors == System.Net.Security.SslPolicyErrors.None || global::GameServer.IsOwnCertificate(certificate)
 		}) { Timeout = TimeSpan.FromSeconds(30) };
+
+		static readonly List<WWW> sending = new List<WWW>();
+
+		static WWW()
+		{
+			Engine.OnReset += () =>
+			{
+				WWW[] outstanding;
+				lock (sending) outstanding = sending.ToArray();
+				foreach (var www in outstanding) www.answered.Wait();
+			};
+		}
 
 		volatile bool done;
 		bool waited;
@@ -65,6 +78,7 @@ namespace UnityEngine
 				done = true;
 				return;
 			}
+			lock (sending) sending.Add(this);
 			Task.Run(() => Send(request));
 		}
 
@@ -88,17 +102,17 @@ namespace UnityEngine
 			{
 				failure = e.InnerException != null ? e.InnerException.Message : e.Message;
 			}
-			finally { done = true; answered.Set(); }
+			finally { done = true; answered.Set(); lock (sending) sending.Remove(this); }
 		}
 
 		public string url { get; private set; }
 		// On a device a frame lasts real time, so a quick answer is in a frame later; the fixed-step loop runs far
-		// faster, so the first look at a WWW after the frame of its request blocks (up to 5 s) for the answer,
-		// and runs repeat.
+		// faster, so the first look at a WWW after the frame of its request blocks for the answer (the client's
+		// timeout ends a request that gets none), and runs repeat however slow the machine.
 		bool Arrived()
 		{
 			if (Time.frameCount == requestFrame) return false;
-			if (!done && !waited) { waited = true; answered.Wait(TimeSpan.FromSeconds(5)); }
+			if (!done && !waited) { waited = true; answered.Wait(); }
 			return done;
 		}
 
