@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using AlraVex;
-using Jalbelio.Base;
 using Jalbelio.Events;
 using UnityEngine;
 using UnityEngine.UI;
@@ -53,25 +51,14 @@ namespace Game.Tests
 			const string Board = Game + "/Content/GameModal(Clone)";
 			const string Next = "MHNavManager/CanvasModal/FTUE/modal_base(Clone)/Content/FTUEModal(Clone)/Next";
 			const string Play = "MHNavManager/CanvasScreen/MainMenu/modal_base(Clone)/Content/MainMenuPrefab(Clone)/Panel/play";
-			Player.Scene.Build("tournament"); // the practice game, left; then the app opened again on the main menu
-			Engine.Run(8f);
-			RunUntil(() => Player.Scene.Find(Next) != null); // the start waits for the servers' answers
+			Start("tournament"); // the practice game, left; then the app opened again on the main menu
 			Assert.True(Player.Scene.Tap(Next));
 			Engine.Run(8f);
 			Assert.True(Player.Scene.Tap(Game + "/CloseButton/Button"));
 			Assert.True(Player.Scene.Tap("MHNavManager/CanvasPopup/QuitScreen/modal_base(Clone)/Content/QuitScreenModal(Clone)/RibbonBackground/QuitButton"));
 			Engine.Run(5f);
-			Engine.Reset();
-			DBHelper.ResetInstance("mhdb");
-			EventBus.Instance.ClearAllEventListeners();
-			foreach (var type in new[] { typeof(LanmeLia), typeof(BelriLin) })
-				type.GetField("moduleMaster", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-			typeof(CrossPromo.RenlaLor).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-			typeof(Jalbelio.Navigation.Manager).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+			Restart("tournament");
 			var logged = Logged(this);
-			Player.Scene.Build("tournament");
-			Engine.Run(8f);
-			RunUntil(() => Player.Scene.Find(Play) != null);
 			Assert.True(Player.Scene.Tap(Play));
 			Engine.Run(15f);
 

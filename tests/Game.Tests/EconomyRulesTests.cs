@@ -69,7 +69,7 @@ namespace Game.Tests
 			Assert.Equal(new[] { new Vector3(1, 2, 0) }, packs);
 			Assert.Equal(4, Balance<Currency.Magic>());
 
-			ModulesTests.Restart();
+			Close();
 			announced.Clear();
 			EventBus.Instance.AddListener<CurrenciesChannel.CurrencyQuantityHasBeenUpdated<Currency.Magic>>(this, e => announced.Add(e.oldValue + ">" + e.newValue + " " + e.source));
 			ModulesTests.StartModules("tournament");
@@ -113,7 +113,7 @@ namespace Game.Tests
 			// A lost tournament starts the cooldown (15 minutes), kept across a restart.
 			tm.EndTournament(false);
 			Assert.InRange(tm.GetCooldownSecondsRemained(), cooldown - 1, cooldown);
-			ModulesTests.Restart();
+			Close();
 			tm = start();
 			Assert.InRange(tm.GetCooldownSecondsRemained(), cooldown - 5, cooldown);
 
@@ -224,7 +224,7 @@ namespace Game.Tests
 			Assert.Equal(new[] { "Session Diamonds" }, limits);
 
 			// The next session may watch again, up to the daily limit.
-			ModulesTests.Restart();
+			Close();
 			ads = start();
 			Assert.True(ads.cooldown.CanBeClaimed());
 			while (ads.cooldown.CanBeClaimed())
@@ -237,7 +237,7 @@ namespace Game.Tests
 			Assert.Equal(perDay == 2 * perSession
 				? new[] { "Session Diamonds", "Session Diamonds", "Daily Diamonds" }
 				: new[] { "Session Diamonds", "Daily Diamonds" }, limits);
-			ModulesTests.Restart();
+			Close();
 			ads = start();
 			Assert.False(ads.cooldown.CanBeClaimed());
 
@@ -281,7 +281,7 @@ namespace Game.Tests
 			Assert.InRange(coinsDaily.GetRemainingSeconds(), interval / 2 - 3, interval / 2);
 
 			// Free magic (tournament): one a day, then nothing until the day has passed.
-			ModulesTests.Restart();
+			Close();
 			ModulesTests.StartModules("tournament");
 			var magicDaily = ModulesTests.Provided<MagicManager>().GetDailyCooldown();
 			var freeMagic = DefaultMagicPackages.Instance.GetPackage(IAPMHModule.DAILY_FREE_MAGIC_SKU);

@@ -1,7 +1,5 @@
 using System.Linq;
-using System.Reflection;
 using AlraVex;
-using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.Navigation;
 using Jalbelio.Tower;
@@ -22,12 +20,6 @@ namespace Game.Tests
 		const string Bar = Modals + "slot_menu_bar/MenuBar(Clone)";
 		const string Settings = Modals + "SettingsMenu/modal_base(Clone)/Content/SettingsModal(Clone)";
 		const string TowerProfile = Modals + "ProfileMenu/modal_base(Clone)/Content/ProfileMenu(Clone)";
-
-		static void Start(string flavour, float seconds = 8f)
-		{
-			Player.Scene.Build(flavour);
-			Engine.Run(seconds);
-		}
 
 		static void Tap(string path, float seconds = 1f)
 		{
@@ -199,14 +191,7 @@ namespace Game.Tests
 			Tap(Modals + "FTUE/modal_base(Clone)/Content/FTUEModal(Clone)/Next", 8f);
 			Tap("MHNavManager/CanvasScreen/GameModal/modal_base(Clone)/CloseButton/Button", 0f);
 			Tap("QuitButton", 5f);
-			Engine.Reset();
-			DBHelper.ResetInstance("mhdb");
-			EventBus.Instance.ClearAllEventListeners();
-			foreach (var type in new[] { typeof(LanmeLia), typeof(BelriLin) })
-				type.GetField("moduleMaster", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-			typeof(CrossPromo.RenlaLor).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-			typeof(Manager).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-			Start("tournament");
+			Restart("tournament");
 
 			string extras = Content("Screen", "MainMenu", "MainMenuPrefab") + "/extras_button/ExtrasBtn";
 			Assert.Null(Player.Scene.Find(extras + "/Extras"));

@@ -26,16 +26,6 @@ namespace Game.Tests
 			return manager;
 		}
 
-		/// <summary>A second start of the app on the same data folder.</summary>
-		internal static void Restart()
-		{
-			Engine.Reset();
-			EventBus.Instance.ClearAllEventListeners();
-			foreach (var type in new[] { typeof(Jalbelio.Base.LanmeLia), typeof(Jalbelio.Base.BelriLin) })
-				type.GetField("moduleMaster", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
-			DBHelper.ResetInstance("mhdb");
-		}
-
 		/// <summary>The running bundle's module of type T, as any component asks for it.</summary>
 		internal static T Module<T>() where T : MHModule
 		{

@@ -1,8 +1,6 @@
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Area730.Notifications;
-using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.Leaderboard;
 using Jalbelio.QuestsV2;
@@ -38,20 +36,6 @@ namespace Game.Tests
 			Place("xpromo/CrossFetch", "{\"banners\": [{\"slug\": \"towers\", \"type\": \"" + type + "\", \"chance\": 1, \"url\": \"https://example.com/towers\"," +
 				" \"placeholders\": [\"" + placement + "\"], \"conditions\": {\"AND\": [{\"param\": \"is_jalbelio\", \"op\": \"=\", \"val\": \"1\"}]}," +
 				" \"versions\": [{\"slug\": \"v1\", \"image\": {\"short\": \"banners/towers.png\", \"size\": {\"width\": 640, \"height\": 100}}, \"packages\": {}, \"zones\": [" + zones + "]}]}]}");
-		}
-
-		/// <summary>The app is closed and opened again on the same data.</summary>
-		static void Restart(string flavour)
-		{
-			Engine.Reset();
-			DBHelper.ResetInstance("mhdb");
-			EventBus.Instance.ClearAllEventListeners();
-			foreach (var type in new[] { typeof(LanmeLia), typeof(BelriLin) })
-				type.GetField("moduleMaster", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-			typeof(CrossPromo.RenlaLor).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-			typeof(Jalbelio.Navigation.Manager).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-			Player.Scene.Build(flavour);
-			Engine.Run(8f);
 		}
 
 		/// <summary>A11: a newer version file on the content server opens the nag; its button opens the store page.</summary>

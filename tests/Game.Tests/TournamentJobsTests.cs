@@ -1,7 +1,5 @@
 using System.Linq;
-using System.Reflection;
 using AlraVex;
-using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.Framework.FTUE;
 using UnityEngine;
@@ -123,18 +121,7 @@ namespace Game.Tests
 			Assert.True(Player.Scene.Tap(Game + "/CloseButton/Button"));
 			Assert.True(Player.Scene.Tap(QuitButton));
 			Engine.Run(5f);
-			if (restart)
-			{
-				Engine.Reset();
-				DBHelper.ResetInstance("mhdb");
-				EventBus.Instance.ClearAllEventListeners();
-				foreach (var type in new[] { typeof(LanmeLia), typeof(BelriLin) })
-					type.GetField("moduleMaster", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-				typeof(CrossPromo.RenlaLor).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-				typeof(Jalbelio.Navigation.Manager).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-				Player.Scene.Build("tournament");
-				Engine.Run(8f);
-			}
+			if (restart) Restart("tournament");
 			return seen;
 		}
 	}

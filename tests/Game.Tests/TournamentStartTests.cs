@@ -1,7 +1,5 @@
 using System.Linq;
-using System.Reflection;
 using AlraVex;
-using Jalbelio.Base;
 using Jalbelio.Events;
 using UnityEngine;
 using UnityEngine.UI;
@@ -46,23 +44,9 @@ namespace Game.Tests
 			Assert.True(Player.Scene.Tap("MHNavManager/CanvasPopup/QuitScreen/modal_base(Clone)/Content/QuitScreenModal(Clone)/RibbonBackground/QuitButton"));
 			Engine.Run(5f);
 
-			Restart();
-			Player.Scene.Build("tournament");
-			Engine.Run(8f);
+			Restart("tournament");
 			Assert.NotNull(Player.Scene.Find("MHNavManager/CanvasScreen/MainMenu/modal_base(Clone)/Content/MainMenuPrefab(Clone)/Panel/play"));
 			Assert.Null(Player.Scene.Find("GameboardPiles"));
-		}
-
-		/// <summary>The app is closed and opened again on the same data.</summary>
-		void Restart()
-		{
-			Engine.Reset();
-			DBHelper.ResetInstance("mhdb");
-			EventBus.Instance.ClearAllEventListeners();
-			foreach (var type in new[] { typeof(LanmeLia), typeof(BelriLin) })
-				type.GetField("moduleMaster", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-			typeof(CrossPromo.RenlaLor).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-			typeof(Jalbelio.Navigation.Manager).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 		}
 	}
 }

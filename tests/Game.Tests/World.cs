@@ -15,14 +15,41 @@ namespace Game.Tests
 	/// </summary>
 	public abstract class World : IDisposable
 	{
+		/// <summary>The seed of the engine's Random at each start of the test world, so a start deals and plays the same every run.</summary>
+		protected const int Seed = 12345;
+
 		protected readonly string dataDir;
 
 		protected World()
 		{
 			dataDir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
 			Environment.SetEnvironmentVariable("GAME_DATA_DIR", dataDir);
-			Engine.Reset();
+			Close();
 			GameServer.Clear();
+		}
+
+		/// <summary>Starts the flavour as the player does and runs its frames for the given seconds of game time.</summary>
+		protected static void Start(string flavour, float seconds = 8f)
+		{
+			Player.Scene.Build(flavour);
+			Engine.Run(seconds);
+		}
+
+		/// <summary>The app is closed and opened again on the same data (the player's next start): Close, then Start.</summary>
+		protected static void Restart(string flavour, float seconds = 8f)
+		{
+			Close();
+			Start(flavour, seconds);
+		}
+
+		/// <summary>
+		/// Closes the app as its end does: the scene's objects go (and the worker threads with them), then the database
+		/// closes; the statics a new process starts without are cleared, and Random is seeded for the next start.
+		/// </summary>
+		protected static void Close()
+		{
+			Engine.Reset();
+			DBHelper.ResetInstance("mhdb");
 			EventBus.Instance.ClearAllEventListeners();
 			foreach (var type in new[] { typeof(LanmeLia), typeof(BelriLin) })
 				type.GetField("moduleMaster", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
@@ -30,6 +57,7 @@ namespace Game.Tests
 			typeof(CrossPromo.RenlaLor).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 			typeof(Jalbelio.Navigation.Manager).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 			DRADAFEN.DefaultMagicPackages.Instance.Clear(); // the shop packages, each bound to its start's wallets
+			UnityEngine.Random.InitState(Seed);
 		}
 
 		/// <summary>The scene object every model-side coroutine runs on.</summary>
