@@ -160,7 +160,8 @@ namespace Game.Tests
 		}
 
 		/// <summary>G8: the narrow loss shop, opened as the end of a round (or the shop debug tool) opens it, offers its
-		/// Magic and extra minutes at the pack's price; a purchase the store does not take closes it with nothing bought.</summary>
+		/// Magic and extra minutes at the pack's price; a purchase the store does not take closes it with nothing bought.
+		/// (Closed unbought, it ends the round, EndGameManager: 1.5 s later the practice game's end pays its reward.)</summary>
 		[Fact]
 		public void TheNarrowLossShopOffersMagicAndTimeAndClosesWhenThePurchaseIsCancelled()
 		{
@@ -175,7 +176,7 @@ namespace Game.Tests
 			Assert.Equal("$0.99", Player.Scene.Find(shop + "/BuyButton/Price").GetComponent<Text>().text);
 
 			Assert.True(Player.Scene.Tap(shop + "/BuyButton"));
-			Engine.Run(2f);
+			Engine.Run(1f);
 
 			Assert.Null(Player.Scene.Find(shop));
 			Assert.Equal(0, MagicPref());
