@@ -165,8 +165,7 @@ namespace Game.Tests
 		[Fact]
 		public void ThePracticeGameShowsATutorialBubbleAfterTheFirstTripThroughTheDeck()
 		{
-			Player.Scene.Build("tournament");
-			Engine.Run(8f);
+			Start("tournament");
 			Assert.True(Player.Scene.Tap(Modals + "FTUE/modal_base(Clone)/Content/FTUEModal(Clone)/Next"));
 			Engine.Run(8f);
 			const string Tutorial = Screens + "GameModal/modal_base(Clone)/Content/GameModal(Clone)/TutorialBubbleManager";
@@ -314,22 +313,13 @@ namespace Game.Tests
 		{
 			PlayThePracticeGame();
 			if (beforeRestart != null) beforeRestart();
-			Engine.Reset();
-			DBHelper.ResetInstance("mhdb");
-			EventBus.Instance.ClearAllEventListeners();
-			foreach (var type in new[] { typeof(LanmeLia), typeof(BelriLin) })
-				type.GetField("moduleMaster", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-			typeof(CrossPromo.RenlaLor).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-			typeof(Jalbelio.Navigation.Manager).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-			Player.Scene.Build("tournament");
-			Engine.Run(8f);
+			Restart("tournament");
 		}
 
 		/// <summary>Fresh start: the FTUE page, the practice game left with close and Quit.</summary>
 		static void PlayThePracticeGame()
 		{
-			Player.Scene.Build("tournament");
-			Engine.Run(8f);
+			Start("tournament");
 			Assert.True(Player.Scene.Tap(Modals + "FTUE/modal_base(Clone)/Content/FTUEModal(Clone)/Next"));
 			Engine.Run(8f);
 			Assert.True(Player.Scene.Tap(Screens + "GameModal/modal_base(Clone)/CloseButton/Button"));
