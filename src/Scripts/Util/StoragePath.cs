@@ -9,9 +9,4 @@ public static class StoragePath
 	{
 		get { return Application.persistentDataPath; }
 	}
-
-	public static string dataPath
-	{
-		get { return Application.dataPath; }
-	}
 }
