@@ -324,6 +324,22 @@ namespace Game.Tests
 			Assert.True(Score("TextPlayerScore") > Score("TextOpponentScore"));
 		}
 
+		/// <summary>O4: while the player is idle the opponent draws ahead by the module's advance_points: the board hears it is
+		/// behind, and glows red as the opponent scores.</summary>
+		[Fact]
+		public void FallingBehindTheOpponentMakesTheBoardGlowRed()
+		{
+			StartTheFirstRound();
+			bool behind = false;
+			EventBus.Instance.AddListener<BoardChannel.AnimateBeingBehind>(this, e => behind = e.shouldAnimate);
+			var glow = Player.Scene.Find(Game + "/BeingBehind/RedGlow").GetComponent<DG.Tweening.DOTweenAnimation>();
+			for (int i = 0; i < 3600 && !(behind && glow.tween.IsPlaying()); i++) Engine.Run(0.05f);
+
+			Assert.True(behind, Score("TextOpponentScore") + " vs " + Score("TextPlayerScore"));
+			Assert.True(glow.tween.IsPlaying());
+			Assert.True(Score("TextOpponentScore") - Score("TextPlayerScore") >= 6);
+		}
+
 		/// <summary>C15: in the player's first games, a tapped card that cannot move gets a marker with the card it waits for;
 		/// the board never holds more than two.</summary>
 		[Fact]
