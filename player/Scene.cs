@@ -47,6 +47,7 @@ namespace Player
 			// the TV build's input, in the flavour whose board (Bundles/tournament/PlayerBoard) its dashboard drives: the
 			// remote's controller and the dashboard's event system, which moves the board's cursor
 			if (flavour == "tournament") new GameObject("EventSystemDashboard", typeof(Jalbelio.TVOS.DashboardControllerTvOs), typeof(Jalbelio.Dashboard.EventSystemDashboard));
+			if (flavour == "tournament") new GameObject("SolitaireBoardCardShadows", typeof(SolitaireBoardCardShadows)); // the shadow under the card the dashboard picks
 			new GameObject("MHModuleManager", typeof(MHModuleManager));
 			new GameObject("ResourceLoader", typeof(ResourceLoader));
 

@@ -48,7 +48,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>R1: tournament, the TV build's board: the remote's right arrow (a swipe on its touch surface) moves the
-		/// cursor to the next pile, whose card is lit.</summary>
+		/// cursor to the next pile, whose card is lit and picked: its shadow shows instead of the last pick's.</summary>
 		[Fact]
 		public void TheRightArrowLightsTheNextPile()
 		{
@@ -62,6 +62,7 @@ namespace Game.Tests
 			Engine.Run(0.1f); // the swipe on the remote's touch surface ends two frames after the press
 
 			Assert.Equal(new[] { "Pile2" }, LitPiles());
+			Assert.Single(Player.Scene.Find("SolitaireBoardCardShadows").GetComponentsInChildren<CardShadow>()); // the picked card's shadow only
 		}
 
 		/// <summary>The tableau piles (Tableau/GameboardPiles/PileN/Pile/card) whose card shows the dashboard's light.</summary>
