@@ -86,12 +86,15 @@ namespace Jalbelio.DebugMenu
 				GameObject buttonGO = new GameObject(chosen.name);
 				buttonGO.transform.SetParent(entriesContainer, false);
 				buttonGO.AddComponent<Text>().text = chosen.name;
-				buttonGO.AddComponent<Button>().onClick.AddListener(() => Choose(chosen));
+				buttonGO.AddComponent<Button>().onClick.AddListener(() => { Choose(tree, chosen); Build(); });
 				entryButtons.Add(buttonGO);
 			}
 		}
 
-		private void Choose(DebugMenuTreeNode entry)
+		/// <summary>
+		/// Runs an action entry (with its default value if it takes one), or opens a group.
+		/// </summary>
+		public static void Choose(DebugMenuTree tree, DebugMenuTreeNode entry)
 		{
 			if (entry.HasAction())
 			{
@@ -101,7 +104,6 @@ namespace Jalbelio.DebugMenu
 			{
 				tree.Select(entry.name);
 			}
-			Build();
 		}
 	}
 }

@@ -55,14 +55,7 @@ namespace Jalbelio.Navigation
 		/// </summary>
 		public void Choose(DebugMenuTreeNode entry)
 		{
-			if (entry.HasAction())
-			{
-				entry.InvokeAtion(entry.GetDefaultParameter());
-			}
-			else
-			{
-				menu.Select(entry.name);
-			}
+			DebugMenuHost.Choose(menu, entry);
 		}
 
 		public override string GetFeatureSlug()
