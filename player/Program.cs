@@ -1,7 +1,7 @@
 // The player: `dotnet run --project player -- tournament|singleplayer|versus|tower`, then commands on
 // standard input, one a line: tap PATH, swipe PATH DX DY (a drag by DX, DY from the object), key NAME (a KeyCode:
 // Escape is the back key, arrows and JoystickButton14 the TV remote's), pause SECONDS (the app in the background that
-// long), wait SECONDS, show, quit. Debug.Log goes to standard error.
+// long), wait SECONDS, show, quit. Debug.Log goes to standard error. The game's Application.Quit ends the player too.
 using System;
 using System.Globalization;
 using UnityEngine;
@@ -53,7 +53,7 @@ namespace Player
 					case "wait":
 						float seconds;
 						if (!float.TryParse(argument, NumberStyles.Float, CultureInfo.InvariantCulture, out seconds)) Console.WriteLine("wait SECONDS");
-						else Engine.Run(seconds);
+						else for (int i = Math.Max(1, (int)Math.Round(seconds / Engine.TimeStep)); i > 0 && !Application.QuitRequested; i--) Engine.Step();
 						break;
 					case "show":
 						Console.Write(Scene.Show());
@@ -65,6 +65,7 @@ namespace Player
 						break;
 				}
 				Console.Out.Flush();
+				if (Application.QuitRequested) return 0; // Application.Quit: the app ends after its frame, as at quit
 			}
 			return 0;
 		}
