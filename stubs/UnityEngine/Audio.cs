@@ -1,6 +1,7 @@
 // Stand-in for Unity's audio: AudioSource keeps its clip, volume, loop and whether it plays (a clip of
 // length L plays for L seconds of game time unless it loops); PlayOneShot keeps the clips played.
-// AudioListener keeps the master volume. Nothing is heard.
+// AudioListener keeps the master volume. Nothing is heard: each clip played (Play, PlayOneShot, on an active and
+// enabled source) is written to standard error (`AudioSource play ...`).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -25,10 +26,11 @@ namespace UnityEngine
 				return loop || Time.time - playStarted < clip.length;
 			}
 		}
-		public void Play() { playStarted = Time.time; }
+		public void Play() { playStarted = Time.time; if (clip != null && isActiveAndEnabled) Played(clip); }
 		public void Stop() { playStarted = -1f; }
 		public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
-		public void PlayOneShot(AudioClip clip, float volumeScale) { if (clip != null && isActiveAndEnabled) oneShots.Add(clip); }
+		public void PlayOneShot(AudioClip clip, float volumeScale) { if (clip != null && isActiveAndEnabled) { oneShots.Add(clip); Played(clip); } }
+		static void Played(AudioClip clip) { System.Console.Error.WriteLine("AudioSource play " + clip.name); }
 	}
 
 	public static class AudioListener
