@@ -28,6 +28,9 @@ namespace Player
 		{
 			if (flavour == "animationtest") { AnimationTest(); return; }
 			GameServer.Start();
+			var device = System.IO.Path.Combine(Application.persistentDataPath, "device.json"); // the device's answers to Java calls, by "class.method"
+			if (System.IO.File.Exists(device))
+				foreach (var answer in System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, string>>(System.IO.File.ReadAllText(device))) AndroidJavaObject.Answers[answer.Key] = answer.Value;
 			if (!Flavours.Contains(flavour)) throw new ArgumentException("unknown flavour " + flavour + "; one of " + string.Join(", ", Flavours));
 			MHModuleBundle.currentBundleResourcesPath = "Bundles/" + flavour + "/MHModuleBundle";
 			Resources.Overlay = "Bundles/" + flavour; // the flavour's own assets (Features/GameModal...) before the shared ones

@@ -1,6 +1,6 @@
 // Stand-in for Unity's Java bridge (AndroidJavaObject, AndroidJavaClass, AndroidJNI): there is no device
-// and no Java here, so every call is kept in Calls and answers nothing (default: null, 0, false), unless a test
-// gives the device's answer in Answers (e.g. the install referrer).
+// and no Java here, so every call is kept in Calls and answers nothing (default: null, 0, false), unless the
+// device's answer is given in Answers (e.g. the install referrer; the player reads them from $GAME_DATA_DIR/device.json).
 using System.Collections.Generic;
 
 namespace UnityEngine

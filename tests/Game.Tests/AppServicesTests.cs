@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using AlraVex;
 using Jalbelio.Events;
@@ -205,7 +206,8 @@ namespace Game.Tests
 		[Fact]
 		public void TheInstallReferrerIsKeptAndSentToTheCrossPromoAnalytics()
 		{
-			AndroidJavaObject.Answers["com.jalbelio.installtracker.InstallReceiver.getRef"] = "b=banner7&v=2&p=MOBILE_INTERSTITIAL_START_APP&z=top&s_app=vs&t_app=solitaire";
+			Directory.CreateDirectory(dataDir);
+			File.WriteAllText(Path.Combine(dataDir, "device.json"), "{\"com.jalbelio.installtracker.InstallReceiver.getRef\": \"b=banner7&v=2&p=MOBILE_INTERSTITIAL_START_APP&z=top&s_app=vs&t_app=solitaire\"}");
 			Player.Scene.Build("versus");
 			Engine.Run(31f); // the cross-promo events go out every Mhanalytics_send_interval seconds
 
