@@ -1,7 +1,8 @@
 // The player: `dotnet run --project player -- tournament|singleplayer|versus|tower`, then commands on
 // standard input, one a line: tap PATH, swipe PATH DX DY (a drag by DX, DY from the object), key NAME (a KeyCode:
-// Escape is the back key, arrows and JoystickButton14 the TV remote's), pause SECONDS (the app in the background that
-// long), wait SECONDS, show, quit. Debug.Log goes to standard error. The game's Application.Quit ends the player too.
+// Escape is the back key, arrows and JoystickButton14 the TV remote's), add TYPE (a component on a new root object),
+// pause SECONDS (the app in the background that long), wait SECONDS, show, quit. Debug.Log goes to standard error.
+// The game's Application.Quit ends the player too.
 using System;
 using System.Globalization;
 using UnityEngine;
@@ -45,6 +46,9 @@ namespace Player
 					case "key":
 						if (!Scene.Key(argument)) Console.WriteLine("no key " + argument + " (a KeyCode name: Escape, RightArrow, Return...)");
 						break;
+					case "add":
+						if (!Scene.Add(argument)) Console.WriteLine("no component type " + argument);
+						break;
 					case "pause":
 						float away;
 						if (!float.TryParse(argument, NumberStyles.Float, CultureInfo.InvariantCulture, out away) || away < 0) Console.WriteLine("pause SECONDS");
@@ -61,7 +65,7 @@ namespace Player
 					case "quit":
 						return 0;
 					default:
-						Console.WriteLine("commands: tap PATH, swipe PATH DX DY, key NAME, pause SECONDS, wait SECONDS, show, quit");
+						Console.WriteLine("commands: tap PATH, swipe PATH DX DY, key NAME, add TYPE, pause SECONDS, wait SECONDS, show, quit");
 						break;
 				}
 				Console.Out.Flush();

@@ -138,6 +138,17 @@ namespace Player
 			return true;
 		}
 
+		/// <summary>Adds the component (a type of the game's assembly, by name or full name) on a new root object of its name, as a
+		/// developer drops a dev tool (GameTester...) into the scene; then one frame runs.</summary>
+		public static bool Add(string typeName)
+		{
+			var type = typeof(ManagerStarter).Assembly.GetTypes().FirstOrDefault(t => (t.Name == typeName || t.FullName == typeName) && typeof(Component).IsAssignableFrom(t));
+			if (type == null) return false;
+			new GameObject(type.Name, type);
+			Engine.Step();
+			return true;
+		}
+
 		/// <summary>Frames a swipe lasts (0.3 s): longer than the cards' tap-or-drag threshold, as a finger's drag is.</summary>
 		const int SwipeFrames = 6;
 

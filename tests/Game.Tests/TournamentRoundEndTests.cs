@@ -131,7 +131,7 @@ namespace Game.Tests
 		[Fact]
 		public void GameTesterTurnsTheAutoEndOffAndMakesTheEndedRoundADrawThatIsReplayed()
 		{
-			StartTheFirstRound(() => new GameObject("GameTester", typeof(GameTester)));
+			StartTheFirstRound(() => Assert.True(Player.Scene.Add("GameTester"))); // the player's add, as the editor drops it
 			string opponent = Text(Game + "/slot_player_names/PlayersNamesContainer/TextOpponentName");
 			int score = Score("TextPlayerScore");
 			DrawUntilStuck();
