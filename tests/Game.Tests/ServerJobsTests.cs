@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using Area730.Notifications;
@@ -97,15 +98,22 @@ namespace Game.Tests
 			Assert.Equal(0, Player.Scene.Find(InGameBanner).transform.childCount);
 		}
 
-		/// <summary>M2: the start keeps the login hour and schedules the leaderboard-reset notification once the first ranks are in.</summary>
+		/// <summary>M2: the start keeps the login hour and schedules the leaderboard-reset notification once the first ranks are in;
+		/// with the logins kept at a usual hour (12 hours from the week's reset, 00:00 UTC), the next start sets it at that hour.</summary>
 		[Fact]
 		public void TheFirstRanksScheduleTheLeaderboardResetNotification()
 		{
 			Player.Scene.Build("tournament");
 			Engine.Run(1f);
 
-			Assert.Equal(1, PlayerPrefs.GetInt("ppKeyLastLoginTimes"));
+			Assert.Equal(new[] { DateTime.Now.Hour * 3600 }, (int[])MHPlayerPrefs.GetPrefArray(PrefType.INT_ARRAY, "ppKeyLastLoginTimes"));
 			Assert.Contains(AndroidNotifications.Scheduled, n => n.id == 4 && n.title == "DAILY_LDB_RESET_NOTIFICATION_TITLE");
+
+			int usual = (DateTime.UtcNow.Date.ToLocalTime().Hour + 12) % 24;
+			MHPlayerPrefs.SetPref(PrefType.INT_ARRAY, "ppKeyLastLoginTimes", new[] { usual * 3600, usual * 3600, usual * 3600 });
+			Restart("tournament", 1f);
+
+			Assert.Equal(usual, AndroidNotifications.Scheduled.Single(n => n.id == 4).fireTime.ToLocalTime().AddMinutes(1).Hour); // whole seconds: a moment before
 		}
 
 		/// <summary>K1: the quests accepted after the practice game are still accepted on the next start.</summary>
