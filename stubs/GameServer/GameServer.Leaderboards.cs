@@ -3,10 +3,12 @@
 // "tower_daily", "tower_hof"); a player is its "ldb_id" (else its "client_session"), with the "name" and
 // "fbid" UserData posted. Ranks' "points": added to the player's points on v1, the player's best score
 // on v2. A type with "daily" in its name ends each UTC day, the others each UTC week (Monday); the
-// ended board becomes "last_version", its reward from LeaderboardRewards (none unless a test sets one).
+// ended board becomes "last_version", its reward from the content file server/leaderboard-rewards.json (none without it).
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 public static partial class GameServer
@@ -38,16 +40,25 @@ public static partial class GameServer
 	static readonly Dictionary<string, Board> boards = new Dictionary<string, Board>();
 	static readonly Dictionary<string, LeaderboardUser> leaderboardUsers = new Dictionary<string, LeaderboardUser>();
 
-	/// <summary>The magic reward by rank (index 0 = rank 1) a type's ended board pays, e.g. ["global_weekly"] = {5, 3, 1}.</summary>
-	public static readonly Dictionary<string, int[]> LeaderboardRewards = new Dictionary<string, int[]>();
+	/// <summary>The magic reward by rank (index 0 = rank 1) a type's ended board pays, from the file server/leaderboard-rewards.json,
+	/// e.g. {"global_weekly": [5, 3, 1]}; none without it.</summary>
+	static Dictionary<string, int[]> LeaderboardRewards()
+	{
+		string file = Path.Combine(ContentFolder, "leaderboard-rewards.json");
+		return File.Exists(file) ? JsonConvert.DeserializeObject<Dictionary<string, int[]>>(File.ReadAllText(file)) : new Dictionary<string, int[]>();
+	}
 
 	/// <summary>The leaderboard types the game asks about (LeaderboardTypes.Types, lower-case).</summary>
 	static readonly string[] leaderboardTypes = { "global_weekly", "tower_daily", "tower_hof" };
 
-	/// <summary>Ends the current board of a game's leaderboard type now, as its day or week ending does.</summary>
+	/// <summary>Ends the current board of a game's leaderboard type now, as its day or week ending does (kept for the next start).</summary>
 	public static void EndLeaderboardVersion(string game, string type)
 	{
-		lock (gate) Roll(BoardFor(game, type), DateTime.UtcNow, true);
+		lock (gate)
+		{
+			Roll(BoardFor(game, type), DateTime.UtcNow, true);
+			Kept(null);
+		}
 	}
 
 	/// <summary>A player's points on the current board, or null when not on it.</summary>
@@ -64,7 +75,6 @@ public static partial class GameServer
 	{
 		boards.Clear();
 		leaderboardUsers.Clear();
-		LeaderboardRewards.Clear();
 	}
 
 	static Reply Leaderboard(int apiVersion, string call, Dictionary<string, string> fields)
@@ -158,7 +168,7 @@ public static partial class GameServer
 		int[] rewards;
 		answer["rank"] = rank;
 		answer["points"] = last.Points[id];
-		answer["reward"] = LeaderboardRewards.TryGetValue(type, out rewards) && rank <= rewards.Length ? rewards[rank - 1] : 0;
+		answer["reward"] = LeaderboardRewards().TryGetValue(type, out rewards) && rank <= rewards.Length ? rewards[rank - 1] : 0;
 		return answer;
 	}
 

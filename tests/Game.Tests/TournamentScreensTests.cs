@@ -45,12 +45,20 @@ namespace Game.Tests
 			});
 		}
 
-		/// <summary>F3: a weekly reward saved on the device stops the start at the reward modal with its magic balance;
-		/// Get pays 5 Magic, counted up on that balance, and the start goes on to the main menu.</summary>
+		/// <summary>F3: the week ended with the player first (a won tournament's point), the server's reward table paying 5 Magic:
+		/// the start stops at the reward modal with its magic balance; Get pays the 5 Magic, counted up on that balance, and the
+		/// start goes on to the main menu.</summary>
 		[Fact]
 		public void APendingWeeklyRewardIsPaidBeforeTheMainMenu()
 		{
-			ToTheMainMenu(() => MHPlayerPrefs.SetPref(PrefType.INT, "ldb_reward_q_GLOBAL_WEEKLY_0", 5));
+			ToTheMainMenu(() =>
+			{
+				EventBus.Instance.Publish(new TournamentChannel.TournamentEnded(true));
+				Engine.Run(1f);
+				GameServer.EndLeaderboardVersion("solitaire", "global_weekly"); // the week ends
+				System.IO.Directory.CreateDirectory(GameServer.ContentFolder);
+				System.IO.File.WriteAllText(GameServer.ContentFolder + "/leaderboard-rewards.json", "{\"global_weekly\": [5, 3, 1]}");
+			});
 			const string Reward = Modals + "LeaderboardReward/modal_base(Clone)/Content/LeaderboardRewardModal(Clone)";
 			int magic = PlayerPrefs.GetInt(MagicManager.magicQuantityKey);
 			Assert.Null(Player.Scene.Find(Play));
@@ -62,7 +70,7 @@ namespace Game.Tests
 
 			Assert.Equal(magic + 5, PlayerPrefs.GetInt(MagicManager.magicQuantityKey));
 			Assert.NotNull(Player.Scene.Find(Play));
-			Assert.Equal(0, PlayerPrefs.GetInt("ldb_reward_q_GLOBAL_WEEKLY_0"));
+			Assert.Equal(0, ModulesTests.Provided<Jalbelio.Leaderboard.LeaderboardBase>().GetLastVersionRewardQuantity(Jalbelio.Leaderboard.LeaderboardTypes.Types.GLOBAL_WEEKLY));
 		}
 
 		const string Lose = Modals + "LeaderboardLose/modal_base(Clone)/Content/LeaderboardLoseModal(Clone)";

@@ -200,7 +200,8 @@ namespace Game.Tests
 		public void TheLastDaysResultToastPaysItsMagic()
 		{
 			PlaceTowerBoard(true, 1000, 100);
-			GameServer.LeaderboardRewards["tower_daily"] = new[] { 5, 3, 1 };
+			Directory.CreateDirectory(Path.Combine(dataDir, "server"));
+			File.WriteAllText(Path.Combine(dataDir, "server/leaderboard-rewards.json"), "{\"tower_daily\": [5, 3, 1]}");
 			Start(seconds: 4f); // the round has started; the toast stays 4 s
 
 			Assert.Equal("Last result: 100 points, rank 2, 3 Magic", Text(Game + "/LastResultArea/LastResult/Text"));
