@@ -37,6 +37,22 @@ namespace Game.Tests
 			Assert.Equal(2, PlayerPrefs.GetInt("ftue_4_val_main"));
 		}
 
+		/// <summary>E8/L1: the practice won a second time once its reward was received (the debug menu's "Win game" twice) shows
+		/// the after-practice dummy, which goes on to the main menu.</summary>
+		[Fact]
+		public void ThePracticeWonAgainAfterItsRewardGoesOnToTheMainMenu()
+		{
+			Start("tournament", 3f);
+			Assert.True(Player.Scene.Tap("Next"));
+			Engine.Run(8f);
+			Assert.True(Player.Scene.Swipe("DebugMenu", 100, 0));
+			foreach (var entry in new[] { "Game", "Win game", "Win game" })
+				Assert.True(Player.Scene.Tap("DebugMenu/Panel/Entries/" + entry));
+			Engine.Run(6f);
+
+			Assert.NotNull(Player.Scene.Find(Screens + "MainMenu/modal_base(Clone)/Content/MainMenuPrefab(Clone)/Panel/play"));
+		}
+
 		/// <summary>E1/E2: Play on the main menu starts a normal tournament and shows its tree, 8 players in round 1.</summary>
 		[Fact]
 		public void MainMenuPlayStartsATournamentAndShowsItsTree()
