@@ -161,10 +161,14 @@ namespace Game.Tests
 		}
 
 		/// <summary>L2: in the practice game, once the player has gone through the deck, a tutorial bubble points at the
-		/// magic button, with the tap hand's clicker over it; tapping it casts the magic and the bubble goes.</summary>
+		/// magic button, with the tap hand and its clicker over it, and the manager logs its steps ("TBM : ..."); tapping
+		/// the clicker casts the magic and the bubble goes.</summary>
 		[Fact]
 		public void ThePracticeGameShowsATutorialBubbleAfterTheFirstTripThroughTheDeck()
 		{
+			var logged = new System.Collections.Generic.List<string>();
+			LogCallback log = (text, stack, type) => logged.Add(text);
+			Application.logMessageReceived += log;
 			Start("tournament");
 			Assert.True(Player.Scene.Tap(Modals + "FTUE/modal_base(Clone)/Content/FTUEModal(Clone)/Next"));
 			Engine.Run(8f);
@@ -180,6 +184,10 @@ namespace Game.Tests
 			} while (top != null);
 
 			Assert.Equal(Language.Get("FTUE_USE_MAGIC"), Text(Tutorial + "/MagicTutorialBubbleSlot/TutorialBubble/Text"));
+			Application.logMessageReceived -= log;
+			Assert.Contains(logged, l => l.EndsWith("<TBM : ShowTutorialBubble FTUE_USE_MAGIC>"));
+			Engine.Run(1.5f); // the tap hand shows after its delay
+			Assert.NotNull(Player.Scene.Find(Tutorial + "/AnimationContainer/TapHintAnimation"));
 			int magic = PlayerPrefs.GetInt(MagicManager.magicQuantityKey);
 			Assert.True(Player.Scene.Tap(Tutorial + "/AnimationContainer/DummyClicker"));
 			Engine.Run(1f);
