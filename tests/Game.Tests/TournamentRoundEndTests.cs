@@ -73,11 +73,11 @@ namespace Game.Tests
 			RunUntilTheNextRound();
 		}
 
-		/// <summary>The debug menu's Game entry, from its swipe to its close.</summary>
-		static void DebugGame(string entry)
+		/// <summary>The debug menu's entry (of its Game group unless another is named), from its swipe to its close.</summary>
+		static void DebugGame(string entry, string group = "Game")
 		{
 			Assert.True(Player.Scene.Swipe("DebugMenu", 100, 0));
-			Tap("DebugMenu/Panel/Entries/Game", 0f);
+			Tap("DebugMenu/Panel/Entries/" + group, 0f);
 			Tap("DebugMenu/Panel/Entries/" + entry, 0f);
 			Tap("DebugMenu/Panel/Back", 0f);
 			Assert.True(Player.Scene.Swipe("DebugMenu", 100, 0));
@@ -231,6 +231,23 @@ namespace Game.Tests
 			RunUntilShown(TreeTitle, 20f);
 			Assert.Null(Player.Scene.Find(Modals + "XPromoInterstitial/modal_base(Clone)"));
 			Assert.Equal("Round 2", Text(TreeTitle));
+		}
+
+		/// <summary>K3: a lost round after the quests moved on (the debug menu's "Quests/Finish First Quest" in the round) opens
+		/// the lose modal with the quests panel, the finished quest on it; the panel's close shows the cooldown's Start.</summary>
+		[Fact]
+		public void ALostRoundShowsTheQuestsPanelOnTheLoseModal()
+		{
+			StartTheFirstRound();
+			DebugGame("Finish First Quest", "Quests");
+			DebugGame("Lose game");
+			const string Lose = Modals + "LeaderboardLose/modal_base(Clone)/Content/LeaderboardLoseModal(Clone)";
+			RunUntilShown(Lose + "/slot_balance/BalanceHolderPrefab");
+			Assert.Equal("Domination", Text(Lose + "/QuestsSlide/slot_quests_v2_prefab/MainPrefab/QuestsSlots/QuestV2Finished/Title"));
+			Assert.Null(Player.Scene.Find(Lose + "/Reset/Slide2"));
+
+			Tap(Lose + "/QuestsSlide/slot_quests_v2_prefab/MainPrefab/CloseButton");
+			Assert.NotNull(Player.Scene.Find(Lose + "/Reset/Slide2/StartButton"));
 		}
 
 		/// <summary>C14: a round given up (close, Quit) is a forfeit: no results, the tournament is left for the main menu.</summary>

@@ -88,8 +88,8 @@ namespace Game.Tests
 			Assert.NotNull(Player.Scene.Find(Tree + "/TourneyTree"));
 		}
 
-		/// <summary>E7: with a free-tournament token the lose modal shows it on its balance and on the token slide, whose
-		/// Start spends the token instead of Magic.</summary>
+		/// <summary>E7: with a free-tournament token the lose modal shows it on its balance, and Start spends the token
+		/// instead of Magic.</summary>
 		[Fact]
 		public void AFreeTournamentTokenShowsOnTheLoseModalAndSkipsTheCooldown()
 		{
@@ -103,8 +103,7 @@ namespace Game.Tests
 			Engine.Run(3f);
 
 			Assert.Equal("1", Text(Lose + "/slot_balance/BalanceHolderPrefab/TournamentsNoCooldownBalance/Amount"));
-			Assert.Equal("1 X", Text(Lose + "/Reset/Slide2TWNCD/balance_twncd/Balance"));
-			Assert.True(Player.Scene.Tap(Lose + "/Reset/Slide2TWNCD/StartButton"));
+			Assert.True(Player.Scene.Tap(Lose + "/Reset/Slide2/StartButton"));
 			Engine.Run(3f);
 
 			Assert.Equal(0, PlayerPrefs.GetInt(TournamentWithoutCooldownManager.freeTournamentsQuantityKey));
