@@ -268,9 +268,10 @@ namespace Game.Tests
 			Assert.NotNull(Player.Scene.Find(Screens + "MainMenu/modal_base(Clone)/Content/MainMenuPrefab(Clone)/Panel/play"));
 		}
 
-		/// <summary>E4, F1, B6: the final won (three rounds as the debug menu's "Win game" ends them): the cup, the weekly
-		/// leaderboard with the tournament's point posted to the server; its Play asks to rate us, whose two yeses open the
-		/// store page once; then the next tournament's tree at round 1.</summary>
+		/// <summary>E4, F1, B6, K3: the final won (three rounds as the debug menu's "Win game" ends them): the cup with the
+		/// quests panel ("Big winner" done by the three wins), whose close goes on to the weekly leaderboard with the
+		/// tournament's point posted to the server; its Play asks to rate us, whose two yeses open the store page once; then
+		/// the next tournament's tree at round 1.</summary>
 		[Fact]
 		public void AfterTheWonTournamentsLeaderboardRateUsThenTheNextTournament()
 		{
@@ -281,7 +282,10 @@ namespace Game.Tests
 				DebugGame("Win game");
 			}
 			const string Ldb = Modals + "LeaderboardWin/modal_base(Clone)/Content/LeaderboardWinModal(Clone)";
-			RunUntilShown(Modals + "TournamentWinTransition/modal_base(Clone)/Content/TournamentWinTransitionPrefab(Clone)");
+			const string Cup = Modals + "TournamentWinTransition/modal_base(Clone)";
+			RunUntilShown(Cup + "/CloseButton/Button");
+			Assert.Equal("Big winner", Player.Scene.Find(Cup + "/Content/TournamentWinTransitionPrefab(Clone)/QuestsHolder").GetComponentInChildren<Jalbelio.QuestsV2.QuestV2FinishedViewModel>().questTitle.text);
+			Tap(Cup + "/CloseButton/Button");
 			RunUntilShown(Ldb + "/PlayButton");
 			Assert.Equal("1", Text(Ldb + "/RanksSlot/LeaderboardSlotsAndTimer/Elements/Row1/TournamentsNumber"));
 			Assert.Contains(GameServer.PostedTo("/leaderboard/v1/Ranks"), r => r.Fields["points"] == "1");

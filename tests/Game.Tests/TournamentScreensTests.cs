@@ -233,6 +233,7 @@ namespace Game.Tests
 			Assert.True(flown.GetModel().isLocalPlayer);
 			Engine.Run(1f);
 			Assert.Contains("CupIN", Player.Scene.Find(Cup).GetComponent<Animator>().triggersSet);
+			Assert.True(Player.Scene.Tap(Modals + "TournamentWinTransition/modal_base(Clone)/CloseButton/Button"));
 			for (int i = 0; i < 40 && Player.Scene.Find(Ldb + "/PlayButton") == null; i++) Engine.Run(0.25f);
 
 			var row = Player.Scene.Find(Ldb + "/RanksSlot/LeaderboardSlotsAndTimer/Elements/Row1");
