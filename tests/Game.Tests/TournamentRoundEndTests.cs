@@ -73,11 +73,11 @@ namespace Game.Tests
 			RunUntilTheNextRound();
 		}
 
-		/// <summary>The debug menu's Game entry, from its swipe to its close.</summary>
-		static void DebugGame(string entry)
+		/// <summary>The debug menu's entry (of its Game group unless another is named), from its swipe to its close.</summary>
+		static void DebugGame(string entry, string group = "Game")
 		{
 			Assert.True(Player.Scene.Swipe("DebugMenu", 100, 0));
-			Tap("DebugMenu/Panel/Entries/Game", 0f);
+			Tap("DebugMenu/Panel/Entries/" + group, 0f);
 			Tap("DebugMenu/Panel/Entries/" + entry, 0f);
 			Tap("DebugMenu/Panel/Back", 0f);
 			Assert.True(Player.Scene.Swipe("DebugMenu", 100, 0));
@@ -233,6 +233,23 @@ namespace Game.Tests
 			Assert.Equal("Round 2", Text(TreeTitle));
 		}
 
+		/// <summary>K3: a lost round after the quests moved on (the debug menu's "Quests/Finish First Quest" in the round) opens
+		/// the lose modal with the quests panel, the finished quest on it; the panel's close shows the cooldown's Start.</summary>
+		[Fact]
+		public void ALostRoundShowsTheQuestsPanelOnTheLoseModal()
+		{
+			StartTheFirstRound();
+			DebugGame("Finish First Quest", "Quests");
+			DebugGame("Lose game");
+			const string Lose = Modals + "LeaderboardLose/modal_base(Clone)/Content/LeaderboardLoseModal(Clone)";
+			RunUntilShown(Lose + "/slot_balance/BalanceHolderPrefab");
+			Assert.Equal("Domination", Text(Lose + "/QuestsSlide/slot_quests_v2_prefab/MainPrefab/QuestsSlots/QuestV2Finished/Title"));
+			Assert.Null(Player.Scene.Find(Lose + "/Reset/Slide2"));
+
+			Tap(Lose + "/QuestsSlide/slot_quests_v2_prefab/MainPrefab/CloseButton");
+			Assert.NotNull(Player.Scene.Find(Lose + "/Reset/Slide2/StartButton"));
+		}
+
 		/// <summary>C14: a round given up (close, Quit) is a forfeit: no results, the tournament is left for the main menu.</summary>
 		[Fact]
 		public void AForfeitedRoundShowsNoResults()
@@ -251,9 +268,10 @@ namespace Game.Tests
 			Assert.NotNull(Player.Scene.Find(Screens + "MainMenu/modal_base(Clone)/Content/MainMenuPrefab(Clone)/Panel/play"));
 		}
 
-		/// <summary>E4, F1, B6: the final won (three rounds as the debug menu's "Win game" ends them): the cup, the weekly
-		/// leaderboard with the tournament's point posted to the server; its Play asks to rate us, whose two yeses open the
-		/// store page once; then the next tournament's tree at round 1.</summary>
+		/// <summary>E4, F1, B6, K3: the final won (three rounds as the debug menu's "Win game" ends them): the cup with the
+		/// quests panel ("Big winner" done by the three wins), whose close goes on to the weekly leaderboard with the
+		/// tournament's point posted to the server; its Play asks to rate us, whose two yeses open the store page once; then
+		/// the next tournament's tree at round 1.</summary>
 		[Fact]
 		public void AfterTheWonTournamentsLeaderboardRateUsThenTheNextTournament()
 		{
@@ -264,7 +282,10 @@ namespace Game.Tests
 				DebugGame("Win game");
 			}
 			const string Ldb = Modals + "LeaderboardWin/modal_base(Clone)/Content/LeaderboardWinModal(Clone)";
-			RunUntilShown(Modals + "TournamentWinTransition/modal_base(Clone)/Content/TournamentWinTransitionPrefab(Clone)");
+			const string Cup = Modals + "TournamentWinTransition/modal_base(Clone)";
+			RunUntilShown(Cup + "/CloseButton/Button");
+			Assert.Equal("Big winner", Player.Scene.Find(Cup + "/Content/TournamentWinTransitionPrefab(Clone)/QuestsHolder").GetComponentInChildren<Jalbelio.QuestsV2.QuestV2FinishedViewModel>().questTitle.text);
+			Tap(Cup + "/CloseButton/Button");
 			RunUntilShown(Ldb + "/PlayButton");
 			Assert.Equal("1", Text(Ldb + "/RanksSlot/LeaderboardSlotsAndTimer/Elements/Row1/TournamentsNumber"));
 			Assert.Contains(GameServer.PostedTo("/leaderboard/v1/Ranks"), r => r.Fields["points"] == "1");

@@ -96,8 +96,8 @@ namespace Game.Tests
 			Assert.NotNull(Player.Scene.Find(Tree + "/TourneyTree"));
 		}
 
-		/// <summary>E7: with a free-tournament token the lose modal shows it on its balance and on the token slide, whose
-		/// Start spends the token instead of Magic.</summary>
+		/// <summary>E7: with a free-tournament token the lose modal shows it on its balance, and Start spends the token
+		/// instead of Magic.</summary>
 		[Fact]
 		public void AFreeTournamentTokenShowsOnTheLoseModalAndSkipsTheCooldown()
 		{
@@ -111,8 +111,7 @@ namespace Game.Tests
 			Engine.Run(3f);
 
 			Assert.Equal("1", Text(Lose + "/slot_balance/BalanceHolderPrefab/TournamentsNoCooldownBalance/Amount"));
-			Assert.Equal("1 X", Text(Lose + "/Reset/Slide2TWNCD/balance_twncd/Balance"));
-			Assert.True(Player.Scene.Tap(Lose + "/Reset/Slide2TWNCD/StartButton"));
+			Assert.True(Player.Scene.Tap(Lose + "/Reset/Slide2/StartButton"));
 			Engine.Run(3f);
 
 			Assert.Equal(0, PlayerPrefs.GetInt(TournamentWithoutCooldownManager.freeTournamentsQuantityKey));
@@ -250,6 +249,7 @@ namespace Game.Tests
 			Assert.True(flown.GetModel().isLocalPlayer);
 			Engine.Run(1f);
 			Assert.Contains("CupIN", Player.Scene.Find(Cup).GetComponent<Animator>().triggersSet);
+			Assert.True(Player.Scene.Tap(Modals + "TournamentWinTransition/modal_base(Clone)/CloseButton/Button"));
 			for (int i = 0; i < 40 && Player.Scene.Find(Ldb + "/PlayButton") == null; i++) Engine.Run(0.25f);
 
 			var row = Player.Scene.Find(Ldb + "/RanksSlot/LeaderboardSlotsAndTimer/Elements/Row1");
