@@ -132,7 +132,7 @@ public static partial class GameServer
 		var data = new JObject
 		{
 			["players"] = players,
-			["version_payload"] = new JObject { ["reset_at"] = (int)Math.Max(0, (board.EndsAt - DateTime.UtcNow).TotalSeconds), ["version"] = board.Version },
+			["version_payload"] = new JObject { ["reset_at"] = (int)Math.Ceiling(Math.Max(0, (board.EndsAt - DateTime.UtcNow).TotalSeconds)), ["version"] = board.Version },
 			["last_version"] = LastVersion(board.Last, type, id),
 		};
 		if (apiVersion >= 2)
