@@ -57,7 +57,7 @@ namespace Player
 					case "wait":
 						float seconds;
 						if (!float.TryParse(argument, NumberStyles.Float, CultureInfo.InvariantCulture, out seconds)) Console.WriteLine("wait SECONDS");
-						else for (int i = Math.Max(1, (int)Math.Round(seconds / Engine.TimeStep)); i > 0 && !Application.QuitRequested; i--) Engine.Step();
+						else Engine.Run(seconds);
 						break;
 					case "show":
 						Console.Write(Scene.Show());

@@ -189,7 +189,7 @@ namespace UnityEngine
 		public static void Run(float seconds)
 		{
 			int frames = Math.Max(1, (int)Math.Round(seconds / TimeStep));
-			for (int i = 0; i < frames; i++) Step();
+			for (int i = 0; i < frames && !Application.QuitRequested; i++) Step(); // after Application.Quit no frame runs
 		}
 
 		static void RunStarts()
