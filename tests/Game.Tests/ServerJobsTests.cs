@@ -22,14 +22,6 @@ namespace Game.Tests
 		const string InGameBanner = "MHNavManager/CanvasScreen/GameModal/modal_base(Clone)/Content/GameModal(Clone)/BannerArea/GameBanner/BannerSlot";
 		const string NewerVersion = "{\"update_fields\": {\"latestAppVersion\": \"1.3.0\"}, \"config_fields\": {\"sessionsAvailable\": \"3\", \"isEnabled\": \"1\"}}";
 
-		/// <summary>A file placed in the server's folder, as a user places it.</summary>
-		void Place(string route, string content)
-		{
-			string file = Path.Combine(dataDir, "server", route);
-			Directory.CreateDirectory(Path.GetDirectoryName(file));
-			File.WriteAllText(file, content);
-		}
-
 		/// <summary>One campaign of the cross-promo file: a banner of that type on that placement, with its image.</summary>
 		void PlaceCampaign(string type, string placement, string zones = "")
 		{

@@ -42,24 +42,6 @@ namespace Game.Tests
 		/// <summary>The clips the sound manager played, in order.</summary>
 		static string[] Clips() { return Object.FindObjectOfType<SoundManager>().GetComponents<AudioSource>().SelectMany(a => a.oneShots).Select(c => c.name).ToArray(); }
 
-		/// <summary>A file placed in the game server's content folder, as a user places it.</summary>
-		void Place(string route, string content)
-		{
-			string file = Path.Combine(dataDir, "server", route);
-			Directory.CreateDirectory(Path.GetDirectoryName(file));
-			File.WriteAllText(file, content);
-		}
-
-		/// <summary>Cross-promo campaigns of these types on this placement, with their image.</summary>
-		void PlaceCampaigns(string placement, params string[] types)
-		{
-			Place("cdn/banners/towers.png", "PNG");
-			Place("xpromo/CrossFetch", "{\"banners\": [" + string.Join(", ", types.Select(type => "{\"slug\": \"" + type + "\", \"type\": \"" + type + "\"," +
-				" \"chance\": 1, \"url\": \"https://example.com/towers\", \"placeholders\": [\"" + placement + "\"]," +
-				" \"conditions\": {\"AND\": [{\"param\": \"is_jalbelio\", \"op\": \"=\", \"val\": \"1\"}]}, \"versions\": [{\"slug\": \"v1\"," +
-				" \"image\": {\"short\": \"banners/towers.png\", \"size\": {\"width\": 640, \"height\": 100}}, \"packages\": {}, \"zones\": []}]}")) + "]}");
-		}
-
 		/// <summary>Single player on the rigged deal, its game screen dealt.</summary>
 		void StartSinglePlayerOnTheRiggedDeal()
 		{

@@ -94,18 +94,6 @@ namespace Game.Tests
 			Assert.NotNull(Player.Scene.Find("NewGameButton"));
 		}
 
-		/// <summary>Cross-promo campaigns of these types on this placement, with their image, as a user places them.</summary>
-		void PlaceCampaigns(string placement, params string[] types)
-		{
-			Directory.CreateDirectory(Path.Combine(dataDir, "server/cdn/banners"));
-			Directory.CreateDirectory(Path.Combine(dataDir, "server/xpromo"));
-			File.WriteAllText(Path.Combine(dataDir, "server/cdn/banners/towers.png"), "PNG");
-			File.WriteAllText(Path.Combine(dataDir, "server/xpromo/CrossFetch"), "{\"banners\": [" + string.Join(", ", types.Select(type =>
-				"{\"slug\": \"" + type + "\", \"type\": \"" + type + "\", \"chance\": 1, \"url\": \"https://example.com/towers\", \"placeholders\": [\"" + placement + "\"]," +
-				" \"conditions\": {\"AND\": [{\"param\": \"is_jalbelio\", \"op\": \"=\", \"val\": \"1\"}]}," +
-				" \"versions\": [{\"slug\": \"v1\", \"image\": {\"short\": \"banners/towers.png\", \"size\": {\"width\": 640, \"height\": 100}}, \"packages\": {}, \"zones\": []}]}")) + "]}");
-		}
-
 		/// <summary>C17, C10, C8: with AutoStopOpponent in the scene the opponent stops at the round's start and is stuck, so
 		/// the round timer starts and counts down on the board; the player's draws send cards home by themselves (the auto
 		/// end); when the timer runs out the round ends won, with the results.</summary>

@@ -56,8 +56,7 @@ namespace Game.Tests
 				EventBus.Instance.Publish(new TournamentChannel.TournamentEnded(true));
 				Engine.Run(1f);
 				GameServer.EndLeaderboardVersion("solitaire", "global_weekly"); // the week ends
-				System.IO.Directory.CreateDirectory(GameServer.ContentFolder);
-				System.IO.File.WriteAllText(GameServer.ContentFolder + "/leaderboard-rewards.json", "{\"global_weekly\": [5, 3, 1]}");
+				Place("leaderboard-rewards.json", "{\"global_weekly\": [5, 3, 1]}");
 			});
 			const string Reward = Modals + "LeaderboardReward/modal_base(Clone)/Content/LeaderboardRewardModal(Clone)";
 			int magic = PlayerPrefs.GetInt(MagicManager.magicQuantityKey);

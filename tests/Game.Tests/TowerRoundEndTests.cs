@@ -95,18 +95,6 @@ namespace Game.Tests
 				" \"LeaderboardUsers\": {\"solitaire/rival\": {\"Name\": \"Rival\"}}, \"CilDocuments\": [], \"QuestProgress\": {}}");
 		}
 
-		/// <summary>The cross-promo campaigns as a user places them: one banner of each type on the placement.</summary>
-		void PlaceCampaign(string placement, params string[] types)
-		{
-			Directory.CreateDirectory(Path.Combine(dataDir, "server/cdn/banners"));
-			Directory.CreateDirectory(Path.Combine(dataDir, "server/xpromo"));
-			File.WriteAllText(Path.Combine(dataDir, "server/cdn/banners/towers.png"), "PNG");
-			File.WriteAllText(Path.Combine(dataDir, "server/xpromo/CrossFetch"), "{\"banners\": [" + string.Join(", ", types.Select(type =>
-				"{\"slug\": \"" + type + "\", \"type\": \"" + type + "\", \"chance\": 1, \"url\": \"https://example.com/towers\", \"placeholders\": [\"" + placement + "\"]," +
-				" \"conditions\": {\"AND\": [{\"param\": \"is_jalbelio\", \"op\": \"=\", \"val\": \"1\"}]}," +
-				" \"versions\": [{\"slug\": \"v1\", \"image\": {\"short\": \"banners/towers.png\", \"size\": {\"width\": 640, \"height\": 100}}, \"packages\": {}, \"zones\": []}]}")) + "]}");
-		}
-
 		/// <summary>P3: a round given up through the new-game shop's Quit ends the tower: the day's leaderboard, then a new
 		/// round on a new deal.</summary>
 		[Fact]
@@ -200,8 +188,7 @@ namespace Game.Tests
 		public void TheLastDaysResultToastPaysItsMagic()
 		{
 			PlaceTowerBoard(true, 1000, 100);
-			Directory.CreateDirectory(Path.Combine(dataDir, "server"));
-			File.WriteAllText(Path.Combine(dataDir, "server/leaderboard-rewards.json"), "{\"tower_daily\": [5, 3, 1]}");
+			Place("leaderboard-rewards.json", "{\"tower_daily\": [5, 3, 1]}");
 			Start(seconds: 4f); // the round has started; the toast stays 4 s
 
 			Assert.Equal("Last result: 100 points, rank 2, 3 Magic", Text(Game + "/LastResultArea/LastResult/Text"));
@@ -212,7 +199,7 @@ namespace Game.Tests
 		[Fact]
 		public void ACampaignFileFillsTheTowerRoundsBanner()
 		{
-			PlaceCampaign("MOBILE_BANNER_IN_GAME_ROUND_SP", "MOBILE_BANNER");
+			PlaceCampaigns("MOBILE_BANNER_IN_GAME_ROUND_SP", "MOBILE_BANNER");
 			Start();
 
 			Assert.NotNull(Player.Scene.Find(Game + "/BannerArea/GameBanner/BannerSlot/XPromoBannerBackground"));
@@ -223,7 +210,7 @@ namespace Game.Tests
 		[Fact]
 		public void AdMobAndFanInterstitialsShowNothingAndTheNextRoundOpens()
 		{
-			PlaceCampaign("MOBILE_INTERSTITIAL_AFTER_ROUND", "MOBILE_ADMOB_INTERSTITIAL", "MOBILE_FAN_INTERSTITIAL");
+			PlaceCampaigns("MOBILE_INTERSTITIAL_AFTER_ROUND", "MOBILE_ADMOB_INTERSTITIAL", "MOBILE_FAN_INTERSTITIAL");
 			Start();
 
 			GiveUp();

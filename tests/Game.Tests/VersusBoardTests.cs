@@ -10,14 +10,6 @@ namespace Game.Tests
 		const string Ribbon = "MHNavManager/CanvasModal/VersusStartRibbon/modal_base(Clone)/Content/VersusStartGameModal(Clone)/";
 		const string Game = "MHNavManager/CanvasScreen/GameModal/modal_base(Clone)/Content/GameVersus(Clone)/";
 
-		/// <summary>A file placed in the game server's content folder, as a user places it.</summary>
-		void Place(string route, string content)
-		{
-			string file = Path.Combine(dataDir, "server", route);
-			Directory.CreateDirectory(Path.GetDirectoryName(file));
-			File.WriteAllText(file, content);
-		}
-
 		/// <summary>Play, and both players ready: round 1 runs.</summary>
 		static void StartTheFirstRound()
 		{

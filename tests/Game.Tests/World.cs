@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Jalbelio.Base;
 using Jalbelio.Events;
@@ -58,6 +59,24 @@ namespace Game.Tests
 			typeof(Jalbelio.Navigation.Manager).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 			DRADAFEN.DefaultMagicPackages.Instance.Clear(); // the shop packages, each bound to its start's wallets
 			UnityEngine.Random.InitState(Seed);
+		}
+
+		/// <summary>A file placed in the game server's content folder, as a user places it.</summary>
+		protected void Place(string route, string content)
+		{
+			string file = Path.Combine(dataDir, "server", route);
+			Directory.CreateDirectory(Path.GetDirectoryName(file));
+			File.WriteAllText(file, content);
+		}
+
+		/// <summary>Cross-promo campaigns of these types on this placement, with their image, as a user places them.</summary>
+		protected void PlaceCampaigns(string placement, params string[] types)
+		{
+			Place("cdn/banners/towers.png", "PNG");
+			Place("xpromo/CrossFetch", "{\"banners\": [" + string.Join(", ", types.Select(type =>
+				"{\"slug\": \"" + type + "\", \"type\": \"" + type + "\", \"chance\": 1, \"url\": \"https://example.com/towers\", \"placeholders\": [\"" + placement + "\"]," +
+				" \"conditions\": {\"AND\": [{\"param\": \"is_jalbelio\", \"op\": \"=\", \"val\": \"1\"}]}," +
+				" \"versions\": [{\"slug\": \"v1\", \"image\": {\"short\": \"banners/towers.png\", \"size\": {\"width\": 640, \"height\": 100}}, \"packages\": {}, \"zones\": []}]}")) + "]}");
 		}
 
 		/// <summary>The scene object every model-side coroutine runs on.</summary>
