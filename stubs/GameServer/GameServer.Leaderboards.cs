@@ -3,7 +3,8 @@
 // "tower_daily", "tower_hof"); a player is its "ldb_id" (else its "client_session"), with the "name" and
 // "fbid" UserData posted. Ranks' "points": added to the player's points on v1, the player's best score
 // on v2. A type with "daily" in its name ends each UTC day, the others each UTC week (Monday); the
-// ended board becomes "last_version", its reward from the content file server/leaderboard-rewards.json (none without it).
+// ended board becomes "last_version", its reward from the content file server/leaderboard-rewards.json (none without it),
+// told to each player once: in the first ranks answer after the end, 0 after that.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -21,6 +22,8 @@ public static partial class GameServer
 		public Dictionary<string, int> Points = new Dictionary<string, int>();
 		public Dictionary<string, int> Joined = new Dictionary<string, int>();
 		public Board Last;
+		/// <summary>The players an ended board's reward was told to.</summary>
+		public List<string> Rewarded = new List<string>();
 
 		public void Put(string id, int points)
 		{
@@ -168,7 +171,9 @@ public static partial class GameServer
 		int[] rewards;
 		answer["rank"] = rank;
 		answer["points"] = last.Points[id];
-		answer["reward"] = LeaderboardRewards().TryGetValue(type, out rewards) && rank <= rewards.Length ? rewards[rank - 1] : 0;
+		int reward = LeaderboardRewards().TryGetValue(type, out rewards) && rank <= rewards.Length && !last.Rewarded.Contains(id) ? rewards[rank - 1] : 0;
+		if (reward > 0) last.Rewarded.Add(id);
+		answer["reward"] = reward;
 		return answer;
 	}
 

@@ -47,7 +47,7 @@ namespace Game.Tests
 
 		/// <summary>F3: the week ended with the player first (a won tournament's point), the server's reward table paying 5 Magic:
 		/// the start stops at the reward modal with its magic balance; Get pays the 5 Magic, counted up on that balance, and the
-		/// start goes on to the main menu.</summary>
+		/// start goes on to the main menu; the next start pays it no more.</summary>
 		[Fact]
 		public void APendingWeeklyRewardIsPaidBeforeTheMainMenu()
 		{
@@ -70,6 +70,11 @@ namespace Game.Tests
 			Assert.Equal(magic + 5, PlayerPrefs.GetInt(MagicManager.magicQuantityKey));
 			Assert.NotNull(Player.Scene.Find(Play));
 			Assert.Equal(0, ModulesTests.Provided<Jalbelio.Leaderboard.LeaderboardBase>().GetLastVersionRewardQuantity(Jalbelio.Leaderboard.LeaderboardTypes.Types.GLOBAL_WEEKLY));
+
+			Restart("tournament"); // the reward was paid: the next start goes straight to the main menu
+			Assert.Null(Player.Scene.Find(Reward));
+			Assert.NotNull(Player.Scene.Find(Play));
+			Assert.Equal(magic + 5, PlayerPrefs.GetInt(MagicManager.magicQuantityKey));
 		}
 
 		const string Lose = Modals + "LeaderboardLose/modal_base(Clone)/Content/LeaderboardLoseModal(Clone)";
