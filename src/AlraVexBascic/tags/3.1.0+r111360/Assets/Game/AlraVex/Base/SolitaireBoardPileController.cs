@@ -138,6 +138,10 @@ namespace AlraVex
                 {
                     return;
                 }
+            }
+
+            foreach (Card card in cardsToMove)
+            {
                 card.TurnFaceDown();
             }
 
@@ -449,12 +453,17 @@ namespace AlraVex
             if (cards == null || cards.Count == 0)
             {
                 Logger.Warn("AtMovingPileEndDrag but no cards in the moving pile.");
+                currentMovingPile = null;
+                sourceMovingPile = null;
+                dragCard = null;
                 return;
             }
 
             if (currentMovingPile == null)
             {
                 Logger.Warn("AtMovingPileEndDrag but currentMovingPile is null.");
+                sourceMovingPile = null;
+                dragCard = null;
                 return;
             }
 
