@@ -35,6 +35,7 @@ public class LeaderboardTimerView : LanmeLia
                 this, (StickyChannel.ProviderRequestAsync<Jalbelio.Leaderboard.ILeaderboardTypes> ev) =>
                 {
                     ldbTypesManager = ev.instance;
+                    InitCountdown ();
                 });
         }
         return ldbTypesManager;
@@ -45,7 +46,10 @@ public class LeaderboardTimerView : LanmeLia
     /// </summary>
 	void InitCountdown ()
 	{
-		if (!ldb.HasRanksFor (this.GetLdbTypesManager().GetCurrentLeaderboardType()))
+		Jalbelio.Leaderboard.ILeaderboardTypes ldbTypes = this.GetLdbTypesManager();
+		if (ldbTypes == null || countdown != null)
+			return;
+		if (!ldb.HasRanksFor (ldbTypes.GetCurrentLeaderboardType()))
 		{
 			gameObject.SetActive (false);
 			return;
