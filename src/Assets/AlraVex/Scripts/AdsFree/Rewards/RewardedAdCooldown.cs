@@ -22,8 +22,8 @@ namespace Jalbelio.AdsFree {
 		protected bool CanSeeAdsSessionLimit() {
 			try {
 				return moduleInstance != null &&
-					moduleInstance.session_limit_enabled.AsBool &&
-					moduleInstance.session_limit_max_count.AsInt > sessionAdsWatched;
+					(!moduleInstance.session_limit_enabled.AsBool ||
+					moduleInstance.session_limit_max_count.AsInt > sessionAdsWatched);
 			} catch (Exception e) {
 				Debug.LogException (e);
 				return false;
@@ -41,8 +41,8 @@ namespace Jalbelio.AdsFree {
 				}
 
 				return moduleInstance != null &&
-					moduleInstance.daily_limit_enabled.AsBool &&
-					moduleInstance.daily_limit_max_count.AsInt > (int)MHPlayerPrefs.GetPref (PrefType.INT, key_count, 0);
+					(!moduleInstance.daily_limit_enabled.AsBool ||
+					moduleInstance.daily_limit_max_count.AsInt > (int)MHPlayerPrefs.GetPref (PrefType.INT, key_count, 0));
 			} catch (Exception e) {
 				Debug.LogException (e);
 				return false;
