@@ -116,7 +116,7 @@ namespace AlraVex
 
 		protected string GetTreeRoundAction()
 		{
-			int roundNumber = HasFinishedTournament() ? tournament.GetRoundNumber() : tournament.GetRoundNumber() - 1;
+			int roundNumber = HasFinishedTournament() ? GetCurrentRound() : GetCurrentRound() - 1;
 			string treeRound = string.Format("Tree {0}", roundNumber);
 			return treeRound;
 		}
@@ -327,7 +327,7 @@ namespace AlraVex
 				if (waitloadingForRound1Count <= 0)
 				{
 					string treeRound = this.GetTreeRoundAction();
-					if(round == tournament.GetRoundNumber()-1)
+					if(round == GetCurrentRound()-1)
 					{
 						BreadcrumbsTimeTracker.Instance.Track(treeRound, "All players loaded");
 					}
