@@ -29,6 +29,7 @@ namespace Jalbelio.FTUE
             released = true;
             callback = null;
             StopAllCoroutines();
+            DOTween.Kill(this);
             PoolManager.ReleaseObject(gameObject);
         }
 
@@ -38,7 +39,7 @@ namespace Jalbelio.FTUE
             if (delayInSeconds != 0)
             {
                 gameObject.SetActive(false);
-                var seq = DOTween.Sequence();
+                var seq = DOTween.Sequence().SetId(this);
                 seq.AppendInterval(delayInSeconds);
                 seq.AppendCallback(delegate ()
                 {
