@@ -132,6 +132,11 @@ namespace AlraVex
                     DoNextHintMove();
 
                     nextHintMove = null;
+
+                    if (deckResetTriggeredCount >= deckResetMaxCount)
+                    {
+                        return;
+                    }
                 }
             }
 
