@@ -63,7 +63,11 @@ namespace Jalbelio.Events
 						Utils.Pair<WeakReference, Delegate> current = enumerator.Current;
 						if (current.First.Target == sender)
 						{
-							list.Remove(current);
+							current.Second = Delegate.Remove(current.Second, listener);
+							if (current.Second == null)
+							{
+								list.Remove(current);
+							}
 							break;
 						}
 					}
