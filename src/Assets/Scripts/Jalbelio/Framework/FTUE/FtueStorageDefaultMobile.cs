@@ -236,7 +236,7 @@ namespace Jalbelio.Framework.FTUE
 
         public virtual bool IsFTUEGame()
         {
-            return GetStatsManager().GetNumPlayedGames() <= 5;
+            return GetStatsManager() != null && GetStatsManager().GetNumPlayedGames() <= 5;
         }
 
         public virtual bool IsPracticeGame()
