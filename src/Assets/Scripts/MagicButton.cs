@@ -106,7 +106,7 @@ public class MagicButton : MagicButtonWithQuantity
 
 	protected override void AtMagicStateEvent (BoardChannel.MagicStateEvent stateEvent)
 	{
-		this.disabledMagicBtn = true;
+		this.disabledMagicBtn = stateEvent.state == MagicPowerUp.MagicState.Disabled;
 		if (stateEvent.state == MagicPowerUp.MagicState.Disabled)
 		{
 			this.myButton.interactable = false;
