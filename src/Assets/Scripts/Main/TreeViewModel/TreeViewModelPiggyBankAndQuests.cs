@@ -67,6 +67,7 @@ namespace AlraVex
                 isUpdateQuestRequestRunning = false;
                 if (delayForUpdateRunning)
                 {
+                    delayForUpdateRunning = false;
                     GenerateAvatarCloneAndAnimate(avatarToAnimate, avatarEnd, (float)animationTimings["winner_duration"], callback, round);
                 }
             }
@@ -92,10 +93,12 @@ namespace AlraVex
         protected override IEnumerator WaitMatchAndAnimateWinner(AvatarView avatarToAnimate, AvatarView avatarEnd, BoardChannel.AtFinish callback, bool isLocalPlayerMatch, int round = 0)
         {
             yield return null;
+            bool deferred = false;
             if (!avatarToAnimate.GetModel().isLocalPlayer)
             {
                 if (isLocalPlayerMatch && isUpdateQuestRequestRunning)
                 {
+                    deferred = true;
                     delayForUpdateRunning = true;
                     this.avatarToAnimate = avatarToAnimate;
                     this.avatarEnd = avatarEnd;
@@ -118,7 +121,7 @@ namespace AlraVex
                 }
             }
 
-            if (!delayForUpdateRunning)
+            if (!deferred)
             {
                 GenerateAvatarCloneAndAnimate(avatarToAnimate, avatarEnd, (float)animationTimings["winner_duration"], callback, round);
             }
