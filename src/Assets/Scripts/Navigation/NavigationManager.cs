@@ -180,6 +180,11 @@ namespace Jalbelio.Navigation {
                         //They just start the stack!
                         navStack.Add(new NavObject() {navScreen = screen, queue = screenFlow.GetScreens()[screen]});
                         ForwardOnNavStack(screen, args);
+                    } else {
+                        if (callback != null) {
+                            callback (false);
+                        }
+                        return;
                     }
                 }
                 else
