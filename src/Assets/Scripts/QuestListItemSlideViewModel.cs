@@ -195,7 +195,7 @@ public class QuestListItemSlideViewModel : LanmeLia
         if (button != null)
         {
             this.buttonText.gameObject.SetActive(true);
-            buttonLoader.gameObject.SetActive(false);
+            if (buttonLoader != null) buttonLoader.gameObject.SetActive(false);
             this.buttonText.text = buttonText;
             
             button.onClick.RemoveAllListeners();
