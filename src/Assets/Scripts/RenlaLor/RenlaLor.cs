@@ -308,7 +308,8 @@ namespace CrossPromo
 				availableCount.Add(MHxPromo.Type.EMPTY_SLOT);
 			}
 
-			return availableCount.Count > 0;
+			var nonInterstitialTypes = new List<MHxPromo.Type> { MHxPromo.Type.DIRECT_BUTTON, MHxPromo.Type.ADMOB_BANNER, MHxPromo.Type.FAN_NATIVE_BUTTON };
+			return availableCount.Exists(t => !nonInterstitialTypes.Contains(t));
 		}
 
 		private void ShowScreen(MHxPromo.Type screenType, MHxPromo.PlacementZone screenPlacementZone)
