@@ -121,7 +121,7 @@ public class Game : LanmeLia, IGameRecycler, IGameStarter
 	private IEnumerator StartInit() {
 		yield return null;
 		
-		if(tournamentModel != null)
+		if(tournamentModel != null && tournamentModel.GetCurrentUserMatch() != null && tournamentModel.GetCurrentShuffle() != null)
 		{
 			InitPlayers(tournamentModel.GetCurrentShuffle(), tournamentModel.GetCurrentUserMatch());
 		}
