@@ -58,7 +58,7 @@ namespace AlraVex
 
 	    public void AddMinutesToCounter(int minutes, bool isFromNarrowLoss = false)
 	    {
-		    totalTime += remainingSeconds + (minutes * 60);
+		    totalTime = remainingSeconds + (minutes * 60);
 		    if (totalTime > GetModule().end_game_timer_duration.AsInt) totalTime = GetModule().end_game_timer_duration.AsInt;
 		    remainingSeconds = totalTime;
 		    if (isFromNarrowLoss)
