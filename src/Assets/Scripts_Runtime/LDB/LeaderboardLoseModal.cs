@@ -59,7 +59,8 @@ public class LeaderboardLoseModal : LeaderboardLoseModalBase
 				slide2TWNCD = t.gameObject;
 				costObjects.Add(slide2TWNCD.transform.Find("balance_twncd").gameObject);
 				costObjects.Add(slide2TWNCD.transform.Find("CostText").gameObject);
-				slide2TWNCD.transform.Find("balance_twncd/Balance").gameObject.GetComponent<Text>().text = tournamentWNCDManager.GetAvailableFreeTournaments() + " X";
+				if(tournamentWNCDManager != null)
+					slide2TWNCD.transform.Find("balance_twncd/Balance").gameObject.GetComponent<Text>().text = tournamentWNCDManager.GetAvailableFreeTournaments() + " X";
 
 				slide2TWNCD.SetActive(false);
 			}
@@ -101,7 +102,7 @@ public class LeaderboardLoseModal : LeaderboardLoseModalBase
 
 	void RearrangeViewsIfNeeded()
 	{
-		if(leaderboardRanks.IsErrorNoWinsActiveOnScreen())
+		if(leaderboardRanks != null && leaderboardRanks.IsErrorNoWinsActiveOnScreen())
 		{
 			Vector3 pos = resetTimerSlot.transform.localPosition;
 			pos.y += timerSlotYOffsetForNoData;
