@@ -196,6 +196,12 @@ namespace UndoPowerUp
 			} else {
 				boardModel.myBus.Publish (new BoardChannel.UndoActionEventValid());
 				boardModel.myBus.Publish (new BoardChannel.MoveCardsFromPileToPile(data.movedCards, data.originalDestination, data.originalSource, BoardChannel.MoveCardSource.UNDO, false));
+				if (limitedUsages != null && payIfLimited) {
+					limitedUsages.Use();
+					if (limitedUsages.IsDepleted()) {
+						DisableUndoButton();
+					}
+				}
 				isBusy = false;
 			}
 		}
