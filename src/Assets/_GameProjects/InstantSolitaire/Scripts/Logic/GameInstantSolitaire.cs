@@ -111,7 +111,7 @@ namespace Jalbelio.InstantSolitaire {
 
         private IEnumerator StartInit() {
             yield return null;
-            if (tournamentModel != null)
+            if (tournamentModel != null && tournamentModel.GetCurrentUserMatch() != null && tournamentModel.GetCurrentShuffle() != null)
                 InitPlayers(tournamentModel.GetCurrentShuffle(), tournamentModel.GetCurrentUserMatch());
 
             if (practiceGameModel != null)
