@@ -36,7 +36,7 @@ namespace DRADAFEN {
 				switch (index)
 				{
 					case SKU_INDEX_PRICE:
-						this.priceSku = float.Parse (token);
+						this.priceSku = float.Parse (token, System.Globalization.CultureInfo.InvariantCulture);
 					break;
 				};
 				index++;
