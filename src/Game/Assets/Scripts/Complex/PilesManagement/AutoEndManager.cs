@@ -45,7 +45,7 @@ namespace AlraVex
 
 		public void Disable()
 		{
-				if (isEnabled)
+				if (isEnabled || isGameStarted)
 				{
 						isEnabled = false;
 						DetachListeners();
