@@ -148,6 +148,7 @@ namespace Jalbelio.Leaderboard {
 			ldbManager.ClearLastVersionReward(ldbTypesManager.GetCurrentLeaderboardType());
 		}
 		public void Finished(bool closedByOtherModal = false) {
+			if(mainSequence != null) mainSequence.Kill();
 			boardBus.Publish(new BoardChannel.ToastMessageClosed(closedByOtherModal));
 			boardBus.RemoveAllListeners(this);
 			EventBus.Instance.RemoveAllListeners(this);
