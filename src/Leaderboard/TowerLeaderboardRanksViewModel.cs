@@ -185,7 +185,7 @@ namespace Jalbelio.Leaderboard
 				}
                 else
                 {
-                    LeaderboardRankRowViewModel firstRow = noDataFirstPlace.GetComponentInChildren<TowerLeaderboardRankRowViewModel>();
+                    LeaderboardRankRowViewModel firstRow = noDataFirstPlace.GetComponentInChildren<TowerLeaderboardRankRowViewModel>(true);
                     if (serverDataLocal.leaderboardFirstPlace != null)
                     {
                         firstRow.AttachModel(serverDataLocal.leaderboardFirstPlace);
@@ -233,6 +233,7 @@ namespace Jalbelio.Leaderboard
         /// </summary>
 		public void ResetRankUpdatedDifferences()
 		{
+            if (ldb == null || !ldb.HasRanksFor(GetLdbTypeManager().GetCurrentLeaderboardType())) return;
             TowerLeaderboardRanksServerData serverDataLocal = (TowerLeaderboardRanksServerData)ldb.GetLatestRank(GetLdbTypeManager().GetCurrentLeaderboardType());
 
             foreach (var row in serverDataLocal.serverRanks)
