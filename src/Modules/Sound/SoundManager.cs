@@ -310,7 +310,7 @@ public class SoundManager : LanmeLia
             return;
         }
 
-        if (IsPlayingLoopingSound(soundName))
+        if (!soundEffectsEnabled || IsPlayingLoopingSound(soundName))
         {
             return;
         }
