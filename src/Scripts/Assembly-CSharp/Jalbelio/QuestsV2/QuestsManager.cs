@@ -220,7 +220,7 @@ namespace Jalbelio.QuestsV2
                     {
                         if (q.acceptedAtTimestamp != 0) didAccept = false;
                     }
-                    if (didAccept)
+                    if (didAccept && !DidAccepStartingQuests())
                     {
                         AcceptLocalQuestOnServer(GetRandomQuests(module.active_quests_at_fresh_install.AsInt, QuestDifficulty.Easy));
                         EventBus.Instance.Publish<CilEventChannel.CustomDataUpdated>(new CilEventChannel.CustomDataUpdated(didAcceptStartingQuestsKey, true.ToString(), true));
@@ -242,7 +242,11 @@ namespace Jalbelio.QuestsV2
             }
             if (idList.Count > 0)
             {
-                PayOutRewardForQuest(idList, 0);
+                foreach (QuestModel q in notClaimedQuests)
+                {
+                    EventBus.Instance.Publish<QuestChannel.PayOutRewardForQuest>(
+                        new QuestChannel.PayOutRewardForQuest(q, (response) => { }));
+                }
             }
             else
             {
