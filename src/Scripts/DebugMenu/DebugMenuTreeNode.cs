@@ -93,6 +93,20 @@ namespace Jalbelio.DebugMenu
 			DebugMenuTreeNode exists = FindChild (childNode.name);
 			if (exists != null) 
 			{
+				if (childNode is DebugMenuTreeNodeWithParameter)
+				{
+					childNode.children = exists.children;
+					childNode.parent = this;
+					if (childNode.children != null)
+					{
+						foreach (DebugMenuTreeNode child in childNode.children)
+						{
+							child.parent = childNode;
+						}
+					}
+					children[children.IndexOf (exists)] = childNode;
+					return childNode;
+				}
 				exists.action = childNode.action;
 				return exists;
 			}
