@@ -504,8 +504,10 @@ namespace AlraVex
 		 * The respecting move animation queue event is removed when the animation is complete.
 		 */
 		private void  StopCardAnimationQueue() {
-			for (int i = 0; i < moveAnimationsQueue.Count; i++) {
-				moveAnimationsQueue [i].Kill (true);
+			for (int i = moveAnimationsQueue.Count - 1; i >= 0; i--) {
+				if (i < moveAnimationsQueue.Count) {
+					moveAnimationsQueue [i].Kill (true);
+				}
 			}
 			moveAnimationsQueue.Clear ();
 			moveAnimationsQueueEvents.Clear();
