@@ -117,7 +117,7 @@ public static class AnimationHelper
 	public static void KillDOTweenAnimationsInChildren(GameObject go, List<string> names){
 		DOTweenAnimation[] anims = go.GetComponentsInChildren<DOTweenAnimation>();
 		foreach (var anim in anims) {
-			if(names.Contains(anim.name) && anim.tween != null && anim.tween.IsPlaying()){
+			if(names.Contains(anim.id) && anim.tween != null && anim.tween.IsPlaying()){
 				anim.tween.Complete();
 			}
 		}
