@@ -14,6 +14,7 @@ namespace UnityEngine
 		public Texture2D(int width, int height) { this.width = width; this.height = height; }
 		public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
 		public bool LoadImage(byte[] data) { return data != null && data.Length > 0; }
+		public bool Resize(int width, int height) { this.width = width; this.height = height; return true; }
 		public void Apply() { }
 		public byte[] EncodeToPNG() { return new byte[0]; }
 	}

@@ -40,8 +40,7 @@ public static class ImageUtil
 		if (!texture.LoadImage(bytes))
 		{
 			// As the engine does with bytes that are no image: an 8x8 placeholder.
-			texture.width = 8;
-			texture.height = 8;
+			texture.Resize(8, 8);
 		}
 		return texture;
 	}
