@@ -106,7 +106,7 @@ public class ShopViewModel : LanmeLia, IShopListVM
 			{
 				GameObject packageGO = AddProductViewForPackage(package, packageIndex, packageSpriteIndex);
 				allPackagesGO[package] = packageGO;
-				if (package.GetSku() == skuSmallestStorePackage.GetSku())
+				if (skuSmallestStorePackage != null && package.GetSku() == skuSmallestStorePackage.GetSku())
 				{
 					skuSmallestStorePackageGO = packageGO;
 				}
