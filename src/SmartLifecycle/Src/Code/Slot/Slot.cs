@@ -27,6 +27,7 @@ public class Slot : Insertable
 		if (this.labels == null || insertable.labels == null)
 		{
 			Logger.Info("labels are null");
+			return false;
 		}
 
 		string[] otherLabels = insertable.GetLabels();
