@@ -86,7 +86,7 @@ namespace Jalbelio.TelvoZo
 
     public class NodeResources
     {
-        private List<ResourceOptions> resources;
+        private List<ResourceOptions> resources = new List<ResourceOptions>();
 
         public int Count
         {
