@@ -44,7 +44,7 @@ namespace AlraVex
                     ribbonTitle.text = Language.Get("GAME_START_ROUND", replacements);
                 }
             }
-            else if (tournamentManager.GetPracticeGameModel() != null)
+            else if (tournamentManager != null && tournamentManager.GetPracticeGameModel() != null)
             {
                 tournamentType = TournamentType.Practice;
                 ribbonTitle.text = Language.Get("PRACTICE_START_RIBBON");
