@@ -241,7 +241,7 @@ namespace Jalbelio.CardAnimations {
 
 			//get all the path segments
 			List<Vector3> subPath = new List<Vector3>();
-			float[] cardDurations = new float[cards.Count];
+			float[] cardDurations = new float[Mathf.Max(cards.Count, animationOptions.cardCount)];
 			float delay = 0f;
 			float fadeDelay = animationOptions.fadeDelay;
 			if(animationOptions.fadeMode == CardAnimationOptions.FadeMode.AllWhilePlaying) {
@@ -251,7 +251,7 @@ namespace Jalbelio.CardAnimations {
 				float pathpercent = 1f - (float)i / (float)animationOptions.cardCount;
 				if(i == animationOptions.cardCount - 1) pathpercent = 0f;
 				Vector3 v = pathComponent.GetTween().PathGetPoint(pathpercent);
-				if(v != Vector3.zero) {
+				if(v != Vector3.zero || pathComponent.GetTween().IsInitialized()) {
 					subPath.Add(v);
 				}
 
