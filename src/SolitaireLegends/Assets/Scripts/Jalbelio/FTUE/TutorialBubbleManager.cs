@@ -359,7 +359,14 @@ namespace Jalbelio.FTUE
 
 					if (cardViewModel != null)
 					{	
-						if (cardViewModel.GetCard().Value == CardValue.KING)
+						HintPowerUp.Hint hint = localPlayer.managers.hintStrategy.getAvailableHint();
+
+						if ((cardViewModel.GetCard().Value == CardValue.KING) &&
+							(hint != null) &&
+							(hint.GetDestination() != null) &&
+							(hint.GetDestination().pileType == CardPileType.Tableau) &&
+							(hint.GetDestination().cards.Count == 0) &&
+							IsLastCardOfTableau(cardViewModel))
 						{
 							DoKingsToEmptyPiles();
 						}
@@ -417,6 +424,19 @@ namespace Jalbelio.FTUE
 				{
 					return true;
 				}
+			}
+
+			return false;
+		}
+
+		private bool IsLastCardOfTableau(CardViewModel cardView)
+		{
+			GetBoardViewModel();
+
+			foreach (CardPileViewModel pileView in boardViewModel.pilesTableauView)
+			{
+				if (pileView.GetCardViews().Count > 0 && pileView.GetLastCardView().GetCard() == cardView.GetCard())
+					return true;
 			}
 
 			return false;
