@@ -127,6 +127,8 @@ namespace AlraVex {
 			if (canClose == false)
 				return;
 			
+			canClose = false;
+			
 			if (CrossPromo.RenlaLor.GetInstance().HasAnyValidInterstitials(CrossPromo.MHxPromo.PlacementZone.INTERSTITIAL_AFTER_TOURNEY_WIN_CLOSED)) {
 				CrossPromo.RenlaLor.GetInstance().ShowAnyInterstitialType(CrossPromo.MHxPromo.PlacementZone.INTERSTITIAL_AFTER_TOURNEY_WIN_CLOSED);
 				EventBus.Instance.AddListener<Jalbelio.Events.XPromoChannel.XPromoClosed>(this, (ev) => {
