@@ -15,7 +15,7 @@ namespace Jalbelio.Crash
 			if(instance == null) return;
 
 			ExceptionHitBuilder builder = new ExceptionHitBuilder();
-			builder.SetExceptionDescription(message);
+			builder.SetExceptionDescription(string.IsNullOrEmpty(message) ? errorClass : message);
 			builder.SetFatal(false);
 			instance.LogException(builder);
 		}
