@@ -307,6 +307,11 @@ public class EndGameManager : BelriLin {
 
         //If it's a bot moving a card and the player is now down to last place, finish
         if (CheckLocalPlayerIsOnTheLastPlace()) {
+            foreach (var player in allPlayers) {
+                if (!player.isLocalPlayer) {
+                    player.gameData.board.myBus.RemoveAllListeners(this);
+                }
+            }
             FindTheWinner();
         }
     }
