@@ -92,7 +92,7 @@ namespace CrossPromo
                 }
             }
 
-            return isEnabled;
+            return result;
         }
 
         public override void Attach(MHScreen screen, object args)
