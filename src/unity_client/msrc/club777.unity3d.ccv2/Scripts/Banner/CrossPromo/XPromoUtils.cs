@@ -1,6 +1,7 @@
 namespace CrossPromo
 {
 	using System;
+	using System.Globalization;
 	using System.Security.Cryptography;
 	using System.Text;
 
@@ -62,9 +63,14 @@ namespace CrossPromo
 			}
 
 			int comparison;
+			double currentNumber, expectedNumber;
 			if (currentValue.GetType() == expectedValue.GetType() && currentValue is IComparable)
 			{
 				comparison = ((IComparable)currentValue).CompareTo(expectedValue);
+			}
+			else if (double.TryParse(Convert.ToString(currentValue, CultureInfo.InvariantCulture), NumberStyles.Float, CultureInfo.InvariantCulture, out currentNumber) && double.TryParse(Convert.ToString(expectedValue, CultureInfo.InvariantCulture), NumberStyles.Float, CultureInfo.InvariantCulture, out expectedNumber))
+			{
+				comparison = currentNumber.CompareTo(expectedNumber);
 			}
 			else
 			{
