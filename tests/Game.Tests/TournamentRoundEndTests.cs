@@ -221,6 +221,19 @@ namespace Game.Tests
 			Assert.Equal("Round 2", Text(TreeTitle));
 		}
 
+		/// <summary>H5: a campaign after the round with only a direct button, which is no interstitial: no interstitial opens,
+		/// and the won round goes on to the tree's round 2.</summary>
+		[Fact]
+		public void ADirectButtonAfterTheRoundOpensNoInterstitialAndTheTournamentGoesOn()
+		{
+			PlaceCampaigns("MOBILE_INTERSTITIAL_AFTER_ROUND", "MOBILE_DIRECT_BUTTON");
+			StartTheFirstRound();
+			DebugGame("Win game");
+			RunUntilShown(TreeTitle, 20f);
+			Assert.Null(Player.Scene.Find(Modals + "XPromoInterstitial/modal_base(Clone)"));
+			Assert.Equal("Round 2", Text(TreeTitle));
+		}
+
 		/// <summary>K3: a lost round after the quests moved on (the debug menu's "Quests/Finish First Quest" in the round) opens
 		/// the lose modal with the quests panel, the finished quest on it; the panel's close shows the cooldown's Start.</summary>
 		[Fact]
