@@ -206,6 +206,35 @@ namespace Game.Tests
 			Assert.Equal(magic - 1, PlayerPrefs.GetInt(MagicManager.magicQuantityKey));
 		}
 
+		/// <summary>L2: in the practice game the player follows the hints (the hint button, then a tap on what it shows) until
+		/// one moves a king with cards on it: no kings tutorial starts, and the tap hand shows on the king as on any hint.</summary>
+		[Fact]
+		public void AHintOnAKingWithCardsOnItShowsTheTapHandAndNoKingsTutorial()
+		{
+			IEventBus board = null;
+			EventBus.Instance.AddListener<GameChannel.StartGame>(this, e => board = e.boardBus);
+			Start("tournament");
+			Assert.True(Player.Scene.Tap(Modals + "FTUE/modal_base(Clone)/Content/FTUEModal(Clone)/Next"));
+			Engine.Run(8f);
+			const string Game = Screens + "GameModal/modal_base(Clone)/Content/GameModal(Clone)";
+			const string Tutorial = Game + "/TutorialBubbleManager";
+			GameObject hinted = null;
+			board.AddListener<BoardChannel.HintAnimationStart>(this, e => hinted = e.animatedObject);
+			System.Func<bool> king = () => hinted != null && hinted.GetComponent<CardViewModel>() is CardViewModel card && card.GetCard().Value == CardValue.KING;
+			for (int i = 0; i < 30 && !king(); i++)
+			{
+				if (hinted != null) UnityEngine.EventSystems.Tap.Send(hinted);
+				Engine.Run(1f);
+				Assert.True(Player.Scene.Tap(Game + "/board_powerup_hint/ButtonHint"));
+				Engine.Run(2.5f);
+			}
+			Assert.True(king());
+			for (int i = 0; i < 12 && Player.Scene.Find(Tutorial + "/AnimationContainer/TapHintAnimation") == null; i++) Engine.Run(0.25f);
+
+			Assert.NotNull(Player.Scene.Find(Tutorial + "/AnimationContainer/TapHintAnimation"));
+			Assert.Null(Player.Scene.Find(Tutorial + "/KingsToEmptyPilesBubbleSlot/TutorialBubble"));
+		}
+
 		/// <summary>B3: the player's avatar flies from the tree into the start ribbon (Tree→Start), from the ribbon onto the
 		/// board's canvas (Start→Game), and the board's own avatars show in their slots.</summary>
 		[Fact]
