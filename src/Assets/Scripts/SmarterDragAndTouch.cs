@@ -11,7 +11,7 @@ public class SmarterDragAndTouch : LanmeLia, IPointerClickHandler, IBeginDragHan
 
     public void OnPointerClick (PointerEventData e)
     {
-        TorleMex mhEventData = new TorleMex(e);
+        MHEventData mhEventData = new MHEventData(e);
 
         if (isInDrag)
             return;
@@ -28,7 +28,7 @@ public class SmarterDragAndTouch : LanmeLia, IPointerClickHandler, IBeginDragHan
 
     public void OnBeginDrag(PointerEventData e)
     {
-        TorleMex mhEventData = new TorleMex(e);
+        MHEventData mhEventData = new MHEventData(e);
 
         if (!CanDrag())
             return;
@@ -39,7 +39,7 @@ public class SmarterDragAndTouch : LanmeLia, IPointerClickHandler, IBeginDragHan
 
         if (isInDrag)
         {
-            TorleMex newe = new TorleMex(new PointerEventData(EventSystem.current));
+            MHEventData newe = new MHEventData(new PointerEventData(EventSystem.current));
             AtEndDrag(newe, false);
             return;
         }
@@ -53,7 +53,7 @@ public class SmarterDragAndTouch : LanmeLia, IPointerClickHandler, IBeginDragHan
      * OnEndDrag gets called inmediately after OnBeginDrag, so in that case we should treat OnEndDrag as a click*/
     public void OnEndDrag(PointerEventData e)
     {
-        TorleMex mhEventData = new TorleMex(e);
+        MHEventData mhEventData = new MHEventData(e);
         if (!CanDrag())
         {
             isInDrag = false;
@@ -82,7 +82,7 @@ public class SmarterDragAndTouch : LanmeLia, IPointerClickHandler, IBeginDragHan
 
     public void OnDrag(PointerEventData e)
     {
-        TorleMex mhEventData = new TorleMex(e);
+        MHEventData mhEventData = new MHEventData(e);
         if (!CanDrag())
             return;
         if (isInDrag)
@@ -106,27 +106,27 @@ public class SmarterDragAndTouch : LanmeLia, IPointerClickHandler, IBeginDragHan
         return true;
     }
 
-    protected virtual void AtTouch(TorleMex e)
+    protected virtual void AtTouch(MHEventData e)
     {
         Logger.Warn(this.GetType().Name + " does not implement SmarterDragAndTouch.AtTouch");
     }
 
-    protected virtual void AtTouchDiscarded(TorleMex e)
+    protected virtual void AtTouchDiscarded(MHEventData e)
     {
         Logger.Warn(this.GetType().Name + " does not implement SmarterDragAndTouch.AtTouchDiscarded");
     }
 
-    protected virtual void AtBeginDrag(TorleMex e)
+    protected virtual void AtBeginDrag(MHEventData e)
     {
         Logger.Warn(this.GetType().Name + " does not implement SmarterDragAndTouch.AtBeginDrag");
     }
 
-    protected virtual void AtDrag(TorleMex e)
+    protected virtual void AtDrag(MHEventData e)
     {
         Logger.Warn(this.GetType().Name + " does not implement SmarterDragAndTouch.AtDrag");
     }
 
-    protected virtual bool AtEndDrag(TorleMex e, bool isShortSwipe)
+    protected virtual bool AtEndDrag(MHEventData e, bool isShortSwipe)
     {
         Logger.Warn(this.GetType().Name + " does not implement SmarterDragAndTouch.AtEndDrag");
         return false; //False means no SmarterDrag event was received (eg: there are no SmarterDrag targets in the location)

@@ -183,10 +183,10 @@ public class BoardChannel : GameEvent
 
 	public class MovingPileDrag : BoardChannel
 	{
-		public TorleMex e;
+		public MHEventData e;
 		public string functionName = "MovingPileDrag";
 
-		public MovingPileDrag (TorleMex e)
+		public MovingPileDrag (MHEventData e)
 		{
 			this.e = e;
 		}
@@ -196,21 +196,21 @@ public class BoardChannel : GameEvent
 	{
 		public bool destinationWasValidAndMoveWasMade;
 
-		public MovingPileEndDrag (TorleMex e, CardViewModel cardViewModel, bool isShortSwipe = false)
+		public MovingPileEndDrag (MHEventData e, CardViewModel cardViewModel, bool isShortSwipe = false)
 		{
 			this.e = e;
 			this.cardViewModel = cardViewModel;
 			this.isShortSwipe = isShortSwipe;
 		}
 
-		public TorleMex e {get; private set;}
+		public MHEventData e {get; private set;}
 		public CardViewModel cardViewModel {get; private set;}
 		public bool isShortSwipe {get; protected set;}
 	}
 	
 	public class TouchCard : BoardChannel
 	{
-		public TouchCard(CardViewModel touchedCard, AtFinish callback, bool isStartDrag, TorleMex pointerData)
+		public TouchCard(CardViewModel touchedCard, AtFinish callback, bool isStartDrag, MHEventData pointerData)
 		{
 			this.touchedCard = touchedCard;
 			this.callback = callback;
@@ -221,7 +221,7 @@ public class BoardChannel : GameEvent
 		public bool isStartDrag {get; private set;}
 		public CardViewModel touchedCard {get; private set;}
 		public AtFinish callback {get; private set;}
-		public TorleMex pointerData {get; private set;}
+		public MHEventData pointerData {get; private set;}
 	}
 
 	public class TouchCardDiscarded : BoardChannel

@@ -13,10 +13,10 @@ namespace AlraVex
 
         // Used to consolidate click events.
         ThrottleCallback clickEvent;
-        TorleMex clickEventPointerData;
+        MHEventData clickEventPointerData;
 
         ThrottleCallback discardEvent;
-        TorleMex discardEventPointerData;
+        MHEventData discardEventPointerData;
 
         bool canDragAndTouchDuringTutorial = true;
 
@@ -107,29 +107,29 @@ namespace AlraVex
 
         #region SmarterDragAndTouch overrides
 
-        protected override void AtTouch(TorleMex e)
+        protected override void AtTouch(MHEventData e)
         {
             clickEventPointerData = e;
             clickEvent.Trigger();
         }
 
-        protected override void AtTouchDiscarded(TorleMex e)
+        protected override void AtTouchDiscarded(MHEventData e)
         {
             discardEventPointerData = e;
             discardEvent.Trigger();
         }
 
-        protected override void AtBeginDrag(TorleMex e)
+        protected override void AtBeginDrag(MHEventData e)
         {
             SendTouchCard(true, e);
         }
 
-        protected override void AtDrag(TorleMex e)
+        protected override void AtDrag(MHEventData e)
         {
             solitaireBoardBus.Publish(new BoardChannel.MovingPileDrag(e));
         }
 
-        protected override bool AtEndDrag(TorleMex e, bool isShortSwipe)
+        protected override bool AtEndDrag(MHEventData e, bool isShortSwipe)
         {
             this.Log("CVI", "OnEndDrag isShortSwipe=", isShortSwipe.ToString());
             BoardChannel.MovingPileEndDrag eventObj = new BoardChannel.MovingPileEndDrag(e, cardViewModel, isShortSwipe);
@@ -140,7 +140,7 @@ namespace AlraVex
         #endregion
 
 
-        void SendTouchCard(bool isStartDrag, TorleMex pointerData)
+        void SendTouchCard(bool isStartDrag, MHEventData pointerData)
         {
             // Define the success and failure delegates, and pass them along in the eventObject
             // When the event is finished being processed the callbacks will be invoked
@@ -158,7 +158,7 @@ namespace AlraVex
             this.Log("CVI", "Click ", " Drag : " + isStartDrag, cardViewModel.GetCard().ToString());
         }
 
-        void SentTouchCardDiscarded(TorleMex pointerData)
+        void SentTouchCardDiscarded(MHEventData pointerData)
         {
             if(canDragAndTouchDuringTutorial == true)
                 solitaireBoardBus.Publish(new BoardChannel.TouchCardDiscarded(cardViewModel));

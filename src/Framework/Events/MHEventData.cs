@@ -4,9 +4,9 @@ using UnityEngine.EventSystems;
 /// <summary>
 /// Extends unity PointerEventData wit World position info about the touch input.
 /// </summary>
-public class TorleMex{
+public class MHEventData{
 
-	public TorleMex(PointerEventData e)
+	public MHEventData(PointerEventData e)
 	{
 		originalEvent = e;
 
