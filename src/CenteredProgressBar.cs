@@ -2,7 +2,7 @@ using UnityEngine;
 using Jalbelio.Base;
 using DG.Tweening;
 
-public class CenteredProgressBar : LanmeLia {
+public class CenteredProgressBar : MHMonoBehaviour {
 
     protected float currentValue;
     public RectTransform rectContainer;

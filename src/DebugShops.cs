@@ -11,7 +11,7 @@ using Jalbelio.Base;
 using static Jalbelio.Events.ModalChannel;
 using UnityEngine.EventSystems;
 
-public class DebugShops : LanmeLia
+public class DebugShops : MHMonoBehaviour
 {
     private List<Player> currentGamePlayers = null;
     private Player localPlayer = null;

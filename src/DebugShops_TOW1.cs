@@ -13,7 +13,7 @@ using DG.Tweening;
 using UnityEngine.EventSystems;
 using static Jalbelio.SplitTests.SplitTestChannel;
 
-public class DebugShops_TOW1 : LanmeLia
+public class DebugShops_TOW1 : MHMonoBehaviour
 {
     private List<Player> currentGamePlayers = null;
     private Player localPlayer = null;

@@ -6,7 +6,7 @@ using Jalbelio.Base;
 using System.Collections.Generic;
 using UnityEngine;
 
-public class FourKingsAnimationModal : LanmeLia, IModalEventListener
+public class FourKingsAnimationModal : MHMonoBehaviour, IModalEventListener
 {
     private const float ANIMATION_SPEED_NORMAL = 1f;
     private const float ANIMATION_SPEED_FAST = 2f;

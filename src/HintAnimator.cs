@@ -7,7 +7,7 @@ using Jalbelio.Events;
 using Jalbelio.TelvoZo;
 using UnityEngine.Events;
 
-public class HintAnimator : LanmeLia
+public class HintAnimator : MHMonoBehaviour
 {
 
 	public bool magicHintEnabled = true;

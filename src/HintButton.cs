@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-public class HintButton : LanmeLia, IPointerClickHandler
+public class HintButton : MHMonoBehaviour, IPointerClickHandler
 {
 	public bool lighted;
 	public Sprite bulbActive;

@@ -10,7 +10,7 @@ using Jalbelio.Notifications;
 using CrossPromo;
 using static Jalbelio.Events.XPromoChannel;
 
-public class LeaderboardLoseModalBase : Jalbelio.Base.LanmeLia, Jalbelio.Modals.IModalEventListener
+public class LeaderboardLoseModalBase : Jalbelio.Base.MHMonoBehaviour, Jalbelio.Modals.IModalEventListener
 {
 	protected TournamentManager tournamentManager;
 	protected Jalbelio.Modals.ModalViewModel myModalView;

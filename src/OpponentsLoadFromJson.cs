@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using Jalbelio.Base;
 using AlraVex;
 
-public class OpponentsLoadFromJson : LanmeLia
+public class OpponentsLoadFromJson : MHMonoBehaviour
 {
     static string LOG_LOCATION = "LoadOpponentsFromJson ";
     public static string DB_NAME = "opponents.db";

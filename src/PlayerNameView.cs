@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using Jalbelio.Base;
 using Jalbelio.Events;
 
-public class PlayerNameView : LanmeLia, IPoolRelease
+public class PlayerNameView : MHMonoBehaviour, IPoolRelease
 {
 	private AlraVex.Player playerModel;
 	[SerializeField]  private Text playerName;

@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Jalbelio.Base;
 
-public class QuitMenuVM : LanmeLia, IModalEventListener {
+public class QuitMenuVM : MHMonoBehaviour, IModalEventListener {
 
     private ModalViewModel myModalView;
 

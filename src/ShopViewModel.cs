@@ -11,7 +11,7 @@ using Jalbelio.AdsFree;
 using Jalbelio.TelvoZo;
 using AlraVex;
 
-public class ShopViewModel : LanmeLia, IShopListVM
+public class ShopViewModel : MHMonoBehaviour, IShopListVM
 {
 	public Sprite[] shopProductImages;
 
@@ -52,7 +52,7 @@ public class ShopViewModel : LanmeLia, IShopListVM
 		this.model = model;
 		if (piggyBankModule == null)
 		{
-			piggyBankModule = LanmeLia.GetMHModule<PiggyBankMHModule>();
+			piggyBankModule = MHMonoBehaviour.GetMHModule<PiggyBankMHModule>();
 		}
 		EventBus.Instance.AddListener<IAPChannel.PurchaseEnd>(this, AtPurchaseEnd);
 		EventBus.Instance.AddListener<CurrenciesChannel.RewardWasClaimed<FreeMagicCooldown>>(this, AtDailyFreeClaimed);

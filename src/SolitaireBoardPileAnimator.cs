@@ -4,7 +4,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using DG.Tweening;
 
-public class SolitaireBoardPileAnimator : LanmeLia 
+public class SolitaireBoardPileAnimator : MHMonoBehaviour 
 {
     public IEventBus solitaireBoardBus;
 

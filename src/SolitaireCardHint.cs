@@ -6,7 +6,7 @@ using Jalbelio.Base;
 using Jalbelio.TelvoZo;
 using StickyChannel = Jalbelio.Events.StickyChannel;
 
-public class SolitaireBoardCardHint : LanmeLia
+public class SolitaireBoardCardHint : MHMonoBehaviour
 {
     private const string TAG = "SolitaireBoardHint";
     #region PUBLIC_PARAMS

@@ -5,7 +5,7 @@ using UnityEngine.EventSystems;
 using Jalbelio.Currencies;
 using AlraVex;
 
-public class TournamentCooldownStartButton : Jalbelio.Base.LanmeLia, IPointerClickHandler {
+public class TournamentCooldownStartButton : Jalbelio.Base.MHMonoBehaviour, IPointerClickHandler {
 	
 	protected ThrottleCallback eventTrigger;
 	protected TournamentManager tm;

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 namespace Jalbelio.Tower {
-	public class TowerColorPalletBrush : LanmeLia {
+	public class TowerColorPalletBrush : MHMonoBehaviour {
 
 		public ColorPallete whatColor;
 		public Image[] applyToImage;

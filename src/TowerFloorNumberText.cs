@@ -2,7 +2,7 @@ using Jalbelio.Base;
 using UnityEngine.UI;
 
 namespace Jalbelio.Tower {
-	public class TowerFloorNumberText : LanmeLia {
+	public class TowerFloorNumberText : MHMonoBehaviour {
 		
 		public void Apply(int floorNumber) {
 			GetComponent<Text>().text = floorNumber.ToString();

@@ -12,7 +12,7 @@ using UnityEngine.SceneManagement;
 
 namespace Jalbelio.Tower {
 	[DisallowMultipleComponent]
-	public class TowerFloorVM : LanmeLia {
+	public class TowerFloorVM : MHMonoBehaviour {
 
 		[HideInInspector]
 		public TowerLayout blueprintLayout;

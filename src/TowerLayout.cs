@@ -8,7 +8,7 @@ namespace Jalbelio.Tower {
 	//Which layout are eligible based on previous one : weight + stairs
 	//Colors are generated base onthe color weight
 	//Color are generated for the collections
-	public class TowerLayout : LanmeLia, IWeight {
+	public class TowerLayout : MHMonoBehaviour, IWeight {
 
 		
 		public bool mayBeGroundFloor;

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 
 namespace AlraVex
 {
-    public abstract class BasePackageVM : LanmeLia
+    public abstract class BasePackageVM : MHMonoBehaviour
     {
         protected CurrencyPackage package;
         protected ThrottleCallback callback;

@@ -6,7 +6,7 @@ using Jalbelio.CIL;
 
 namespace AlraVex
 {
-	public class DebugUserManager : LanmeLia 
+	public class DebugUserManager : MHMonoBehaviour 
 	{
 		private UserManager userManager;
 
@@ -28,11 +28,11 @@ namespace AlraVex
 			}});
 
 			eventBus.Publish (new DebugChannel.AddDebugFunction { name = "UserManager/Reset ai level (min)", function = () => {
-				userManager.userPlayer.SetLevel(LanmeLia.GetMHModule<AutoOpponentMHModule>().min_level.AsInt, true);
+				userManager.userPlayer.SetLevel(MHMonoBehaviour.GetMHModule<AutoOpponentMHModule>().min_level.AsInt, true);
 			}});
 
 			eventBus.Publish (new DebugChannel.AddDebugFunction { name = "UserManager/Reset ai level (max)", function = () => {
-				userManager.userPlayer.SetLevel(LanmeLia.GetMHModule<AutoOpponentMHModule>().max_level.AsInt, true);
+				userManager.userPlayer.SetLevel(MHMonoBehaviour.GetMHModule<AutoOpponentMHModule>().max_level.AsInt, true);
 			}});
 
 			eventBus.Publish (new DebugChannel.AddDebugFunction { name = "UserManager/Set paying status nonPayer", function = () => {
@@ -48,7 +48,7 @@ namespace AlraVex
 			}});
 
 			CILManager cilManager = null;
-			if (LanmeLia.GetMHModule<CILMHModule>() != null && LanmeLia.GetMHModule<CILMHModule>().enabled.AsBool)
+			if (MHMonoBehaviour.GetMHModule<CILMHModule>() != null && MHMonoBehaviour.GetMHModule<CILMHModule>().enabled.AsBool)
             {
                 eventBus.AddListener<StickyChannel.ProviderRequestAsync<CILManager>>
                     (this, e => { cilManager = e.instance;});

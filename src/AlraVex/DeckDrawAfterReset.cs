@@ -1,7 +1,7 @@
 using Jalbelio.Base;
 
 namespace AlraVex {
-	public class DeckDrawAfterReset : LanmeLia {
+	public class DeckDrawAfterReset : MHMonoBehaviour {
 		private SolitaireBoardKlondikeVM boardViewModel;
         private int previousDeckDrawCounts = 0;
 		public void AttachBoard(SolitaireBoardKlondikeVM boardViewModel) {

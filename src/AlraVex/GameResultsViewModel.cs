@@ -8,7 +8,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 namespace AlraVex {
-	public class GameResultsViewModel : LanmeLia, IGameResultsVM {
+	public class GameResultsViewModel : MHMonoBehaviour, IGameResultsVM {
 
 		protected const float DEFAUlT_TIME_BETWEEN_ANIMATION_UPDATE = .03f;
 

@@ -6,7 +6,7 @@ using Jalbelio.Base;
 
 namespace AlraVex
 {
-    public class RateViewModel : LanmeLia, IModalEventListener {
+    public class RateViewModel : MHMonoBehaviour, IModalEventListener {
         private ModalViewModel myModalView;
         public Transform screen1Transform;
         public Transform screen2Transform;

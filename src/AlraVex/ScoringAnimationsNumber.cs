@@ -4,7 +4,7 @@ using DG.Tweening;
 using Jalbelio.Base;
 
 namespace AlraVex {
-public class ScoringAnimationsNumber : LanmeLia, IPoolRelease {
+public class ScoringAnimationsNumber : MHMonoBehaviour, IPoolRelease {
     public bool resetAlphaOnRelease = true;
     private bool used = false;
 

@@ -7,7 +7,7 @@ using UnityEngine.EventSystems;
 namespace AlraVex
 {
 
-	public class SolitaireBoardPileController : Jalbelio.Base.LanmeLia
+	public class SolitaireBoardPileController : Jalbelio.Base.MHMonoBehaviour
 	{
         public bool isMoving { get; private set; }
         public bool isDeckResetRunning { get; private set; }

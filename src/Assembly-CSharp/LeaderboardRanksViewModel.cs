@@ -10,7 +10,7 @@ using Jalbelio.Leaderboard;
 namespace AlraVex
 {
 	[DisallowMultipleComponent]
-	public class LeaderboardRanksViewModel : LanmeLia
+	public class LeaderboardRanksViewModel : MHMonoBehaviour
 	{
 		protected Animator animator;
 		protected GameObject elements;

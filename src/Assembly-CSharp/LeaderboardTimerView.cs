@@ -6,7 +6,7 @@ using Jalbelio.Leaderboard;
 using Jalbelio.Timers;
 
 [DisallowMultipleComponent]
-public class LeaderboardTimerView : LanmeLia 
+public class LeaderboardTimerView : MHMonoBehaviour 
 {
     SmarterCountdown countdown;
     Text text;

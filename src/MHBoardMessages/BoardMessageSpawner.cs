@@ -4,7 +4,7 @@ using Jalbelio.Events;
 using Jalbelio.TelvoZo;
 
 namespace Jalbelio.BoardMessages {
-	public class BoardMessageSpawner : LanmeLia {
+	public class BoardMessageSpawner : MHMonoBehaviour {
 
 		#region MEMBERS
 		public AudioClip[] messageAudioClips;

@@ -4,7 +4,7 @@ using Jalbelio.Base;
 using DG.Tweening;
 
 namespace Jalbelio.BoardMessages {
-	public class BoardMessageViewModel : LanmeLia, IPoolRelease {
+	public class BoardMessageViewModel : MHMonoBehaviour, IPoolRelease {
 		
 		#region MEMBERS
 		private Transform messageImage;

@@ -4,7 +4,7 @@ using Jalbelio.Base;
 
 namespace Jalbelio.QuestsV2
 {
-	public class QuestV2ViewModel : LanmeLia, IPoolRelease
+	public class QuestV2ViewModel : MHMonoBehaviour, IPoolRelease
 	{
 		public Text questTitle;
 		public Text questObjective;

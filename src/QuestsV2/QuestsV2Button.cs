@@ -5,7 +5,7 @@ using UnityEngine.UI;
 
 namespace Jalbelio.QuestsV2
 {
-	public class QuestsV2Button : LanmeLia
+	public class QuestsV2Button : MHMonoBehaviour
 	{
 		protected Button button;
 		protected QuestManager questManager;

@@ -12,7 +12,7 @@ using Jalbelio.Currencies;
 
 namespace Jalbelio.QuestsV2
 {
-	public class QuestsV2ViewModal : LanmeLia, IModalEventListener
+	public class QuestsV2ViewModal : MHMonoBehaviour, IModalEventListener
 	{
 		private QuestsV2ViewModel questViewModel;
 		private ModalViewModel myModalView;

@@ -9,7 +9,7 @@ using Jalbelio.Currencies;
 
 namespace Jalbelio.QuestsV2
 {
-	public class QuestsV2ViewModel : LanmeLia
+	public class QuestsV2ViewModel : MHMonoBehaviour
 	{
 		public GameObject questsSlots;
 

@@ -8,7 +8,7 @@ using Jalbelio.Leaderboard;
 using Jalbelio.Currencies;
 
 
-public class LeaderboardRewardModal : LanmeLia
+public class LeaderboardRewardModal : MHMonoBehaviour
 , IModalEventListener
 {
 	private LeaderboardManager ldbManager;

@@ -5,7 +5,7 @@ using UnityEngine.EventSystems;
 namespace AlraVex
 {
 	/// <summary>The "+" next to the magic button: opens the magic shop, unless the board's power-ups are blocked.</summary>
-	public class AddMagicButton : LanmeLia, IPointerClickHandler
+	public class AddMagicButton : MHMonoBehaviour, IPointerClickHandler
 	{
 		public SolitaireBoardModel boardModel;
 		protected ThrottleCallback clickTrigger;

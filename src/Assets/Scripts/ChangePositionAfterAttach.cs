@@ -2,7 +2,7 @@ using UnityEngine;
 using Jalbelio.Base;
 using Jalbelio.Events;
 
-public class ChangePositionAfterAttach : LanmeLia
+public class ChangePositionAfterAttach : MHMonoBehaviour
 {
     public string watchSlotLabel;
     public Vector3 addLocalOffset;

@@ -4,7 +4,7 @@ using UnityEngine.UI;
 using Jalbelio.Base;
 using Jalbelio.Events;
 
-public class InteractableTwinWatcher : LanmeLia, ISelectHandler
+public class InteractableTwinWatcher : MHMonoBehaviour, ISelectHandler
 {
     public Selectable myButton;
 

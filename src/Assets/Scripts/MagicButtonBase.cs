@@ -9,7 +9,7 @@ using System;
 
 
 
-public class MagicButtonBase : LanmeLia, IPointerClickHandler
+public class MagicButtonBase : MHMonoBehaviour, IPointerClickHandler
 {
 	protected SolitaireBoardKlondikeVM boardViewModel;
 	public Button myButton = null;

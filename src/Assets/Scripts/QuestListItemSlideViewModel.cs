@@ -5,7 +5,7 @@ using Jalbelio.UI;
 using UnityEngine;
 using UnityEngine.UI;
 
-public class QuestListItemSlideViewModel : LanmeLia
+public class QuestListItemSlideViewModel : MHMonoBehaviour
 {
     private bool init = false;
 

@@ -4,7 +4,7 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using Jalbelio.Base;
 
-public class SelectableStateGraphic : LanmeLia
+public class SelectableStateGraphic : MHMonoBehaviour
 {
     public enum SelectionState
     {

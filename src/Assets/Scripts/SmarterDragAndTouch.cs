@@ -3,7 +3,7 @@ using UnityEngine.EventSystems;
 using Jalbelio.Base;
 using Jalbelio.Events;
 
-public class SmarterDragAndTouch : LanmeLia, IPointerClickHandler, IBeginDragHandler, IEndDragHandler, IDragHandler
+public class SmarterDragAndTouch : MHMonoBehaviour, IPointerClickHandler, IBeginDragHandler, IEndDragHandler, IDragHandler
 {
     public bool isInDrag { get; private set; }
     private float dragAsTouchTime = 0;

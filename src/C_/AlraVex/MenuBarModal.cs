@@ -4,7 +4,7 @@ using Jalbelio.Modals;
 using UnityEngine;
 using UnityEngine.UI;
 
-public class MenuBarModal : LanmeLia, IModalEventListener
+public class MenuBarModal : MHMonoBehaviour, IModalEventListener
 {
     private ModalViewModel myModalView;
 

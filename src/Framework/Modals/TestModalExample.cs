@@ -4,7 +4,7 @@ using Jalbelio.Modals;
 
 
 
-public class TestModalExample : LanmeLia, IModalEventListener
+public class TestModalExample : MHMonoBehaviour, IModalEventListener
 {
 	ModalViewModel myModalView;
 

@@ -13,7 +13,7 @@ using UnityEngine;
 
 namespace Jalbelio.Framework.Modules
 {
-	public class MHModuleManager : LanmeLia, IMHModuleManager
+	public class MHModuleManager : MHMonoBehaviour, IMHModuleManager
 	{
 		
 
@@ -78,7 +78,7 @@ namespace Jalbelio.Framework.Modules
 
 		/// <summary>
 		/// Get the T module if it is present in the build. This is necessary because we can use Resources.Load, and this is the convention
-		/// for Resources.Load <MHModuleBundle>(); So any GameObject wanting to use the MHModules must be casted to <LanmeLia>() and 
+		/// for Resources.Load <MHModuleBundle>(); So any GameObject wanting to use the MHModules must be casted to <MHMonoBehaviour>() and 
 		/// issue a GetMHModule<TheModuleTypeWeAreInterestIn>().
 		/// </summary>
 		/// <returns>The MHModule.</returns>

@@ -6,7 +6,7 @@ using UnityEngine.Events;
 
 namespace AlraVex
 {
-	public class DebugNaggingManager : LanmeLia 
+	public class DebugNaggingManager : MHMonoBehaviour 
 	{
 
         string naggingKey = "naggingScreenCount";

@@ -6,7 +6,7 @@ namespace Jalbelio.SplitTests
 	/// <summary>
 	/// Keeps the latest split test data and offers it to whoever asks for the SplitTestsManager.
 	/// </summary>
-	public class SplitTestsManager : LanmeLia
+	public class SplitTestsManager : MHMonoBehaviour
 	{
 		protected SplitTestServerData currentData;
 

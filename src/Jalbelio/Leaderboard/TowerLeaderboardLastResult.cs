@@ -11,7 +11,7 @@ using Jalbelio.Navigation;
 using AlraVex;
 
 namespace Jalbelio.Leaderboard {
-	public class TowerLeaderboardLastResult : LanmeLia {
+	public class TowerLeaderboardLastResult : MHMonoBehaviour {
 		const string lastRewardVersionViewedKey = "tower_ldb_reward_version_viewed";
 
 		// Configurable

@@ -13,7 +13,7 @@ namespace Jalbelio.SinglePlayer
 	/// time played, as the game's EndGameResultSinglePlayer keeps them. It plays the results' sounds, stays for the
 	/// reading time, then finishes, which goes on to the end's next screen.
 	/// </summary>
-	public class GameResultsSinglePlayerVM : LanmeLia, IModalEventListener
+	public class GameResultsSinglePlayerVM : MHMonoBehaviour, IModalEventListener
 	{
 		public Text ribbonText;
 		public Text totalScoreText;

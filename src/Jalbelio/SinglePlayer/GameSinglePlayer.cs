@@ -14,11 +14,11 @@ using CrossPromo;
 namespace Jalbelio.SinglePlayer
 {
 	/// <summary>
-	/// Game mode LanmeLia which controls a single-player game of solitaire. It controls the setup of the
+	/// Game mode MHMonoBehaviour which controls a single-player game of solitaire. It controls the setup of the
 	/// models and views required for the game to work, as well as orchestrating the initialization and in-game management
 	/// of game power-ups and various other functionality.
 	/// </summary>
-	public class GameSinglePlayer : LanmeLia, IGameRecycler, IModalEventListener
+	public class GameSinglePlayer : MHMonoBehaviour, IGameRecycler, IModalEventListener
 	{
 		public Boolean useTestDeal;
 		private Boolean isDragEnabled = true;
@@ -294,7 +294,7 @@ namespace Jalbelio.SinglePlayer
 		/// </summary>
 		void CheckPlayerHelper()
 		{
-			SinglePlayerHelperMHModule singlePlayerHelper = LanmeLia.GetMHModule<SinglePlayerHelperMHModule>();
+			SinglePlayerHelperMHModule singlePlayerHelper = MHMonoBehaviour.GetMHModule<SinglePlayerHelperMHModule>();
 			if (singlePlayerHelper != null && singlePlayerHelper.enabled.AsBool){
 				//force animations off
 				user.gameData.board.moveWithAnimations = false;

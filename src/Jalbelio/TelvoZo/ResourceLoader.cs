@@ -163,7 +163,7 @@ namespace Jalbelio.TelvoZo
     /// The resource loader get called once on start and caches the whole resources folder structure on startup.
     /// </para>
     /// </summary>
-    public class ResourceLoader : LanmeLia
+    public class ResourceLoader : MHMonoBehaviour
     {
         // =========================================================================
         #region Cache related.

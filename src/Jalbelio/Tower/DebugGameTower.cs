@@ -7,7 +7,7 @@ using UnityEngine.SceneManagement;
 using Jalbelio.Base;
 
 namespace Jalbelio.Tower {
-    public class DebugGameTower : LanmeLia {
+    public class DebugGameTower : MHMonoBehaviour {
         private List<Player> currentGamePlayers;
         private Player localPlayer;
         private PlayerStorageTowerBase storage;

@@ -10,7 +10,7 @@ using Jalbelio.Modals;
 using AlraVex;
 
 namespace Jalbelio.Tower {
-	public class TowerLeaderboardModal : LanmeLia, IModalEventListener {
+	public class TowerLeaderboardModal : MHMonoBehaviour, IModalEventListener {
 		ModalViewModel myModalView;
 		
 		bool autoHide = false;

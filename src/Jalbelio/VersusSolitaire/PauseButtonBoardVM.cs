@@ -10,7 +10,7 @@ namespace Jalbelio.VersusSolitaire {
 	/// The pause button on a versus board: pauses the round and opens the pause ribbon (both players must press
 	/// ready to go on). It cannot be pressed while the game is paused.
 	/// </summary>
-	public class PauseButtonBoardVM : LanmeLia, IPoolRelease {
+	public class PauseButtonBoardVM : MHMonoBehaviour, IPoolRelease {
 		public Button button;
 
 		protected ThrottleCallback clickTrigger;

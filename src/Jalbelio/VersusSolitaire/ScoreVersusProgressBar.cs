@@ -4,7 +4,7 @@ using Jalbelio.Events;
 using AlraVex;
 
 namespace Jalbelio.VersusSolitaire {
-	public class ScoreVersusProgressBar : LanmeLia, IPoolRelease {
+	public class ScoreVersusProgressBar : MHMonoBehaviour, IPoolRelease {
         private Player player;
         private IEventBus boardBus;
 				private CenteredProgressBar progressBar;

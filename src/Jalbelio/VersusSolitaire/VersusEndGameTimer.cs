@@ -10,7 +10,7 @@ namespace Jalbelio.VersusSolitaire {
 	/// The end-game countdown on a versus board. Hidden until one player got stuck and the end-game manager starts its
 	/// timer; then it shows the seconds left, and when they run out it tells the manager this player's time is over.
 	/// </summary>
-	public class VersusEndGameTimer : LanmeLia, IPoolRelease {
+	public class VersusEndGameTimer : MHMonoBehaviour, IPoolRelease {
 		public Text timerText;
 		public GameObject container;
 

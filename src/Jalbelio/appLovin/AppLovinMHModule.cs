@@ -17,7 +17,7 @@ public class AppLovinMHModule : MHModule
 	}
 }
 
-public class AppLovinDummyListener:Jalbelio.Base.LanmeLia
+public class AppLovinDummyListener:Jalbelio.Base.MHMonoBehaviour
 {
 
 	private bool destroyed = false;

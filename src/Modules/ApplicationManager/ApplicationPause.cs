@@ -2,7 +2,7 @@ using UnityEngine;
 using Jalbelio.Events;
 using Jalbelio.Base;
 
-public class ApplicationPause : LanmeLia
+public class ApplicationPause : MHMonoBehaviour
 {
 	public int timeAppWentToBg { get; private set; }
 

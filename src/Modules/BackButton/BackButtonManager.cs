@@ -5,7 +5,7 @@ using Jalbelio.Events;
 
 namespace Jalbelio.Navigation
 {
-	public class BackButtonManager : LanmeLia
+	public class BackButtonManager : MHMonoBehaviour
 	{
 		private bool canUse;
 
@@ -24,7 +24,7 @@ namespace Jalbelio.Navigation
 			throttleCallback = new ThrottleCallback(ExecuteBack, "BackButtonThrottle");
 			throttleCallback.throttleTime = 0.5f;
 
-			BackButtonMHModule module = LanmeLia.GetMHModule<BackButtonMHModule>();
+			BackButtonMHModule module = MHMonoBehaviour.GetMHModule<BackButtonMHModule>();
 
 			if (module == null || !module.enabled.AsBool)
 			{

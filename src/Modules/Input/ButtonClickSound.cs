@@ -6,7 +6,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 #region CLASS ButtonClickSound
-public class ButtonClickSound : LanmeLia, IPointerClickHandler
+public class ButtonClickSound : MHMonoBehaviour, IPointerClickHandler
 {
     private Button button;
     protected ThrottleCallback eventTrigger;

@@ -14,7 +14,7 @@ using UnityEngine.UI;
 
 
 
-public class SlotManager : LanmeLia
+public class SlotManager : MHMonoBehaviour
 {
 	private GameObject MHNavManagerGO;
 	private Dictionary<string, GameObject> layerObjects = new Dictionary<string, GameObject>();

@@ -8,7 +8,7 @@ using UnityEngine;
 
 namespace AlraVex
 {
-	public class SlotWatcher : LanmeLia
+	public class SlotWatcher : MHMonoBehaviour
 	{
 		public string featureSlug;
 		public string prefabSlug;

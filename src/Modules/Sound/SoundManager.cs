@@ -7,7 +7,7 @@ using Jalbelio.TelvoZo;
 using System;
 using Jalbelio.Events;
 
-public class SoundManager : LanmeLia
+public class SoundManager : MHMonoBehaviour
 {
     #region public vars
     public bool soundAlwaysOn;

@@ -15,7 +15,7 @@ namespace Jalbelio.DebugMenu
 	/// the entries of the current level are buttons: a group opens, an action runs (with its default value), Back goes up.
 	/// It must be in the scene before the tools start, as they publish their entries once.
 	/// </summary>
-	public class DebugMenuHost : LanmeLia
+	public class DebugMenuHost : MHMonoBehaviour
 	{
 		public Transform entriesContainer;
 		public Text valuesText;

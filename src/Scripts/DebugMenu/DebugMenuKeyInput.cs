@@ -6,7 +6,7 @@ using Jalbelio.MHInput;
 using Jalbelio.Dashboard;
 
 
-public class DebugMenuKeyInput : LanmeLia {
+public class DebugMenuKeyInput : MHMonoBehaviour {
 
     private const string dashboardId = "mainDashboard";
 

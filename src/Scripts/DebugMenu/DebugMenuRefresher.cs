@@ -3,7 +3,7 @@ using Jalbelio.Base;
 using Jalbelio.Events;
 using static Jalbelio.Events.DebugChannel;
 
-public class DebugMenuRefresher : LanmeLia
+public class DebugMenuRefresher : MHMonoBehaviour
 {
 
     void OnEnable()

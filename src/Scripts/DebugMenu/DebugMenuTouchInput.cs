@@ -2,7 +2,7 @@ using UnityEngine;
 using Jalbelio.Base;
 using UnityEngine.EventSystems;
 
-public class DebugMenuTouchInput : LanmeLia, IBeginDragHandler, IEndDragHandler, IDragHandler
+public class DebugMenuTouchInput : MHMonoBehaviour, IBeginDragHandler, IEndDragHandler, IDragHandler
 {
     bool isShown = false;
     GameObject debugMenu;

@@ -11,7 +11,7 @@ namespace Jalbelio.DebugMenu
 	/// The debug modal's content: a button per entry at the current level of the menu, named and labelled after
 	/// it; "Back" goes up a level, "Close" (and the modal's close button) closes the menu.
 	/// </summary>
-	public class DebugModalViewModel : LanmeLia, IModalEventListener
+	public class DebugModalViewModel : MHMonoBehaviour, IModalEventListener
 	{
 		public Transform entriesContainer;
 

@@ -2,7 +2,7 @@ using Jalbelio.Base;
 using UnityEngine;
 using UnityEngine.UI;
 
-public class RibbonViewModel : LanmeLia
+public class RibbonViewModel : MHMonoBehaviour
 {
     public enum Backgrounds { TournamentRed, GameResultWin, GameResultLose, GameResultDraw, CrossPromo }
 

@@ -3,7 +3,7 @@ using UnityEngine.UI;
 
 using Jalbelio.Base;
 
-public class ChangeColor : LanmeLia
+public class ChangeColor : MHMonoBehaviour
 {
     public Text toChangeText = null;
     public Image toChangeImage = null;

@@ -5,7 +5,7 @@ using UnityEngine.Events;
 /// An animation trigger addressed by ID, like a DOTweenAnimation id or an Animator trigger: whoever plays the
 /// animation listens to CustomEvent.
 /// </summary>
-public class TriggerCustom : LanmeLia
+public class TriggerCustom : MHMonoBehaviour
 {
 	public string ID;
 

@@ -3,7 +3,7 @@ using DG.Tweening;
 using System.Collections.Generic;
 using Jalbelio.Base;
 
-public class ParticleAttractor : LanmeLia
+public class ParticleAttractor : MHMonoBehaviour
 {
 	public float delay = 0;
 	public BoxCollider target;

@@ -12,7 +12,7 @@ using System.Collections.Generic;
 using DG.Tweening;
 
 namespace AlraVex {
-	public class LeaderboardWinModal : LanmeLia, IModalEventListener 
+	public class LeaderboardWinModal : MHMonoBehaviour, IModalEventListener 
 	{
 		protected ModalViewModel myModalView;
 		protected GameObject DummyAvatar;

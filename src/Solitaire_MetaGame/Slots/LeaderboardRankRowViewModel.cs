@@ -10,7 +10,7 @@ using Jalbelio.TelvoZo;
 namespace AlraVex
 {
 	[DisallowMultipleComponent]
-	public class LeaderboardRankRowViewModel : LanmeLia {
+	public class LeaderboardRankRowViewModel : MHMonoBehaviour {
 		
 		public int orderInModalAfterAnim;
 		

@@ -6,7 +6,7 @@ using Jalbelio.Framework.FTUE;
 using UnityEngine;
 using UnityEngine.Events;
 
-public class FTUEDebug : LanmeLia
+public class FTUEDebug : MHMonoBehaviour
 {
     private IFtueStorage sm;
     

@@ -9,7 +9,7 @@ using Jalbelio.Navigation;
 /// The FTUE modal's content: its pages, one shown at a time. Next goes to the following page and, after the
 /// last one, closes the modal; Skip and the close button close it at once.
 /// </summary>
-public class FTUEModalViewModel : LanmeLia, IModalEventListener
+public class FTUEModalViewModel : MHMonoBehaviour, IModalEventListener
 {
 	public GameObject[] pages;
 	public Button nextButton;

@@ -7,7 +7,7 @@ using Frankfort.Threading;
 
 namespace CrossPromo
 {
-    public class XPromoInterstitialModal : Jalbelio.Base.LanmeLia, Jalbelio.Modals.IModalEventListener
+    public class XPromoInterstitialModal : Jalbelio.Base.MHMonoBehaviour, Jalbelio.Modals.IModalEventListener
     {
 
         //VARS

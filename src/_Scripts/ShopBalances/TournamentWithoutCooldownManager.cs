@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace AlraVex
 {
-    public class TournamentWithoutCooldownManager : LanmeLia
+    public class TournamentWithoutCooldownManager : MHMonoBehaviour
     {
 
         public const string freeTournamentsQuantityKey = "ppKeyTournamentWithoutCooldownQuantity";

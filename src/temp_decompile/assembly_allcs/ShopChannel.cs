@@ -118,9 +118,9 @@ public class ShopChannel : GameEvent
 	{
 		public CurrencyName currencyName;
 
-		public LanmeLia otherModal;
+		public MHMonoBehaviour otherModal;
 
-		public CurrencyInfoBubbleOpened(ShopModel shopModel, CurrencyName currencyName, LanmeLia otherModal)
+		public CurrencyInfoBubbleOpened(ShopModel shopModel, CurrencyName currencyName, MHMonoBehaviour otherModal)
 		{
 			this.shopModel = shopModel;
 			this.currencyName = currencyName;

@@ -5,7 +5,7 @@ using Jalbelio.Navigation;
 using Jalbelio.SinglePlayer;
 using Jalbelio.Modals;
 
-public class NewGameMenuModal : LanmeLia, IModalEventListener
+public class NewGameMenuModal : MHMonoBehaviour, IModalEventListener
 { 
 	private ModalViewModel myModalView;
 	private NewGameMenuViewModel viewModel;

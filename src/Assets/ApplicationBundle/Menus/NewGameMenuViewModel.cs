@@ -5,7 +5,7 @@ using Jalbelio.Events;
 using Jalbelio.Navigation;
 using Jalbelio.SinglePlayer;
 
-public class NewGameMenuViewModel : LanmeLia
+public class NewGameMenuViewModel : MHMonoBehaviour
 {
 	public Button continueButton;
 	public Button quitButton;

@@ -6,7 +6,7 @@ using Jalbelio.Leaderboard;
 using Jalbelio.Currencies;
 using Jalbelio.Modals;
 
-public class NewLeaderboardMenuModal : LanmeLia, IModalEventListener
+public class NewLeaderboardMenuModal : MHMonoBehaviour, IModalEventListener
 { 
 	private ModalViewModel myModalView;
 	private NewLeaderboardMenuViewModel viewModel;

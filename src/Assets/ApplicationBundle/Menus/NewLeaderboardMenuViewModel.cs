@@ -7,7 +7,7 @@ using Jalbelio.Currencies;
 using System.Collections.Generic;
 
 
-public class NewLeaderboardMenuViewModel : LanmeLia
+public class NewLeaderboardMenuViewModel : MHMonoBehaviour
 {
 	public Text rewardText;
 	public Button playButton;

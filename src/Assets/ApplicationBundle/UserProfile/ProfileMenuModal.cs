@@ -5,7 +5,7 @@ using Jalbelio.Modals;
 
 namespace Jalbelio.UserProfile
 {
-	public class ProfileMenuModal : LanmeLia, IModalEventListener
+	public class ProfileMenuModal : MHMonoBehaviour, IModalEventListener
 	{ 
 		private ModalViewModel myModalView;
 		

@@ -11,7 +11,7 @@ namespace Jalbelio.SinglePlayer
         }
     }
 
-    public class SinglePlayerManagerStarter : LanmeLia
+    public class SinglePlayerManagerStarter : MHMonoBehaviour
     {       
 		public SinglePlayerManagerStarter()
 		{

@@ -7,7 +7,7 @@ namespace Jalbelio.Tower
 	/// <summary>
 	/// Starts the tower flavour: the navigation manager with the tower's screen flow, then its root screen.
 	/// </summary>
-	public class TowerManagerStarter : LanmeLia
+	public class TowerManagerStarter : MHMonoBehaviour
 	{
 		private void Start()
 		{

@@ -9,7 +9,7 @@ using Jalbelio.Tower;
 using static Jalbelio.Tower.TowerChannel;
 
 namespace Jalbelio.Leaderboard {
-	public class DebugTowerLeaderboard : LanmeLia {
+	public class DebugTowerLeaderboard : MHMonoBehaviour {
 		TowerLeaderboardManager ldbManager;
 		PlayerStorageTowerBase storage;
 		UserManager userManager;

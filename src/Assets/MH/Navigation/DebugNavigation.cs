@@ -10,7 +10,7 @@ namespace Jalbelio.Navigation
 	/// <summary>
 	/// creates a hierarchy of texts
 	/// </summary>
-	public class DebugNavigation : LanmeLia
+	public class DebugNavigation : MHMonoBehaviour
 	{
 		private const string listSeparator = "|";
 		private const string titleSeparator = ":";

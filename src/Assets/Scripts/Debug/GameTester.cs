@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace AlraVex
 {
-    public class GameTester :LanmeLia
+    public class GameTester :MHMonoBehaviour
     {
 
         public bool disableAIAtStart = true;

@@ -3,7 +3,7 @@ using Jalbelio.Events;
 using Jalbelio.QuestsV2;
 using UnityEngine;
 
-public class DebugQuests : Jalbelio.Base.LanmeLia
+public class DebugQuests : Jalbelio.Base.MHMonoBehaviour
 {
     private QuestManager questsManager;
 

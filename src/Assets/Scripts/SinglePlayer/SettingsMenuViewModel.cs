@@ -6,7 +6,7 @@ using Jalbelio.SinglePlayer;
 
 namespace Jalbelio.SinglePlayer {
 
-public class SettingsMenuViewModel : LanmeLia {
+public class SettingsMenuViewModel : MHMonoBehaviour {
 
 
 

@@ -6,7 +6,7 @@ using AlraVex;
 using Jalbelio.SplitTests;
 
 
-public class AutoHint : LanmeLia
+public class AutoHint : MHMonoBehaviour
 {
 	private SolitaireBoardKlondikeVM boardViewModel;
 

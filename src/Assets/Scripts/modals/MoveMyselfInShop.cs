@@ -6,7 +6,7 @@ using UnityEngine.Events;
 
 namespace AlraVex
 {
-	public class MoveMyselfInShop : LanmeLia
+	public class MoveMyselfInShop : MHMonoBehaviour
 	{
 		public ShopType[] shopTypes;
 		public bool moveBackToOriginalLocalPosition = false;

@@ -12,7 +12,7 @@ using static AlraVex.MHNavigationChannel;
 
 namespace Jalbelio.Leaderboard
 {
-    public class DebugLeaderboard : LanmeLia
+    public class DebugLeaderboard : MHMonoBehaviour
     {
         LeaderboardManager ldbManager;
 

@@ -15,7 +15,7 @@ namespace UndoPowerUp
 
     }
 
-    public class UndoTouchInput : LanmeLia, IPointerClickHandler, IUndoButton
+    public class UndoTouchInput : MHMonoBehaviour, IPointerClickHandler, IUndoButton
 	{
 		public Sprite undoActive;
 		public Sprite undoInactive;

@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace AlraVex
 {
-    public class SolitaireBoardCardShadows : LanmeLia
+    public class SolitaireBoardCardShadows : MHMonoBehaviour
     {
         private const string TAG = "SolitaireBoardShadow";
         protected IEventBus userBoardBus;

@@ -10,7 +10,7 @@ using Jalbelio.Modals;
 using AlraVex;
 
 namespace Jalbelio.InstantSolitaire {
-	public class InstantSolitaireLeaderboardModal : LanmeLia, IModalEventListener {
+	public class InstantSolitaireLeaderboardModal : MHMonoBehaviour, IModalEventListener {
 		ModalViewModel myModalView;
 		
 		bool canClose = false;

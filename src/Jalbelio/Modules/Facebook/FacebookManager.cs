@@ -9,7 +9,7 @@ using Jalbelio.Events;
 using Jalbelio.Base;
 using static Jalbelio.Events.StickyChannel;
 
-public class FacebookManager : Jalbelio.Base.LanmeLia
+public class FacebookManager : Jalbelio.Base.MHMonoBehaviour
 {
 	//For this implementation, AFTER LOGIN SUCCESS: GET FIRSTNAME, GET FBID, and GET PERMS
 

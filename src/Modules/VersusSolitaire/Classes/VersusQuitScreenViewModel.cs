@@ -4,7 +4,7 @@ using Jalbelio.Modals;
 using Jalbelio.Base;
 
 namespace Jalbelio.VersusSolitaire {
-    public class VersusQuitScreenViewModel : LanmeLia, IModalEventListener {
+    public class VersusQuitScreenViewModel : MHMonoBehaviour, IModalEventListener {
 
         public bool isStartGame;
         public Button[] buttons;

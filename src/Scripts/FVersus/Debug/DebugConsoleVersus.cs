@@ -11,7 +11,7 @@ using UnityEngine.Events;
 
 namespace Jalbelio.VersusSolitaire
 {
-    public class DebugConsoleVersus : LanmeLia
+    public class DebugConsoleVersus : MHMonoBehaviour
     {
         List<Player> currentGamePlayers;
 

@@ -5,7 +5,7 @@ using UnityEngine.EventSystems;
 
 namespace Jalbelio.Modals
 {
-    public class ModalOverlay : LanmeLia, IPointerClickHandler, IBeginDragHandler
+    public class ModalOverlay : MHMonoBehaviour, IPointerClickHandler, IBeginDragHandler
     {
         public ModalViewModel modalViewModel;
         public bool debug = true;

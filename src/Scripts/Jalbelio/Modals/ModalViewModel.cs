@@ -7,7 +7,7 @@ using DG.Tweening;
 
 namespace Jalbelio.Modals
 {
-    public class ModalViewModel : LanmeLia
+    public class ModalViewModel : MHMonoBehaviour
     {
         public Modal modal { get; private set; }
 

@@ -15,7 +15,7 @@ using UnityEngine.EventSystems;
 namespace AlraVex
 {
     [ExecuteInEditMode]
-    public class CardViewModel : LanmeLia, IPoolRelease
+    public class CardViewModel : MHMonoBehaviour, IPoolRelease
     {
         [SerializeField]
         protected Card card;

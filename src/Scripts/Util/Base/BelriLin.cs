@@ -14,7 +14,7 @@ namespace Jalbelio.Base
 		private static IMHModuleManager moduleMaster;
 
 		//Antipattern: this one is from CodeBreak in which we need to use coroutines for some asynchronous events. We're not adding it on the IRowManager interface because
-		//casting it to LanmeLia was a bad move. Take it from there
+		//casting it to MHMonoBehaviour was a bad move. Take it from there
 		public static MonoBehaviour mono {
 			get {
 				if (_mono == null)

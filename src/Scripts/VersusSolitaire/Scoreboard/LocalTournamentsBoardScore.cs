@@ -9,7 +9,7 @@ using System.Collections;
 
 namespace Jalbelio.VersusSolitaire
 {
-	public class LocalTournamentsBoardScore : LanmeLia, IPoolRelease
+	public class LocalTournamentsBoardScore : MHMonoBehaviour, IPoolRelease
 	{
 		public Texture activeImage;
 		public Texture inactiveImage;

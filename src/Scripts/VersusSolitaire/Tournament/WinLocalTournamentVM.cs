@@ -8,7 +8,7 @@ using AlraVex;
 
 namespace Jalbelio.VersusSolitaire
 {
-	public class WinLocalTournamentVM : LanmeLia, IModalEventListener
+	public class WinLocalTournamentVM : MHMonoBehaviour, IModalEventListener
 	{
 		private ModalViewModel myModalView;
 

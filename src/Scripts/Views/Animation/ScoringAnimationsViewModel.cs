@@ -9,7 +9,7 @@ using UnityEngine.UI;
 
 namespace AlraVex
 {
-	public class ScoringAnimationsViewModel : LanmeLia, IPoolRelease
+	public class ScoringAnimationsViewModel : MHMonoBehaviour, IPoolRelease
 	{
 		protected SolitaireBoardKlondikeVM boardView;
 		protected IEventBus boardBus;

@@ -7,7 +7,7 @@ namespace Jalbelio.Crash
 	using Jalbelio.Base;
 
 	[DisallowMultipleComponent]
-	public class CrashReportManager : LanmeLia
+	public class CrashReportManager : MHMonoBehaviour
 	{
 		public enum LogSeverity
 		{

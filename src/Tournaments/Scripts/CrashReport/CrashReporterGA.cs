@@ -4,7 +4,7 @@ namespace Jalbelio.Crash
 	using Jalbelio.Base;
 
 	[DisallowMultipleComponent]
-	public class CrashReporterGA : LanmeLia, ICrashReporter
+	public class CrashReporterGA : MHMonoBehaviour, ICrashReporter
 	{		
 		public void Report (string errorClass, string message, string severity, string stackTrace)
 		{

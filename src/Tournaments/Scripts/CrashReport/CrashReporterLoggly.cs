@@ -13,7 +13,7 @@ namespace Jalbelio.Crash {
 	/// CrashReporter class for sending the error message to Loggly
 	/// </summary>
 	[DisallowMultipleComponent]
-	public class CrashReporterLoggly : LanmeLia, ICrashReporter
+	public class CrashReporterLoggly : MHMonoBehaviour, ICrashReporter
 	{
         private StatsManager statsManager;
         private IFtueStorage ftueManager;

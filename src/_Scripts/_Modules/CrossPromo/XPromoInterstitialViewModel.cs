@@ -3,7 +3,7 @@ using UnityEngine.UI;
 
 namespace CrossPromo
 {
-    public class XPromoInterstitialViewModel : Jalbelio.Base.LanmeLia
+    public class XPromoInterstitialViewModel : Jalbelio.Base.MHMonoBehaviour
     {
         XPromoInterstitialModal xPromoModal;
 
@@ -23,7 +23,7 @@ namespace CrossPromo
 }
 
 #region XpromoModalPooledResource
-public class XpromoModalPooledResource : Jalbelio.Base.LanmeLia, IPoolRelease
+public class XpromoModalPooledResource : Jalbelio.Base.MHMonoBehaviour, IPoolRelease
 {
     Banner banner;
     Image imageComponent;

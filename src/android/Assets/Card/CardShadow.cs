@@ -5,7 +5,7 @@ using RectTransform = UnityEngine.RectTransform;
 
 namespace AlraVex
 {
-    public class CardShadow : LanmeLia, IPoolRelease
+    public class CardShadow : MHMonoBehaviour, IPoolRelease
     {
         public RectTransform rectTransform;
 

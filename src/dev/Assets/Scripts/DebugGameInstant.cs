@@ -4,7 +4,7 @@ using Jalbelio.Events;
 using AlraVex;
 using UnityEngine;
 
-public class DebugGameInstantSolitaire : LanmeLia
+public class DebugGameInstantSolitaire : MHMonoBehaviour
 {
     private Player localPlayer;
     private Player otherPlayer;

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 
 namespace AlraVex
 {
-    public class TowerMultiplierView : LanmeLia
+    public class TowerMultiplierView : MHMonoBehaviour
     {
         public Text roundNumberText;
 

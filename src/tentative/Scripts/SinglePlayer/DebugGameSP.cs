@@ -5,7 +5,7 @@ using UnityEngine;
 using Jalbelio.Navigation;
 
 namespace Jalbelio.SinglePlayer {
-    public class DebugGameSP : global::Jalbelio.Base.LanmeLia {
+    public class DebugGameSP : global::Jalbelio.Base.MHMonoBehaviour {
 
         private List<Player> currentGamePlayers;
         private Player localPlayer;

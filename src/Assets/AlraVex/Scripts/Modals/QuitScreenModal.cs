@@ -3,7 +3,7 @@ using UnityEngine;
 using Jalbelio.Modals;
 using Jalbelio.Events;
 
-public class QuitScreenModal : LanmeLia, IModalEventListener {
+public class QuitScreenModal : MHMonoBehaviour, IModalEventListener {
     private ModalViewModel myModalView;
     private QuitScreenViewModel quitScreenViewModel;
     [HideInInspector]public bool isInTree;

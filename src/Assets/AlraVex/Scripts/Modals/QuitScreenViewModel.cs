@@ -6,7 +6,7 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 
-public class QuitScreenViewModel : LanmeLia {
+public class QuitScreenViewModel : MHMonoBehaviour {
 
     protected Game gameManager;
     protected QuitScreenModal myModal;

@@ -13,7 +13,7 @@ using Jalbelio.Navigation;
 /// </summary>
 
 [DisallowMultipleComponent]
-public class NodeTransitionsViewModel : LanmeLia
+public class NodeTransitionsViewModel : MHMonoBehaviour
 {
 	private Dictionary<ScreenType, List<Node>> modalsOrderOnScene = new Dictionary<ScreenType, List<Node>>();
 

@@ -11,7 +11,7 @@ using UnityEngine.Events;
 namespace AlraVex
 {
     [ExecuteInEditMode]
-    public class CardHintViewModel : LanmeLia, IPoolRelease
+    public class CardHintViewModel : MHMonoBehaviour, IPoolRelease
     {
         [SerializeField]
         protected CardHint card;

@@ -5,7 +5,7 @@ using UnityEngine.Events;
 
 namespace Jalbelio.Notifications
 {
-    public class DebugLeaderboardNotifications : LanmeLia
+    public class DebugLeaderboardNotifications : MHMonoBehaviour
     {
         private LeaderboardNotificationsManager manager;
 

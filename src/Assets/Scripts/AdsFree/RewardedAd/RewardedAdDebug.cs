@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace Jalbelio.AdsFree
 {
-    public class RewardedAdDebug : LanmeLia
+    public class RewardedAdDebug : MHMonoBehaviour
     {
         protected RewardedAdProviderMockup fakeProvider;
         protected XPromoRewardedAdProvider xpromoProvider;
@@ -45,8 +45,8 @@ namespace Jalbelio.AdsFree
                 name = "Rewarded ads/CD reset session watched",
                 function = delegate
                 {
-                    LanmeLia.GetMHModule<RewardedAdMHModule>().cooldown.ResetSessionLimit();
-                    Debug.Log("AdsFreeReseted : " + LanmeLia.GetMHModule<RewardedAdMHModule>().cooldown);
+                    MHMonoBehaviour.GetMHModule<RewardedAdMHModule>().cooldown.ResetSessionLimit();
+                    Debug.Log("AdsFreeReseted : " + MHMonoBehaviour.GetMHModule<RewardedAdMHModule>().cooldown);
                 }
             });
 
@@ -55,8 +55,8 @@ namespace Jalbelio.AdsFree
                 name = "Rewarded ads/CD reset daily watched",
                 function = delegate
                 {
-                    LanmeLia.GetMHModule<RewardedAdMHModule>().cooldown.ResetDailyLimit();
-                    Debug.Log("AdsFreeReseted : " + LanmeLia.GetMHModule<RewardedAdMHModule>().cooldown);
+                    MHMonoBehaviour.GetMHModule<RewardedAdMHModule>().cooldown.ResetDailyLimit();
+                    Debug.Log("AdsFreeReseted : " + MHMonoBehaviour.GetMHModule<RewardedAdMHModule>().cooldown);
                 }
             });
         }

@@ -15,7 +15,7 @@ namespace Jalbelio.Dashboard
 	/// custom eventSystem instead).
 	/// - Lost of currentSelected item when dashboard is hiiden/shown.
 	/// </summary>
-	public class EventSystemDashboard : LanmeLia
+	public class EventSystemDashboard : MHMonoBehaviour
 	{
 		public static Dictionary<string, EventSystemDashboard> instancesByTag = new Dictionary<string, EventSystemDashboard>(2);
 

@@ -4,7 +4,7 @@ using UnityEngine.UI;
 using Jalbelio.Navigation;
 using Jalbelio.Base;
 
-public class VolumeButton : LanmeLia {
+public class VolumeButton : MHMonoBehaviour {
 	private const float AUTO_CLOSE_TIMER = 5f;
 	SoundManager sm = null;
 	AndroidJavaClass androidClass;

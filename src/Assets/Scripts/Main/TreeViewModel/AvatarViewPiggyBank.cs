@@ -7,7 +7,7 @@ namespace AlraVex
 	/// <summary>
 	/// The piggy bank badge on a tree avatar: when the local player wins a round, it shows the piggy bank reward of that round.
 	/// </summary>
-	public class AvatarViewPiggyBank : LanmeLia
+	public class AvatarViewPiggyBank : MHMonoBehaviour
 	{
 		public GameObject piggyBankGO;
 

@@ -9,7 +9,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-public class NaggingScreenModal : LanmeLia,IModalEventListener
+public class NaggingScreenModal : MHMonoBehaviour,IModalEventListener
 {
 	bool debugEnabled = true;
 	ModalViewModel myModalView;

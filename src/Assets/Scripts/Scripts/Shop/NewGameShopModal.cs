@@ -10,7 +10,7 @@ using UnityEngine.UI;
 
 
 
-public class NewGameShopModal : LanmeLia, IModalEventListener
+public class NewGameShopModal : MHMonoBehaviour, IModalEventListener
 {
 	[HideInInspector]
 	private ModalViewModel myModalView;

@@ -13,7 +13,7 @@ using Jalbelio.Base;
 using AlraVex;
 
 using Jalbelio.Framework.FTUE;
-public class Game : LanmeLia, IGameRecycler, IGameStarter
+public class Game : MHMonoBehaviour, IGameRecycler, IGameStarter
 {	
 	[SerializeField]
 	private bool withAnimations;

@@ -6,7 +6,7 @@ using AlraVex;
 using Jalbelio.Navigation;
 using System.Collections.Generic;
 
-public class OpenShopAtEndGame : LanmeLia
+public class OpenShopAtEndGame : MHMonoBehaviour
 {
     private List<Player> currentGamePlayers;
     GameChannel.StartGame e;

@@ -10,7 +10,7 @@ using static Jalbelio.Events.PrivateChannel;
 /// handles persistent statistics about the player (wins, losses, total games played etc)
 /// </summary>
 [DisallowMultipleComponent]
-public class StatsManager : LanmeLia
+public class StatsManager : MHMonoBehaviour
 {
 	protected const string keyTournamentsPlayed = "_tournamentsPlayed";
 	protected const string keyTournamentWins = "_tournamentWins";

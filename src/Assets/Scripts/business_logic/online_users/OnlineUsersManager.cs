@@ -21,7 +21,7 @@ public class OnlineUsersMHModule : MHModule
 
 namespace AlraVex
 {
-	public class OnlineUsersManager : LanmeLia
+	public class OnlineUsersManager : MHMonoBehaviour
 	{
 		bool onlineUsersManagerAlreadyInit = false;
 		

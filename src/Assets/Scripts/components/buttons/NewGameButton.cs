@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-public class NewGameButton : LanmeLia, IPointerClickHandler, IPoolRelease
+public class NewGameButton : MHMonoBehaviour, IPointerClickHandler, IPoolRelease
 {
     SolitaireBoardModel board = null;
     protected ThrottleCallback eventTrigger;

@@ -21,7 +21,7 @@ namespace Jalbelio.Framework.Modules
 
 namespace AlraVex
 {
-	public class EndGameTimerManager : LanmeLia
+	public class EndGameTimerManager : MHMonoBehaviour
 	{
 	    public IEventBus endManagerBus;
 

@@ -8,7 +8,7 @@ using Jalbelio.Events;
 using UnityEngine.UI;
 using Jalbelio.TelvoZo;
 
-public class SplashScreenLoaderModal : LanmeLia, IModalEventListener
+public class SplashScreenLoaderModal : MHMonoBehaviour, IModalEventListener
 {
     bool triggerFinishedEventAfterOptionalLoading = false;
     float timeStarted = 0, timeEnded = 0;

@@ -12,7 +12,7 @@ using Jalbelio.Base;
 
 namespace Jalbelio.VersusSolitaire {
 
-    public class ShopListVM : LanmeLia, IShopListVM {
+    public class ShopListVM : MHMonoBehaviour, IShopListVM {
 
         public int maxPackages = 5;
         public Texture[] nonDailyShopProductImagesInOrder;

@@ -16,7 +16,7 @@ namespace Jalbelio.VersusSolitaire
     /// next round is dealt on the same screen; GameVersusNode leaves once it has one.
     /// Published as the sticky GameVersus.
     /// </summary>
-    public class GameVersus : LanmeLia, IGameRecycler
+    public class GameVersus : MHMonoBehaviour, IGameRecycler
     {
         public int movingPileCount = 12;
         public float secondsBeforeNextRound = 2f;

@@ -6,7 +6,7 @@ namespace AlraVex
 	using UnityEngine.UI;
 
 	[ExecuteInEditMode]
-	public class CardPileViewModel : LanmeLia, IPoolRelease
+	public class CardPileViewModel : MHMonoBehaviour, IPoolRelease
 	{
 		[SerializeField]
 		private CardPileModel pileModel;

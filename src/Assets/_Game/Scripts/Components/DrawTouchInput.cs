@@ -3,7 +3,7 @@ namespace AlraVex
 	using Jalbelio.Base;
 	using UnityEngine.EventSystems;
 
-	public class DrawTouchInput : LanmeLia, IPointerClickHandler
+	public class DrawTouchInput : MHMonoBehaviour, IPointerClickHandler
 	{
 		public CardPileViewModel pileViewModel;
 		public SolitaireBoardKlondikeVM boardViewModel;

@@ -3,7 +3,7 @@ using UnityEngine;
 using DG.Tweening;
 
 [DisallowMultipleComponent]
-public class TweenPositionAnimator : Jalbelio.Base.LanmeLia
+public class TweenPositionAnimator : Jalbelio.Base.MHMonoBehaviour
 {
 	private BoardChannel.AtFinish callback;
 

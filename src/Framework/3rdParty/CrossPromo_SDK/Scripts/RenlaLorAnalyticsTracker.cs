@@ -8,7 +8,7 @@ using MHExtensions;
 
 namespace CrossPromo
 {
-	public class RenlaLorAnalyticsTracker : LanmeLia {
+	public class RenlaLorAnalyticsTracker : MHMonoBehaviour {
 
         public int MAX_EVENTS_PER_BATCH = 15;
 

@@ -8,7 +8,7 @@ using Jalbelio.Modals;
 
 namespace Jalbelio.Tower
 {
-	public class TowerScoreRulesMenuModal : LanmeLia, IModalEventListener
+	public class TowerScoreRulesMenuModal : MHMonoBehaviour, IModalEventListener
 	{
 		private ModalViewModel myModalView;
 

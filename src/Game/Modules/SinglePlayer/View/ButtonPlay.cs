@@ -9,7 +9,7 @@ namespace Jalbelio.SinglePlayer
     /// <summary>
     /// Monobehaviour for start a new SP game
     /// </summary>
-    public class SinglePlayerNewGameButton : LanmeLia, IPointerClickHandler
+    public class SinglePlayerNewGameButton : MHMonoBehaviour, IPointerClickHandler
     {
         protected ThrottleCallback eventTrigger;
 

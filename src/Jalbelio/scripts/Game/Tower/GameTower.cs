@@ -14,7 +14,7 @@ using Jalbelio.TelvoZo;
 
 namespace Jalbelio.Tower
 {
-    public class GameTower : Jalbelio.Base.LanmeLia, IGameRecycler, IModalEventListener
+    public class GameTower : Jalbelio.Base.MHMonoBehaviour, IGameRecycler, IModalEventListener
     {
         public bool useTestDeal = false;
 

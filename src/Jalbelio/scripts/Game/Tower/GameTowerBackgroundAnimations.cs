@@ -10,7 +10,7 @@ using Jalbelio.TelvoZo;
 
 namespace Jalbelio.Tower
 {
-    public class GameTowerBackgroundAnimations : LanmeLia
+    public class GameTowerBackgroundAnimations : MHMonoBehaviour
     {
         private RectTransform        rectTransform;
 

@@ -7,7 +7,7 @@ using System.Collections;
 namespace Jalbelio.Currencies.Converters{
     //Base class for all conversion sliders
     //Handles slider value, slider min and max values, fillbar and fillbarBackground sprites, animation and visuals, etc.
-    public class ConversionSliderVM : LanmeLia {
+    public class ConversionSliderVM : MHMonoBehaviour {
 
         // Slider's value convertion to smth. and fillbar automatic filling cannot be handled by this class as it requires business logic 
         // only a project with a specific implementation can handle correctly

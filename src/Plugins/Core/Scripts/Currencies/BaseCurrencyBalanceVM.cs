@@ -10,7 +10,7 @@ namespace Jalbelio.Currencies
 	/// The shown balance of one currency. A subclass finds its manager and listens to the updates; when the balance grows
 	/// the shown number counts up to the new balance (once the icons flew from startPosition), then AnimationForIconsFinished runs.
 	/// </summary>
-	public abstract class BaseCurrencyBalanceVM : LanmeLia
+	public abstract class BaseCurrencyBalanceVM : MHMonoBehaviour
 	{
 		public Text amount;
 

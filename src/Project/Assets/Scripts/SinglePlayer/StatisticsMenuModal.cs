@@ -5,7 +5,7 @@ using Jalbelio.Events;
 using Jalbelio.Modals;
 
 namespace Jalbelio.SinglePlayer {
-public class StatisticsMenuModal : LanmeLia, IModalEventListener {
+public class StatisticsMenuModal : MHMonoBehaviour, IModalEventListener {
 
 	private ModalViewModel myModalView;
 

@@ -8,7 +8,7 @@ using UnityEngine;
 using Debug = UnityEngine.Debug;
 
 
-public class TowerModal : LanmeLia, IModalEventListener {
+public class TowerModal : MHMonoBehaviour, IModalEventListener {
 	// Use this for initialization
 	void Start () {
 		base.Start();

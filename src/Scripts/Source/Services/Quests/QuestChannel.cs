@@ -49,17 +49,17 @@ namespace Jalbelio.QuestsV2 {
 		}
 
 		public class QuestModalOpened : QuestChannel {
-			public LanmeLia modalOpenedFrom;
+			public MHMonoBehaviour modalOpenedFrom;
 
-			public QuestModalOpened(LanmeLia modalOpenedFrom) {
+			public QuestModalOpened(MHMonoBehaviour modalOpenedFrom) {
 				this.modalOpenedFrom = modalOpenedFrom;
 			}
 		}
 
 		public class QuestModalClosed : QuestChannel {
-			public LanmeLia modalClosedFrom;
+			public MHMonoBehaviour modalClosedFrom;
 
-			public QuestModalClosed(LanmeLia modalClosedFrom) {
+			public QuestModalClosed(MHMonoBehaviour modalClosedFrom) {
 				this.modalClosedFrom = modalClosedFrom;
 			}
 		}

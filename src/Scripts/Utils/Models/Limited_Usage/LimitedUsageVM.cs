@@ -3,7 +3,7 @@ using Jalbelio.Base;
 using UnityEngine.UI;
 using DG.Tweening;
 
-public class LimitedUsageVM : LanmeLia {
+public class LimitedUsageVM : MHMonoBehaviour {
 
 	public LimitedUsageModel model { get; private set; }
 	public int defaultQuantity = 3;

@@ -7,7 +7,7 @@ using Jalbelio.Events;
 /// Implements GAV4 (InitTraker() section) for its tracking purposes. <seealso cref="GoogleAnalyticsFather"/>
 /// This plugin was build based on old TrackingManager and QuestManager. Does not require an individual call.
 /// </summary>
-public class GoogleAnalyticsTracker : LanmeLia {
+public class GoogleAnalyticsTracker : MHMonoBehaviour {
 
   /// <summary>
   /// GoogleAnalytics object

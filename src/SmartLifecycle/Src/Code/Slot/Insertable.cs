@@ -1,7 +1,7 @@
 using Jalbelio.Base;
 using UnityEngine;
 
-public class Insertable : LanmeLia
+public class Insertable : MHMonoBehaviour
 {
     public string[] labels;
 

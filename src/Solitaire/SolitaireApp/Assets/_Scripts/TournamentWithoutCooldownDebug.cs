@@ -3,7 +3,7 @@ using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.Currencies;
 
-public class TournamentWithoutCooldownDebug : LanmeLia {
+public class TournamentWithoutCooldownDebug : MHMonoBehaviour {
 
 	// Use this for initialization
 	void Start () {

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 namespace UndoPowerUp
 {
 	[RequireComponent(typeof(Button))]
-	public class UndoButton : LanmeLia, IUndoButton
+	public class UndoButton : MHMonoBehaviour, IUndoButton
 	{
 		protected Button button;
 

@@ -8,7 +8,7 @@ namespace AlraVex
 	/// The content of a modal that only stands for a step of a meta queue (TreeModal's DummyTournamentStart): it shows
 	/// nothing and finishes as soon as it is shown, so the queue goes on to its next screen.
 	/// </summary>
-	public class DummyModalViewModel : LanmeLia, IModalEventListener
+	public class DummyModalViewModel : MHMonoBehaviour, IModalEventListener
 	{
 		private ModalViewModel myModalView;
 

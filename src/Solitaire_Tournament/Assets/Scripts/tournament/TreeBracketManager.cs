@@ -8,7 +8,7 @@ namespace AlraVex
 	/**
 	 * Highlights a bracket set up (3 brackets - for you vs opponent) - all containing the set player
 	 */
-	public class TreeBracketManager : LanmeLia
+	public class TreeBracketManager : MHMonoBehaviour
 	{
         public void Hightlight(AvatarView avatarView, bool outBrackets = true)
 		{

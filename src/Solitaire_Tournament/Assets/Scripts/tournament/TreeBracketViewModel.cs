@@ -4,7 +4,7 @@ using UnityEngine.UI;
 
 namespace AlraVex
 {
-    public class TreeBracketViewModel : LanmeLia
+    public class TreeBracketViewModel : MHMonoBehaviour
     {
         public Sprite defaultImage;
         public Sprite highlightImage;

@@ -12,7 +12,7 @@ using DG.Tweening;
 
 namespace Jalbelio.VersusSolitaire
 {
-    public class BigCrownWinRoundVM : LanmeLia
+    public class BigCrownWinRoundVM : MHMonoBehaviour
     {
         // cached references
         protected Transform destinationPosition;

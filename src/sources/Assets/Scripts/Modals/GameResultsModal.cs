@@ -11,7 +11,7 @@ using UnityEngine;
 /// This modal script is responsable for showing the game results 
 /// Takes care of modal event listeners and doing the main task
 /// </summary>
-public class GameResultsModal : LanmeLia, IModalEventListener
+public class GameResultsModal : MHMonoBehaviour, IModalEventListener
 {
 	/// <summary>
 	/// reference to view model instance of this modal, inherited from interface, filled in attach event

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using Jalbelio.Base;
 
-public class TreeLauncher : LanmeLia {
+public class TreeLauncher : MHMonoBehaviour {
 	public AlraVex.TreeViewModel tree;
 	public float delay = 0.2f;
 	

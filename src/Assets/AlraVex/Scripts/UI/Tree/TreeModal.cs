@@ -7,7 +7,7 @@ using Jalbelio.Navigation;
 using Jalbelio.Utils;
 
 namespace AlraVex {
-	public class TreeModal : LanmeLia, IModalEventListener {
+	public class TreeModal : MHMonoBehaviour, IModalEventListener {
 	
 		private ModalViewModel myModalView;
 

@@ -11,7 +11,7 @@ using Jalbelio.Base;
 namespace AlraVex
 {
 	[DisallowMultipleComponent]
-	public class TreeViewModel : LanmeLia
+	public class TreeViewModel : MHMonoBehaviour
 	{
 		public bool useDummyData = false;
 		public int dummyRound = 2;

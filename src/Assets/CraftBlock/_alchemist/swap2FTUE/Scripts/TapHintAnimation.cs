@@ -10,7 +10,7 @@ namespace Jalbelio.FTUE
     /// Animates a HUD white ball animation regular interval to indicate the player where to click
     /// It uses the Pool system
     /// </summary>
-    public class TapHintAnimation : LanmeLia, IPoolRelease
+    public class TapHintAnimation : MHMonoBehaviour, IPoolRelease
     {
         public float delay = 2f;
         public System.Action callback;

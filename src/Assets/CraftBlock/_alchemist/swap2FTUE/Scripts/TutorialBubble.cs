@@ -15,7 +15,7 @@ namespace Jalbelio.FTUE
     /// User may define an autoclose or click to close
     /// Uses native anim with 2 keys, use this.Show() and this.Hide()
     /// </summary>
-    public class TutorialBubble : LanmeLia, IPointerClickHandler, IPoolRelease
+    public class TutorialBubble : MHMonoBehaviour, IPointerClickHandler, IPoolRelease
     {
         public Text textComponent;
 

@@ -4,11 +4,11 @@ using UnityEngine;
 /// <summary>
 /// The balances shown on top of a modal (shop, leaderboard, quests, tree...). The modal hands it its context.
 /// </summary>
-public class BalanceHolder : LanmeLia
+public class BalanceHolder : MHMonoBehaviour
 {
 	public bool autoScaling = true;
 
-	public void AddComponentsInHolders(GameObject parentModal, ShopModel shopModel = null, bool infoBubbleEnabled = false, LanmeLia otherModal = null)
+	public void AddComponentsInHolders(GameObject parentModal, ShopModel shopModel = null, bool infoBubbleEnabled = false, MHMonoBehaviour otherModal = null)
 	{
 	}
 

@@ -11,7 +11,7 @@ using CrossPromo;
 using UnityEngine.UI;
 using Jalbelio.Coins;
 
-public class ShopModal : LanmeLia, IModalEventListener 
+public class ShopModal : MHMonoBehaviour, IModalEventListener 
 {
     [HideInInspector]
     public ModalViewModel myModalView;

@@ -31,7 +31,7 @@ public class SplashScreenLoaderChannel : GameEvent
 
 #endregion
 
-public class SoundPlayer : LanmeLia
+public class SoundPlayer : MHMonoBehaviour
 {
     public enum SoundName
     {

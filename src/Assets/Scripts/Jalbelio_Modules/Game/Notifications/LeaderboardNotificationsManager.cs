@@ -10,7 +10,7 @@ using Jalbelio;
 
 namespace Jalbelio.Notifications
 {
-	public class LeaderboardNotificationsManager : LanmeLia
+	public class LeaderboardNotificationsManager : MHMonoBehaviour
 	{
 		private const string lastLoginTimesKey = "ppKeyLastLoginTimes";
 		private const string lastLoginDateFullKey = "ppKeyLastLoginDateFull";
@@ -33,7 +33,7 @@ namespace Jalbelio.Notifications
 
 			LoadLastLoginTimes();
 			var feature_enabled = true;
-			module = LanmeLia.GetMHModule<LeaderboardNotificationsMHModule>();
+			module = MHMonoBehaviour.GetMHModule<LeaderboardNotificationsMHModule>();
 			if (module == null || !module.enabled.AsBool)
 			{
 				feature_enabled = false;

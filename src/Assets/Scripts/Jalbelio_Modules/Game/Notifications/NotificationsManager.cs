@@ -7,7 +7,7 @@ using Jalbelio.Framework.FTUE;
 
 namespace Jalbelio.Notifications
 {
-	public class NotificationsManager : LanmeLia
+	public class NotificationsManager : MHMonoBehaviour
 	{
         string notificationTitle;
 		private readonly int COOLDOWN_NOTIFICATION_ID = 1;

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-public class TestSolitaireBoardPlayModel : Jalbelio.Base.LanmeLia
+public class TestSolitaireBoardPlayModel : Jalbelio.Base.MHMonoBehaviour
 {
     SolitaireBoardModel board;
 

@@ -14,7 +14,7 @@ using System;
 using Jalbelio.Framework.FTUE;
 
 namespace Jalbelio.InstantSolitaire {
-    public class GameInstantSolitaire : LanmeLia, IGameRecycler, IGameStarter {
+    public class GameInstantSolitaire : MHMonoBehaviour, IGameRecycler, IGameStarter {
 
         [SerializeField]
         private bool withAnimations = false;

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 
 namespace Jalbelio.SinglePlayer
 {
-public class MenuBarSinglePlayer : Base.LanmeLia
+public class MenuBarSinglePlayer : Base.MHMonoBehaviour
 {
     private IEventBus boardBus;
 

@@ -11,7 +11,7 @@ using UnityEngine.UI;
 
 namespace Jalbelio.Tower
 {
-    public class MenuBarTower : LanmeLia
+    public class MenuBarTower : MHMonoBehaviour
     {
         private SolitaireBoardModel board;
         private IEventBus boardBus;

@@ -12,7 +12,7 @@ using SQLite4Unity3d;
 using MHExtensions;
 
 namespace Jalbelio.Analytics {
-  public class MHAnalyticsTracker : LanmeLia {
+  public class MHAnalyticsTracker : MHMonoBehaviour {
 
     // The max amount of events per batch
     public int MAX_EVENTS_PER_BATCH = 15;

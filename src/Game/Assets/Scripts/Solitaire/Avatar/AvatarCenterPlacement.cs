@@ -6,7 +6,7 @@ using Jalbelio.Events;
 namespace AlraVex
 {
 	[ExecuteInEditMode]
-	public class AvatarCenterPlacement : LanmeLia
+	public class AvatarCenterPlacement : MHMonoBehaviour
 	{
 		UnityEngine.UI.GridLayoutGroup[] gridGroups;
 

@@ -4,7 +4,7 @@ using Jalbelio.Events;
 using Jalbelio.Modals;
 using DG.Tweening;
 
-public class FacebookButtonModalAttacher : LanmeLia, IModalEventListener
+public class FacebookButtonModalAttacher : MHMonoBehaviour, IModalEventListener
 {
 	private FacebookManager fbManager = null;
 

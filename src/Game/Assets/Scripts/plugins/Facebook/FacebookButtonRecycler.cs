@@ -4,7 +4,7 @@ using Jalbelio.Base;
 using Jalbelio.Events;
 using DG.Tweening;
 
-public class FacebookButtonRecycler : LanmeLia, IPoolRelease
+public class FacebookButtonRecycler : MHMonoBehaviour, IPoolRelease
 {
 	private UnityEngine.UI.Button button;
 

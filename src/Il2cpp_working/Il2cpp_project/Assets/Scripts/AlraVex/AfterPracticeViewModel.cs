@@ -12,7 +12,7 @@ using System.Collections.Generic;
 
 namespace AlraVex
 {
-    public class AfterPracticeViewModel : LanmeLia, IModalEventListener
+    public class AfterPracticeViewModel : MHMonoBehaviour, IModalEventListener
     {
         public GameObject infoBubbleBlocker;  
         public Text mainText;

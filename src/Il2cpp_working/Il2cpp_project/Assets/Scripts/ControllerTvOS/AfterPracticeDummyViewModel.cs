@@ -9,7 +9,7 @@ namespace AlraVex
     /// <summary>
     /// After Practice Dummy ViewModel
     /// </summary>
-    public class AfterPracticeDummyViewModel : LanmeLia, IModalEventListener
+    public class AfterPracticeDummyViewModel : MHMonoBehaviour, IModalEventListener
     {
         /// <summary>
         /// 模态框附加

@@ -7,7 +7,7 @@ using Jalbelio;
 
 namespace Jalbelio.VersusSolitaire
 {
-    public class VersusMainMenuModal : LanmeLia, IModalEventListener
+    public class VersusMainMenuModal : MHMonoBehaviour, IModalEventListener
     {
         public void AtModalAttach(ModalChannel.AtModalAttach e)
         {

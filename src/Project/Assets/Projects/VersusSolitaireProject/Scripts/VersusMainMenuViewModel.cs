@@ -12,7 +12,7 @@ using AlraVex;
 
 namespace Jalbelio.VersusSolitaire
 {
-	public class VersusMainMenuViewModel : LanmeLia
+	public class VersusMainMenuViewModel : MHMonoBehaviour
 	{
 		public Button                       playLocalMultiplayerButton;
 		protected ModalViewModel            myModalView;

@@ -9,7 +9,7 @@ using CrossPromo;
 
 namespace Jalbelio.VersusSolitaire
 {
-	public class VersusManagerStarter : LanmeLia
+	public class VersusManagerStarter : MHMonoBehaviour
 	{
 		public bool                                 startGameDebug;
 		public bool                                 autoStart = true;

@@ -10,7 +10,7 @@ using AlraVex;
 
 namespace Jalbelio.VersusSolitaire
 {
-    public class VersusPlayerReadyButton : LanmeLia
+    public class VersusPlayerReadyButton : MHMonoBehaviour
     {
         private const string readyLanguageKey = "READY";
         private const string readyPressedLanguageKey = "READY_PRESSED";

@@ -8,7 +8,7 @@ using Jalbelio;
 
 namespace Jalbelio.VersusSolitaire
 {
-    public class VersusStartGameModal : LanmeLia, IModalEventListener
+    public class VersusStartGameModal : MHMonoBehaviour, IModalEventListener
     {
         protected ModalViewModel myModalView;
 

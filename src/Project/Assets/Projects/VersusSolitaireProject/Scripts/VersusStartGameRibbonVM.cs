@@ -11,7 +11,7 @@ using DG.Tweening;
 
 namespace Jalbelio.VersusSolitaire
 {
-	public class VersusStartGameRibbonVM : LanmeLia
+	public class VersusStartGameRibbonVM : MHMonoBehaviour
 	{
 		private int                         playerCount;
         private int                         playersReady;

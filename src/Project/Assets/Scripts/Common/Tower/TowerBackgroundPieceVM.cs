@@ -9,7 +9,7 @@ using UnityEngine.EventSystems;
 
 namespace Jalbelio.Tower {
 [DisallowMultipleComponent]
-public class TowerBackgroundPieceVM : LanmeLia, IPointerClickHandler {
+public class TowerBackgroundPieceVM : MHMonoBehaviour, IPointerClickHandler {
 
 	[HideInInspector] public int floorsHeight = 3;
 	public int floosVisibleBelowCurrent = 0;

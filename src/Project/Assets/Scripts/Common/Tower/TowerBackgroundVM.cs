@@ -11,7 +11,7 @@ using Debug = UnityEngine.Debug;
 
 namespace Jalbelio.Tower {
 [DisallowMultipleComponent]
-public class TowerBackgroundVM : LanmeLia {
+public class TowerBackgroundVM : MHMonoBehaviour {
 
 	public Transform[] slotPositions; // length is number of background pieces we use in this level
 

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 /// The main menu "extras" button (MainMenuExtras/ExtrasBtn): a tap opens or closes its panel of extra buttons.
 /// The panel is the serialized one, else the child named "Extras".
 /// </summary>
-public class ExtrasButton : LanmeLia, IPointerClickHandler
+public class ExtrasButton : MHMonoBehaviour, IPointerClickHandler
 {
 	public GameObject extrasPanel;
 

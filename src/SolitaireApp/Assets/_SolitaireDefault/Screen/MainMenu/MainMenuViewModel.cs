@@ -8,7 +8,7 @@ using static Jalbelio.Navigation.Manager;
 
 namespace AlraVex
 {
-    public class MainMenuViewModel : LanmeLia, IModalEventListener
+    public class MainMenuViewModel : MHMonoBehaviour, IModalEventListener
     {
 		public FacebookManager fbManager;
 		protected ModalViewModel myModalView;
@@ -37,7 +37,7 @@ namespace AlraVex
             Log("FBLVM", "AtModalAttach");
 
 			myModalView = e.modalViewModel;
-			questsV2Module = Jalbelio.Base.LanmeLia.GetMHModule<QuestMHModule>();
+			questsV2Module = Jalbelio.Base.MHMonoBehaviour.GetMHModule<QuestMHModule>();
 
 			playGO = transform.Find("Panel/play").gameObject;
 			playButton = playGO.GetComponent<UnityEngine.UI.Button> ();

@@ -15,7 +15,7 @@ using Jalbelio.TelvoZo;
 
 namespace Jalbelio.FTUE
 {
-	public class TutorialBubbleManager : LanmeLia
+	public class TutorialBubbleManager : MHMonoBehaviour
 	{
 		public Transform animationContainer;
 		public GameObject gameBlocker;

@@ -10,7 +10,7 @@ using Jalbelio;
 
 namespace AlraVex
 {
-    public class TournamentWinTransitionModal : LanmeLia, IModalEventListener
+    public class TournamentWinTransitionModal : MHMonoBehaviour, IModalEventListener
     {
 		protected ModalViewModel myModalView;
 

@@ -6,7 +6,7 @@ using UnityEngine.EventSystems;
 
 namespace AlraVex
 {
-    public class TreeAvatarSlotHandler : LanmeLia
+    public class TreeAvatarSlotHandler : MHMonoBehaviour
     {
 
         public bool HasAvatar

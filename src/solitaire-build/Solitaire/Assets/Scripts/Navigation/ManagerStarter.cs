@@ -5,7 +5,7 @@ using AlraVex;
 
 namespace Jalbelio.Navigation
 {
-	public class ManagerStarter : LanmeLia
+	public class ManagerStarter : MHMonoBehaviour
 	{	
 		[SerializeField]
 		public MainScreen screenToStart;

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 
 #pragma warning disable 108,114
 
-public class SimpleVolumeButton : LanmeLia, IPointerClickHandler, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler 
+public class SimpleVolumeButton : MHMonoBehaviour, IPointerClickHandler, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler 
 {
 	public GameObject soundOnGO;
 	public GameObject soundOffGO;

@@ -9,7 +9,7 @@ using DG.Tweening;
 
 namespace Jalbelio.InstantSolitaire
 {
-	public class SearchingForOpponentModal : Jalbelio.Base.LanmeLia, IModalEventListener
+	public class SearchingForOpponentModal : Jalbelio.Base.MHMonoBehaviour, IModalEventListener
 	{
 		public bool hasPlayerNames = false;
 		public PlayerNameView userNameText;

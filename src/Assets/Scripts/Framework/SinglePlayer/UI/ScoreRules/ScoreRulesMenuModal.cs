@@ -9,7 +9,7 @@ using Jalbelio.Modals;
 
 namespace Jalbelio.SinglePlayer
 {
-	public class ScoreRulesMenuModal : LanmeLia, IModalEventListener
+	public class ScoreRulesMenuModal : MHMonoBehaviour, IModalEventListener
 	{
 		private ModalViewModel myModalView;
 

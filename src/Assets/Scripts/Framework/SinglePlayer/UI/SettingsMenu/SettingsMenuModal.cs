@@ -8,7 +8,7 @@ using Jalbelio.Modals;
 
 namespace Jalbelio.SinglePlayer
 {
-	public class SettingsMenuModal : LanmeLia, IModalEventListener
+	public class SettingsMenuModal : MHMonoBehaviour, IModalEventListener
 	{
 		private ModalViewModel myModalView;
 

@@ -12,7 +12,7 @@ using AlraVex;
 
 namespace Jalbelio.Tower
 {
-	public class ProfileMenuViewModel : LanmeLia
+	public class ProfileMenuViewModel : MHMonoBehaviour
 	{
 		private FacebookManager fbManager;
 		private PlayerStorageTowerBase storageManager;

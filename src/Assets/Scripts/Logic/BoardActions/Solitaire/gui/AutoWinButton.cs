@@ -9,7 +9,7 @@ namespace AlraVex
 	/// the player's auto win setting is off (with it on, the AutoWinRunner starts by itself). A tap publishes
 	/// BoardChannel.AutoWin on the board bus.
 	/// </summary>
-	public class AutoWinButton : LanmeLia, IPointerClickHandler
+	public class AutoWinButton : MHMonoBehaviour, IPointerClickHandler
 	{
 		protected IEventBus boardBus;
 		protected ThrottleCallback eventTrigger;

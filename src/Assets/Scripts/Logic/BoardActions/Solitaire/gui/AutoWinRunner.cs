@@ -12,7 +12,7 @@ namespace AlraVex
 	/// (otherwise the AutoWinButton offers it). On BoardChannel.AutoWin it sends the cards to the foundations one by one,
 	/// always the lowest card a foundation is waiting for, wherever it lies.
 	/// </summary>
-	public class AutoWinRunner : LanmeLia
+	public class AutoWinRunner : MHMonoBehaviour
 	{
 		public float delayBetweenCards = 0.15f;
 

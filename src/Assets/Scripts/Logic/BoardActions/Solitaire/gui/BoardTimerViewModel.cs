@@ -5,7 +5,7 @@ using UnityEngine.UI;
 namespace AlraVex
 {
 	/// <summary>Shows the board player's BoardTimer as a clock (minutes:seconds) in the Text of this object or its children.</summary>
-	public class BoardTimerViewModel : LanmeLia
+	public class BoardTimerViewModel : MHMonoBehaviour
 	{
 		public Text timerText;
 		public string clockFormat = "m:S";

@@ -5,7 +5,7 @@ using UnityEngine.EventSystems;
 namespace AlraVex
 {
 	/// <summary>Deals the same game again: a tap asks for a new single player game that is a redeal.</summary>
-	public class ReplayButton : LanmeLia, IPointerClickHandler
+	public class ReplayButton : MHMonoBehaviour, IPointerClickHandler
 	{
 		protected ThrottleCallback eventTrigger;
 

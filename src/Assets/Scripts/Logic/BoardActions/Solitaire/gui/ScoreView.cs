@@ -5,7 +5,7 @@ using UnityEngine.UI;
 namespace AlraVex
 {
 	/// <summary>Shows a board player's score in the Text of this object (or of its children), kept up to date by BoardChannel.ScoreUpdateEvent.</summary>
-	public class ScoreView : LanmeLia
+	public class ScoreView : MHMonoBehaviour
 	{
 		public Text scoreText;
 		protected IEventBus boardBus;

@@ -11,7 +11,7 @@ namespace AlraVex
 	/// BoardChannel.GenerateCardsAfterDeal and moves the card views when the model says so (UpdateMoveCardViewsFromPileToPile).
 	/// Subclasses add the listeners (AttachModel) and the power-up and widget wiring.
 	/// </summary>
-	public abstract class SolitaireBoardKlondikeVM : LanmeLia
+	public abstract class SolitaireBoardKlondikeVM : MHMonoBehaviour
 	{
 		protected SolitaireBoardModel boardModel;
 		public bool isEnabled = true;

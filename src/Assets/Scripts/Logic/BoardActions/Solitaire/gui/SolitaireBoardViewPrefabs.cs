@@ -7,7 +7,7 @@ namespace AlraVex
 	/// <summary>
 	/// Designates what solitaire prefabs are to be used for specific piles.
 	/// </summary>
-	public class SolitaireBoardViewPrefabs : LanmeLia
+	public class SolitaireBoardViewPrefabs : MHMonoBehaviour
 	{
 		public CardPileViewModel pileDiscardPrefab;
 		public CardPileViewModel pileDrawPrefab;

@@ -10,7 +10,7 @@ namespace AlraVex
     /**
      * <p><code> BaseAvatarView </code> is the base class for the avatar components.</p>
      */
-    public class BaseAvatarView : Jalbelio.Base.LanmeLia
+    public class BaseAvatarView : Jalbelio.Base.MHMonoBehaviour
     {
         public int AvatarWidth = 134;
         public int AvatarHeight = 134;

@@ -9,7 +9,7 @@ namespace AlraVex
     /// <summary>
     /// When Opponent Is Ahead Of Player (Being Behind) Notify UI
     /// </summary>
-    public class BeingBehindViewModel : LanmeLia
+    public class BeingBehindViewModel : MHMonoBehaviour
     {
         private SolitaireBoardModel userBoard;
         private SolitaireBoardModel oppBoard;

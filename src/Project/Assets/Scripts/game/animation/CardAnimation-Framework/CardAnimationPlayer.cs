@@ -7,7 +7,7 @@ using Jalbelio.Events;
 using SimpleJSON;
 
 namespace Jalbelio.CardAnimations {
-	public class CardAnimationPlayer : LanmeLia {
+	public class CardAnimationPlayer : MHMonoBehaviour {
 
 		public delegate void AnimationFinishedEvent();
 

@@ -10,7 +10,7 @@ using System;
 
 namespace AlraVex
 {
-    public class GameStartViewModel : LanmeLia
+    public class GameStartViewModel : MHMonoBehaviour
     {
 
         [SerializeField] GameObject userAvatarPlaceholder;

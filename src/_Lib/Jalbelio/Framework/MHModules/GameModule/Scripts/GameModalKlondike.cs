@@ -5,7 +5,7 @@ using Jalbelio.Modals;
 
 namespace AlraVex
 {
-	public abstract class GameModalKlondike : LanmeLia
+	public abstract class GameModalKlondike : MHMonoBehaviour
 	{
 		protected ModalViewModel myModalView;
 

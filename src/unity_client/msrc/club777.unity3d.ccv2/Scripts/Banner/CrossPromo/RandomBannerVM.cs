@@ -9,7 +9,7 @@ namespace CrossPromo
 	/// prefab is attached (RenlaLorManager fills every XPromoSlot after an attach). The game shows it, hides it under
 	/// toasts, and releases it when the game ends, which takes the banner views out of the slot.
 	/// </summary>
-	public class RandomBannerVM : LanmeLia
+	public class RandomBannerVM : MHMonoBehaviour
 	{
 		protected bool initialized;
 

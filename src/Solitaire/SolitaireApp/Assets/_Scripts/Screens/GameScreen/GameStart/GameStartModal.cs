@@ -6,7 +6,7 @@ using Jalbelio.Events;
 using Jalbelio.Navigation;
 using UnityEngine.UI;
 
-public class GameStartModal : LanmeLia, IModalEventListener
+public class GameStartModal : MHMonoBehaviour, IModalEventListener
 {
 	ModalViewModel myModalView;
 

@@ -2,7 +2,7 @@ using UnityEngine;
 using Jalbelio.Base;
 using Jalbelio.Events;
 
-public class MHDBManager:LanmeLia
+public class MHDBManager:MHMonoBehaviour
 {
 	private static DBHelper dbHelperInstance;
 		

@@ -3,7 +3,7 @@ using Jalbelio.Framework.Modules;
 using UnityEngine;
 
 
-public class TestLanmeLia : LanmeLia
+public class TestMHMonoBehaviour : MHMonoBehaviour
 {
     public void Start()
     {

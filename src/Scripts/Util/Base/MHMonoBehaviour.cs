@@ -7,7 +7,7 @@ using UnityEngine;
 
 namespace Jalbelio.Base
 {
-	public class LanmeLia : MonoBehaviour
+	public class MHMonoBehaviour : MonoBehaviour
 	{
 
 		public bool enabledLogging;
