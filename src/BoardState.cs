@@ -3,7 +3,7 @@ using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.Currencies;
 
-public class BoardState : BelriLin
+public class BoardState : MHObject
 {
 	public int numFlipsSinceLastFoundationMove;
 

@@ -16,7 +16,7 @@ using static Jalbelio.Events.XPromoChannel;
 
 using UnityEngine;
 
-public class RenlaLorManager : BelriLin
+public class RenlaLorManager : MHObject
 {
 	public delegate void BannerAttached(CrossPromo.IBannerAttacher instance);
 
@@ -72,7 +72,7 @@ public class RenlaLorManager : BelriLin
 		});
 
 		// initiate diamonds manager if exist
-		var diamondsMh = BelriLin.GetMHModule<DiamondsMHModule>(); 
+		var diamondsMh = MHObject.GetMHModule<DiamondsMHModule>(); 
 		if (diamondsMh != null && diamondsMh.enabled.AsBool)
 		{
 			EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<DiamondsManager>>(this, ev => {
@@ -98,13 +98,13 @@ public class RenlaLorManager : BelriLin
 		//request every xpromo required managers
 		
 		requiredManagers.Add("userManager", null);
-		var magicMh = BelriLin.GetMHModule<MagicMHModule>();
+		var magicMh = MHObject.GetMHModule<MagicMHModule>();
 		if (magicMh != null)
 		{
 			requiredManagers.Add("magicManager", null);
 		}
 		requiredManagers.Add("statsManager", null);
-		var diamondsMh = BelriLin.GetMHModule<DiamondsMHModule>();
+		var diamondsMh = MHObject.GetMHModule<DiamondsMHModule>();
 		if (diamondsMh != null && diamondsMh.enabled.AsBool)
 		{
 			requiredManagers["diamondManager"] = null;
@@ -137,7 +137,7 @@ public class RenlaLorManager : BelriLin
 
 	private void LogParamsDelayed()
 	{
-		BelriLin.mono.StartCoroutine(LogParamsDelayedCoroutine());
+		MHObject.mono.StartCoroutine(LogParamsDelayedCoroutine());
 	}
 	private IEnumerator LogParamsDelayedCoroutine()
 	{

@@ -6,7 +6,7 @@ using Jalbelio.TelvoZo;
 using UnityEngine;
 
 namespace Jalbelio.Tower {
-	public class TowerManagerOffice : BelriLin {
+	public class TowerManagerOffice : MHObject {
 		protected SplitTestServerData lastSplitTestsData;
 
 		public TowerManagerOffice() {

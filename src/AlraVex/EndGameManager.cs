@@ -16,7 +16,7 @@ using DG.Tweening;
 
 
 namespace AlraVex {
-public class EndGameManager : BelriLin {
+public class EndGameManager : MHObject {
 
     private int numberOfstuckPlayers;
     private bool timerAlreadyStarted;
@@ -220,7 +220,7 @@ public class EndGameManager : BelriLin {
             gameFinished = true;
         } else {
             //------------
-            IAPMHModule iapMHModule = BelriLin.GetMHModule<IAPMHModule>();
+            IAPMHModule iapMHModule = MHObject.GetMHModule<IAPMHModule>();
             if (iapMHModule != null) {
                 bool narrowLossShopNodeOpened = false;
                 EventBus.Instance.Publish<Open>(new Open(new NarrowLossShopScreen(), null, delegate (bool result) {

@@ -5,7 +5,7 @@ using UnityEngine;
     Game Board Insertable.
 */
 namespace AlraVex {
-    public class GameBoardInsertable : BelriLin {
+    public class GameBoardInsertable : MHObject {
         public class UseHint : GameBoardInsertable {
         }
         public class UseUndo : GameBoardInsertable {

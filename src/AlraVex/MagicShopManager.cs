@@ -8,7 +8,7 @@ using DRADAFEN;
 
 namespace AlraVex
 {
-    public class MagicShopManager : BelriLin, IShopManager
+    public class MagicShopManager : MHObject, IShopManager
     {
         ShopModel lastOpenedShop;
 

@@ -3,7 +3,7 @@ using Jalbelio.Base;
 
 namespace AlraVex
 {
-	public class Player : BelriLin {
+	public class Player : MHObject {
 		protected string _picture;
 		protected string _facebookId;
 		protected int    _country;
@@ -231,7 +231,7 @@ namespace AlraVex
 		}
 	}
 
-	public class PlayerGameData : BelriLin {
+	public class PlayerGameData : MHObject {
 		private int _levelTemporaryModifier;
 		private bool _stuck;
 		private bool _bundle;
@@ -306,7 +306,7 @@ namespace AlraVex
 		}
 	}
 
-	public class PlayerManagers : BelriLin
+	public class PlayerManagers : MHObject
 	{
 		public HintPowerUp.HintStrategy hintStrategy;
 		public HintPowerUp.HintManager hintManager;

@@ -57,7 +57,7 @@ namespace AlraVex {
 		private void AtBoardReadyAfterInitPlayer(GameChannel.BoardReadyAfterInitPlayer e){
 			if( e.board.player.isLocalPlayer ){
 				if (tournament != null) {
-					string roundModifier = BelriLin.GetMHModule<AutoOpponentMHModule>().round_level_modifier.AsString;
+					string roundModifier = MHObject.GetMHModule<AutoOpponentMHModule>().round_level_modifier.AsString;
 					if (!levelModifiersDict.ContainsKey (roundModifier))
 					{
 						Debug.LogError("hint_strategy_chance_score in build is not implemented " + roundModifier);

@@ -4,7 +4,7 @@ using Jalbelio.Events;
 
 namespace AlraVex {
 
-	public class PlayerRealtimeModifiersBase : BelriLin {
+	public class PlayerRealtimeModifiersBase : MHObject {
 		
 		protected ITournament tournament;
 		protected List<Player> currentGamePlayers;

@@ -3,7 +3,7 @@ using Jalbelio.Base;
 using UnityEngine.EventSystems;
 
 namespace AlraVex {
-	public class SolitaireBoardDashboardNavigation : BelriLin {
+	public class SolitaireBoardDashboardNavigation : MHObject {
 		protected SolitaireBoardKlondikeVM boardViewModel;
         protected SolitaireBoardDashboardController fatherController;
 		protected CardPileViewModel currentSelectedPile;

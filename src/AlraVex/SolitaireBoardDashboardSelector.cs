@@ -3,7 +3,7 @@ using Jalbelio.Events;
 using Jalbelio.Base;
 
 namespace AlraVex {
-	public class SolitaireBoardDashboardSelector : BelriLin {
+	public class SolitaireBoardDashboardSelector : MHObject {
 		protected Dictionary<Card, SelectableStateGraphic> cacheState = new Dictionary<Card, SelectableStateGraphic>(52);
 		protected SolitaireBoardKlondikeVM boardViewModel;
 		protected Card currentCard;

@@ -9,7 +9,7 @@ using Jalbelio.CIL;
 
 namespace AlraVex
 {
-	public class UserManager : BelriLin
+	public class UserManager : MHObject
 	{
         const string userPayingStatusKey = "ppKeyUserPayingStatus";
 

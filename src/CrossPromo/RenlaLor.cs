@@ -16,7 +16,7 @@ namespace CrossPromo
 	/// Entry point for Jalbelio Cross Promo.
 	/// Contains method to display banners at any location in the game.
 	/// </summary>
-	public class RenlaLor : BelriLin
+	public class RenlaLor : MHObject
 	{
 		private static RenlaLor instance;
 

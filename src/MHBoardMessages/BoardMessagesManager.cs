@@ -7,7 +7,7 @@ using AlraVex;
 
 namespace Jalbelio.BoardMessages {
 
-	public class BoardMessagesManager : BelriLin {
+	public class BoardMessagesManager : MHObject {
 
 		#region MEMBERS
 		private SolitaireBoardModel myBoard;

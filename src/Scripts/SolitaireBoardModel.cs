@@ -11,7 +11,7 @@ namespace AlraVex
 	 * The solitaire board doesn't know anything about who is playing. It doesn't care (local human player, AI, remote user) - whatever.
 	 */
 	[System.Serializable]
-	public class SolitaireBoardModel : BelriLin
+	public class SolitaireBoardModel : MHObject
 	{
 		public IEventBus myBus = EventBus.BusFactory();
 		public IEventBus endGameManagerBus;

@@ -59,7 +59,7 @@ namespace Game.Tests
 			Assert.NotNull(Provided<MagicManager>());
 			Assert.NotNull(Provided<PiggyBankManager>());
 
-			// What every MHMonoBehaviour/BelriLin asks when it first needs a module.
+			// What every MHMonoBehaviour/MHObject asks when it first needs a module.
 			var ask = new MHModuleChannel.GetModuleManager();
 			EventBus.Instance.Publish(ask);
 			Assert.Same(manager, ask.ModuleManager);

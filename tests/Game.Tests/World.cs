@@ -52,7 +52,7 @@ namespace Game.Tests
 			Engine.Reset();
 			DBHelper.ResetInstance("mhdb");
 			EventBus.Instance.ClearAllEventListeners();
-			foreach (var type in new[] { typeof(MHMonoBehaviour), typeof(BelriLin) })
+			foreach (var type in new[] { typeof(MHMonoBehaviour), typeof(MHObject) })
 				type.GetField("moduleMaster", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 			// singletons a fresh start makes anew (RenlaLor registers the xpromo screen with the new flow when made)
 			typeof(CrossPromo.RenlaLor).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);

@@ -10,7 +10,7 @@ namespace Jalbelio.Modals
 	/// The Modal data model, holds states and configurations.
 	/// </summary>
 	[System.Serializable]
-	public class Modal : BelriLin
+	public class Modal : MHObject
 	{
 		public Modal(Options options)
 		{

@@ -9,7 +9,7 @@ using SQLite4Unity3d;
 
 namespace Jalbelio.Framework.Modules
 {
-	public class MHModuleManagerMockup : BelriLin, IMHModuleManager
+	public class MHModuleManagerMockup : MHObject, IMHModuleManager
 	{
 
 

@@ -41,7 +41,7 @@ public struct NaggingCDNJsonStruct
 }
 
 
-public class NaggingJsonHelper : BelriLin
+public class NaggingJsonHelper : MHObject
 {
 	public delegate void Callback (NaggingCDNJsonStruct response);
 	Callback jsonHandler;

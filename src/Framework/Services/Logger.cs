@@ -10,7 +10,7 @@ using Debug = UnityEngine.Debug;
 /// <summary>
 /// A Debugging class that puts the logs in consoles.
 /// </summary>
-public class Logger: BelriLin
+public class Logger: MHObject
 {
 	public static bool enabled = Debug.isDebugBuild;
 	public static bool timingsEnabled = Debug.isDebugBuild;

@@ -11,7 +11,7 @@ using static Jalbelio.Events.StickyChannel;
 /// <summary>
 /// Service class used for handling web requests.
 /// </summary>
-public class WebRequest : BelriLin
+public class WebRequest : MHObject
 {
 	protected CILManager cil;
 

@@ -46,7 +46,7 @@ public class TowerScoreMHModule : MHModule
 /// <summary>
 /// The card score calculator will calculate the hidden cards reveled upon sending a card up to the foundation & score tales
 /// </summary>
-public class PlayerScoreBonusCards : BelriLin
+public class PlayerScoreBonusCards : MHObject
 {
     protected List<Card> cardsLeft;
     protected SolitaireBoardModel board;
@@ -95,7 +95,7 @@ namespace Jalbelio.Tower
     /// Hold the current round
     /// Gets a single reference from the database and perform local calulation upon it.
     /// </summary>
-    public class PlayerScoreTower : BelriLin, IPlayerScore
+    public class PlayerScoreTower : MHObject, IPlayerScore
     {
         protected Player player;
         protected TowerScoreMHModule module;

@@ -3,7 +3,7 @@ using Jalbelio.Base;
 /// <summary>
 /// The current session score will always be a storage also that may deviate from what is saved. this is to prevent cheaters from modifying score.
 /// </summary>
-public abstract class PlayerStorageTowerBase : BelriLin
+public abstract class PlayerStorageTowerBase : MHObject
 {
     //round
     public abstract int ScoreCurrentMemory { get; set; }

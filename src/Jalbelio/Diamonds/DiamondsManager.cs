@@ -11,7 +11,7 @@ using static AlraVex.MHNavigationChannel;
 using UnityEngine;
 
 namespace Jalbelio.Diamonds {
-    public class DiamondsManager : BelriLin {
+    public class DiamondsManager : MHObject {
         public const string diamondsQuantityKey = "ppKeyDiamondsQuantity";
         private FreeDiamondsCooldown cooldown;
         private DiamondsMHModule module;

@@ -10,7 +10,7 @@ namespace Jalbelio.SinglePlayer
 	/// is paused and when it stops. countToSeconds &lt;= 0 counts up without end; otherwise it counts up to that many
 	/// seconds. periodsDisplayCount is how many periods (hours, minutes, seconds) the text shows.
 	/// </summary>
-	public class BoardTimer : BelriLin
+	public class BoardTimer : MHObject
 	{
 		public SmarterTimer timer;
 		protected IEventBus boardBus;

@@ -8,7 +8,7 @@ using Jalbelio.Navigation;
 using Jalbelio.Timers;
 
 namespace Jalbelio.VersusSolitaire {
-	public class VersusEndGameManager : BelriLin {
+	public class VersusEndGameManager : MHObject {
 		public List<Player> allPlayers;
 		public IEventBus bus;
 		private int timersFinished;

@@ -4,7 +4,7 @@ using Jalbelio.Base;
 using Jalbelio.Events;
 using static Jalbelio.Events.StickyChannel;
 
-public class AppLovinManager : BelriLin
+public class AppLovinManager : MHObject
 {
 
     private string dummyListener = null;

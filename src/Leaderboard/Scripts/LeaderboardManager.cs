@@ -20,7 +20,7 @@ namespace Jalbelio.Leaderboard
 
         public LeaderboardManager()
         {
-            var settings = Jalbelio.Base.BelriLin.GetMHModule<LeaderboardManagerMHModule>();
+            var settings = Jalbelio.Base.MHObject.GetMHModule<LeaderboardManagerMHModule>();
             if (settings == null || settings.enabled.AsBool == false)
             {
                 return;

@@ -39,8 +39,8 @@ namespace Jalbelio.Leaderboard
                 ResetUserDataIfInHallOfFame();
             });
 
-            var cilSettings = Jalbelio.Base.BelriLin.GetMHModule<CILMHModule>();
-            var ldbSettings = Jalbelio.Base.BelriLin.GetMHModule<LeaderboardManagerMHModule>();
+            var cilSettings = Jalbelio.Base.MHObject.GetMHModule<CILMHModule>();
+            var ldbSettings = Jalbelio.Base.MHObject.GetMHModule<LeaderboardManagerMHModule>();
             if (cilSettings != null && ldbSettings != null && !cilSettings.facebook_connection.AsBool && ldbSettings.use_facebook_avatar.AsBool)
             {
                 Events.EventBus.Instance.AddListener<Events.FacebookChannel.LoginUserData>(this, (e) =>
@@ -122,7 +122,7 @@ namespace Jalbelio.Leaderboard
 
         public override int GetRewardAmountForRank(int rank)
         {
-            var settings = Jalbelio.Base.BelriLin.GetMHModule<TowerLeaderboardRewardsMHModule>();
+            var settings = Jalbelio.Base.MHObject.GetMHModule<TowerLeaderboardRewardsMHModule>();
             if (settings != null)
             {
                 return settings.GetRewardAmountForRank(rank, ldbTypesManager.GetCurrentLeaderboardType());

@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace Jalbelio.Tower
 {
-    public class TowerLeaderboardTypeManager : BelriLin, ILeaderboardTypes
+    public class TowerLeaderboardTypeManager : MHObject, ILeaderboardTypes
     {
         private PlayerStorageTowerBase storageManager;
 

@@ -4,7 +4,7 @@ using Facebook.Unity;
 using Jalbelio.Events;
 using System.Collections.Generic;
 
-public class FacebookAppEventsManager : BelriLin
+public class FacebookAppEventsManager : MHObject
 {
     public FacebookAppEventsManager()
     {

@@ -6,7 +6,7 @@ using Jalbelio.Events;
 
 namespace AlraVex
 {
-	public class PlayerAILevelHelper :  BelriLin
+	public class PlayerAILevelHelper :  MHObject
 	{
 
 		protected int maxLevel = -1;

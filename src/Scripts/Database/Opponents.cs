@@ -3,7 +3,7 @@ using Jalbelio.Base;
 using System.Text.RegularExpressions;
 
 
-public class Opponents : BelriLin
+public class Opponents : MHObject
 	{
 		string name;
 

@@ -9,7 +9,7 @@ using AlraVex;
 
 
 
-public class OpponentsDBHelper : BelriLin
+public class OpponentsDBHelper : MHObject
 {
 	public static int DB_VERSION = 1;
 	static int MAX_OPPONENT_USE_COUNT = 1;

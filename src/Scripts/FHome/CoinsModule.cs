@@ -8,7 +8,7 @@ using UnityEngine;
 
 namespace Jalbelio.Coins
 {
-    public class CoinManager : BelriLin
+    public class CoinManager : MHObject
     {
         private const string coinsQuantityKey = "ppKeyCoinsQuantity";
         private int startingCoinsQuantity = 5;

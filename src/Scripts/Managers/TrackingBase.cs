@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using Jalbelio.Events;
 
 namespace AlraVex {
-	public class TrackingBase : BelriLin {
+	public class TrackingBase : MHObject {
 		[System.Serializable]
 		public sealed class Extras : EnumBase<Extras, int> {
 			public Extras()

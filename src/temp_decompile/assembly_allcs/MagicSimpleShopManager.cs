@@ -5,7 +5,7 @@ using static Jalbelio.Events.XPromoChannel;
 using DRADAFEN;
 using AlraVex;
 
-public class MagicSimpleShopManager : BelriLin, IShopManager
+public class MagicSimpleShopManager : MHObject, IShopManager
 {
 	private ShopModel lastOpenedShop;
 

@@ -57,7 +57,7 @@ namespace Jalbelio.Navigation
         /// <returns>The resource paths.</returns>
         public override NodeResources GetResourcePaths()
         {
-            if(BelriLin.GetMHModule<QuestMHModule>() != null)
+            if(MHObject.GetMHModule<QuestMHModule>() != null)
             {
                 var resourceOptions = new List<ResourceOptions>();
                 resourceOptions.Add(new ResourceOptions(GetResourceSlug("QuestsV2ViewModal"),      ResourceType.Required, 1));

@@ -10,7 +10,7 @@ using CrossPromo;
 
 namespace Jalbelio.SinglePlayer
 {
-	public class SinglePlayerScreenFlow : BelriLin, IScreenFlow
+	public class SinglePlayerScreenFlow : MHObject, IScreenFlow
 	{
 	    private Dictionary<string, MHScreen[]> screenFlow;
 	    

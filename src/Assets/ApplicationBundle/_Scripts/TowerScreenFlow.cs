@@ -8,7 +8,7 @@ using static TowerNavigationChannel;
 
 namespace Jalbelio.Tower
 {
-	public class TowerScreenFlow : BelriLin, IScreenFlow
+	public class TowerScreenFlow : MHObject, IScreenFlow
 	{
 	    private Dictionary<string, MHScreen[]> screenFlow;
 	    

@@ -8,7 +8,7 @@ using UnityEngine.SceneManagement;
 
 namespace AlraVex
 {
-    public class SoundToggleManager : BelriLin
+    public class SoundToggleManager : MHObject
     {
         public SoundToggleManager()
         {

@@ -80,7 +80,7 @@ public class RootScreen : MHScreen {
 
 namespace Jalbelio.Navigation
 {
-    public abstract class Node : BelriLin
+    public abstract class Node : MHObject
     {
         //Component References
         protected GameObject go;

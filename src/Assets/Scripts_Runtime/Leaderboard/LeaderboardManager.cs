@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace Jalbelio.Leaderboard
 {
-    public class LeaderboardTypes : BelriLin
+    public class LeaderboardTypes : MHObject
     {
         public enum Types
         {
@@ -21,7 +21,7 @@ namespace Jalbelio.Leaderboard
 		}
     }
 
-	public class LeaderboardTypesManager : BelriLin, ILeaderboardTypes
+	public class LeaderboardTypesManager : MHObject, ILeaderboardTypes
 	{
         public LeaderboardTypesManager()
 		{

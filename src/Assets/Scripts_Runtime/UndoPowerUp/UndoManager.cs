@@ -8,7 +8,7 @@ using UnityEngine.UI;
 
 namespace UndoPowerUp
 {
-	public class UndoManager :  BelriLin
+	public class UndoManager :  MHObject
 	{
 		AlraVex.Player player;
 		//													

@@ -106,7 +106,7 @@ namespace DRADAFEN
 			{
 				Logger.Info("IAPLayer: no store, purchase of " + sku + " canceled");
 				// as a store does, the answer comes after the call, once its callers have seen the purchase start
-				Jalbelio.Base.BelriLin.mono.StartCoroutine(AnswerNextFrame(PurchaseResult.canceled, new PurchaseResponse(sku, false, null), validated, finished));
+				Jalbelio.Base.MHObject.mono.StartCoroutine(AnswerNextFrame(PurchaseResult.canceled, new PurchaseResponse(sku, false, null), validated, finished));
 				return;
 			}
 

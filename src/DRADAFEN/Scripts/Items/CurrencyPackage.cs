@@ -7,7 +7,7 @@ using AlraVex;
 
 namespace DRADAFEN {
 
-	public abstract class CurrencyPackage : BelriLin
+	public abstract class CurrencyPackage : MHObject
 	{
 		public enum TagType
 		{

@@ -4,7 +4,7 @@ using System;
 
 namespace DRADAFEN {
 
-	public abstract class IAPProduct : BelriLin
+	public abstract class IAPProduct : MHObject
 	{
 		protected CurrencyName currencyName;
 

@@ -6,7 +6,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Jalbelio.Base;
 
-public class PurchaseManager : BelriLin
+public class PurchaseManager : MHObject
 {
     readonly Dictionary<UnityEngine.Object, IAPChannel.PackagesStatus.ReadyCallback> _delegates = new Dictionary<UnityEngine.Object, IAPChannel.PackagesStatus.ReadyCallback>();
 

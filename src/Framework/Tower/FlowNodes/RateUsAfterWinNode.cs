@@ -24,7 +24,7 @@ namespace Jalbelio.Navigation
 				return (bool)args;
 			}
 
-			RateUsScreenMHModule rateUsModule = BelriLin.GetMHModule<RateUsScreenMHModule> ();
+			RateUsScreenMHModule rateUsModule = MHObject.GetMHModule<RateUsScreenMHModule> ();
 			if (rateUsModule == null || !rateUsModule.enabled.AsBool) {
 				return false;
 			}

@@ -162,7 +162,7 @@ namespace Jalbelio.Leaderboard
 
             int originalPoints = GetPointsToIncrement(type);
 
-            LeaderboardManagerMHModule ldbModule = BelriLin.GetMHModule<LeaderboardManagerMHModule>();
+            LeaderboardManagerMHModule ldbModule = MHObject.GetMHModule<LeaderboardManagerMHModule>();
             if (ldbModule.clear_data_on_new_request.AsBool)
             {
                 currentRank.Remove(type);
@@ -251,8 +251,8 @@ namespace Jalbelio.Leaderboard
         {
             bool answer = true;
 
-            CILMHModule cil = BelriLin.GetMHModule<CILMHModule>();
-            LeaderboardManagerMHModule ldb = BelriLin.GetMHModule<LeaderboardManagerMHModule>();
+            CILMHModule cil = MHObject.GetMHModule<CILMHModule>();
+            LeaderboardManagerMHModule ldb = MHObject.GetMHModule<LeaderboardManagerMHModule>();
 
             return cil != null && ldb != null && cil.facebook_connection.AsBool == false && ldb.use_facebook_avatar.AsBool == answer;
         }

@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace Jalbelio.Leaderboard
 {
-	public class DailyCILLeaderboardTypeManager : BelriLin, ILeaderboardTypes
+	public class DailyCILLeaderboardTypeManager : MHObject, ILeaderboardTypes
 	{
 		public DailyCILLeaderboardTypeManager()
 		{

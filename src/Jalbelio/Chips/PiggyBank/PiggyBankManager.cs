@@ -13,7 +13,7 @@ using UnityEngine;
 
 namespace Jalbelio.PiggyBank
 {
-    public class PiggyBankManager : BelriLin
+    public class PiggyBankManager : MHObject
     {
         private PiggyBankMHModule module;
         private PiggyBankStorageBase storage;
@@ -25,7 +25,7 @@ namespace Jalbelio.PiggyBank
 
         public PiggyBankManager()
         {
-            module = BelriLin.GetMHModule<PiggyBankMHModule>();
+            module = MHObject.GetMHModule<PiggyBankMHModule>();
             if (module == null || !module.enabled.AsBool)
             {
                 return;

@@ -15,7 +15,7 @@ public class PiggyBankPlayerPrefs : PiggyBankStorageBase
 
     public PiggyBankPlayerPrefs()
     {
-        module = BelriLin.GetMHModule<PiggyBankMHModule>();
+        module = MHObject.GetMHModule<PiggyBankMHModule>();
         if (module == null || !module.enabled.AsBool)
         {
             return;

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 
-	public class FacebookUserData : BelriLin
+	public class FacebookUserData : MHObject
 	{
 		public string accessToken;
 		

@@ -10,7 +10,7 @@ namespace AlraVex
     /// player sent all the cards or got stuck; the game pauses, stops after waitBeforeStop once the last cards landed, and
     /// TheGameHasFinished carries the result. The subclass says how a report ends the game and which result it makes.
     /// </summary>
-    public abstract class SoloEndGameManager : BelriLin
+    public abstract class SoloEndGameManager : MHObject
     {
         public IEventBus bus;
         protected Player player;

@@ -18,7 +18,7 @@ using Jalbelio.Base;
 using Jalbelio.Currencies;
 
 namespace Jalbelio.CIL {
-  public class CILManager : BelriLin {
+  public class CILManager : MHObject {
     protected string sdk_client_ver = "1.0";
 
     protected Dictionary<string, string> queryParams = new Dictionary<string, string>(2);

@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace Jalbelio.Notifications
 {
-    public class NotificationsProviderAndroid : BelriLin, INotificationsProvider
+    public class NotificationsProviderAndroid : MHObject, INotificationsProvider
     {
         public void ScheduleLocalNotification(int id, string title, string text, int delay)
         {

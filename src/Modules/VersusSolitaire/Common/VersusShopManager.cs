@@ -4,7 +4,7 @@ using Jalbelio.Base;
 using Jalbelio.Events;
 
 namespace Jalbelio.VersusSolitaire {
-    public class VersusShopManager : BelriLin, AlraVex.IShopManager {
+    public class VersusShopManager : MHObject, AlraVex.IShopManager {
 
         ShopModel lastOpenedShop;
 

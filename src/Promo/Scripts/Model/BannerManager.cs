@@ -10,7 +10,7 @@ using Type = CrossPromo.MHxPromo.Type;
 
 namespace CrossPromo
 {
-    public class BannerManager : BelriLin
+    public class BannerManager : MHObject
     {
         // Data storage
         private Dictionary<PlacementZone, BannerGroup> banners;
@@ -235,7 +235,7 @@ namespace CrossPromo
 
         private void InitializeSoomla()
         {
-            if (BelriLin.GetMHModule<IAPMHModule>() == null || !BelriLin.GetMHModule<IAPMHModule>().enabled.AsBool) return;
+            if (MHObject.GetMHModule<IAPMHModule>() == null || !MHObject.GetMHModule<IAPMHModule>().enabled.AsBool) return;
 
             DRADAFEN.IAPLayer.Instance.Init(() => {
                 EventBus.Instance.Publish<DRADAFEN.IAPChannel.InitReady>(new DRADAFEN.IAPChannel.InitReady());

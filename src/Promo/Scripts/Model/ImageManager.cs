@@ -6,7 +6,7 @@ using Jalbelio.Base;
 
 namespace CrossPromo
 {
-    public class ImageManager : BelriLin
+    public class ImageManager : MHObject
     {
         public List<string> downloadedImages = new List<string>();
 
@@ -31,7 +31,7 @@ namespace CrossPromo
                 System.IO.File.Delete(getFileDir() + "/" + fileHash);
             }
 
-            BelriLin.mono.StartCoroutine(DownloadRoutine(imageURL, fileHash, callback));
+            MHObject.mono.StartCoroutine(DownloadRoutine(imageURL, fileHash, callback));
         }
 
         IEnumerator DownloadRoutine(string imageURL, string fileHash, Callback callback)

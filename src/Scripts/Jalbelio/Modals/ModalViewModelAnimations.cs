@@ -6,7 +6,7 @@ using DG.Tweening;
 
 namespace Jalbelio.Modals
 {
-    public class ModalViewModelAnimations : BelriLin
+    public class ModalViewModelAnimations : MHObject
     {
         private ModalViewModel modalViewModel;
         private Modal modal;

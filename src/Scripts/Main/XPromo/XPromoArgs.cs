@@ -3,7 +3,7 @@ using Jalbelio.Base;
 
 namespace CrossPromo
 {
-public class XPromoArgs : BelriLin {
+public class XPromoArgs : MHObject {
 	public MHxPromo.Type type;
 	public MHxPromo.PlacementZone placementZone;
 	public bool fromFlow; // refers to open modal from UI click

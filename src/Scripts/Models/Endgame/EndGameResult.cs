@@ -3,7 +3,7 @@ using Jalbelio.Base;
 
 namespace AlraVex
 {
-	public class EndGameResult : BelriLin, IEndGameResult
+	public class EndGameResult : MHObject, IEndGameResult
 	{
 		protected List<Player> players;
 		protected ResultType result;

@@ -25,7 +25,7 @@ public class DebounceCallback
 		if (!pending)
 		{
 			pending = true;
-			BelriLin.mono.StartCoroutine(WaitAndRun());
+			MHObject.mono.StartCoroutine(WaitAndRun());
 		}
 	}
 

@@ -82,7 +82,7 @@ namespace Jalbelio.Timers
 				SetStatus(Status.Finished);
 				return;
 			}
-			ticking = BelriLin.mono.StartCoroutine(Tick());
+			ticking = MHObject.mono.StartCoroutine(Tick());
 		}
 
 		private IEnumerator Tick()
@@ -108,7 +108,7 @@ namespace Jalbelio.Timers
 		{
 			if (ticking != null)
 			{
-				BelriLin.mono.StopCoroutine(ticking);
+				MHObject.mono.StopCoroutine(ticking);
 				ticking = null;
 			}
 		}

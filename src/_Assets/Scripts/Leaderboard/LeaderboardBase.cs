@@ -6,7 +6,7 @@ using Jalbelio.Leaderboard.Testing;
 namespace Jalbelio.Leaderboard
 {
 	// What needs to be implemented for leaderboards
-	public class LeaderboardBase : BelriLin {
+	public class LeaderboardBase : MHObject {
 		protected string ldbIdentifier;
 		public bool overrideServerData = false; //for testing purpouses
 

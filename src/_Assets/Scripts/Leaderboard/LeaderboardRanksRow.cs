@@ -4,7 +4,7 @@ using Jalbelio.Base;
 
 namespace Jalbelio.Leaderboard
 {
-	public class LeaderboardRanksRow : BelriLin, System.ICloneable {
+	public class LeaderboardRanksRow : MHObject, System.ICloneable {
 		public int oldRank; // Rank from last version, used in animation, else == rank
 		public int rank { get; private set; } // Current version rank
 		public int orderInServerData { get; private set; } // Not same as rank, for example, when user can be in last place

@@ -6,7 +6,7 @@ using Jalbelio.Base;
 
 namespace Jalbelio.Leaderboard
 {
-	public class LeaderboardRanksServerData : BelriLin
+	public class LeaderboardRanksServerData : MHObject
 	{
 
 		public LeaderboardTypes.Types leaderboardType { get; private set; } //To verify fetched type

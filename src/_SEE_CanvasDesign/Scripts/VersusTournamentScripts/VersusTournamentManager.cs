@@ -56,7 +56,7 @@ namespace Jalbelio.VersusSolitaire
         {
             tournamentModel = new VersusTournamentModel();
             this.versusTournament = (VersusTournamentModel) tournamentModel;
-            this.versusTournament.Init(shuffleManager, userManager, BelriLin.GetMHModule<VersusTournamentMHModule>().max_wins.AsInt );
+            this.versusTournament.Init(shuffleManager, userManager, MHObject.GetMHModule<VersusTournamentMHModule>().max_wins.AsInt );
 
             EventBus.Instance.Publish(new TournamentChannel.TournamentStarted(TournamentType.Versus));
             this.Log("Start new tournament - wins goal: " + versusTournament.GetGoalWins());

@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace Jalbelio.VersusSolitaire
 {
-    public class VersusTournamentModel : BelriLin, AlraVex.ITournament
+    public class VersusTournamentModel : MHObject, AlraVex.ITournament
     {
 
         // data
@@ -55,8 +55,8 @@ namespace Jalbelio.VersusSolitaire
             players.Add(topPlayer);
             wins[topPlayer] = 0;
 
-            magic[topPlayer] = new LimitedUsageModel(BelriLin.GetMHModule<VersusTournamentMHModule>().magic_tournament.AsInt, "bottom_user_magic");
-            undo[topPlayer] = new LimitedUsageModel(BelriLin.GetMHModule<VersusTournamentMHModule>().undo_tournament.AsInt, "bottom_user_undo");
+            magic[topPlayer] = new LimitedUsageModel(MHObject.GetMHModule<VersusTournamentMHModule>().magic_tournament.AsInt, "bottom_user_magic");
+            undo[topPlayer] = new LimitedUsageModel(MHObject.GetMHModule<VersusTournamentMHModule>().undo_tournament.AsInt, "bottom_user_undo");
 
             Player bottomPlayer = new Player();
             bottomPlayer.SetFirstName("P2 (top)");
@@ -64,8 +64,8 @@ namespace Jalbelio.VersusSolitaire
             players.Add(bottomPlayer);
             wins[bottomPlayer] = 0;
 
-            magic[bottomPlayer] = new LimitedUsageModel(BelriLin.GetMHModule<VersusTournamentMHModule>().magic_tournament.AsInt, "top_user_magic");
-            undo[bottomPlayer] = new LimitedUsageModel(BelriLin.GetMHModule<VersusTournamentMHModule>().undo_tournament.AsInt, "top_user_undo");
+            magic[bottomPlayer] = new LimitedUsageModel(MHObject.GetMHModule<VersusTournamentMHModule>().magic_tournament.AsInt, "top_user_magic");
+            undo[bottomPlayer] = new LimitedUsageModel(MHObject.GetMHModule<VersusTournamentMHModule>().undo_tournament.AsInt, "top_user_undo");
         }
 
         public ShuffleModel GetCurrentShuffle()

@@ -4,7 +4,7 @@ using Jalbelio.Base;
 
 namespace AlraVex {
 
-	public class TreeProgression : BelriLin, ITreeProgression {
+	public class TreeProgression : MHObject, ITreeProgression {
 		private List<List<PlayerMatch>> generatedPlayerMatches;
 		private List<PlayerMatch> playerMatches;
 		

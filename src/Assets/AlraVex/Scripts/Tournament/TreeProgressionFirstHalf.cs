@@ -14,7 +14,7 @@ namespace AlraVex {
 		public AvatarView avatarView2;
 	}
 	
-	public class TreeProgressionFirstHalf : BelriLin, ITreeProgression {
+	public class TreeProgressionFirstHalf : MHObject, ITreeProgression {
 		private List<List<PlayerMatch>> generatedPlayerMatches;
 		private List<PlayerMatch> playerMatches;
 		private Shuffler<Player> shuffler;

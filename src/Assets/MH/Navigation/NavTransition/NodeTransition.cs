@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using Jalbelio.Base;
 
 [System.Serializable]
-public class NodeTransition : BelriLin
+public class NodeTransition : MHObject
 {
 	public string fromNodeType { get; private set; }
 	public string toNodeType { get; private set; }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Jalbelio.Base;
 using Jalbelio.Navigation;
 
-public class NodeTransitionList : BelriLin
+public class NodeTransitionList : MHObject
 {
 	private List<NodeTransition> database = new List<NodeTransition>();
 

@@ -5,7 +5,7 @@ using Jalbelio.Base;
 
 namespace AlraVex
 {
-    public class PlayerAutoController : BelriLin, IPlayerAutoController
+    public class PlayerAutoController : MHObject, IPlayerAutoController
     {
         public enum BoardOpponentState
         {

@@ -4,7 +4,7 @@ using Jalbelio.Events;
 using AlraVex;
 using UnityEngine;
 
-public class CardHighlightManager : BelriLin
+public class CardHighlightManager : MHObject
 {
     private IEventBus solitaireBoardBus;
     private bool gameStarted;

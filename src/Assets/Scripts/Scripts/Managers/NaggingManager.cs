@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.Events;
 
 namespace AlraVex {
-	public class NaggingManager : BelriLin {
+	public class NaggingManager : MHObject {
 
 		NaggingJsonHelper helper;
 

@@ -7,7 +7,7 @@ namespace AlraVex
 	/// Shared by the players of one match: remembers which player sent each card (suit and value) to a foundation first.
 	/// The first sender of a card earns the "sent first" bonus.
 	/// </summary>
-	public class BonusManager : BelriLin
+	public class BonusManager : MHObject
 	{
 		protected Dictionary<int, Player> firstSenders = new Dictionary<int, Player>(52);
 

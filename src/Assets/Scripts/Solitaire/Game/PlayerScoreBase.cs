@@ -8,7 +8,7 @@ namespace AlraVex
 	/// What PlayerScore and PlayerScoreSinglePlayer share: the player and board they score, telling a move of cards into
 	/// or out of a foundation (the moves that score), and dropping their listeners when the game stops.
 	/// </summary>
-	public abstract class PlayerScoreBase : BelriLin
+	public abstract class PlayerScoreBase : MHObject
 	{
 		protected Player player;
 		protected SolitaireBoardModel board;

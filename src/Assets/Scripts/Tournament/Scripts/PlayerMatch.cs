@@ -5,7 +5,7 @@ using Jalbelio.Utils;
 
 namespace AlraVex
 {
-    public class PlayerMatch : BelriLin
+    public class PlayerMatch : MHObject
     {
         private Pair<Player, Player> match;
         private Player winner;

@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace AlraVex
 {
-	public class BoardMagicManager : Jalbelio.Base.BelriLin
+	public class BoardMagicManager : Jalbelio.Base.MHObject
 	{
 		protected SolitaireBoardModel board;
 

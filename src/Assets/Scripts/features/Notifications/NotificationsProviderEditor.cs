@@ -4,7 +4,7 @@ using System;
 
 namespace Jalbelio.Notifications
 {
-    public class NotificationsProviderEditor : BelriLin, INotificationsProvider
+    public class NotificationsProviderEditor : MHObject, INotificationsProvider
     {
         public NotificationsProviderEditor()
         {

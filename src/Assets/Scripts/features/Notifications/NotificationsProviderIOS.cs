@@ -2,7 +2,7 @@ using Jalbelio.Events;
 
 namespace Jalbelio.Notifications
 {
-    public class NotificationsProviderIOS : Base.BelriLin, INotificationsProvider
+    public class NotificationsProviderIOS : Base.MHObject, INotificationsProvider
     {
         public NotificationsProviderIOS()
         {

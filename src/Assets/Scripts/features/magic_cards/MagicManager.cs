@@ -37,7 +37,7 @@ namespace AlraVex
     /// This class handles the magic quantity system for gameplay and resources
     /// </summary>
     public class MagicManager:
-	    BelriLin
+	    MHObject
     {
         public const string magicQuantityKey = "ppKeyMagicQuantity";
         
@@ -52,7 +52,7 @@ namespace AlraVex
         
         public MagicManager()
         {
-            module = BelriLin.GetMHModule<MagicMHModule>();
+            module = MHObject.GetMHModule<MagicMHModule>();
             startingMagicQuantity = module.install_quantity.AsInt;
 
             CheckOldMagicFile();

@@ -4,7 +4,7 @@ using AlraVex;
 
 namespace HintPowerUp
 {
-	public class Hint : BelriLin
+	public class Hint : MHObject
 	{
 		protected HintType type;
 		protected CardPileModel pileDestination;

@@ -68,7 +68,7 @@ namespace Jalbelio.VersusSolitaire
 			}
 
 			// the tournament counts the round's win right after this event: decide on the next frame
-			BelriLin.mono.StartCoroutine(AfterRoundCounted());
+			MHObject.mono.StartCoroutine(AfterRoundCounted());
 		}
 
 		private IEnumerator AfterRoundCounted()

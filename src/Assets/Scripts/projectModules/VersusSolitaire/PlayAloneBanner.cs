@@ -5,7 +5,7 @@ using Jalbelio.Base;
 using Jalbelio.Events;
 
 namespace Jalbelio.VersusSolitaire {
-    public class PlayAloneBanner : BelriLin {
+    public class PlayAloneBanner : MHObject {
 
         private Sequence inactivityCount;
       

@@ -9,7 +9,7 @@ namespace AlraVex
     using UnityEngine;
 
     [Serializable]
-    public class CardPileModel : BelriLin
+    public class CardPileModel : MHObject
     {
         public IEventBus pileBus = EventBus.BusFactory();
         PropertyUpdate<PileHighlight> pileHighlightChanged = new PropertyUpdate<PileHighlight>();

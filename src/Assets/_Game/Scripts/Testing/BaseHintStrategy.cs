@@ -3,7 +3,7 @@ namespace AlraVex
 	using System.Collections.Generic;
 	using Jalbelio.Base;
 
-	public class BaseHintStrategy : BelriLin
+	public class BaseHintStrategy : MHObject
 	{
 #pragma warning disable
 		protected IPlayerAutoController playerAutoController;

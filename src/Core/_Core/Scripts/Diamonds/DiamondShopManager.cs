@@ -14,7 +14,7 @@ namespace Jalbelio.Diamonds
     /// <summary>
     /// Class for decising the shop type we open, recognizing the last opened shop etc ...
     /// </summary>
-    public class DiamondShopManager : BelriLin, IShopManager
+    public class DiamondShopManager : MHObject, IShopManager
     {
         /// <summary>
         /// Holds last openes shop.

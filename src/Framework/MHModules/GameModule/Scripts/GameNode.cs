@@ -159,7 +159,7 @@ namespace Jalbelio.Navigation
 			fixedResources.Add(new ResourceOptions(new FeatureSkinElementSlugs("Avatar", "Avatar"), ResourceType.Pooled, 20));
 			fixedResources.Add(new ResourceOptions(new FeatureSkinElementSlugs("FloatingScores", "ScoreAnimationNumber"), ResourceType.Pooled, 15));
 
-			FtueMHModule ftue = BelriLin.GetMHModule<FtueMHModule>();
+			FtueMHModule ftue = MHObject.GetMHModule<FtueMHModule>();
 			if (ftue != null && ftue.ftue_v2_enabled.AsBool)
 			{
 				fixedResources.Add(new ResourceOptions(new FeatureSkinElementSlugs("TutorialModal", "TutorialBubble"), ResourceType.Pooled, 3));

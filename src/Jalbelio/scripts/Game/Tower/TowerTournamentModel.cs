@@ -7,7 +7,7 @@ namespace Jalbelio.Tower
     /// The tower as a tournament: one player climbing floors, one round (a game) per floor. The floor numbers live in
     /// the player's tower storage, so the climb goes on across sessions; a lost round ends the tower.
     /// </summary>
-    public class TowerTournamentModel : BelriLin, ITournament
+    public class TowerTournamentModel : MHObject, ITournament
     {
         protected PlayerStorageTowerBase storage;
         protected ShuffleModel shuffleModel;

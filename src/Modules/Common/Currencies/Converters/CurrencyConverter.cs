@@ -8,7 +8,7 @@ namespace Jalbelio.Currencies.Converters
 	/// Converts TFrom into TTo through the currency managers: rate units of TTo per unit of TFrom,
 	/// and no conversion below minimumFromValue units of TFrom. Announces itself as a sticky provider.
 	/// </summary>
-	public class CurrencyConverter<TFrom, TTo> : BelriLin, ICurrencyConverter where TFrom : Currency where TTo : Currency
+	public class CurrencyConverter<TFrom, TTo> : MHObject, ICurrencyConverter where TFrom : Currency where TTo : Currency
 	{
 		private readonly float rate;
 		private readonly int minimumFromValue;

@@ -9,7 +9,7 @@ using Jalbelio.Currencies;
 
 namespace Jalbelio.QuestsV2
 {
-    public class QuestManager : BelriLin
+    public class QuestManager : MHObject
     {
         Dictionary<QuestEvent, int> questEvents;
         List<QuestModel> questList;

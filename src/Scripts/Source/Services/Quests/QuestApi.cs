@@ -10,7 +10,7 @@ using SimpleJSON;
 using UnityEngine;
 
 namespace Jalbelio.QuestsV2 {
-	public class QuestApi : BelriLin, IQuestProvider {
+	public class QuestApi : MHObject, IQuestProvider {
 		public QuestApi() {
 			EventBus.Instance.Publish (new ProviderRequestAsync<IQuestProvider> (this));
 		}

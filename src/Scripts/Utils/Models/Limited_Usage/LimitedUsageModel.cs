@@ -7,7 +7,7 @@ using Jalbelio.Base;
 /// Good for placing on boosters, undo, hints...
 /// </summary>
 [System.Serializable] //Otherwise Unity warns "Unable to show"
-public class LimitedUsageModel : BelriLin
+public class LimitedUsageModel : MHObject
 {
 	public int quantityOriginal { get; private set; }
 	public int quantityLeft { get; private set; }

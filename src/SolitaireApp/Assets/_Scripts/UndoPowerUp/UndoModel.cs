@@ -6,7 +6,7 @@ using AlraVex;
 namespace UndoPowerUp
 {
 	// this class stores information on a mouve for Undo purposes 
-	public class UndoData : BelriLin
+	public class UndoData : MHObject
 	{
 		public UndoData(BoardChannel.AfterCardsReachedDestination moveEvent)
 		{
@@ -42,7 +42,7 @@ namespace UndoPowerUp
 	}
 
 	// this class stores the needed history in order to be able to undo mouves
-	public class UndoHistory : BelriLin
+	public class UndoHistory : MHObject
 	{
 		List<UndoData> history = new List<UndoData>();
 		

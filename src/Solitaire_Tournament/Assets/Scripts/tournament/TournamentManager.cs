@@ -37,14 +37,14 @@ namespace AlraVex
         public TournamentManager()
             : base()
         {
-            module = BelriLin.GetMHModule<TournamentManagerMHModule>();
+            module = MHObject.GetMHModule<TournamentManagerMHModule>();
 
             if (module == null)
             {
                 throw new UnityException("No TournamentManagerMHModule found!");
             }
 
-            questsV2Module = BelriLin.GetMHModule<QuestMHModule>();
+            questsV2Module = MHObject.GetMHModule<QuestMHModule>();
 
             dbHelper = MHDBManager.GetHelper();
             dbHelper.Register<OpponentsTable.OpponentsSchema>(new OpponentsTable(dbHelper));
@@ -303,7 +303,7 @@ namespace AlraVex
             }
 
             
-            var ftueModule = BelriLin.GetMHModule<FtueMHModule>();
+            var ftueModule = MHObject.GetMHModule<FtueMHModule>();
             if ((ftueModule != null) && (ftueModule.ftue_v2_enabled.AsBool))
             {
                 practiceModel = new PracticeGameModel(players, new ShuffleModel(ftueModule.first_game_fixed_shuffle_id.AsInt, true));

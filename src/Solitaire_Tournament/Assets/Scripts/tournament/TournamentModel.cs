@@ -4,7 +4,7 @@ using AlraVex;
 
 namespace AlraVex
 {
-    public class TournamentModel : BelriLin, ITournament
+    public class TournamentModel : MHObject, ITournament
     {
         protected List<Player> players;
 

@@ -73,7 +73,7 @@ namespace Jalbelio.Navigation
 			options.Add(new ResourceOptions(GetResourceSlug("ShopProductPrefab", null), ResourceType.Pooled, 6));
 			options.Add(new ResourceOptions(GetResourceSlug("MagicIconAnimated", null), ResourceType.Required, 1));
 			List<ResourceOptions> resources = options;
-			if ((UnityEngine.Object)Base.BelriLin.GetMHModule<MagicMHModule>() != (UnityEngine.Object)null && Base.BelriLin.GetMHModule<MagicMHModule>().IsFreeDailyActive())
+			if ((UnityEngine.Object)Base.MHObject.GetMHModule<MagicMHModule>() != (UnityEngine.Object)null && Base.MHObject.GetMHModule<MagicMHModule>().IsFreeDailyActive())
 			{
 				resources.Add(new ResourceOptions(new FeatureSkinElementSlugs("DailyFreeInShop", "DailyFreePrefab", (string)null), ResourceType.Pooled, 2));
 			}

@@ -7,7 +7,7 @@ using DRADAFEN;
 using Jalbelio.Currencies;
 
 namespace Jalbelio.AdsFree {
-	public class RewardedAdCooldownDiamonds : BelriLin, IFreeCurrencyReward {
+	public class RewardedAdCooldownDiamonds : MHObject, IFreeCurrencyReward {
 		protected int sessionAdsWatched = 0;
 		protected RewardedAdMHModule moduleInstance;
 		protected string key_date = "ads_free_unix";
@@ -15,7 +15,7 @@ namespace Jalbelio.AdsFree {
 
 		public RewardedAdCooldownDiamonds () {
 
-			moduleInstance = BelriLin.GetMHModule<RewardedAdMHModule>();
+			moduleInstance = MHObject.GetMHModule<RewardedAdMHModule>();
 			EventBus.Instance.Publish(new StickyChannel.ProviderRequestAsync<RewardedAdCooldownDiamonds>(this));
 		}
 

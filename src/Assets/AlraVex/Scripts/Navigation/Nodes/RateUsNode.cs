@@ -9,7 +9,7 @@ namespace Jalbelio.Navigation
                 return (bool) args;
             }
 
-            RateUsScreenMHModule rateModule = Jalbelio.Base.BelriLin.GetMHModule<RateUsScreenMHModule>();
+            RateUsScreenMHModule rateModule = Jalbelio.Base.MHObject.GetMHModule<RateUsScreenMHModule>();
 
             if (rateModule == null || !rateModule.enabled.AsBool) {
                 return false;

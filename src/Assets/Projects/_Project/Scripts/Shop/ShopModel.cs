@@ -4,7 +4,7 @@ using Jalbelio.Base;
 using Jalbelio.Currencies;
 using Jalbelio.Events;
 
-public class ShopModel : BelriLin
+public class ShopModel : MHObject
 {
 	private DRADAFEN.ShopType type; 
     private DRADAFEN.OfferType offer; 

@@ -5,7 +5,7 @@ using static Jalbelio.Events.StickyChannel;
 
 namespace Jalbelio.AdsFree
 {
-    public class RewardedAdProviderMockup : BelriLin, IRewardedAdProvider
+    public class RewardedAdProviderMockup : MHObject, IRewardedAdProvider
     {
         private bool nextResult;
         private int nextRewardQuantity = 1;

@@ -6,7 +6,7 @@ using static Jalbelio.Events.XPromoChannel;
 
 namespace Jalbelio.AdsFree
 {
-    public class XPromoRewardedAdProvider : BelriLin, IRewardedAdProvider
+    public class XPromoRewardedAdProvider : MHObject, IRewardedAdProvider
     {
         public XPromoRewardedAdProvider()
         {

@@ -5,7 +5,7 @@ using Jalbelio.Base;
 
 namespace Jalbelio.Framework.FTUE
 {
-    public class FtueStorageDefaultMobile : BelriLin, IFtueStorage
+    public class FtueStorageDefaultMobile : MHObject, IFtueStorage
     {
         public const int FTUE_TUTORIAL = 1;
         public const int FTUE_PRACTICE_GAME_PLAYED = 2;

@@ -9,7 +9,7 @@ using Jalbelio.Events;
 using Jalbelio.Analytics;
 
 namespace AlraVex {
-    public class BaseTournamentManager : Jalbelio.Base.BelriLin {
+    public class BaseTournamentManager : Jalbelio.Base.MHObject {
 
         protected ITournament tournamentModel;
 

@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace HintPowerUp
 {
-	public class HintManager : BelriLin
+	public class HintManager : MHObject
 	{
 		private IEventBus solitaireBoardBus;
 		private HintStrategy hintStrategy;

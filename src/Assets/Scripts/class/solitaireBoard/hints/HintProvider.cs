@@ -3,7 +3,7 @@ using AlraVex;
 
 namespace HintPowerUp
 {
-	public class HintStrategy : BelriLin
+	public class HintStrategy : MHObject
 	{
 		protected SolitaireBoardModel boardModel;
 		protected ICondition[] foundationMoves;

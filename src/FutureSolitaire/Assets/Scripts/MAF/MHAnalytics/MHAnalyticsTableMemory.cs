@@ -6,7 +6,7 @@ using Jalbelio.Base;
 using Jalbelio.Events;
 
 namespace Jalbelio.Analytics {
-  public class MHAnalyticsTableMemory : BelriLin, IMHAnalyticsStorage {
+  public class MHAnalyticsTableMemory : MHObject, IMHAnalyticsStorage {
 
     protected List<MHAnalyticsSchema> storage = new List<MHAnalyticsSchema>(50);
     protected List<MHAnalyticsSchema> queue;

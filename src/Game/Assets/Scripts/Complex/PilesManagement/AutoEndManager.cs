@@ -7,7 +7,7 @@ using Jalbelio.VersusSolitaire;
 
 namespace AlraVex
 {
-	public class AutoEndManager : BelriLin
+	public class AutoEndManager : MHObject
 	{
 		protected Player player;
 		protected SolitaireBoardModel board;

@@ -22,7 +22,7 @@ namespace Jalbelio.Navigation
         /// </summary>
         public AfterPracticeNode()
         {
-            ftueModule = BelriLin.GetMHModule<FtueMHModule>();
+            ftueModule = MHObject.GetMHModule<FtueMHModule>();
             
             EventBus.Instance.AddListener<StickyChannel.ProviderRequestAsync<BaseTournamentManager>>(this, 
                 ev =>

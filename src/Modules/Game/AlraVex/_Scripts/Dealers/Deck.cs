@@ -3,7 +3,7 @@ using AlraVex;
 using System;
 using System.Collections.Generic;
 
-public class Deck<T> : BelriLin where T : new()
+public class Deck<T> : MHObject where T : new()
 {
   List<T> deckItems;
 

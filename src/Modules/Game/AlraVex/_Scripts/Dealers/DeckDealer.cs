@@ -4,7 +4,7 @@ using Jalbelio.Events;
 
 namespace AlraVex
 {
-    public class DeckDealer : BelriLin, IDeckDealer
+    public class DeckDealer : MHObject, IDeckDealer
 	{
 	    private CardPileModel initialDeckPile;
 	    private CardPileModel finalUsableDeck;

@@ -6,7 +6,7 @@ namespace AlraVex
 {
     using Jalbelio.Base;
 
-    public class DeckDealerTestTableau : BelriLin, IDeckDealer
+    public class DeckDealerTestTableau : MHObject, IDeckDealer
     {
 
         private CardPileModel initialDeckPile;

@@ -7,7 +7,7 @@ using System;
 
 namespace Jalbelio.Currencies.Rewards
 {
-    public class FreeCoinsCooldown : BelriLin, IFreeCurrencyReward
+    public class FreeCoinsCooldown : MHObject, IFreeCurrencyReward
     {
         private string rewardCooldownKey = "coinsCooldown";
         public int quantityLastClaimed { get; protected set; }

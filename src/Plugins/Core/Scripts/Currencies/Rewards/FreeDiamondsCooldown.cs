@@ -4,7 +4,7 @@ using Jalbelio.Events;
 
 namespace Jalbelio.Currencies.Rewards
 {
-    public class FreeDiamondsCooldown : BelriLin, IFreeCurrencyReward
+    public class FreeDiamondsCooldown : MHObject, IFreeCurrencyReward
     {
         string rewardCooldownKey = "diamondsCooldownKey";
         int secondsCooldown = -1;

@@ -4,7 +4,7 @@ using Jalbelio.Events;
 
 namespace Jalbelio.Currencies.Rewards
 {
-    public class FreeMagicCooldown : BelriLin, IFreeCurrencyReward
+    public class FreeMagicCooldown : MHObject, IFreeCurrencyReward
     {
         string rewardCooldownKey = "rewardCooldownKey";
         int secondsCooldown = -1;

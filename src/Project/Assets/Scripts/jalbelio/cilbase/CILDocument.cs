@@ -8,7 +8,7 @@ using Jalbelio.Events;
 
 namespace Jalbelio.CIL 
 {
-	public class CILDocument : BelriLin {
+	public class CILDocument : MHObject {
 
 		private JSONNode rawData;
 		private JSONNode serverResponse;

@@ -8,7 +8,7 @@ namespace Jalbelio.Base
     /// handler, otherwise the loaded ad is used up and the "opening" handler is called.
     /// Handlers: loaded, failed to load, opening (shown), closed, leaving the app (clicked).
     /// </summary>
-    public abstract class AdNetworkManager : BelriLin
+    public abstract class AdNetworkManager : MHObject
     {
         protected EventHandler onLoaded;
         protected EventHandler onFailedToLoad;

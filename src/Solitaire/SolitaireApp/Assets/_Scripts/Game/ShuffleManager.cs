@@ -12,7 +12,7 @@ namespace AlraVex
 	/// (EasyNo4K), or less (HardNo4K).
 	/// forceShuffleId (debug) &gt; 0 makes every game use that deal.
 	/// </summary>
-	public class ShuffleManager : BelriLin
+	public class ShuffleManager : MHObject
 	{
 		public const int MAX_SHUFFLE_ID = 1000000;
 		protected const int MAX_TRIES = 400;

@@ -2,7 +2,7 @@ using UnityEngine;
 
 using AlraVex;
 
-public class ShuffleModel : Jalbelio.Base.BelriLin
+public class ShuffleModel : Jalbelio.Base.MHObject
 {
 	public enum ShuffleType
 	{

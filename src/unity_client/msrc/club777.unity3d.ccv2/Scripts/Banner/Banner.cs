@@ -1,6 +1,6 @@
 using Jalbelio.Base;
 
-public abstract class Banner : BelriLin
+public abstract class Banner : MHObject
 {
 	public CrossPromo.MHxPromo.Type type;
 	public int chance;

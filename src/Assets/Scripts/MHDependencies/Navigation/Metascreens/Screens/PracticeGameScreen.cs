@@ -12,7 +12,7 @@ namespace Jalbelio.Navigation
 	{
 		TournamentManager tm;
 		IFtueStorage sm;
-		FtueMHModule ftueModule = BelriLin.GetMHModule<FtueMHModule>();
+		FtueMHModule ftueModule = MHObject.GetMHModule<FtueMHModule>();
 
 		public PracticeGameNode()
 		{

@@ -11,7 +11,7 @@ using static Jalbelio.Events.XPromoChannel;
 
 using Jalbelio.Base;
 
-public class ReferralTracker:BelriLin {
+public class ReferralTracker:MHObject {
 
 	private const string key = "installReferralKey";
 	bool foundIt;

@@ -3,7 +3,7 @@ namespace CrossPromo
     using System.Collections.Generic;
     using Jalbelio.Base;
 
-    public class BannerGroup : BelriLin
+    public class BannerGroup : MHObject
     {
         public MHxPromo.PlacementZone placementZone;
         public List<Banner> banners = new List<Banner>();

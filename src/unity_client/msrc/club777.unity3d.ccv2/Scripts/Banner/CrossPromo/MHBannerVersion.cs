@@ -4,7 +4,7 @@ namespace CrossPromo
 	using System.Collections.Generic;
 	using Jalbelio.Base;
 
-	public class MHBannerVersion : BelriLin
+	public class MHBannerVersion : MHObject
 	{
 		public bool downloaded;
 		public bool isMissOut;
@@ -30,13 +30,13 @@ namespace CrossPromo
 		public Size size = new Size ();
 		public BannerSize bannerSize = new BannerSize();
 
-		public class Size: BelriLin
+		public class Size: MHObject
 		{
 			public int width;
 			public int height;
 		}
 
-		public class BannerSize: BelriLin
+		public class BannerSize: MHObject
 		{
 			public int width = -2;
 			public int height = -2;

@@ -5,7 +5,7 @@ namespace CrossPromo
     using System.Collections.Generic;
 	using Jalbelio.Base;
 
-	public class MHBannerVersionZone : BelriLin
+	public class MHBannerVersionZone : MHObject
 	{
 		public string name;
 		public string url;
@@ -29,7 +29,7 @@ namespace CrossPromo
 		public bool clickable;
 		public bool closeModal;
 
-		public class Bounds: BelriLin
+		public class Bounds: MHObject
 		{
 			public float top;
 			public float left;

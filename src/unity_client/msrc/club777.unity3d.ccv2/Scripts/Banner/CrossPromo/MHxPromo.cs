@@ -5,7 +5,7 @@ namespace CrossPromo
 	using System.Collections.Generic;
 	using Jalbelio.Base;
 
-	public class MHxPromo : BelriLin
+	public class MHxPromo : MHObject
 	{
 		public MHxPromo ()
 		{

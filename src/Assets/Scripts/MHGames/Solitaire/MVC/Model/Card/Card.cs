@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace AlraVex {
 	[Serializable, ExecuteInEditMode]
-	public class Card : BelriLin, ICard, ICloneable {
+	public class Card : MHObject, ICard, ICloneable {
 		[SerializeField]
 		private CardSuit _cardSuit;
 		[SerializeField]

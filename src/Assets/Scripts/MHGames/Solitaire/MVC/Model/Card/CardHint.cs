@@ -5,7 +5,7 @@ using Jalbelio.Events;
 
 namespace AlraVex {
     [Serializable, ExecuteInEditMode]
-    public class CardHint : BelriLin, ICard, ICloneable {
+    public class CardHint : MHObject, ICard, ICloneable {
         [SerializeField]
         private CardSuit _cardSuit;
         [SerializeField]

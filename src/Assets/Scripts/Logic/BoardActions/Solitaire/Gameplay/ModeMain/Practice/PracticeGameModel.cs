@@ -2,7 +2,7 @@ using Jalbelio.Base;
 using AlraVex;
 using System.Collections.Generic;
 
-public class PracticeGameModel : BelriLin, ITournament
+public class PracticeGameModel : MHObject, ITournament
 {
 	ShuffleModel roundShuffle;
 	

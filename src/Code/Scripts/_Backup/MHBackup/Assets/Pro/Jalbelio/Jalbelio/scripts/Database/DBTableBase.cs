@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Jalbelio.Base;
 
-public abstract class DBTableBase:BelriLin {
+public abstract class DBTableBase:MHObject {
 	protected DBHelper dbHelper;
 
 	public abstract int GetVersion();

@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace Jalbelio.Base
 {
-	public class BelriLin
+	public class MHObject
 	{
 
 		public bool enabledLogging = true;
