@@ -32,7 +32,7 @@ namespace Game.Tests
 			return logged;
 		}
 
-		/// <summary>I1: the single player's tracking manager logs the game start.</summary>
+		/// <summary>The single player's tracking manager logs the game start.</summary>
 		[Fact]
 		public void TheSinglePlayerGameStartIsTracked()
 		{
@@ -43,7 +43,7 @@ namespace Game.Tests
 			Assert.Contains(logged, e => e.category == "Game" && e.action == "Play");
 		}
 
-		/// <summary>K1: the end of a tournament round gives the quests its events (QuestEventsTrackingManager, made by the
+		/// <summary>The end of a tournament round gives the quests its events (QuestEventsTrackingManager, made by the
 		/// tournament's tracking manager): here the cards the player sent home.</summary>
 		[Fact]
 		public void TheEndOfATournamentRoundLogsItsQuestEvents()
@@ -77,7 +77,7 @@ namespace Game.Tests
 			Assert.Contains(logged, e => e.category + "|" + e.action + "|" + e.label == "Quest|Condition|Foundation cards");
 		}
 
-		/// <summary>N3: the volume toggle in the single player's menu turns the sound effects off, and the setting is kept.</summary>
+		/// <summary>The volume toggle in the single player's menu turns the sound effects off, and the setting is kept.</summary>
 		[Fact]
 		public void TheVolumeToggleTurnsTheSoundOff()
 		{
@@ -93,7 +93,7 @@ namespace Game.Tests
 			Assert.Equal(0, PlayerPrefs.GetInt("soundEffectsSettingKey"));
 		}
 
-		/// <summary>N3: versus (no menu bar of its own toggle): SoundToggleMHModule puts the volume toggle on the popup layer;
+		/// <summary>Versus (no menu bar of its own toggle): SoundToggleMHModule puts the volume toggle on the popup layer;
 		/// its Off turns the sound effects off, its On back on.</summary>
 		[Fact]
 		public void ThePopupVolumeToggleTurnsTheSoundOffAndOn()
@@ -109,7 +109,7 @@ namespace Game.Tests
 			Assert.Equal(1, PlayerPrefs.GetInt("soundEffectsSettingKey"));
 		}
 
-		/// <summary>I2: each tracked event is one Google Analytics hit.</summary>
+		/// <summary>Each tracked event is one Google Analytics hit.</summary>
 		[Fact]
 		public void EachTrackedEventIsOneGoogleAnalyticsHit()
 		{
@@ -122,7 +122,7 @@ namespace Game.Tests
 			Assert.Equal(logged.Select(e => e.category + "|" + e.action), hits);
 		}
 
-		/// <summary>I3: tracked events are kept in the database, posted to the analytics server, then removed.</summary>
+		/// <summary>Tracked events are kept in the database, posted to the analytics server, then removed.</summary>
 		[Fact]
 		public void TrackedEventsArePostedToTheAnalyticsServerAndLeaveTheDatabase()
 		{
@@ -138,7 +138,7 @@ namespace Game.Tests
 			Assert.Equal(0, db.ExecuteScalar<int>("SELECT COUNT(*) FROM MHAnalyticsSchema"));
 		}
 
-		/// <summary>I4: Facebook app events are on: coming back from the background logs ActivateApp.</summary>
+		/// <summary>Facebook app events are on: coming back from the background logs ActivateApp.</summary>
 		[Fact]
 		public void ComingBackFromTheBackgroundActivatesTheAppOnFacebook()
 		{
@@ -151,7 +151,7 @@ namespace Game.Tests
 			Assert.Equal(before + 1, Facebook.Unity.FB.LoggedEvents.Count(e => e == "fb_mobile_activate_app"));
 		}
 
-		/// <summary>I5: a logged exception is posted to the Loggly route and sent to GA as an exception hit.</summary>
+		/// <summary>A logged exception is posted to the Loggly route and sent to GA as an exception hit.</summary>
 		[Fact]
 		public void ALoggedExceptionReachesLogglyAndGoogleAnalytics()
 		{
@@ -167,7 +167,7 @@ namespace Game.Tests
 			Assert.Contains(GoogleAnalyticsV4.getInstance().Hits, h => h.kind == "exception" && h.parameters["description"] == "the pile is gone");
 		}
 
-		/// <summary>I6: Bugsnag's session tab holds the session id, and its navigation tab the screens opened.</summary>
+		/// <summary>Bugsnag's session tab holds the session id, and its navigation tab the screens opened.</summary>
 		[Fact]
 		public void BugsnagKeepsTheSessionAndTheNavigation()
 		{
@@ -178,7 +178,7 @@ namespace Game.Tests
 			Assert.Equal("MainMenuScreen", Bugsnag.Tabs["navigation"]["last_AttachNode"]);
 		}
 
-		/// <summary>B4: the debug build's navigation view shows the stack, one text per screen.</summary>
+		/// <summary>The debug build's navigation view shows the stack, one text per screen.</summary>
 		[Fact]
 		public void TheNavigationViewShowsTheScreensOpen()
 		{
@@ -190,7 +190,7 @@ namespace Game.Tests
 			Assert.Contains("Main Menu Screen", texts);
 		}
 
-		/// <summary>H4: AppLovin starts with the app and preloads an interstitial; the splash waits for it, then ends.</summary>
+		/// <summary>AppLovin starts with the app and preloads an interstitial; the splash waits for it, then ends.</summary>
 		[Fact]
 		public void AppLovinPreloadsAnInterstitialAndTheSplashEnds()
 		{
@@ -201,7 +201,7 @@ namespace Game.Tests
 			Assert.NotNull(Player.Scene.Find("MHNavManager/CanvasScreen/MainMenu/modal_base(Clone)/Content/VersusMainMenu(Clone)"));
 		}
 
-		/// <summary>H8: the install referrer is read once, kept in installReferralKey, and its INSTALL event is sent
+		/// <summary>The install referrer is read once, kept in installReferralKey, and its INSTALL event is sent
 		/// to the cross-promo analytics.</summary>
 		[Fact]
 		public void TheInstallReferrerIsKeptAndSentToTheCrossPromoAnalytics()

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>The debug menu of a debug build (S1-S11) and the animation test scene (T1).</summary>
+	/// <summary>The debug menu of a debug build and the animation test scene.</summary>
 	public class DebugMenuTests : World
 	{
 		const string Entries = "DebugMenu/Panel/Entries/";
@@ -21,7 +21,7 @@ namespace Game.Tests
 			Assert.True(Player.Scene.Swipe(menu, 100, 0));
 		}
 
-		/// <summary>S1, S4: a swipe opens the menu, a group lists its tool's entries, a tap runs one.</summary>
+		/// <summary>A swipe opens the menu, a group lists its tool's entries, a tap runs one.</summary>
 		[Fact]
 		public void ASwipeOpensTheMenuAndAnEntryRunsByTap()
 		{
@@ -39,7 +39,7 @@ namespace Game.Tests
 			Assert.NotNull(Player.Scene.Find(Entries + "TWNCD"));
 		}
 
-		/// <summary>S11: tournament, after the practice game: TWNCD +1 gives a free-tournament token, which the balance on the
+		/// <summary>Tournament, after the practice game: TWNCD +1 gives a free-tournament token, which the balance on the
 		/// after-practice modal counts up to.</summary>
 		[Fact]
 		public void TwncdPlusOneShowsATokenOnTheBalance()
@@ -59,7 +59,7 @@ namespace Game.Tests
 			Assert.Equal("1", Player.Scene.Find(balance).GetComponent<Text>().text);
 		}
 
-		/// <summary>S5: Quests/Print ALL Quests logs each quest the quest manager holds.</summary>
+		/// <summary>Quests/Print ALL Quests logs each quest the quest manager holds.</summary>
 		[Fact]
 		public void PrintAllQuestsLogsTheQuests()
 		{
@@ -73,7 +73,7 @@ namespace Game.Tests
 			Assert.Contains(logged, l => l.StartsWith("Quest: [QuestModel: Title:Domination"));
 		}
 
-		/// <summary>S10: versus, in a round: "Top +200 score" puts the top player far ahead: its score bar fills to nine
+		/// <summary>Versus, in a round: "Top +200 score" puts the top player far ahead: its score bar fills to nine
 		/// tenths of the board, the bottom one's stays at a tenth at most.</summary>
 		[Fact]
 		public void VersusTopPlus200MovesTheScoreBar()
@@ -97,7 +97,7 @@ namespace Game.Tests
 			Assert.InRange(bottom.anchorMax.x - bottom.anchorMin.x, 0f, 0.11f);
 		}
 
-		/// <summary>S9: single player, in a game: "Win game 4K" sends the 52 cards home, then the four kings and the results
+		/// <summary>Single player, in a game: "Win game 4K" sends the 52 cards home, then the four kings and the results
 		/// of a 4K win follow.</summary>
 		[Fact]
 		public void SinglePlayerWinGame4KEndsInTheFourKingsThenTheResults()
@@ -112,7 +112,7 @@ namespace Game.Tests
 			Assert.Equal(Language.Get("GAME_END_4K_WIN"), Player.Scene.Find(Modals + "GameResults/modal_base(Clone)/Content/GameResults(Clone)/RibbonText").GetComponent<Text>().text);
 		}
 
-		/// <summary>T1: the animation test scene deals the cards home and its menu button N plays animation N.</summary>
+		/// <summary>The animation test scene deals the cards home and its menu button N plays animation N.</summary>
 		[Fact]
 		public void AMenuButtonPlaysItsFourKingsAnimation()
 		{

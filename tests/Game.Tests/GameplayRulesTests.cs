@@ -119,7 +119,7 @@ namespace Game.Tests
 		}
 		#endregion
 
-		/// <summary>C1: a shuffle id always deals the same board, another id another.</summary>
+		/// <summary>A shuffle id always deals the same board, another id another.</summary>
 		[Fact]
 		public void AShuffleIdAlwaysDealsTheSameBoardAndAnotherIdAnother()
 		{

@@ -7,7 +7,7 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The card hint (C2), magic (D4) and the shops magic at 0 opens (G7 welcome offer, G5 zero-magic shop), played in the
+	/// The card hint, magic and the shops magic at 0 opens (welcome offer, zero-magic shop), played in the
 	/// tournament's practice game the way a new player plays it.
 	/// </summary>
 	public class MagicAndHintJobsTests : World
@@ -35,7 +35,7 @@ namespace Game.Tests
 			Engine.Run(2f);
 		}
 
-		/// <summary>C2: the practice deal's 3♦ can't move: tapping it shows the hint of the card it waits for, then the hint goes.</summary>
+		/// <summary>The practice deal's 3♦ can't move: tapping it shows the hint of the card it waits for, then the hint goes.</summary>
 		[Fact]
 		public void TappingACardThatCannotMoveShowsItsHintAndThrowsNothing()
 		{
@@ -52,7 +52,7 @@ namespace Game.Tests
 			Assert.Empty(hints.Cast<Transform>().Where(t => t.gameObject.activeSelf));
 		}
 
-		/// <summary>D4: each magic sends a card home for one Magic, down to 0; then the button opens the shop.</summary>
+		/// <summary>Each magic sends a card home for one Magic, down to 0; then the button opens the shop.</summary>
 		[Fact]
 		public void MagicIsUsedUntilZeroAndThenOpensTheShop()
 		{
@@ -74,7 +74,7 @@ namespace Game.Tests
 			Assert.Equal(0, MagicPref());
 		}
 
-		/// <summary>G7: at 0 Magic a new player is offered the welcome pack once; "miss out" closes it, and the next time
+		/// <summary>At 0 Magic a new player is offered the welcome pack once; "miss out" closes it, and the next time
 		/// the zero-magic shop opens instead.</summary>
 		[Fact]
 		public void TheWelcomeOfferShowsItsPackOnceAndMissOutClosesIt()
@@ -94,7 +94,7 @@ namespace Game.Tests
 			Assert.NotNull(Player.Scene.Find(Zero));
 		}
 
-		/// <summary>G5: once the welcome offer was shown, 0 Magic opens the zero-magic shop: the daily free Magic and the
+		/// <summary>Once the welcome offer was shown, 0 Magic opens the zero-magic shop: the daily free Magic and the
 		/// store packs of Magic and diamonds with their prices; its close button closes it.</summary>
 		[Fact]
 		public void TheZeroMagicShopListsItsPacksAndCloses()

@@ -11,7 +11,7 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The menus and small screens (JOBS.md A12, B5-B12, F4/F5, O6), opened from each flavour's start with the player's
+	/// The menus and small screens, opened from each flavour's start with the player's
 	/// taps; a screen the game opens only after a win or from its debug menu is opened the way that code opens it.
 	/// </summary>
 	public class MenusJobsTests : World
@@ -38,7 +38,7 @@ namespace Game.Tests
 			Tap(Bar + "/ContextMenu/SettingsButton");
 		}
 
-		/// <summary>B8: SP menu bar, Settings: the auto-win switch flips the saved setting both ways.</summary>
+		/// <summary>SP menu bar, Settings: the auto-win switch flips the saved setting both ways.</summary>
 		[Fact]
 		public void SettingsAutoWinSwitchFlipsTheSavedSetting()
 		{
@@ -52,7 +52,7 @@ namespace Game.Tests
 			Assert.True((bool)MHPlayerPrefs.GetPref(PrefType.BOOL, "user_auto_win_setting", false));
 		}
 
-		/// <summary>B9: Settings, Statistics: the game on the board counts as played, none won, no best yet; close.</summary>
+		/// <summary>Settings, Statistics: the game on the board counts as played, none won, no best yet; close.</summary>
 		[Fact]
 		public void StatisticsShowTheGamesPlayed()
 		{
@@ -69,7 +69,7 @@ namespace Game.Tests
 			Assert.NotNull(Player.Scene.Find(Settings));
 		}
 
-		/// <summary>B10: Settings, Score rules: the single player scoring module's values.</summary>
+		/// <summary>Settings, Score rules: the single player scoring module's values.</summary>
 		[Fact]
 		public void ScoreRulesShowTheScoringModulesValues()
 		{
@@ -82,7 +82,7 @@ namespace Game.Tests
 			Assert.Equal("Time bonus for a win within 10 minutes", Text(rules + "/ExplainTime"));
 		}
 
-		/// <summary>B10 (tower): profile, Scoring: the tower scoring module's values in their texts.</summary>
+		/// <summary>Tower: profile, Scoring: the tower scoring module's values in their texts.</summary>
 		[Fact]
 		public void TowerScoringShowsTheTowerScoreModulesValues()
 		{
@@ -95,7 +95,7 @@ namespace Game.Tests
 			Assert.Equal("Multiplier +1 every 3 floors", Text(rules + "/Multiplier"));
 		}
 
-		/// <summary>B11/F4: profile, Leaderboard: the day's leaderboard with the player's row and the time left; close.</summary>
+		/// <summary>Profile, Leaderboard: the day's leaderboard with the player's row and the time left; close.</summary>
 		[Fact]
 		public void TowerProfileLeaderboardShowsTheDailyRanks()
 		{
@@ -113,7 +113,7 @@ namespace Game.Tests
 			Assert.Null(Player.Scene.Find(ldb));
 		}
 
-		/// <summary>F5: first of the day's leaderboard, the Hall of Fame modal (opened as the debug menu's "LDB Hall of
+		/// <summary>First of the day's leaderboard, the Hall of Fame modal (opened as the debug menu's "LDB Hall of
 		/// Fame" does, through the last-result toast) shows the result; Play pays its Magic.</summary>
 		[Fact]
 		public void HallOfFameModalShowsTheResultAndPlayPaysTheMagic()
@@ -131,7 +131,7 @@ namespace Game.Tests
 			Assert.Equal(magic + 5, PlayerPrefs.GetInt("ppKeyMagicQuantity"));
 		}
 
-		/// <summary>B12: the new-game menu the tower registers but never opens, opened as a node is opened: two buttons.</summary>
+		/// <summary>The new-game menu the tower registers but never opens, opened as a node is opened: two buttons.</summary>
 		[Fact]
 		public void NewGameMenuOpenedByHandShowsContinueAndQuit()
 		{
@@ -145,7 +145,7 @@ namespace Game.Tests
 			Assert.Null(Player.Scene.Find(Content("Modal", "NewGameMenu", "NewGameMenuModal")));
 		}
 
-		/// <summary>B5: the tower round's close button opens the quit menu; No keeps the app, Yes quits it.</summary>
+		/// <summary>The tower round's close button opens the quit menu; No keeps the app, Yes quits it.</summary>
 		[Fact]
 		public void ClosingTheTowerRoundOpensTheQuitMenuAndYesQuits()
 		{
@@ -163,7 +163,7 @@ namespace Game.Tests
 			Assert.True(Application.QuitRequested);
 		}
 
-		/// <summary>B6: after a won game the rate-us modal (opened as the game end flow and the debug menu's "Open RateUs"
+		/// <summary>After a won game the rate-us modal (opened as the game end flow and the debug menu's "Open RateUs"
 		/// open it): Yes ("like it"), then Yes ("rate") opens the store page; it is marked as shown.</summary>
 		[Fact]
 		public void RateUsYesThenYesOpensTheStorePage()
@@ -183,7 +183,7 @@ namespace Game.Tests
 			Assert.Null(Player.Scene.Find(panel));
 		}
 
-		/// <summary>B7: once the FTUE is over the main menu's Extras button opens its panel with the Facebook login.</summary>
+		/// <summary>Once the FTUE is over the main menu's Extras button opens its panel with the Facebook login.</summary>
 		[Fact]
 		public void MainMenuExtrasOpensItsPanelWithTheFacebookLogin()
 		{
@@ -201,7 +201,7 @@ namespace Game.Tests
 			Assert.Null(Player.Scene.Find(extras + "/Extras"));
 		}
 
-		/// <summary>A12: the splash shows the build's version label.</summary>
+		/// <summary>The splash shows the build's version label.</summary>
 		[Fact]
 		public void TheSplashShowsTheVersionLabel()
 		{
@@ -211,7 +211,7 @@ namespace Game.Tests
 			Assert.Contains(" " + ConfigManager.ConfigVersion.GetFullVersion() + " - MHModuleBundle:singleplayer", label);
 		}
 
-		/// <summary>O6: versus, the start ribbon's Quit opens the versus quit screen; Quit ends the tournament and goes
+		/// <summary>Versus, the start ribbon's Quit opens the versus quit screen; Quit ends the tournament and goes
 		/// back to the main menu. The winner modal (the node TournamentWinMetaScreen opens once a tournament has its
 		/// winner) shows in its slot and closes.</summary>
 		[Fact]

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>The config modules (job A3) as the scene's MHModuleManager runs the tournament flavour's bundle.</summary>
+	/// <summary>The config modules as the scene's MHModuleManager runs the tournament flavour's bundle.</summary>
 	public class ModulesTests : World
 	{
 		/// <summary>The scene roots the modules rely on, then the module manager, and the first frame.</summary>

@@ -15,7 +15,7 @@ namespace Game.Tests
 
 		static string PathOf(Transform t) { return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name; }
 
-		/// <summary>A9: the app sent to the background and back tells how long it was away.</summary>
+		/// <summary>The app sent to the background and back tells how long it was away.</summary>
 		[Fact]
 		public void APauseEndsInResumedWithTheSecondsAway()
 		{
@@ -29,7 +29,7 @@ namespace Game.Tests
 			Assert.InRange(resumed, 1, 2);
 		}
 
-		/// <summary>A10: tournament, once the FTUE is over: the back key on the main menu opens the quit menu.</summary>
+		/// <summary>Tournament, once the FTUE is over: the back key on the main menu opens the quit menu.</summary>
 		[Fact]
 		public void TheBackKeyOnTheMainMenuAsksForTheQuitMenu()
 		{
@@ -47,7 +47,7 @@ namespace Game.Tests
 			Assert.NotNull(Player.Scene.Find("MHNavManager/CanvasModal/QuitMenu/modal_base(Clone)/Content/QuitMenuModal(Clone)/YesButton"));
 		}
 
-		/// <summary>R1: tournament, the TV build's board: the remote's right arrow (a swipe on its touch surface) moves the
+		/// <summary>Tournament, the TV build's board: the remote's right arrow (a swipe on its touch surface) moves the
 		/// cursor to the next pile, whose card is lit and picked: its shadow shows instead of the last pick's.</summary>
 		[Fact]
 		public void TheRightArrowLightsTheNextPile()

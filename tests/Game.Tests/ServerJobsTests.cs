@@ -11,7 +11,7 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The jobs that rest on the game's servers (JOBS.md A11, H1, H2, H3, M2, K1, F1), with the content a user places in
+	/// The jobs that rest on the game's servers, with the content a user places in
 	/// the server stand-in's folder ($GAME_DATA_DIR/server/) and what it keeps between starts.
 	/// </summary>
 	public class ServerJobsTests : World
@@ -31,7 +31,7 @@ namespace Game.Tests
 				" \"versions\": [{\"slug\": \"v1\", \"image\": {\"short\": \"banners/towers.png\", \"size\": {\"width\": 640, \"height\": 100}}, \"packages\": {}, \"zones\": [" + zones + "]}]}]}");
 		}
 
-		/// <summary>A11: a newer version file on the content server opens the nag; its button opens the store page.</summary>
+		/// <summary>A newer version file on the content server opens the nag; its button opens the store page.</summary>
 		[Fact]
 		public void ANewerVersionFileOpensTheNagWhoseButtonOpensTheStore()
 		{
@@ -44,7 +44,7 @@ namespace Game.Tests
 			Assert.Equal(new[] { ConfigManager.ConfigStore.GetFullStoreUrl() }, Application.OpenedUrls);
 		}
 
-		/// <summary>H1: a campaign for the single player's in-game banner fills its cross-promo slot.</summary>
+		/// <summary>A campaign for the single player's in-game banner fills its cross-promo slot.</summary>
 		[Fact]
 		public void ACampaignFileFillsTheInGameBannerSlot()
 		{
@@ -55,7 +55,7 @@ namespace Game.Tests
 			Assert.NotNull(Player.Scene.Find(InGameBanner + "/XPromoBannerBackground"));
 		}
 
-		/// <summary>H2: an interstitial before the nag shows its banner; its close goes on to the next queued screen, the nag.</summary>
+		/// <summary>An interstitial before the nag shows its banner; its close goes on to the next queued screen, the nag.</summary>
 		[Fact]
 		public void TheInterstitialBeforeTheNagClosesIntoTheNag()
 		{
@@ -73,7 +73,7 @@ namespace Game.Tests
 			Assert.NotNull(Player.Scene.Find(Nag));
 		}
 
-		/// <summary>H3: a tap on the banner opens its URL; its close zone takes the banner out of the slot.</summary>
+		/// <summary>A tap on the banner opens its URL; its close zone takes the banner out of the slot.</summary>
 		[Fact]
 		public void ABannerTapOpensItsUrlAndItsCloseDetachesIt()
 		{
@@ -90,7 +90,7 @@ namespace Game.Tests
 			Assert.Equal(0, Player.Scene.Find(InGameBanner).transform.childCount);
 		}
 
-		/// <summary>M2: the start keeps the login hour and schedules the leaderboard-reset notification once the first ranks are in;
+		/// <summary>The start keeps the login hour and schedules the leaderboard-reset notification once the first ranks are in;
 		/// with the logins kept at a usual hour (12 hours from the week's reset, 00:00 UTC), the next start sets it at that hour.</summary>
 		[Fact]
 		public void TheFirstRanksScheduleTheLeaderboardResetNotification()
@@ -108,7 +108,7 @@ namespace Game.Tests
 			Assert.Equal(usual, AndroidNotifications.Scheduled.Single(n => n.id == 4).fireTime.ToLocalTime().AddMinutes(1).Hour); // whole seconds: a moment before
 		}
 
-		/// <summary>K1: the quests accepted after the practice game are still accepted on the next start.</summary>
+		/// <summary>The quests accepted after the practice game are still accepted on the next start.</summary>
 		[Fact]
 		public void QuestsAcceptedAfterThePracticeGameAreKeptForTheNextStart()
 		{
@@ -127,7 +127,7 @@ namespace Game.Tests
 			Assert.Equal(accepted, ModulesTests.Provided<QuestManager>().GetAcceptedQuests().Select(q => q.id).OrderBy(id => id).ToList());
 		}
 
-		/// <summary>F1: a won tournament posts its weekly point and the ranks come back with it, on this start and the next.</summary>
+		/// <summary>A won tournament posts its weekly point and the ranks come back with it, on this start and the next.</summary>
 		[Fact]
 		public void AWonTournamentsPointIsInTheWeeklyRanksNowAndOnTheNextStart()
 		{

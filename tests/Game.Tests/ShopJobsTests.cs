@@ -39,7 +39,7 @@ namespace Game.Tests
 			public void Purchase(string sku, System.Action<bool, string> done) { done(true, "receipt " + sku); }
 		}
 
-		/// <summary>G6: without a store a pack's purchase ends cancelled and credits nothing; a store that takes the
+		/// <summary>Without a store a pack's purchase ends cancelled and credits nothing; a store that takes the
 		/// payment credits the pack's coins (PurchaseManager.Consume) and the shop closes on the menu's new balance.</summary>
 		[Fact]
 		public void APackIsCreditedOnlyWhenTheStoreTakesThePayment()
@@ -69,7 +69,7 @@ namespace Game.Tests
 			Assert.Equal("105", Player.Scene.Find(Menu + "CoinsBalance/MagicBalancePrefab/NoTimer/Amount").GetComponent<Text>().text);
 		}
 
-		/// <summary>O1/G2: Play with enough coins starts the versus tournament and spends its play cost.</summary>
+		/// <summary>Play with enough coins starts the versus tournament and spends its play cost.</summary>
 		[Fact]
 		public void VersusPlayStartsTheGameAndSpendsThePlayCost()
 		{
@@ -138,7 +138,7 @@ namespace Game.Tests
 			Engine.Run(8f);
 		}
 
-		/// <summary>G3/G10: the convert-during-round shop, opened as the shop debug tool opens it, shows how much Magic the
+		/// <summary>The convert-during-round shop, opened as the shop debug tool opens it, shows how much Magic the
 		/// player's diamonds make; Convert turns them into Magic.</summary>
 		[Fact]
 		public void ConvertDuringRoundTurnsTheDiamondsIntoMagic()
@@ -160,7 +160,7 @@ namespace Game.Tests
 			Assert.Equal(3, MagicPref());
 		}
 
-		/// <summary>G8: the narrow loss shop, opened as the end of a round (or the shop debug tool) opens it, offers its
+		/// <summary>The narrow loss shop, opened as the end of a round (or the shop debug tool) opens it, offers its
 		/// Magic and extra minutes at the pack's price; a purchase the store does not take closes it with nothing bought.
 		/// (Closed unbought, it ends the round, EndGameManager: 1.5 s later the practice game's end pays its reward.)</summary>
 		[Fact]
@@ -183,7 +183,7 @@ namespace Game.Tests
 			Assert.Equal(0, MagicPref());
 		}
 
-		/// <summary>G12: with a rewarded-in-shop campaign served and today's daily free packs taken, the zero-magic shop shows
+		/// <summary>With a rewarded-in-shop campaign served and today's daily free packs taken, the zero-magic shop shows
 		/// the ads-free tile of the rewarded ad pack; with the debug menu's mock ad provider, its ad pays a diamond after 3 s.</summary>
 		[Fact]
 		public void TheShopHoldsTheAdsFreeTileOfTheRewardedAdPack()

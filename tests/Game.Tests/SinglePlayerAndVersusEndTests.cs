@@ -10,7 +10,7 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The ends of the single player and versus games (issue 11: JOBS.md C8, C13, B6, Q2, B9, O6, H5, H6, N2), reached from
+	/// The ends of the single player and versus games, reached from
 	/// each flavour's start with the player's taps. A single player game is won on the rigged deal of the game's dev
 	/// setting (GameSinglePlayer.useTestDeal: the high cards face up on the tableau): the player draws a card and the auto
 	/// win sends every card home. A versus tournament is won 3-0 through its debug console.
@@ -71,7 +71,7 @@ namespace Game.Tests
 			Tap(Console + "/Panel/Entries/End game", 6f); // both players stuck: the round goes to the better score
 		}
 
-		/// <summary>C8, C13, B6: a won single player game ends in the four kings, then the results with the game's score and
+		/// <summary>A won single player game ends in the four kings, then the results with the game's score and
 		/// time, then the rate us question; after it the next game is dealt, its score back at 0.</summary>
 		[Fact]
 		public void ASinglePlayerWinShowsTheFourKingsTheResultsThenRateUs()
@@ -95,7 +95,7 @@ namespace Game.Tests
 			Assert.NotEmpty(Player.Scene.Find(Draw).GetComponentsInChildren<CardViewModel>());
 		}
 
-		/// <summary>Q2: the first win is the best yet: its score and time are saved as the bests and announced as new
+		/// <summary>The first win is the best yet: its score and time are saved as the bests and announced as new
 		/// highscores (the tracking's "New best" events).</summary>
 		[Fact]
 		public void AWinSavesItsScoreAndTimeAsTheBestsAndAnnouncesThem()
@@ -111,7 +111,7 @@ namespace Game.Tests
 				.Where(h => h.kind == "event" && h.parameters["action"] == "Bonus").Select(h => h.parameters["label"]));
 		}
 
-		/// <summary>B9: after a win and the next game's deal, Settings, Statistics counts the win and shows its bests.</summary>
+		/// <summary>After a win and the next game's deal, Settings, Statistics counts the win and shows its bests.</summary>
 		[Fact]
 		public void TheStatisticsCountTheWinAndShowItsBests()
 		{
@@ -130,7 +130,7 @@ namespace Game.Tests
 			Assert.Equal(new[] { "1", "2", score, time }, new[] { "GamesWon", "GamesPlayed", "BestScore", "BestTime" }.Select(t => Text(stats + "/" + t)));
 		}
 
-		/// <summary>O6: a versus tournament won 3-0 opens the winner modal (WinLocalTournament) and ends at the main menu,
+		/// <summary>A versus tournament won 3-0 opens the winner modal (WinLocalTournament) and ends at the main menu,
 		/// the game and its boards gone; Play continues with a new tournament, whose Quit (start ribbon, quit screen)
 		/// leaves again for the main menu without a board left behind.</summary>
 		[Fact]
@@ -156,7 +156,7 @@ namespace Game.Tests
 			Assert.NotNull(Player.Scene.Find(VersusMenu + "/PlayButton"));
 		}
 
-		/// <summary>H6: a campaign for the single player's in-game banner fills the banner slot while the game is played;
+		/// <summary>A campaign for the single player's in-game banner fills the banner slot while the game is played;
 		/// the game's end releases it.</summary>
 		[Fact]
 		public void TheInGameBannerShowsDuringTheGameAndGoesAtItsEnd()
@@ -170,7 +170,7 @@ namespace Game.Tests
 			Assert.Equal(0, Player.Scene.Find(Banner).transform.childCount);
 		}
 
-		/// <summary>H5: AdMob and FAN interstitial campaigns at the app's start: with no ad loaded both report they can't
+		/// <summary>AdMob and FAN interstitial campaigns at the app's start: with no ad loaded both report they can't
 		/// show, no interstitial opens, and the game starts and plays.</summary>
 		[Fact]
 		public void AdMobAndFanInterstitialsCannotShowAndTheGameStarts()
@@ -185,7 +185,7 @@ namespace Game.Tests
 			Assert.Contains(top, Player.Scene.Find(Game + "/Deck/DeckContainer/Discard/Deck_Discard").GetComponentsInChildren<CardViewModel>());
 		}
 
-		/// <summary>N2: versus events play their clips: the shop's cancelled purchase, its free coins and its close, the
+		/// <summary>Versus events play their clips: the shop's cancelled purchase, its free coins and its close, the
 		/// start ribbon, and a card drawn in the game.</summary>
 		[Fact]
 		public void VersusShopTournamentAndGameEventsPlayTheirClips()

@@ -8,7 +8,7 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The tournament jobs (JOBS.md E1/E2, E3/C14, E5, E8) reached the way a player reaches them: the practice game,
+	/// The tournament jobs reached the way a player reaches them: the practice game,
 	/// left from its close button, then the main menu on the next start.
 	/// </summary>
 	public class TournamentJobsTests : World
@@ -19,7 +19,7 @@ namespace Game.Tests
 		const string QuitButton = "MHNavManager/CanvasPopup/QuitScreen/modal_base(Clone)/Content/QuitScreenModal(Clone)/RibbonBackground/QuitButton";
 		const string Tree = "MHNavManager/CanvasModal/TournamentTree/modal_base(Clone)/Content/TournamentTreePrefab(Clone)/TourneyTree";
 
-		/// <summary>E8: once the practice game is over, AfterPractice shows the reward and its balance, pays
+		/// <summary>Once the practice game is over, AfterPractice shows the reward and its balance, pays
 		/// ftue_finished_reward Magic and sets the FTUE to step 2.</summary>
 		[Fact]
 		public void AfterThePracticeGameTheRewardModalOpensAndFtueGoesToStep2()
@@ -37,7 +37,7 @@ namespace Game.Tests
 			Assert.Equal(2, PlayerPrefs.GetInt("ftue_4_val_main"));
 		}
 
-		/// <summary>E8/L1: the practice won a second time once its reward was received (the debug menu's "Win game" twice) shows
+		/// <summary>The practice won a second time once its reward was received (the debug menu's "Win game" twice) shows
 		/// the after-practice dummy, which goes on to the main menu.</summary>
 		[Fact]
 		public void ThePracticeWonAgainAfterItsRewardGoesOnToTheMainMenu()
@@ -53,7 +53,7 @@ namespace Game.Tests
 			Assert.NotNull(Player.Scene.Find(Screens + "MainMenu/modal_base(Clone)/Content/MainMenuPrefab(Clone)/Panel/play"));
 		}
 
-		/// <summary>E1/E2: Play on the main menu starts a normal tournament and shows its tree, 8 players in round 1.</summary>
+		/// <summary>Play on the main menu starts a normal tournament and shows its tree, 8 players in round 1.</summary>
 		[Fact]
 		public void MainMenuPlayStartsATournamentAndShowsItsTree()
 		{
@@ -73,7 +73,7 @@ namespace Game.Tests
 			Assert.Single(slots, s => s.GetAvatarView().GetModel().isLocalPlayer);
 		}
 
-		/// <summary>E5: in a tournament round, close, then Quit on the QuitScreen, ends the round and goes back to the menu.</summary>
+		/// <summary>In a tournament round, close, then Quit on the QuitScreen, ends the round and goes back to the menu.</summary>
 		[Fact]
 		public void QuittingATournamentRoundGoesBackToTheMainMenu()
 		{
@@ -88,7 +88,7 @@ namespace Game.Tests
 			Assert.NotNull(Player.Scene.Find(Screens + "MainMenu/modal_base(Clone)/Content/MainMenuPrefab(Clone)/Panel/play"));
 		}
 
-		/// <summary>E3/C14: the player goes through the deck twice, says "I'm stuck" (New Game); the round ends
+		/// <summary>The player goes through the deck twice, says "I'm stuck" (New Game); the round ends
 		/// and GameResults shows both players' names and scores.</summary>
 		[Fact]
 		public void ARoundThatEndsShowsTheGameResults()

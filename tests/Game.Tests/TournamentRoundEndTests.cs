@@ -10,8 +10,8 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The ends of the tournament's rounds and tournaments (issue 11: JOBS.md C7, C8, C10, C12, C14, C15, C16, C17, E3, E4,
-	/// F1, B6, G4, G8, H5, N2), reached from a fresh start as a player reaches them: the FTUE page, the practice game left
+	/// The ends of the tournament's rounds and tournaments,
+	/// reached from a fresh start as a player reaches them: the FTUE page, the practice game left
 	/// with close and Quit, AfterPractice's Start, the tree and the first round. A round ends by play (the round timer once
 	/// the opponent is stuck, or the player's "I'm stuck"), by the debug menu's Game entries, or by the player's quit.
 	/// </summary>
@@ -94,7 +94,7 @@ namespace Game.Tests
 			Assert.NotNull(Player.Scene.Find("NewGameButton"));
 		}
 
-		/// <summary>C17, C10, C8: with AutoStopOpponent in the scene the opponent stops at the round's start and is stuck, so
+		/// <summary>With AutoStopOpponent in the scene the opponent stops at the round's start and is stuck, so
 		/// the round timer starts and counts down on the board; the player's draws send cards home by themselves (the auto
 		/// end); when the timer runs out the round ends won, with the results.</summary>
 		[Fact]
@@ -113,7 +113,7 @@ namespace Game.Tests
 			Assert.NotNull(Player.Scene.Find(Results + "/Ribbon/Ribbon(Clone)/BackgroundGameResultWin"));
 		}
 
-		/// <summary>C17, E3: with GameTester in the scene (its defaults) the opponent stops, the player's auto end is off (the
+		/// <summary>With GameTester in the scene (its defaults) the opponent stops, the player's auto end is off (the
 		/// draws send nothing home), and the round the debug menu's "End game" ends is a draw (its scores made even): the
 		/// results say so and the round is dealt again against the same opponent.</summary>
 		[Fact]
@@ -135,7 +135,7 @@ namespace Game.Tests
 			Assert.Equal(opponent, Text(Game + "/slot_player_names/PlayersNamesContainer/TextOpponentName"));
 		}
 
-		/// <summary>C17, C8, C13: GameTester in the scene set (as in its inspector) for the rigged deal only, with the opponent
+		/// <summary>GameTester in the scene set (as in its inspector) for the rigged deal only, with the opponent
 		/// stopped: the tableau holds the nines to kings face up and the draw pile the rest; each card the player draws goes
 		/// home by itself (the auto end), then the tableau's; all 52 home is a four kings win: the four kings, then the results.</summary>
 		[Fact]
@@ -162,7 +162,7 @@ namespace Game.Tests
 			Assert.Equal("GAME_END_4K_WIN", Text(Results + "/RibbonText"));
 		}
 
-		/// <summary>E3, C16, G4: a won round (the debug menu's "Win game") shows the results, then the tree at round 2, where the
+		/// <summary>A won round (the debug menu's "Win game") shows the results, then the tree at round 2, where the
 		/// player's win fills the piggy bank; the ribbon says "Round 2" and the next round is dealt.</summary>
 		[Fact]
 		public void AWonRoundFillsThePiggyBankAndTheTreeGoesOnToRoundTwo()
@@ -180,7 +180,7 @@ namespace Game.Tests
 			RunUntilTheNextRound();
 		}
 
-		/// <summary>C7: the results follow from the scores and the cards sent: the opponent sending all 52 cards (the debug
+		/// <summary>The results follow from the scores and the cards sent: the opponent sending all 52 cards (the debug
 		/// menu's "Lose game 4K") is a four kings loss.</summary>
 		[Fact]
 		public void TheOpponentsFiftyTwoCardsHomeAreAFourKingsLoss()
@@ -192,7 +192,7 @@ namespace Game.Tests
 			Assert.NotNull(Player.Scene.Find(Results + "/Ribbon/Ribbon(Clone)/BackgroundGameResultLose"));
 		}
 
-		/// <summary>C14: a round won before the final, with an after-round interstitial campaign served, shows the interstitial
+		/// <summary>A round won before the final, with an after-round interstitial campaign served, shows the interstitial
 		/// after the results; its close goes on to the tree's round 2.</summary>
 		[Fact]
 		public void ARoundWonMidTournamentShowsTheAfterRoundInterstitial()
@@ -208,7 +208,7 @@ namespace Game.Tests
 			Assert.Equal("Round 2", Text(TreeTitle));
 		}
 
-		/// <summary>H5: AdMob and FAN interstitial campaigns after the round: with no ad loaded neither can show, and the won
+		/// <summary>AdMob and FAN interstitial campaigns after the round: with no ad loaded neither can show, and the won
 		/// round goes on from its results to the tree's round 2.</summary>
 		[Fact]
 		public void AdMobAndFanInterstitialsAfterTheRoundCannotShowAndTheTournamentGoesOn()
@@ -221,7 +221,7 @@ namespace Game.Tests
 			Assert.Equal("Round 2", Text(TreeTitle));
 		}
 
-		/// <summary>H5: a campaign after the round with only a direct button, which is no interstitial: no interstitial opens,
+		/// <summary>A campaign after the round with only a direct button, which is no interstitial: no interstitial opens,
 		/// and the won round goes on to the tree's round 2.</summary>
 		[Fact]
 		public void ADirectButtonAfterTheRoundOpensNoInterstitialAndTheTournamentGoesOn()
@@ -234,7 +234,7 @@ namespace Game.Tests
 			Assert.Equal("Round 2", Text(TreeTitle));
 		}
 
-		/// <summary>K3: a lost round after the quests moved on (the debug menu's "Quests/Finish First Quest" in the round) opens
+		/// <summary>A lost round after the quests moved on (the debug menu's "Quests/Finish First Quest" in the round) opens
 		/// the lose modal with the quests panel, the finished quest on it; the panel's close shows the cooldown's Start.</summary>
 		[Fact]
 		public void ALostRoundShowsTheQuestsPanelOnTheLoseModal()
@@ -251,7 +251,7 @@ namespace Game.Tests
 			Assert.NotNull(Player.Scene.Find(Lose + "/Reset/Slide2/StartButton"));
 		}
 
-		/// <summary>C14: a round given up (close, Quit) is a forfeit: no results, the tournament is left for the main menu.</summary>
+		/// <summary>A round given up (close, Quit) is a forfeit: no results, the tournament is left for the main menu.</summary>
 		[Fact]
 		public void AForfeitedRoundShowsNoResults()
 		{
@@ -269,7 +269,7 @@ namespace Game.Tests
 			Assert.NotNull(Player.Scene.Find(Screens + "MainMenu/modal_base(Clone)/Content/MainMenuPrefab(Clone)/Panel/play"));
 		}
 
-		/// <summary>E4, F1, B6, K3: the final won (three rounds as the debug menu's "Win game" ends them): the cup with the
+		/// <summary>The final won (three rounds as the debug menu's "Win game" ends them): the cup with the
 		/// quests panel ("Big winner" done by the three wins), whose close goes on to the weekly leaderboard with the
 		/// tournament's point posted to the server; its Play asks to rate us, whose two yeses open the store page once; then
 		/// the next tournament's tree at round 1.</summary>
@@ -302,7 +302,7 @@ namespace Game.Tests
 			Assert.Equal("Round 1", Text(TreeTitle));
 		}
 
-		/// <summary>G8: with no Magic left (all used on the board) the player says "I'm stuck" while behind by 1 to 3 points:
+		/// <summary>With no Magic left (all used on the board) the player says "I'm stuck" while behind by 1 to 3 points:
 		/// the round ends as a narrow loss and the narrow loss shop opens over the board.</summary>
 		[Fact]
 		public void StuckBehindByThreeOrLessWithNoMagicOpensTheNarrowLossShop()
@@ -316,7 +316,7 @@ namespace Game.Tests
 			Assert.NotNull(Player.Scene.Find(Screens + "NarrowLossShop/modal_base(Clone)/Content/NarrowLossShop(Clone)/BuyButton"));
 		}
 
-		/// <summary>N2: the tournament's events play their clips: the start ribbon's countdown, and a won round's results.</summary>
+		/// <summary>The tournament's events play their clips: the start ribbon's countdown, and a won round's results.</summary>
 		[Fact]
 		public void TheRibbonAndAWonRoundsResultsPlayTheirClips()
 		{
@@ -330,7 +330,7 @@ namespace Game.Tests
 			Assert.Equal(new[] { "end_round_animation_in", "win" }, clips().Skip(before).Take(2));
 		}
 
-		/// <summary>C12: the opponent scores first; the player's draws send cards home (the auto end) until the player leads,
+		/// <summary>The opponent scores first; the player's draws send cards home (the auto end) until the player leads,
 		/// and the board says so.</summary>
 		[Fact]
 		public void TakingTheLeadShowsItsBoardMessage()
@@ -346,7 +346,7 @@ namespace Game.Tests
 			Assert.True(Score("TextPlayerScore") > Score("TextOpponentScore"));
 		}
 
-		/// <summary>O4: while the player is idle the opponent draws ahead by the module's advance_points: the board hears it is
+		/// <summary>While the player is idle the opponent draws ahead by the module's advance_points: the board hears it is
 		/// behind, and glows red as the opponent scores.</summary>
 		[Fact]
 		public void FallingBehindTheOpponentMakesTheBoardGlowRed()
@@ -362,7 +362,7 @@ namespace Game.Tests
 			Assert.True(Score("TextOpponentScore") - Score("TextPlayerScore") >= 6);
 		}
 
-		/// <summary>C15: in the player's first games, a tapped card that cannot move gets a marker with the card it waits for;
+		/// <summary>In the player's first games, a tapped card that cannot move gets a marker with the card it waits for;
 		/// the board never holds more than two.</summary>
 		[Fact]
 		public void TheFirstGamesShowAtMostTwoHintMarkers()

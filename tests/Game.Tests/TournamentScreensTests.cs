@@ -10,10 +10,10 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The tournament's screens that open from its start once their prefabs are in (issue 7): the tree's avatars and
-	/// flags (J3/D6), the weekly reward (F3), the cooldown's lose modal and its tokens (E6/E7), the quests modal, badge
-	/// and panels (K2/K3), the in-game tutorial (L2), the avatar flights (B3), the win sequence (E4/F2) and the four
-	/// kings (C13).
+	/// The tournament's screens that open from its start once their prefabs are in: the tree's avatars and
+	/// flags, the weekly reward, the cooldown's lose modal and its tokens, the quests modal, badge
+	/// and panels, the in-game tutorial, the avatar flights, the win sequence and the four
+	/// kings.
 	/// </summary>
 	public class TournamentScreensTests : World
 	{
@@ -22,7 +22,7 @@ namespace Game.Tests
 		const string Play = Screens + "MainMenu/modal_base(Clone)/Content/MainMenuPrefab(Clone)/Panel/play";
 		const string Tree = Modals + "TournamentTree/modal_base(Clone)/Content/TournamentTreePrefab(Clone)";
 
-		/// <summary>J3/D6: the tree shows the 7 opponents drawn from the roster, each with its name, its photo and its
+		/// <summary>The tree shows the 7 opponents drawn from the roster, each with its name, its photo and its
 		/// country's flag, both loaded from the images by path.</summary>
 		[Fact]
 		public void TheTreeShowsSevenOpponentsWithTheirNamesPhotosAndFlags()
@@ -45,7 +45,7 @@ namespace Game.Tests
 			});
 		}
 
-		/// <summary>F3: the week ended with the player first (a won tournament's point), the server's reward table paying 5 Magic:
+		/// <summary>The week ended with the player first (a won tournament's point), the server's reward table paying 5 Magic:
 		/// the start stops at the reward modal with its magic balance; Get pays the 5 Magic, counted up on that balance, and the
 		/// start goes on to the main menu; the next start pays it no more.</summary>
 		[Fact]
@@ -79,7 +79,7 @@ namespace Game.Tests
 
 		const string Lose = Modals + "LeaderboardLose/modal_base(Clone)/Content/LeaderboardLoseModal(Clone)";
 
-		/// <summary>E6: during the cooldown a lost tournament leaves, Play opens the lose modal with the player's rank and the
+		/// <summary>During the cooldown a lost tournament leaves, Play opens the lose modal with the player's rank and the
 		/// countdown; Start there takes 1 Magic and opens the tree.</summary>
 		[Fact]
 		public void PlayDuringTheCooldownOpensTheLoseModalWhereOneMagicStartsATournament()
@@ -100,7 +100,7 @@ namespace Game.Tests
 			Assert.NotNull(Player.Scene.Find(Tree + "/TourneyTree"));
 		}
 
-		/// <summary>E7: with a free-tournament token the lose modal shows it on its balance, and Start spends the token
+		/// <summary>With a free-tournament token the lose modal shows it on its balance, and Start spends the token
 		/// instead of Magic.</summary>
 		[Fact]
 		public void AFreeTournamentTokenShowsOnTheLoseModalAndSkipsTheCooldown()
@@ -123,7 +123,7 @@ namespace Game.Tests
 			Assert.NotNull(Player.Scene.Find(Tree + "/TourneyTree"));
 		}
 
-		/// <summary>K2/K3: the main menu's quests button shows how many quests wait (the two given at install); it opens
+		/// <summary>The main menu's quests button shows how many quests wait (the two given at install); it opens
 		/// the quests modal, whose tiles mark them seen. A finished quest (as the debug menu's "Finish First Quest" makes
 		/// it) shows on the badge again; opening the modal claims it and pays its reward.</summary>
 		[Fact]
@@ -156,7 +156,7 @@ namespace Game.Tests
 			Assert.Equal(diamonds + finished.rewardValue, PlayerPrefs.GetInt(Jalbelio.Diamonds.DiamondsManager.diamondsQuantityKey));
 		}
 
-		/// <summary>K3: with quests on, the tournament's tree is the one with the piggy bank and quests panels: after the
+		/// <summary>With quests on, the tournament's tree is the one with the piggy bank and quests panels: after the
 		/// practice game, the first tree shows the balances and the quests given at install.</summary>
 		[Fact]
 		public void TheTreeShowsTheBalanceAndTheQuestsPanel()
@@ -171,7 +171,7 @@ namespace Game.Tests
 			Assert.Equal(2, Player.Scene.Find(Tree + "/slot_quests_v2_prefab/MainPrefab/QuestsSlots").GetComponentsInChildren<Jalbelio.QuestsV2.QuestV2NewViewModel>().Length);
 		}
 
-		/// <summary>L2: in the practice game, once the player has gone through the deck, a tutorial bubble points at the
+		/// <summary>In the practice game, once the player has gone through the deck, a tutorial bubble points at the
 		/// magic button, with the tap hand and its clicker over it, and the manager logs its steps ("TBM : ..."); tapping
 		/// the clicker casts the magic and the bubble goes.</summary>
 		[Fact]
@@ -206,7 +206,7 @@ namespace Game.Tests
 			Assert.Equal(magic - 1, PlayerPrefs.GetInt(MagicManager.magicQuantityKey));
 		}
 
-		/// <summary>L2: in the practice game the player follows the hints (the hint button, then a tap on what it shows) until
+		/// <summary>In the practice game the player follows the hints (the hint button, then a tap on what it shows) until
 		/// one moves a king with cards on it: no kings tutorial starts, and the tap hand shows on the king as on any hint.</summary>
 		[Fact]
 		public void AHintOnAKingWithCardsOnItShowsTheTapHandAndNoKingsTutorial()
@@ -235,7 +235,7 @@ namespace Game.Tests
 			Assert.Null(Player.Scene.Find(Tutorial + "/KingsToEmptyPilesBubbleSlot/TutorialBubble"));
 		}
 
-		/// <summary>B3: the player's avatar flies from the tree into the start ribbon (Tree→Start), from the ribbon onto the
+		/// <summary>The player's avatar flies from the tree into the start ribbon (Tree→Start), from the ribbon onto the
 		/// board's canvas (Start→Game), and the board's own avatars show in their slots.</summary>
 		[Fact]
 		public void ThePlayersAvatarFliesFromTheTreeToTheRibbonAndOntoTheBoard()
@@ -259,7 +259,7 @@ namespace Game.Tests
 			Assert.True(boardAvatar.GetModel().isLocalPlayer);
 		}
 
-		/// <summary>E4/F2: winning the final (three rounds won as the debug menu's "Game/Win game" ends them, until the
+		/// <summary>Winning the final (three rounds won as the debug menu's "Game/Win game" ends them, until the
 		/// wins arrive by play) runs the tree's end, the cup screen the player's avatar flies into, then the weekly
 		/// leaderboard with the player's own row, its timer and Play, which starts the next tournament from the win.</summary>
 		[Fact]
@@ -298,7 +298,7 @@ namespace Game.Tests
 			Assert.Null(Player.Scene.Find(Ldb));
 		}
 
-		/// <summary>C13: a round won by sending all 52 cards (the debug menu's "Game/Win game 4K" sends them, until such wins
+		/// <summary>A round won by sending all 52 cards (the debug menu's "Game/Win game 4K" sends them, until such wins
 		/// arrive by play) plays the four-kings animation with the 52 3D cards; a tap on its overlay doubles its speed;
 		/// then the round's results.</summary>
 		[Fact]

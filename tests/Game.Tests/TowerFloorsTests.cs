@@ -6,10 +6,10 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>The tower's floor decoration (P2): TowerFloorVM.Build with the office of the tower's module.</summary>
+	/// <summary>The tower's floor decoration: TowerFloorVM.Build with the office of the tower's module.</summary>
 	public class TowerFloorsTests : World
 	{
-		/// <summary>P2: the same seed builds the same floor (layout, collection, palette, the furniture's colours) from the
+		/// <summary>The same seed builds the same floor (layout, collection, palette, the furniture's colours) from the
 		/// tower's layouts, collections and palettes; another seed may build another.</summary>
 		[Fact]
 		public void TheSameSeedBuildsTheSameFloor()

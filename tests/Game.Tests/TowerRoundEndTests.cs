@@ -10,7 +10,7 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The ends of tower rounds (JOBS.md P2-P4, F4, F5, B6, H5, H6), reached from the tower's start as a player reaches
+	/// The ends of tower rounds, reached from the tower's start as a player reaches
 	/// them: a round won by taps on the cards (the auto win sends the cards home once none is face down), the debug
 	/// menu's "Show auto win", or given up through the new-game shop's Quit; then the screens that follow.
 	/// </summary>
@@ -95,7 +95,7 @@ namespace Game.Tests
 				" \"LeaderboardUsers\": {\"solitaire/rival\": {\"Name\": \"Rival\"}}, \"CilDocuments\": [], \"QuestProgress\": {}}");
 		}
 
-		/// <summary>P3: a round given up through the new-game shop's Quit ends the tower: the day's leaderboard, then a new
+		/// <summary>A round given up through the new-game shop's Quit ends the tower: the day's leaderboard, then a new
 		/// round on a new deal.</summary>
 		[Fact]
 		public void GivingUpEndsTheRoundWithTheLeaderboardThenDealsANewRound()
@@ -115,7 +115,7 @@ namespace Game.Tests
 			Assert.True(Player.Scene.Find(Bar + "/NewGameButton").GetComponent<Button>().IsInteractable());
 		}
 
-		/// <summary>F4: a round won by taps with a better score than the day's leader: the leaderboard modal with the
+		/// <summary>A round won by taps with a better score than the day's leader: the leaderboard modal with the
 		/// player on it, then the next floor's round keeps the score.</summary>
 		[Fact]
 		public void ARoundWonByTapsWithABetterScoreShowsTheLeaderboard()
@@ -133,7 +133,7 @@ namespace Game.Tests
 			Assert.Equal("520", Text(Bar + "/ScoreArea/ScoreTextContainer/Score"));
 		}
 
-		/// <summary>B6 (tower): after a won round the next round opens with the rate-us modal.</summary>
+		/// <summary>Tower: after a won round the next round opens with the rate-us modal.</summary>
 		[Fact]
 		public void AWonRoundOpensRateUsAtTheNextRound()
 		{
@@ -146,7 +146,7 @@ namespace Game.Tests
 			Assert.NotNull(Player.Scene.Find(Game + "/" + Draw));
 		}
 
-		/// <summary>P4: from the third floor each card home scores twice the base; the menu bar shows x2.</summary>
+		/// <summary>From the third floor each card home scores twice the base; the menu bar shows x2.</summary>
 		[Fact]
 		public void FromTheThirdFloorTheMultiplierIsTwo()
 		{
@@ -164,7 +164,7 @@ namespace Game.Tests
 			Assert.Equal("2080", Text(Bar + "/ScoreArea/ScoreTextContainer/Score"));
 		}
 
-		/// <summary>P2: each won round takes the elevator a floor up; past the third floor the bottom background piece is
+		/// <summary>Each won round takes the elevator a floor up; past the third floor the bottom background piece is
 		/// built again as the next floors above.</summary>
 		[Fact]
 		public void PastTheThirdFloorTheNextFloorsAreBuilt()
@@ -183,7 +183,7 @@ namespace Game.Tests
 			Assert.NotNull(Player.Scene.Find(background + "Top/BackPiece_4-6_"));
 		}
 
-		/// <summary>F5: the day ended with the player second: the round's start shows the last result and pays its Magic.</summary>
+		/// <summary>The day ended with the player second: the round's start shows the last result and pays its Magic.</summary>
 		[Fact]
 		public void TheLastDaysResultToastPaysItsMagic()
 		{
@@ -195,7 +195,7 @@ namespace Game.Tests
 			Assert.Equal("8", Text(Bar + "/MagicArea/MagicButton/ButtonUseMagicGame/Quantity"));
 		}
 
-		/// <summary>H6 (tower): a campaign for the in-game banner fills the tower round's banner slot.</summary>
+		/// <summary>Tower: a campaign for the in-game banner fills the tower round's banner slot.</summary>
 		[Fact]
 		public void ACampaignFileFillsTheTowerRoundsBanner()
 		{
@@ -205,7 +205,7 @@ namespace Game.Tests
 			Assert.NotNull(Player.Scene.Find(Game + "/BannerArea/GameBanner/BannerSlot/XPromoBannerBackground"));
 		}
 
-		/// <summary>H5 (tower): AdMob and FAN interstitials after the round have no ad to show: no interstitial, the next
+		/// <summary>Tower: AdMob and FAN interstitials after the round have no ad to show: no interstitial, the next
 		/// round opens.</summary>
 		[Fact]
 		public void AdMobAndFanInterstitialsShowNothingAndTheNextRoundOpens()

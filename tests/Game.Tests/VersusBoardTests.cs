@@ -21,7 +21,7 @@ namespace Game.Tests
 			Assert.True(Player.Scene.Tap(Ribbon + "BottomRibbon/VersusStartGamePlayerRibbon/Container/Background/ReadyButton"));
 		}
 
-		/// <summary>H7: with a half-screen floating campaign served, the top player idle through round 1's inactivity time
+		/// <summary>With a half-screen floating campaign served, the top player idle through round 1's inactivity time
 		/// (15 s) gets the "don't play alone" banner.</summary>
 		[Fact]
 		public void AnIdleTopPlayerGetsTheDontPlayAloneBanner()

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>A13: the game's WebRequest posts its fields and the client's to {Mhapi_base}/… and hands the answer on.</summary>
+	/// <summary>The game's WebRequest posts its fields and the client's to {Mhapi_base}/… and hands the answer on.</summary>
 	public class WebRequestTests : World
 	{
 		[Fact]
