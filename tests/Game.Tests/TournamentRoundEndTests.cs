@@ -355,7 +355,7 @@ namespace Game.Tests
 			bool behind = false;
 			EventBus.Instance.AddListener<BoardChannel.AnimateBeingBehind>(this, e => behind = e.shouldAnimate);
 			var glow = Player.Scene.Find(Game + "/BeingBehind/RedGlow").GetComponent<DG.Tweening.DOTweenAnimation>();
-			for (int i = 0; i < 3600 && !(behind && glow.tween.IsPlaying()); i++) Engine.Run(0.05f);
+			for (int i = 0; i < 3600 && !(behind && glow.tween.IsPlaying()); i++) Engine.Run(Engine.TimeStep);
 
 			Assert.True(behind, Score("TextOpponentScore") + " vs " + Score("TextPlayerScore"));
 			Assert.True(glow.tween.IsPlaying());
