@@ -7,7 +7,7 @@ using System.Text;
 using Jalbelio.Framework.Modules;
 using Jalbelio.Navigation;
 using Jalbelio.SinglePlayer;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using Jalbelio.Tower;
 using Jalbelio.VersusSolitaire;
 using Jalbelio.SplitTests;

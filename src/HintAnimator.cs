@@ -4,7 +4,7 @@ using Jalbelio.Base;
 using DG.Tweening;
 using AlraVex;
 using Jalbelio.Events;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using UnityEngine.Events;
 
 public class HintAnimator : MHMonoBehaviour

@@ -8,7 +8,7 @@ using Jalbelio.Currencies;
 using Jalbelio.Currencies.Rewards;
 using DRADAFEN;
 using Jalbelio.AdsFree;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using AlraVex;
 
 public class ShopViewModel : MHMonoBehaviour, IShopListVM

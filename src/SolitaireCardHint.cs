@@ -3,7 +3,7 @@ using UnityEngine;
 using AlraVex;
 using Jalbelio.Events;
 using Jalbelio.Base;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using StickyChannel = Jalbelio.Events.StickyChannel;
 
 public class SolitaireBoardCardHint : MHMonoBehaviour

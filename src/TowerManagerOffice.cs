@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Jalbelio.Base;
 using Jalbelio.SplitTests;
 using Jalbelio.Events;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using UnityEngine;
 
 namespace Jalbelio.Tower {

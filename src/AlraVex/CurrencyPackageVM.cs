@@ -2,7 +2,7 @@ using Jalbelio.AdsFree;
 using Jalbelio.Base;
 using Jalbelio.Currencies;
 using Jalbelio.Events;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using DRADAFEN;
 using System;
 using System.Collections;

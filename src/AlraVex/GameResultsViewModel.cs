@@ -124,7 +124,7 @@ namespace AlraVex {
 					break;
 			}
 
-			GameObject ribbon = GameObject.Instantiate(Jalbelio.TelvoZo.ResourceLoader.LoadPrefab("TopRibbon", "Ribbon")) as GameObject;
+			GameObject ribbon = GameObject.Instantiate(Jalbelio.ResourceLoading.ResourceLoader.LoadPrefab("TopRibbon", "Ribbon")) as GameObject;
 			ribbon.transform.SetParent(ribbonPlaceholder.transform);
 			GameObjectHelper.ResetLocalPositionScaleRotation(ribbon);
 			ribbon.GetComponent<RibbonViewModel>().Init(null, rayColor);
@@ -245,7 +245,7 @@ namespace AlraVex {
 		}
 
 		protected void SetAvatarForPlayer(Player player, GameObject parentObject) {
-			GameObject avatarObj = PoolManager.SpawnObject(Jalbelio.TelvoZo.ResourceLoader.LoadPrefab("Avatar", "Avatar"));
+			GameObject avatarObj = PoolManager.SpawnObject(Jalbelio.ResourceLoading.ResourceLoader.LoadPrefab("Avatar", "Avatar"));
 			avatarObj.GetComponent<AvatarView>().AttachModel(player);
 			avatarObj.GetComponent<AvatarView>().SetHightlight(true);
 

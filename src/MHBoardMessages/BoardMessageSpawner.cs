@@ -1,7 +1,7 @@
 using UnityEngine;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 
 namespace Jalbelio.BoardMessages {
 	public class BoardMessageSpawner : MHMonoBehaviour {

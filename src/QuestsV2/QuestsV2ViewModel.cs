@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using Jalbelio.Currencies;
 
 namespace Jalbelio.QuestsV2

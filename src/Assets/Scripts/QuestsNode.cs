@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using Jalbelio;
 using Jalbelio.Base;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 
 namespace Jalbelio.Navigation
 {

@@ -5,7 +5,7 @@ using Jalbelio.Base;
 using Jalbelio.Events;
 using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Framework.Modules;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using Jalbelio.SplitTests;
 using SQLite4Unity3d;
 using UnityEngine;

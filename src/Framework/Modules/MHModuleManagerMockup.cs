@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.Framework.Modules;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using Jalbelio.SplitTests;
 using SQLite4Unity3d;
 

@@ -1,5 +1,5 @@
 using System;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using Jalbelio.SplitTests;
 using UnityEngine;
 

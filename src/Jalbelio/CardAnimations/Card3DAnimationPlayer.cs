@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using DG.Tweening;
 using AlraVex;
 using UnityEngine;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using Jalbelio.Events;
 using StickyChannel = Jalbelio.Events.StickyChannel;
 

@@ -1,6 +1,6 @@
 using AlraVex;
 using System.Collections.Generic;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using Jalbelio.Events;
 using StickyChannel = Jalbelio.Events.StickyChannel;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Jalbelio.Events;
 using UnityEngine.SceneManagement;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using Jalbelio.Modals;
 using AlraVex;
 
@@ -54,7 +54,7 @@ namespace Jalbelio.Navigation
 		}
 
         /// <summary>
-        /// Get a list of required and preloaded TelvoZo for this node.
+        /// Get a list of required and preloaded resources for this node.
         /// </summary>
 		public override NodeResources GetResourcePaths()
 		{

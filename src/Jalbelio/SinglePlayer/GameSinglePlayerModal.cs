@@ -4,7 +4,7 @@ using Jalbelio.Events;
 using Jalbelio.Base;
 using Jalbelio.Modals;
 using Jalbelio.Navigation;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 
 namespace Jalbelio.SinglePlayer
 {

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using Jalbelio.Modals;
 using Jalbelio.Navigation;
 

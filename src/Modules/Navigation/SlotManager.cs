@@ -1,6 +1,6 @@
 using DG.Tweening;
 using Jalbelio;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.Modals;

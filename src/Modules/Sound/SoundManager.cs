@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Jalbelio.Base;
 using UnityEngine;
 using DG.Tweening;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using System;
 using Jalbelio.Events;
 

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using System.Collections.Generic;
 using Jalbelio.Events;
 using Jalbelio.CardAnimations;

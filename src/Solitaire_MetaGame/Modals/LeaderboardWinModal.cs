@@ -5,7 +5,7 @@ using Jalbelio.Events;
 using Jalbelio.Modals;
 using Jalbelio.Leaderboard;
 using Jalbelio.Navigation;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using Jalbelio.Currencies;
 using System;
 using System.Collections.Generic;

@@ -5,7 +5,7 @@ using DG.Tweening;
 using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.Leaderboard;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 
 namespace AlraVex
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Jalbelio.Events;
 using Jalbelio.Framework.FTUE;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 
 namespace Jalbelio.Navigation
 {

@@ -132,22 +132,22 @@ namespace CrossPromo
             }
         }
 
-        public override Jalbelio.TelvoZo.NodeResources GetResourcePaths()
+        public override Jalbelio.ResourceLoading.NodeResources GetResourcePaths()
         {
-            var resourceList = new List<Jalbelio.TelvoZo.ResourceOptions>();
-            resourceList.Add(new Jalbelio.TelvoZo.ResourceOptions(GetResourceSlug("XPromoBannerBackground"), Jalbelio.TelvoZo.ResourceType.Pooled, 3));
-            resourceList.Add(new Jalbelio.TelvoZo.ResourceOptions(GetResourceSlug("XPromoBannerButton"), Jalbelio.TelvoZo.ResourceType.Pooled, 3));
-            resourceList.Add(new Jalbelio.TelvoZo.ResourceOptions(GetResourceSlug("XPromoBannerColor", "Common"), Jalbelio.TelvoZo.ResourceType.Pooled, 3));
-            resourceList.Add(new Jalbelio.TelvoZo.ResourceOptions(GetResourceSlug("XPromoBannerGroup", "Common"), Jalbelio.TelvoZo.ResourceType.Pooled, 3));
-            resourceList.Add(new Jalbelio.TelvoZo.ResourceOptions(GetResourceSlug("XPromoBannerText"), Jalbelio.TelvoZo.ResourceType.Pooled, 10));
+            var resourceList = new List<Jalbelio.ResourceLoading.ResourceOptions>();
+            resourceList.Add(new Jalbelio.ResourceLoading.ResourceOptions(GetResourceSlug("XPromoBannerBackground"), Jalbelio.ResourceLoading.ResourceType.Pooled, 3));
+            resourceList.Add(new Jalbelio.ResourceLoading.ResourceOptions(GetResourceSlug("XPromoBannerButton"), Jalbelio.ResourceLoading.ResourceType.Pooled, 3));
+            resourceList.Add(new Jalbelio.ResourceLoading.ResourceOptions(GetResourceSlug("XPromoBannerColor", "Common"), Jalbelio.ResourceLoading.ResourceType.Pooled, 3));
+            resourceList.Add(new Jalbelio.ResourceLoading.ResourceOptions(GetResourceSlug("XPromoBannerGroup", "Common"), Jalbelio.ResourceLoading.ResourceType.Pooled, 3));
+            resourceList.Add(new Jalbelio.ResourceLoading.ResourceOptions(GetResourceSlug("XPromoBannerText"), Jalbelio.ResourceLoading.ResourceType.Pooled, 10));
 
-            resourceList.Add(new Jalbelio.TelvoZo.ResourceOptions(GetResourceSlug("XPromoBannerZone", "Common"), Jalbelio.TelvoZo.ResourceType.Pooled, 20));
-            resourceList.Add(new Jalbelio.TelvoZo.ResourceOptions(GetResourceSlug("XPromoFloatingBannerBackground", "Common"), Jalbelio.TelvoZo.ResourceType.Pooled, 2));
-            resourceList.Add(new Jalbelio.TelvoZo.ResourceOptions(GetResourceSlug("XPromoInterstitialBackground", "Common"), Jalbelio.TelvoZo.ResourceType.Pooled, 2));
-            resourceList.Add(new Jalbelio.TelvoZo.ResourceOptions(GetResourceSlug("XPromoBannerCloseButton"), Jalbelio.TelvoZo.ResourceType.Pooled, 3));
-            resourceList.Add(new Jalbelio.TelvoZo.ResourceOptions(new FeatureSkinElementSlugs("TopRibbon", "Ribbon"), Jalbelio.TelvoZo.ResourceType.Pooled, 1));
+            resourceList.Add(new Jalbelio.ResourceLoading.ResourceOptions(GetResourceSlug("XPromoBannerZone", "Common"), Jalbelio.ResourceLoading.ResourceType.Pooled, 20));
+            resourceList.Add(new Jalbelio.ResourceLoading.ResourceOptions(GetResourceSlug("XPromoFloatingBannerBackground", "Common"), Jalbelio.ResourceLoading.ResourceType.Pooled, 2));
+            resourceList.Add(new Jalbelio.ResourceLoading.ResourceOptions(GetResourceSlug("XPromoInterstitialBackground", "Common"), Jalbelio.ResourceLoading.ResourceType.Pooled, 2));
+            resourceList.Add(new Jalbelio.ResourceLoading.ResourceOptions(GetResourceSlug("XPromoBannerCloseButton"), Jalbelio.ResourceLoading.ResourceType.Pooled, 3));
+            resourceList.Add(new Jalbelio.ResourceLoading.ResourceOptions(new FeatureSkinElementSlugs("TopRibbon", "Ribbon"), Jalbelio.ResourceLoading.ResourceType.Pooled, 1));
 
-            return new Jalbelio.TelvoZo.NodeResources(resourceList);
+            return new Jalbelio.ResourceLoading.NodeResources(resourceList);
         }
 
         public override string GetFeatureSlug()

@@ -7,7 +7,7 @@ namespace Jalbelio.Navigation
 {
     using System.Collections.Generic;
     using Jalbelio.Base;
-    using Jalbelio.TelvoZo;
+    using Jalbelio.ResourceLoading;
 
     public class QuestsV2Node : Node
     {

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 
 namespace Jalbelio.Navigation
 {

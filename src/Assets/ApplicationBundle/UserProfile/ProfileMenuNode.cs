@@ -1,6 +1,6 @@
 using UnityEngine;
 using Jalbelio.UserProfile;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using System.Collections.Generic;
 
 namespace Jalbelio.Navigation

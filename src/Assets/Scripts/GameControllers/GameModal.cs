@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Jalbelio.Base;
 using static Jalbelio.Navigation.Manager;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using Jalbelio.Modals;
 using Jalbelio.Events;
 using Jalbelio.Framework.FTUE;

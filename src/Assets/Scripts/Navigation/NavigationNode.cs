@@ -1,7 +1,7 @@
 using UnityEngine;
 using Jalbelio.Navigation;
 using Jalbelio.Events;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using Jalbelio.Modals;
 using Jalbelio.Base;
 using System;
@@ -146,7 +146,7 @@ namespace Jalbelio.Navigation
         /// Do not override this method anymore. Override ignores this, and uses the modal field from
         /// ModalController's ModalNodeOptions instead!
         /// </summary>
-        public virtual TelvoZo.NodeResources GetResourcePaths()
+        public virtual ResourceLoading.NodeResources GetResourcePaths()
         {
             return null;
         }

@@ -1,6 +1,6 @@
 using Jalbelio.Framework;
 using Jalbelio.Navigation;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using Jalbelio.Events;
 using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Tower;

@@ -1,6 +1,6 @@
 using Jalbelio.Events;
 using static Jalbelio.Events.StickyChannel;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using Jalbelio.Base;
 using Jalbelio.Utils;
 using AlraVex;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Jalbelio.Navigation;
-using TelvoZo=Jalbelio.TelvoZo;
+using ResourceLoading=Jalbelio.ResourceLoading;
 
 namespace Jalbelio.InstantSolitaire {
 	public class InstantSolitaireLeaderboardNode : Node {
@@ -18,11 +18,11 @@ namespace Jalbelio.InstantSolitaire {
 		public override string GetFeatureSlug() {
 			return "TowerLeaderboard";
 		}
-		public override TelvoZo.NodeResources GetResourcePaths() {
-			List<TelvoZo.ResourceOptions> resources = new List<TelvoZo.ResourceOptions>();
-			resources.Add(new TelvoZo.ResourceOptions(GetResourceSlug("Modal"), TelvoZo.ResourceType.Required));
+		public override ResourceLoading.NodeResources GetResourcePaths() {
+			List<ResourceLoading.ResourceOptions> resources = new List<ResourceLoading.ResourceOptions>();
+			resources.Add(new ResourceLoading.ResourceOptions(GetResourceSlug("Modal"), ResourceLoading.ResourceType.Required));
 
-			TelvoZo.NodeResources nr = new TelvoZo.NodeResources(resources);
+			ResourceLoading.NodeResources nr = new ResourceLoading.NodeResources(resources);
 			return nr;
 		}
 	}

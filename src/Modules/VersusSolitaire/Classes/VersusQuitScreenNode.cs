@@ -1,5 +1,5 @@
 using Jalbelio.Navigation;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using UnityEngine;
 using System.Collections.Generic;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using DG.Tweening;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,6 +1,6 @@
 using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Events;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using System;
 using UnityEngine;
 namespace Jalbelio.Navigation

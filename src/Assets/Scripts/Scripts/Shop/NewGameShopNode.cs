@@ -1,5 +1,5 @@
 using Jalbelio.Currencies;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using System.Collections.Generic;
 using UnityEngine;
 

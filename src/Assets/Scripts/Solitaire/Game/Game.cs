@@ -299,13 +299,13 @@ public class Game : MHMonoBehaviour, IGameRecycler, IGameStarter
 		SolitaireBoardViewModel solitaireBoardViewModel;
 		
 		if(user.isLocalPlayer || (user.isUsingOpponentBoard == false && user.isLocalPlayer == false)) {
-			solitaireBoard = (GameObject)GameObject.Instantiate(Jalbelio.TelvoZo.ResourceLoader.LoadPrefab(new FeatureSkinElementSlugs("PlayerBoard", "SolitaireBoard")));
+			solitaireBoard = (GameObject)GameObject.Instantiate(Jalbelio.ResourceLoading.ResourceLoader.LoadPrefab(new FeatureSkinElementSlugs("PlayerBoard", "SolitaireBoard")));
 			solitaireBoard.name = "SolitaireBoardUser";
 			solitaireBoardViewModel = solitaireBoard.GetComponent<SolitaireBoardViewModel>();
 			userSolitaireBoardViewModel = solitaireBoardViewModel;
 			solitaireBoardUser = solitaireBoard;
 		}else{
-			solitaireBoard = (GameObject)GameObject.Instantiate(Jalbelio.TelvoZo.ResourceLoader.LoadPrefab(new FeatureSkinElementSlugs("PlayerBoard", "SolitaireBoardOpponent")));
+			solitaireBoard = (GameObject)GameObject.Instantiate(Jalbelio.ResourceLoading.ResourceLoader.LoadPrefab(new FeatureSkinElementSlugs("PlayerBoard", "SolitaireBoardOpponent")));
 			solitaireBoard.name = "SolitaireBoardOpponent";
 			solitaireBoardViewModel = solitaireBoard.GetComponent<SolitaireBoardOpponentViewModel>();
 			solitaireBoardOpponent = solitaireBoard;
@@ -329,7 +329,7 @@ public class Game : MHMonoBehaviour, IGameRecycler, IGameStarter
 	
 	private IEnumerator InitBoardPrefabs(Player user) {
 		//	Foundation.
-		GameObject foundationGameObject = PoolManager.SpawnObject( Jalbelio.TelvoZo.ResourceLoader.LoadPrefab("PlayerBoard", "PlayerFoundation") );
+		GameObject foundationGameObject = PoolManager.SpawnObject( Jalbelio.ResourceLoading.ResourceLoader.LoadPrefab("PlayerBoard", "PlayerFoundation") );
 		goToRelease.Add(foundationGameObject);
 		Insertable insertableFoundation = foundationGameObject.GetComponent<Insertable>();
 		foundationGameObject.name = "PlayerFoundation";
@@ -372,7 +372,7 @@ public class Game : MHMonoBehaviour, IGameRecycler, IGameStarter
 		user.gameData.board.myBus.Publish<SolitaireChannel.AttachedFoundation> (new SolitaireChannel.AttachedFoundation (foundationGameObject, insertableFoundation.labels[0]));
 
 		//	Tableau.
-		GameObject tableauGameObject = PoolManager.SpawnObject( Jalbelio.TelvoZo.ResourceLoader.LoadPrefab("PlayerBoard", "GameboardPiles") );
+		GameObject tableauGameObject = PoolManager.SpawnObject( Jalbelio.ResourceLoading.ResourceLoader.LoadPrefab("PlayerBoard", "GameboardPiles") );
 		goToRelease.Add(tableauGameObject);
 		Insertable insertableTableau = tableauGameObject.GetComponent<Insertable>();
 		eventBus.Publish<SlotChannel.AttachGameObject> (new SlotChannel.AttachGameObject(insertableTableau, "slot_tableau"));
@@ -380,7 +380,7 @@ public class Game : MHMonoBehaviour, IGameRecycler, IGameStarter
 		user.gameData.board.myBus.Publish<SolitaireChannel.AttachedTableau> (new SolitaireChannel.AttachedTableau (tableauGameObject, insertableTableau.labels[0]));
 		
 		//	Deck.
-		GameObject deckGameObject = PoolManager.SpawnObject( Jalbelio.TelvoZo.ResourceLoader.LoadPrefab("DeckContainer", "DeckContainer") );
+		GameObject deckGameObject = PoolManager.SpawnObject( Jalbelio.ResourceLoading.ResourceLoader.LoadPrefab("DeckContainer", "DeckContainer") );
 		goToRelease.Add(deckGameObject);
 		Insertable insertableDeck = deckGameObject.GetComponent<Insertable>();
 		eventBus.Publish<SlotChannel.AttachGameObject> (new SlotChannel.AttachGameObject(insertableDeck, "slot_deck_draw_1"));
@@ -394,13 +394,13 @@ public class Game : MHMonoBehaviour, IGameRecycler, IGameStarter
 	private IEnumerator InitBoardPrefabsUser2(Player user)
 	{
 		//	Score Text.
-		GameObject scoreAreaObject = (GameObject)Instantiate(Jalbelio.TelvoZo.ResourceLoader.LoadPrefab("ScoreText", "ScoreTextContainer"));
+		GameObject scoreAreaObject = (GameObject)Instantiate(Jalbelio.ResourceLoading.ResourceLoader.LoadPrefab("ScoreText", "ScoreTextContainer"));
 		Insertable insertableScoreArea = scoreAreaObject.GetComponent<Insertable>();
 		eventBus.Publish<SlotChannel.AttachGameObject> (new SlotChannel.AttachGameObject(insertableScoreArea, "slot_text_score_area"));
 		scoreAreaObject.name = "ScoreTextContainer";
 		
 		//	Player Names.
-		GameObject playerNamesObject = PoolManager.SpawnObject(Jalbelio.TelvoZo.ResourceLoader.LoadPrefab("PlayerBoard", "PlayersNamesContainer"));
+		GameObject playerNamesObject = PoolManager.SpawnObject(Jalbelio.ResourceLoading.ResourceLoader.LoadPrefab("PlayerBoard", "PlayersNamesContainer"));
 		goToRelease.Add(playerNamesObject);
 		Insertable insertablePlayerNames = playerNamesObject.GetComponent<Insertable>();
 		eventBus.Publish<SlotChannel.AttachGameObject> (new SlotChannel.AttachGameObject(insertablePlayerNames, "slot_player_names"));
@@ -501,7 +501,7 @@ public class Game : MHMonoBehaviour, IGameRecycler, IGameStarter
 	
 	private void InitPlayerAvatar(Player user)
 	{
-		GameObject avatarGameObject = PoolManager.SpawnObject(Jalbelio.TelvoZo.ResourceLoader.LoadPrefab("Avatar", "Avatar"));
+		GameObject avatarGameObject = PoolManager.SpawnObject(Jalbelio.ResourceLoading.ResourceLoader.LoadPrefab("Avatar", "Avatar"));
 		Insertable insertableAvatar = avatarGameObject.GetComponent<Insertable>();
 		
 		if(user.isLocalPlayer || (user.isUsingOpponentBoard == false && user.isLocalPlayer == false)) {

@@ -6,7 +6,7 @@ using Jalbelio.Base;
 using Jalbelio.Modals;
 using Jalbelio.Events;
 using UnityEngine.UI;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 
 public class SplashScreenLoaderModal : MHMonoBehaviour, IModalEventListener
 {

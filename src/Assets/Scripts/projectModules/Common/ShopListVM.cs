@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using AlraVex;
 using DRADAFEN;
 using Jalbelio.Currencies;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using Jalbelio.Events;
 using Jalbelio.Currencies.Rewards;
 using Jalbelio.Base;

@@ -4,7 +4,7 @@ using AlraVex;
 using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.Navigation;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using UnityEngine;
 
 namespace Jalbelio.VersusSolitaire

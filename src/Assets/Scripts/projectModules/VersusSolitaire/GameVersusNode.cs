@@ -4,7 +4,7 @@ using Jalbelio.Base;
 using Jalbelio.Currencies;
 using Jalbelio.Events;
 using Jalbelio.Navigation;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using AlraVex;
 
 namespace Jalbelio.VersusSolitaire

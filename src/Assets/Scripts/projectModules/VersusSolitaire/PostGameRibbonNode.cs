@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Jalbelio.Navigation;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 
 /// <summary>
 /// The versus post-game ribbon: the players' scores after a round (LocalTournamentsBoardScore), over the game.

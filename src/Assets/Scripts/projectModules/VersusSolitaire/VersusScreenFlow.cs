@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Jalbelio.Navigation;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using Jalbelio.Events;
 
 namespace Jalbelio.VersusSolitaire {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Jalbelio.Navigation;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using Jalbelio.Base;
 using static AlraVex.MHNavigationChannel;
 using AlraVex;

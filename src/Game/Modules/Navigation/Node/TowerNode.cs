@@ -1,7 +1,7 @@
 using UnityEngine;
 
 using Jalbelio.Events;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using Jalbelio.Tower;
 
 using System.Collections.Generic;

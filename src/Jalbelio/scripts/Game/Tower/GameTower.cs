@@ -10,7 +10,7 @@ using static AlraVex.MHNavigationChannel;
 using Jalbelio.Navigation;
 using static Jalbelio.Navigation.Manager;
 using Jalbelio.Modals;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 
 namespace Jalbelio.Tower
 {

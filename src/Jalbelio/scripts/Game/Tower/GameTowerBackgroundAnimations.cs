@@ -6,7 +6,7 @@ using Jalbelio.Leaderboard;
 using Jalbelio.Base;
 using Jalbelio.Navigation;
 using static Jalbelio.Navigation.Manager;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 
 namespace Jalbelio.Tower
 {

@@ -5,7 +5,7 @@ using UnityEngine;
 using Jalbelio.Events;
 using Jalbelio.Navigation;
 using Jalbelio.Modals;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 
 public class SlotChannel : GameEvent
 {

@@ -5,7 +5,7 @@ using Jalbelio.Utils;
 using System.Collections.Generic;
 using UnityEngine;
 using Jalbelio;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using Jalbelio.Navigation;
 using Jalbelio.Framework.FTUE;
 

@@ -1,6 +1,6 @@
 using Jalbelio;
 using Jalbelio.Events;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using Jalbelio.Modals;
 using Jalbelio.Navigation;
 using AlraVex;

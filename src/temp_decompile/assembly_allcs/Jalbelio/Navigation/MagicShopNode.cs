@@ -1,5 +1,5 @@
 using AlraVex;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using System;
 using System.Collections.Generic;
 

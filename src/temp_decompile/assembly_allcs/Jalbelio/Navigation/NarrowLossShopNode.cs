@@ -2,7 +2,7 @@ using Jalbelio.Currencies;
 using static Jalbelio.Currencies.CurrenciesChannel;
 using Jalbelio.Events;
 using static Jalbelio.Events.StickyChannel;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using AlraVex;
 using UnityEngine;
 

@@ -1,4 +1,4 @@
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 
 namespace Jalbelio.Navigation
 {

@@ -411,7 +411,7 @@ namespace AlraVex
 
 		private GameObject GenerateAvatarForPlayer(Player player, string slotName, float loadingTime, BoardChannel.AtFinish finishLoadingCallback)
 		{
-			GameObject avatarGO = PoolManager.SpawnObject(Jalbelio.TelvoZo.ResourceLoader.LoadPrefab("Avatar", "Avatar", null));
+			GameObject avatarGO = PoolManager.SpawnObject(Jalbelio.ResourceLoading.ResourceLoader.LoadPrefab("Avatar", "Avatar", null));
 
 			if (player != null) 
 			{
@@ -740,7 +740,7 @@ namespace AlraVex
 
 		private void GenerateRibbon()
 		{
-			GameObject ribbon = Instantiate(Jalbelio.TelvoZo.ResourceLoader.LoadPrefab("TopRibbon", "Ribbon", null)) as GameObject;
+			GameObject ribbon = Instantiate(Jalbelio.ResourceLoading.ResourceLoader.LoadPrefab("TopRibbon", "Ribbon", null)) as GameObject;
 			ribbon.transform.SetParent(transform);
 			GameObjectHelper.ResetLocalPositionScaleRotation(ribbon, false);
 

@@ -2,7 +2,7 @@ using DG.Tweening;
 using UnityEngine;
 
 using Jalbelio.Base;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 
 namespace Jalbelio.FTUE
 {

@@ -5,7 +5,7 @@ using DG.Tweening;
 using UnityEngine.EventSystems;
 
 using Jalbelio.Base;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 
 namespace Jalbelio.FTUE
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Jalbelio.Events;
 using static Jalbelio.Events.StickyChannel;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using Jalbelio.Base;
 using Jalbelio.Utils;
 using AlraVex;

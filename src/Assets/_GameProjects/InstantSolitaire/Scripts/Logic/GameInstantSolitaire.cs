@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
 using AlraVex;
-using TelvoZo = Jalbelio.TelvoZo;
+using ResourceLoading = Jalbelio.ResourceLoading;
 using Jalbelio.Base;
 using Jalbelio.Events;
 using Jalbelio.SplitTests;
@@ -276,14 +276,14 @@ namespace Jalbelio.InstantSolitaire {
 
             if (user.isLocalPlayer || (!user.isUsingOpponentBoard && !user.isLocalPlayer)) { //user player in normal or ai game
                 //create local game
-                gameController = GameObject.Instantiate(Jalbelio.TelvoZo.ResourceLoader.LoadPrefab(new FeatureSkinElementSlugs("PlayerBoard", "SolitaireBoard", null)));
+                gameController = GameObject.Instantiate(Jalbelio.ResourceLoading.ResourceLoader.LoadPrefab(new FeatureSkinElementSlugs("PlayerBoard", "SolitaireBoard", null)));
                 gameController.name = "SolitaireBoardUser";
 
                 viewModel = gameController.GetComponent<SolitaireBoardKlondikeVM>();
                 userSolitaireBoardViewModel = (SolitaireBoardViewModel)viewModel;
                 this.solitaireBoardUser = gameController;
             } else { //opponent player in multiplayer or ai game, use opponent board
-                gameController = GameObject.Instantiate(Jalbelio.TelvoZo.ResourceLoader.LoadPrefab(new FeatureSkinElementSlugs("PlayerBoard", "SolitaireBoardOpponent", null)));
+                gameController = GameObject.Instantiate(Jalbelio.ResourceLoading.ResourceLoader.LoadPrefab(new FeatureSkinElementSlugs("PlayerBoard", "SolitaireBoardOpponent", null)));
                 gameController.name = "SolitaireBoardOpponent";
 
                 viewModel = gameController.GetComponent<SolitaireBoardKlondikeVM>();
@@ -306,7 +306,7 @@ namespace Jalbelio.InstantSolitaire {
 
         private IEnumerator InitBoardPrefabs(Player user) {
             //have a foundation handy
-            GameObject foundationGameObject = PoolManager.SpawnObject(Jalbelio.TelvoZo.ResourceLoader.LoadPrefab("PlayerBoard", "PlayerFoundation", null));
+            GameObject foundationGameObject = PoolManager.SpawnObject(Jalbelio.ResourceLoading.ResourceLoader.LoadPrefab("PlayerBoard", "PlayerFoundation", null));
             goToRelease.Add(foundationGameObject);
 
             Insertable insertableFoundation = foundationGameObject.GetComponent<Insertable>();
@@ -332,7 +332,7 @@ namespace Jalbelio.InstantSolitaire {
             eventBus.Publish(new SlotChannel.AttachGameObject(insertableFoundation, "slot_foundation_user"));
             user.gameData.board.myBus.Publish(new SolitaireChannel.AttachedFoundation(foundationGameObject, insertableFoundation.labels[0]));
 
-            GameObject tableauGameObject = PoolManager.SpawnObject(Jalbelio.TelvoZo.ResourceLoader.LoadPrefab("PlayerBoard", "GameboardPiles", null));
+            GameObject tableauGameObject = PoolManager.SpawnObject(Jalbelio.ResourceLoading.ResourceLoader.LoadPrefab("PlayerBoard", "GameboardPiles", null));
             goToRelease.Add(tableauGameObject);
 
             Insertable insertableTableau = tableauGameObject.GetComponent<Insertable>();
@@ -340,7 +340,7 @@ namespace Jalbelio.InstantSolitaire {
             tableauGameObject.name = "GameboardPiles";
             user.gameData.board.myBus.Publish(new SolitaireChannel.AttachedTableau(tableauGameObject, insertableTableau.labels[0]));
 
-            GameObject deckGameObject = PoolManager.SpawnObject(Jalbelio.TelvoZo.ResourceLoader.LoadPrefab("DeckContainer", "DeckContainer", null));
+            GameObject deckGameObject = PoolManager.SpawnObject(Jalbelio.ResourceLoading.ResourceLoader.LoadPrefab("DeckContainer", "DeckContainer", null));
             goToRelease.Add(deckGameObject);
 
             Insertable insertableDeck = deckGameObject.GetComponent<Insertable>();
@@ -438,7 +438,7 @@ namespace Jalbelio.InstantSolitaire {
         }
 
         private void InitPlayerAvatar(Player user) {
-            GameObject avatarGameObject = PoolManager.SpawnObject(Jalbelio.TelvoZo.ResourceLoader.LoadPrefab("Avatar", "AvatarSmall", null));
+            GameObject avatarGameObject = PoolManager.SpawnObject(Jalbelio.ResourceLoading.ResourceLoader.LoadPrefab("Avatar", "AvatarSmall", null));
 
             Insertable insertableAvatarComponent = avatarGameObject.GetComponent<Insertable>();
 

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Jalbelio.Events;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using Jalbelio.Tower;
 using UnityEngine;
 

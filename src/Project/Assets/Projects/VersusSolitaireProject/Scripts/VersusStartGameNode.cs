@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Jalbelio;
 using Jalbelio.Events;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using Jalbelio.VersusSolitaire;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

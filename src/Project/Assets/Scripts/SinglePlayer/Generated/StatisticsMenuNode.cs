@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Exception = System.Exception;
 using Jalbelio;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using Jalbelio.Events;
 using Jalbelio.Base;
 using Jalbelio.SinglePlayer;

@@ -4,7 +4,7 @@ using System.ComponentModel;
 using UnityEngine;
 using Exception = System.Exception;
 using Jalbelio;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using Jalbelio.Events;
 using Jalbelio.Base;
 using Jalbelio.Tower;

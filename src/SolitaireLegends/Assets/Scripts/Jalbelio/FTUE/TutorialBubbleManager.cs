@@ -11,7 +11,7 @@ using Jalbelio.Framework.FTUE;
 using DG.Tweening;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 
 namespace Jalbelio.FTUE
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using AlraVex;
 using Jalbelio.Events;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using Jalbelio.Navigation;
 using UnityEngine;
 

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using Jalbelio.Navigation;
 using static Jalbelio.Events.StickyChannel;
 using Jalbelio.Framework.FTUE;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 
 public class MainMenuNode : Node
 {

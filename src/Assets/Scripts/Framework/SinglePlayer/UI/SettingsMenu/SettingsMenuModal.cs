@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using Jalbelio;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using Jalbelio.Modals;
 
 namespace Jalbelio.SinglePlayer

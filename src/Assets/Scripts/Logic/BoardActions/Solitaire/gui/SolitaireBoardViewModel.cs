@@ -250,7 +250,7 @@ namespace AlraVex
 		{
 			if (boardModel.shouldHandleNewGameButton)
 			{
-				GameObject newGameButtonGO = Instantiate(Jalbelio.TelvoZo.ResourceLoader.LoadPrefab("NewGameButton", "NewGameButton"));
+				GameObject newGameButtonGO = Instantiate(Jalbelio.ResourceLoading.ResourceLoader.LoadPrefab("NewGameButton", "NewGameButton"));
 				Insertable comp = newGameButtonGO.GetComponent<Insertable>();
 				EventBus.Instance.Publish(new SlotChannel.AttachGameObject(comp, "slot_new_game"));
         
@@ -293,7 +293,7 @@ namespace AlraVex
         }
         protected void AddEndGameTimerToBoard()
         {
-            endGameTimerGO = Instantiate(Jalbelio.TelvoZo.ResourceLoader.LoadPrefab("EndGameTimer", "EndGameTimer"));
+            endGameTimerGO = Instantiate(Jalbelio.ResourceLoading.ResourceLoader.LoadPrefab("EndGameTimer", "EndGameTimer"));
             Insertable comp = endGameTimerGO.GetComponent<Insertable>();
 			EventBus.Instance.Publish(new SlotChannel.AttachGameObject(comp, "slot_end_game_timer"));
 			endGameTimerGO.name = "EndGameTimer";

@@ -1,5 +1,5 @@
 using Jalbelio.Base;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using UnityEngine;
 
 namespace AlraVex

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using AlraVex;
 using UnityEngine.UI;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 
 using Jalbelio.Base;
 using Jalbelio.Events;

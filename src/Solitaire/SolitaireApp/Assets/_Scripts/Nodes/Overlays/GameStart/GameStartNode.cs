@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Jalbelio.Base;
 using Jalbelio.Events;
-using Jalbelio.TelvoZo;
+using Jalbelio.ResourceLoading;
 using AlraVex;
 using UnityEngine;
 

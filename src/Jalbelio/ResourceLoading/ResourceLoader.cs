@@ -5,7 +5,7 @@ using Jalbelio.Base;
 using Jalbelio.Events;
 using UnityEngine;
 
-namespace Jalbelio.TelvoZo
+namespace Jalbelio.ResourceLoading
 {
     public class ResourceOptions
     {

@@ -1,4 +1,4 @@
-namespace Jalbelio.TelvoZo
+namespace Jalbelio.ResourceLoading
 {
 	/// <summary>
 	/// How a node needs a resource: loaded before the node opens, loaded when first used, or loaded and pooled.
