@@ -57,8 +57,6 @@ namespace AlraVex
 			CardViewModel topOpponentCard = suitFoundations[suit].GetFirstCardView();
 			Card num1opponentCard = topOpponentCard.GetCard();
 
-            CardValue finalCardValue = boardModel.pileFoundations[suit].GetLastCard().Value;
-
             if (boardModel.pileFoundations[suit].cards.Count == 0)
             {
                 topOpponentCard.gameObject.SetActive(false);
@@ -66,6 +64,7 @@ namespace AlraVex
             }
             else
             {
+                CardValue finalCardValue = boardModel.pileFoundations[suit].GetLastCard().Value;
                 topOpponentCard.gameObject.SetActive(true);
                 num1opponentCard.Value = finalCardValue;
             }

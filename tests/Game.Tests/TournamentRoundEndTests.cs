@@ -359,7 +359,31 @@ namespace Game.Tests
 
 			Assert.True(behind, Score("TextOpponentScore") + " vs " + Score("TextPlayerScore"));
 			Assert.True(glow.tween.IsPlaying());
+			Assert.Contains(UnityEngine.Object.FindObjectsOfType<AudioSource>(), s => s.isPlaying && s.loop && s.clip.name == "magic_attract_animation");
 			Assert.True(Score("TextOpponentScore") - Score("TextPlayerScore") >= 6);
+		}
+
+		/// <summary>A card the opponent takes back out of a foundation that it leaves empty hides that suit's card on the
+		/// opponent's board.</summary>
+		[Fact]
+		public void AnOpponentFoundationLeftEmptyHidesItsCard()
+		{
+			StartTheFirstRound();
+			var opponent = Player.Scene.Find(Game).GetComponentInChildren<SolitaireBoardOpponentViewModel>();
+			var board = opponent.getModel();
+			FoundationPileModel home = null;
+			for (int i = 0; i < 3600 && home == null; i++)
+			{
+				Engine.Run(Engine.TimeStep);
+				home = board.pileFoundations.Values.FirstOrDefault(p => p.cards.Count == 1);
+			}
+			Card ace = home.GetLastCard();
+			Assert.True(opponent.suitFoundations[ace.Suit].GetFirstCardView().gameObject.activeSelf);
+
+			board.myBus.Publish(new BoardChannel.MoveCardsFromPileToPile(ace, home, board.pilesTableau[0], BoardChannel.MoveCardSource.CONTROLLER));
+
+			Assert.Empty(home.cards);
+			Assert.False(opponent.suitFoundations[ace.Suit].GetFirstCardView().gameObject.activeSelf);
 		}
 
 		/// <summary>In the player's first games, a tapped card that cannot move gets a marker with the card it waits for;

@@ -92,6 +92,7 @@ public class SoundPlayer : MHMonoBehaviour
         {SoundName.Magic, "magic"},
         {SoundName.EndRoundAnimationIn, "end_round_animation_in"},
         {SoundName.EndRoundAnimationOut, "end_round_animation_out"},
+        {SoundName.MagicAttractAnimation, "magic_attract_animation"},
         {SoundName.MagicGoesInInventory, "magic_goes_in_inventory"},
         {SoundName.FlipDeck, "shuffle_cards"},
         {SoundName.Countdown, "321 numbers"},
