@@ -121,6 +121,19 @@ namespace Game.Tests
 			Assert.Equal((lit[0].GetCard().Suit, lit[0].GetCard().Value), (ghost.GetCard().Suit, ghost.GetCard().Value));
 		}
 
+		/// <summary>With a card that can move, the automatic hint waits the available-moves time, not the no-moves time.</summary>
+		[Fact]
+		public void TheAutomaticHintWaitsTheAvailableMovesTimeWhenACardCanMove()
+		{
+			Start();
+			var autoHint = Player.Scene.Find(Game + "/HintArea/ButtonHint").GetComponent<AutoHint>();
+			autoHint.availableMovesFirstTime = 0;
+			autoHint.noMovesFirstTime = 1000;
+			Engine.Run(2.2f);
+
+			Assert.Single(Player.Scene.Find(Game).GetComponentsInChildren<CardViewModel>(), c => c.transform.Find("Highlight").gameObject.activeSelf);
+		}
+
 		[Fact]
 		public void NewGameFromTheMenuBarGivesUpTheGameAndDealsAgain()
 		{

@@ -132,12 +132,12 @@ public class AutoHint : MHMonoBehaviour
 
 		//	if there's no available moves
 		if(nextHint.GetHintType() == HintType.Magic) {
-			timeToWait = availableMovesFirstTime;
-			timePerRound = availableMovesSecondTime;
-		}	else {
-			//	if there's a move
 			timeToWait = noMovesFirstTime;
 			timePerRound = noMovesSecondTime;
+		}	else {
+			//	if there's a move
+			timeToWait = availableMovesFirstTime;
+			timePerRound = availableMovesSecondTime;
 		}
 
 		//	if there's no hint, i don't sent anything to animate, but the timer still runs
