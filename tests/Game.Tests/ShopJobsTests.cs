@@ -88,12 +88,20 @@ namespace Game.Tests
 		[Fact]
 		public void VersusShopDailyFreeCoinsClaimAddsThemRestartsTheTimerAndTheMenuBalanceFollows()
 		{
+			// a pack made before the coin manager gives its cooldown is not valid, and consuming it credits nothing
+			var pack = new DRADAFEN.DailyFreeCoinPackage("0_coins_0_free", DRADAFEN.PayingStatus.any, DRADAFEN.OfferType.none, new System.Collections.Generic.List<DRADAFEN.ShopType>());
+			Assert.False(pack.IsValid());
+			pack.Consume(DRADAFEN.PurchaseResult.success);
+			Assert.Equal(-1, CoinsPref());
+
 			OpenVersusShopWithFiveCoins();
 			Assert.Equal("5", Player.Scene.Find(Products + "DailyFreePrefab/TextQuantity").GetComponent<Text>().text);
+			Assert.True(pack.IsValid());
 
 			Assert.True(Player.Scene.Tap(Products + "DailyFreePrefab/Button"));
 			Engine.Run(2f);
 
+			Assert.False(pack.IsValid()); // on cooldown
 			Assert.Equal(10, CoinsPref());
 			Assert.Equal("10", Player.Scene.Find(ShopBalance).GetComponent<Text>().text);
 			Assert.Null(Player.Scene.Find(Products + "DailyFreePrefab/Button"));

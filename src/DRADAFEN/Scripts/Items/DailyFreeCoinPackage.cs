@@ -23,7 +23,7 @@ namespace DRADAFEN {
 		public override bool IsValid ()
 		{
 			
-			return true;
+			return this.daily != null && this.daily.CanBeClaimed ();
 		}
 
 		protected void RefreshProduct ()
@@ -37,12 +37,11 @@ namespace DRADAFEN {
 
 		public override void Consume (PurchaseResult purchaseResult)
 		{
-			RefreshProduct ();
-			Logger.Info ("Got free " + product.GetQuantity () + " coins");
-
 			if (daily == null) {
 				Debug.LogError ("DailyFreeMagicPackage cannot be used because missing FreeMagicCooldown");
 			} else {
+				RefreshProduct ();
+				Logger.Info ("Got free " + product.GetQuantity () + " coins");
 				base.Consume (purchaseResult);
 				daily.AtClaim (this);
 			}

@@ -33,13 +33,12 @@ namespace DRADAFEN {
 
 		public override void Consume (PurchaseResult purchaseResult)
 		{
-			Logger.Info ("Got free " + product.GetQuantity () + " diamonds");
-
-			base.Consume (purchaseResult);
-
 			if (daily == null) {
 				Debug.LogError ("DailyFreeDiamondPackage cannot be used because missing FreeDiamondsCooldown");
 			} else {
+				Logger.Info ("Got free " + product.GetQuantity () + " diamonds");
+
+				base.Consume (purchaseResult);
 				daily.AtClaim (this);
 			}
 		}

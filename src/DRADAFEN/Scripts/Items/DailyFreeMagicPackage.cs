@@ -26,13 +26,12 @@ namespace DRADAFEN {
 
 		public override void Consume (PurchaseResult purchaseResult)
 		{
-			Logger.Info ("Got free " + product.GetQuantity () + " magic");
-
-			base.Consume (purchaseResult);
-
 			if (daily == null) {
 				Debug.LogError ("DailyFreeMagicPackage cannot be used because missing FreeMagicCooldown");
 			} else {
+				Logger.Info ("Got free " + product.GetQuantity () + " magic");
+
+				base.Consume (purchaseResult);
 				daily.AtClaim (this);
 			}
 		}
