@@ -70,15 +70,15 @@ namespace Jalbelio.QuestsV2
 					isUpdateQuestRequestRunning = questV2Manager.IsUpdateRequestRunning();
 					UpdateQuestsUI(questV2Manager.GetQuestsToShow());
 				}
+
+				if(isUpdateQuestRequestRunning)
+				{
+					EventBus.Instance.AddListener<QuestChannel.FinishedUpdateProgressForQuests>(this, AtFinishedUpdateProgressForQuests);
+				}
 			});
 
 			// Claim selected quest rewards
 			EventBus.Instance.AddListener<QuestChannel.PayOutRewardForQuest>(this, AtPayOutRewardForQuest);
-
-			if(isUpdateQuestRequestRunning)
-			{
-				EventBus.Instance.AddListener<QuestChannel.FinishedUpdateProgressForQuests>(this, AtFinishedUpdateProgressForQuests);
-			}
 
 			EventBus.Instance.AddListener<QuestChannel.ForceUpdateQuestsUI>(this, AtForceUpdateQuestsUI);
 		}
