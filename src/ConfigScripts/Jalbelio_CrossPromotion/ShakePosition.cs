@@ -56,10 +56,10 @@ public class ShakePosition : TriggerCustom {
 
 			rectTr.anchoredPosition = oldPosition;
 			oldPosition = Vector2.zero;
-		}
 
-		if (onComplete != null){
-			onComplete.Invoke();
+			if (onComplete != null){
+				onComplete.Invoke();
+			}
 		}
 
 	}
